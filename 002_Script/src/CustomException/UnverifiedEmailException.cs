@@ -1,0 +1,11 @@
+using System;
+
+namespace CustomException
+{
+    /// <summary>
+    /// Carries no data; the exception type alone signals the error.
+    /// </summary>
+    public class UnverifiedEmailException : ApplicationException
+    {
+    }
+}

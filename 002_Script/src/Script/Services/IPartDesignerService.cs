@@ -1,0 +1,10 @@
+namespace Script.Services
+{
+	/// <summary>
+	/// Launches Part Designer.
+	/// </summary>
+	public interface IPartDesignerService
+	{
+		void OpenPartDesigner();
+	}
+}

@@ -1,0 +1,13 @@
+namespace Studio.Application.RuntimeInfo.DataTypes
+{
+    /// <summary>
+    /// Feature tags; the values are numbered from zero in declaration order.
+    /// </summary>
+    public enum StudioFeatureTag
+    {
+        RotationGizmo,
+        WelcomeScreen,
+        ReferenceImage,
+        FlexibleBrick
+    }
+}
