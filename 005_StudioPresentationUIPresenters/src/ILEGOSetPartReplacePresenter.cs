@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Studio.DataModel.BackendData;
+using Script.Services.LEGOSetImport;
 using Zenject;
 
 namespace Studio.Presentation.UI.Presenters

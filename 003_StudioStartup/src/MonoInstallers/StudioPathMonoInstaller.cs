@@ -1,4 +1,4 @@
-using Studio.Application.Configuration.Path;
+using StudioPath = Script.Supports.StudioPath;
 using Studio.Application.Utility;
 using Studio.PriviNexAPI;
 using Studio.Common.Path;

@@ -1,4 +1,4 @@
-using Studio.UI.Common;
+using Studio.UI;
 using UnityEngine.UIElements;
 using Zenject;
 

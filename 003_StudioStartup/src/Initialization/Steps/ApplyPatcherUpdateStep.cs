@@ -4,7 +4,7 @@ using System.IO;
 using Cysharp.Threading.Tasks;
 using Ionic.Zip;
 using Studio.Application.Configuration;
-using Studio.Application.Configuration.Path;
+using StudioPath = Script.Supports.StudioPath;
 using Studio.Application.Services;
 using Studio.Application.Utility;
 using Studio.DataModel.Info;

@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class CachedGalleryDataDirectory : StudioPathBase<CachedGalleryDataDirectory>
+    {
+        public CachedGalleryDataDirectory(string path) : base(path)
+        {
+        }
+    }
+}

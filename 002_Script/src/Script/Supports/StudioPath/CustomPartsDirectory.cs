@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class CustomPartsDirectory : StudioPathBase<CustomPartsDirectory>
+    {
+        public CustomPartsDirectory(string path) : base(path)
+        {
+        }
+    }
+}

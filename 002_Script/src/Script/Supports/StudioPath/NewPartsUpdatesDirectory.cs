@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class NewPartsUpdatesDirectory : StudioPathBase<NewPartsUpdatesDirectory>
+    {
+        public NewPartsUpdatesDirectory(string path) : base(path)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class OfficialBrickColliderDirectory : StudioPathBase<OfficialBrickColliderDirectory>
+    {
+        public OfficialBrickColliderDirectory(string path) : base(path)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class OfficialBrickConnectivityDirectory : StudioPathBase<OfficialBrickConnectivityDirectory>
+    {
+        public OfficialBrickConnectivityDirectory(string path) : base(path)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Script.Supports.StudioPath
+{
+    public class PatcherDirectory : StudioPathBase<PatcherDirectory>
+    {
+        public PatcherDirectory(string path) : base(path)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Studio.Application.Configuration
+{
+    public enum InitializationType
+    {
+        Initial
+    }
+}

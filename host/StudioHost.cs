@@ -1,0 +1,73 @@
+// The start: does the engine's part and no more. It sets the application's folders, composes each
+// scene the code loads (objects, serialized fields as the editor sets them, the Zenject context and
+// its installers) and runs the player loop. All logic it starts is the program's own.
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json;
+using Studio.Common.Path;
+using Studio.Startup.MonoInstallers;
+using Studio.Startup.Utility;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+namespace Studio.Host
+{
+    public static class StudioHost
+    {
+        public const string FirstSceneName = "Startup";
+
+        /// <summary>
+        /// Points the engine's folders at root and registers the scenes.
+        /// </summary>
+        public static void Prepare(string root)
+        {
+            root = Path.GetFullPath(root);
+            HostFolderPath.Root = root;
+            UnityEngine.Application.SetFolders(Path.Combine(root, "app", "Studio_Data"), Path.Combine(root, "persistent"),
+                Path.Combine(root, "temp"), Path.Combine(root, "app", "Studio_Data", "StreamingAssets"));
+            SceneManager.RegisterScene(0, FirstSceneName, () => ComposeFirstScene());
+        }
+
+        /// <summary>
+        /// The first scene: a SceneContext with the path installer and the program's installer.
+        /// </summary>
+        public static SceneContext ComposeFirstScene()
+        {
+            var contextObject = new GameObject("SceneContext");
+            var pathInstaller = contextObject.AddComponent<StudioPathMonoInstaller>();
+            SetPathFields(pathInstaller);
+            var studioInstaller = contextObject.AddComponent<StudioMonoInstaller>();
+            var context = contextObject.AddComponent<SceneContext>();
+            context.Installers = new List<MonoInstaller> { pathInstaller, studioInstaller };
+            return context;
+        }
+
+        private static void SetPathFields(StudioPathMonoInstaller installer)
+        {
+            var paths = JsonConvert.DeserializeObject<Dictionary<string, string>>(
+                File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StudioPaths.json")));
+            foreach (var pair in paths)
+            {
+                DynamicPathBase asset = HostFolderPath.Create(pair.Value);
+                var field = typeof(StudioPathMonoInstaller).GetField(pair.Key, BindingFlags.Instance | BindingFlags.NonPublic);
+                if (field.FieldType == typeof(PartnerToolCompilerFlagPathSelector))
+                {
+                    var selector = ScriptableObject.CreateInstance<PartnerToolCompilerFlagPathSelector>();
+                    SetField(selector, "_defaultPath", asset);
+                    asset = selector;
+                }
+
+                field.SetValue(installer, asset);
+            }
+
+            SetField(installer, "_temporaryCachePath", ScriptableObject.CreateInstance<UnityTemporaryCachePath>());
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+    }
+}
