@@ -28,6 +28,11 @@ namespace Studio.Host
             UnityEngine.Application.SetFolders(Path.Combine(root, "app", "Studio_Data"), Path.Combine(root, "persistent"),
                 Path.Combine(root, "temp"), Path.Combine(root, "app", "Studio_Data", "StreamingAssets"));
             SceneManager.RegisterScene(0, FirstSceneName, () => ComposeFirstScene());
+            // The machine around the engine: the user's browser, and trust in the stand-in servers on 127.0.0.1.
+            UnityEngine.Application.OpenURLHandler = global::Stubs.Browser.SystemBrowser.Open;
+            global::Stubs.Browser.SystemBrowser.TrustLoopbackCertificates();
+            // Asset types the code loads through Resources.
+            ScriptableObjectAssets.Register(typeof(LanguageItem));
         }
 
         /// <summary>
@@ -39,6 +44,8 @@ namespace Studio.Host
             var pathInstaller = contextObject.AddComponent<StudioPathMonoInstaller>();
             SetPathFields(pathInstaller);
             var studioInstaller = contextObject.AddComponent<StudioMonoInstaller>();
+            SetField(studioInstaller, "_externalEndPointsMapFilePath",
+                HostFolderPath.Create(Path.Combine(System.AppContext.BaseDirectory, "ExternalEndPointsMap.json")));
             var context = contextObject.AddComponent<SceneContext>();
             context.Installers = new List<MonoInstaller> { pathInstaller, studioInstaller };
             return context;

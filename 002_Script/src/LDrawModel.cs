@@ -1485,7 +1485,7 @@ public partial class LDrawModel : System.IDisposable
                         }
                         parsedHeader = true;
                     }
-                    else if (getHeaderInfoFor(line, "NumOfBricks", out strValue))
+                    else if (getHeaderInfoFor(line, "NumOfBricks:", out strValue))
                     {
                         // int.Parse throws on a malformed count. The exception is swallowed by the
                         // empty catch below, so header parsing simply stops at that line.
@@ -1638,7 +1638,7 @@ public partial class LDrawModel : System.IDisposable
 
         // This reads lines[0] rather than lines[startline], so the check for a multi-model file
         // always looks at the first line of the array, not at the start of the range.
-        line = lines[0];
+        line = lines[startline];
         if (lineIsMPDModelStart(line, out submodelName))
         {
             //  find the end of the model
@@ -2173,7 +2173,7 @@ public partial class LDrawModel : System.IDisposable
                     // inversion flag is toggled so mirroring is not lost.
                     for (int sub = 0; sub < part.Model.subPartsForDividingVertex.Count; sub++)
                     {
-                        LDrawPart newSubPart = new LDrawPart(part.Model.subPartsForDividingVertex[sub], false, null, true);
+                        LDrawPart newSubPart = new LDrawPart(part.Model.subPartsForDividingVertex[sub], false, null);
                         newSubPart.TransformMatrix = (mat * newSubPart.TransformMatrix);
                         if (part.IsInverted)
                         {
@@ -3205,7 +3205,7 @@ public partial class LDrawModel : System.IDisposable
                 {
                     continue;
                 }
-                verticesList = part.GetBoundsVerticesOfVisibleOnly(part.TransformMatrix);
+                verticesList = part.getBoundsVertices(part.TransformMatrix);
                 if (verticesList != null)
                 {
                     for (int i = 0; i < 8; i++)

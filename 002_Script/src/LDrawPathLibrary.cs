@@ -8,9 +8,11 @@ using Script.FeatureManagement;
 using Script.Profiling;
 using Script.Supports;
 using Studio.Application.Services;
+using Studio.DataModel.Info;
 using Unity.Profiling;
 using UnityEngine;
 using Zenject;
+using StudioPath = Script.Supports.StudioPath;
 
 /// <summary>
 /// Maps LDraw part names to file paths from cached tab-separated index files (name, relative path,
@@ -349,7 +351,7 @@ public class LDrawPathLibrary
                 if (string.IsNullOrEmpty(token.Trim()))
                     continue;
                 string[] splits = token.Split('\t');
-                nameToPathMap_LOD1[splits[0]] = Path.Combine(_lDrawHomeDirectory, splits[1].Trim());
+                nameToPathMap_LOD1[splits[0]] = Path.Combine(rootPath, splits[1].Trim());
             }
         }
         catch
@@ -563,7 +565,7 @@ public class LDrawPathLibrary
         {
             var line = tokens[i];
             string[] split = line.Split('\t');
-            if (split.Length < 2)
+            if (split.Length < 3)
             {
                 LogLineException(line, "token");
                 continue;

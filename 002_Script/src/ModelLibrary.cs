@@ -5,8 +5,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Script.Application.Configs;
-using Script.Extensions;
 using Script.Profiling;
 using Script.Services;
 using Script.Supports;
@@ -95,7 +93,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
         _isTerminated = true;
 
         loaderThread.terminate();
-        modelLoaderThread.Abort();
+        modelLoaderThread.Join();
         modelOptimizer.Terminate();
     }
 

@@ -7,6 +7,7 @@ using Zenject;
 using System.IO;
 using Script.Supports;
 using UnityEngine;
+using StudioPath = Script.Supports.StudioPath;
 
 /// <summary>
 /// Builds the palette from the official JSON and the tab-separated mapping file, indexed by LDraw

@@ -1,3 +1,6 @@
+using System;
+using Cysharp.Threading.Tasks;
+
 namespace Studio.UI
 {
     /// <summary>
@@ -5,6 +8,16 @@ namespace Studio.UI
     /// </summary>
     public interface IView
     {
+        /// <summary>
+        /// Raised once, when the view closes.
+        /// </summary>
+        event Action Closed;
+
         void Close();
+
+        /// <summary>
+        /// Completes when the view has closed.
+        /// </summary>
+        UniTask AwaitClose();
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Script.Physics;
+using Studio.Application.Services;
+using Studio.Connectivity;
+using Studio.DataModel.Info;
 
 /// <summary>
 /// A placed part: a transform and colour applied to a shared LDrawModel, with caches for bounds and
@@ -67,14 +71,14 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 	{
 		transform = Matrix4x4.identity;
 		model = new LDrawModel();
-		model.assignPart(this);
+		model.SubscribeForSubModel(this);
 		IsRemoved = true;
 	}
 
 	public LDrawPart(string partName)
 	{
 		this.partName = partName;
-		Model = ModelLibrary.Instance.getModelForFileName(partName, false);
+		Model = ModelLibrary.Instance.GetModelForFileName(partName, false);
 	}
 
 	/// <summary>
@@ -91,7 +95,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		if (original.Model != null && ((original.Model.IsSavedAsSubModel && makeANewModel) || original.model.IsModelForGeneratedMesh))
 		{
 			Model = new LDrawModel(targetFile, original.model);
-			model.assignPart(this);
+			model.SubscribeForSubModel(this);
 			// The duplicated model may take a different file name, so the part name follows it.
 			partName = model.FileName;
 		}
@@ -200,18 +204,18 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 							}
 						}
 					}
-					if (model.IsFlexedFlexibleBrick && Model.PartInfo.flexiblePartType == FlexiblePartType.Hose_3mm && Model.ControlPointPositionForFlexiblePart != null)
+					if (model.IsFlexedFlexibleBrick && Model.PartInfo.FlexiblePartType == FlexiblePartType.Hose_3mm && Model.ControlPointPositionForFlexiblePart != null)
 					{
 						model.ControlPointConnForFlexiblePart = connectivityList;
 					}
 				}
-				else if (ConnectivityLibrary.Instance.isConnectivityForModelLoaded(Model.FileName))
+				else if (ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded(Model.FileName))
 				{
 					// The library list is stored on the shared model once; each part then takes
 					// its own copies so ParentPart can point at it.
 					if (model.ConnectivityList == null)
 					{
-						model.ConnectivityList = ConnectivityLibrary.Instance.getConnectivityForName(Model.FileName);
+						model.ConnectivityList = ConnectivityDatabaseService.Instance.GetPhysicsListForModel(Model.FileName);
 					}
 					connectivityList = new List<IConnectivity>();
 					if (model.ConnectivityList != null)
@@ -399,14 +403,14 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 			{
 				EventDelegate.Remove(model.onModelModified, HandleModelModified);
 				EventDelegate.Remove(model.onModelRenamed, HandleModelRenamed);
-				model.deassignePart(this);
+				model.UnsubscribeSubModel(this);
 			}
 			model = value;
 			if (model != null && model.IsSavedAsSubModel)
 			{
 				EventDelegate.Add(model.onModelModified, HandleModelModified);
 				EventDelegate.Add(model.onModelRenamed, HandleModelRenamed);
-				model.assignPart(this);
+				model.SubscribeForSubModel(this);
 			}
 			cachedBoundsVertices = null;
 			connectivityList = null;
@@ -600,12 +604,12 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		// and the next Model read looks it up again.
 		if (model == null && ModelLibrary.Instance.isModelLoaded(partName, useLOD1))
 		{
-			model = ModelLibrary.Instance.getModelForFileName(partName, useLOD1);
+			model = ModelLibrary.Instance.GetModelForFileName(partName, useLOD1);
 			if (model != null && model.IsSavedAsSubModel)
 			{
 				EventDelegate.Add(model.onModelModified, HandleModelModified);
 				EventDelegate.Add(model.onModelRenamed, HandleModelRenamed);
-				model.assignPart(this);
+				model.SubscribeForSubModel(this);
 			}
 		}
 		else
@@ -756,7 +760,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		string text2 = partName.ToLower();
 		if (withBLId)
 		{
-			text = string.Empty + ColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
+			text = string.Empty + IColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
 			text2 = PartIdInfoManager.Instance.GetEmbeddingFileName(Model);
 		}
 		else
@@ -771,7 +775,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		// place of any PriviNex ID.
 		if (colorCode < 0)
 		{
-			text = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
+			text = "0x2" + IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
 		}
 		// The invert line must come right before the part line it applies to.
 		if (IsInvertedByFlag)

@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Studio.Application.Services;
+using Studio.DataModel.Info;
 
 public abstract class LDrawPrimitive
 {
@@ -62,9 +64,9 @@ public abstract class LDrawPrimitive
 
 	public Vector3[] Vertices => vertices;
 
-	public StudioColor LDrawColor => ColorLibrary.Instance.GetStudioColorForLDrawCode(ColorCode);
+	public StudioColor LDrawColor => IColorLibrary.Instance.GetStudioColorForLDrawCode(ColorCode);
 
-	public Color Color => ColorLibrary.Instance.GetColorForLDrawCode(ColorCode);
+	public Color Color => IColorLibrary.Instance.GetColorForLDrawCode(ColorCode);
 
 	public int ColorCode
 	{

@@ -1,4 +1,6 @@
 using UnityEngine;
+using Studio.Application.Services;
+using Studio.DataModel.Info;
 
 public class LDrawQuad : LDrawPrimitive
 {
@@ -11,6 +13,10 @@ public class LDrawQuad : LDrawPrimitive
 		: base(original)
 	{
 	}
+
+	public bool HasUV { get; set; }
+
+	public Vector2[] UVs { get; set; }
 
 	public override bool initWithLine(string line)
 	{
@@ -74,11 +80,11 @@ public class LDrawQuad : LDrawPrimitive
 		string text = string.Empty + colorCode;
 		if (withBLId)
 		{
-			text = string.Empty + ColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
+			text = string.Empty + IColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
 		}
 		if (colorCode < 0)
 		{
-			text = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
+			text = "0x2" + IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
 		}
 		// Written in reverse storage order with Z negated, matching initWithLine, but with only
 		// three decimals, so a reload can shift the points slightly.

@@ -169,8 +169,8 @@ namespace LEGO.IntegrationSDK
                 {
                     configurationManager.Update();
                     // The handler is attached after Update starts; a synchronous completion would
-                    // miss it, and it is never removed, so InitLegoID can run once per completed
-                    // update.
+                    // miss it. InitLegoID acts only on the first completion (this or the signing
+                    // keys' download).
                     configurationManager.OnUpdatedDone += InitLegoID;
                 }
             }
@@ -187,11 +187,16 @@ namespace LEGO.IntegrationSDK
 
 
         /// <summary>
-        /// Raises the completion callbacks; OnInitializeDone fires once and is cleared, while
-        /// serviceInitializationAction runs on every call.
+        /// Raises the completion callbacks once per start; later calls return at once, so the
+        /// account service does not restore the session twice at the same time.
         /// </summary>
         private static void InitLegoID()
         {
+            if (_IsInitialized)
+            {
+                return;
+            }
+
             if (SetupData.UseLegoID)
             {
                 legoIdService.InitializeService();
@@ -233,10 +238,10 @@ namespace LEGO.IntegrationSDK
             {
                 var configsFileNames = new []
                 {
-                    "ApplicationConfiguration",
-                    "JWKSConfiguration",
-                    "URLConfiguration",
-                    "OpenIDConfiguration"
+                    "LEGOSDK/Prod/ApplicationConfiguration",
+                    "LEGOSDK/QA/JWKSConfiguration",
+                    "LEGOSDK/URLConfiguration",
+                    "LEGOSDK/Prod/OpenIDConfiguration"
                 };
                 
                 foreach (var filename in configsFileNames)

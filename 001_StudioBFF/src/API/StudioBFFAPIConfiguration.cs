@@ -9,6 +9,12 @@ namespace Studio.BFF.API
     {
         public string AccessToken { get; set; }
 
+        /// <summary>
+        /// The backend's base address; the redirect file of ExternalEndPointsMapService may send it
+        /// elsewhere.
+        /// </summary>
+        public string BasePath { get; set; } = "https://studio-bff.example/api/";
+
         public virtual void SetAccessToken(string accessToken)
         {
             AccessToken = accessToken;

@@ -59,7 +59,7 @@ namespace LEGO.IntegrationSDK.Base
 		{
 			Type type = null;
 
-			type = Assembly.Load(DefaultUnityAssemblyName).GetType(typeName);
+			type = typeof(NativeUtils).Assembly.GetType(typeName);
 
 			if (type == null)
 			{

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using LEGO.IntegrationSDK.Base;
 using LEGO.IntegrationSDK.Base.Networking;
 using LEGO.IntegrationSDK.LEGOID.Profile;
-using LEGO.IntegrationSDK.LEGOID.Session;
 using LEGO.IntegrationSDK.Utils;
 using Newtonsoft.Json;
 

@@ -86,7 +86,7 @@ namespace LEGO.IntegrationSDK.LEGOID
                 _nnChangeStarted = true;
 
                 Dictionary<string, string> headers = new Dictionary<string, string>();
-                headers["Authorization"] = access_token;
+                headers["Authorization"] = "Bearer " + access_token;
 
                 var result = await _httpService.Post(new Uri(_url), contents.ToString(), headers: headers);
 
@@ -97,7 +97,7 @@ namespace LEGO.IntegrationSDK.LEGOID
                 }
                 else
                 {
-                    Debug.Log(result.Exception.ToString());
+                    Debug.Log(result.Exception?.ToString() ?? result.Data);
                     callback(false);
                     // Clearing the flag after a failure allows the user to retry.
                     _nnChangeStarted = false;

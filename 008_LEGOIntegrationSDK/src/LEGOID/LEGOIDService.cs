@@ -650,7 +650,7 @@ namespace LEGO.IntegrationSDK.LEGOID
             // Issuer is expected to end with "/", since the path is appended without a separator.
             string url = _configurationManager.openIDConfiguration.Issuer + "api/v1/onetimetoken/issue";
 
-            HttpResponse response = await _httpService.Get(new Uri(url));
+            HttpResponse response = await _httpService.Get(new Uri(url), null, null, true);
 
             if (response.StatusCode == 200 || response.StatusCode == 201)
             {

@@ -5,8 +5,6 @@ using System;
 using LEGO.IntegrationSDK.Utils;
 using UnityEngine.Networking;
 using System.Collections.Generic;
-using LEGO.IntegrationSDK.Base.Analytics.VPC;
-using LEGO.IntegrationSDK.Base.Analytics;
 using Newtonsoft.Json;
 using LEGO.IntegrationSDK.LEGOID.Models;
 using LEGO.IntegrationSDK.LEGOID.Profile;
@@ -50,8 +48,8 @@ namespace LEGO.IntegrationSDK.LEGOID
                 // The nonce goes after '#' so the page receives it in the fragment, not the query
                 // string. Only the return URL is escaped.
                 await PerformBrowserAction(_configurationManager.applicationConfiguration.Endpoints["vpcservice"] + "getyourparents?appContext=true&clientid=" + _configurationManager.applicationConfiguration.Clientid + "&returnUrl=" + UnityWebRequest.EscapeURL(redirectUrl) + "#" + nonce, redirectUrl, false);
-                // Refresh returns null when the token call fails, so it is replaced by an empty
-                // response. That response has neither 200 nor 201 and takes the failure branch.
+                // A failed refresh returns the token endpoint's answer, which has neither 200 nor
+                // 201 and takes the failure branch.
                 HttpResponse resp = await _session.Refresh() ?? new HttpResponse();
                 if( resp.StatusCode == 200 || resp.StatusCode == 201 )
                 {
@@ -256,7 +254,7 @@ namespace LEGO.IntegrationSDK.LEGOID
 
             string selectedRedirectUri = GetRedirectUri();
 
-            string url = BuildUrl(_configurationManager.urlConfiguration.EditAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false));
+            string url = BuildUrl(_configurationManager.urlConfiguration.EditAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false, "child"));
             // The deletion check is queued before the page opens, presumably because the user can
             // delete the account from the page.
             QueueAccountDeletionCheck();
@@ -297,7 +295,7 @@ namespace LEGO.IntegrationSDK.LEGOID
 
             string selectedRedirectUri = GetRedirectUri();
 
-            string url = BuildUrl(_configurationManager.urlConfiguration.DeleteLiteAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false));
+            string url = BuildUrl(_configurationManager.urlConfiguration.DeleteLiteAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false, "child"));
             QueueAccountDeletionCheck();
             HttpResponse response = await PerformBrowserAction(url, selectedRedirectUri, useTimeout, timeoutInSeconds);
             if (response.StatusCode == 200)
@@ -336,7 +334,7 @@ namespace LEGO.IntegrationSDK.LEGOID
 
             string selectedRedirectUri = GetRedirectUri();
 
-            string url = BuildUrl(_configurationManager.urlConfiguration.DeleteAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false));
+            string url = BuildUrl(_configurationManager.urlConfiguration.DeleteAccountPage, GenerateAuthorizationQuery(selectedRedirectUri, "query", false, "child"));
             QueueAccountDeletionCheck();
             HttpResponse response = await PerformBrowserAction(url, selectedRedirectUri, useTimeout, timeoutInSeconds);
             if (response.StatusCode == 200)

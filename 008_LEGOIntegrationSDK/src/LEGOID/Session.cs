@@ -113,9 +113,9 @@ namespace LEGO.IntegrationSDK.LEGOID
             if (Application.platform != RuntimePlatform.WebGLPlayer)
             {
                 Dictionary<string, string> headerDictionary = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-                // The refresh token is sent unescaped in the form body. _authenticationModel must
-                // not be null here, which means Refresh fails after a Clear.
-                string postData = "client_id=" + _configurationManager.applicationConfiguration.Clientid + "&grant_type=refresh_token" + "&refresh_token=" + _authenticationModel.RefreshToken + "&scope=" + _legoidSettings._scope;
+                // The refresh token is sent unescaped in the form body; after a Clear it is empty
+                // and the token endpoint refuses the request.
+                string postData = "client_id=" + _configurationManager.applicationConfiguration.Clientid + "&grant_type=refresh_token" + "&refresh_token=" + _authenticationModel?.RefreshToken + "&scope=" + _legoidSettings._scope;
                 var response = await _httpService.Post(_configurationManager.openIDConfiguration.TokenEndpoint, postData, null, null, headerDictionary);
 
                 if (response.StatusCode == 200 || response.StatusCode == 201)
@@ -130,7 +130,7 @@ namespace LEGO.IntegrationSDK.LEGOID
                     // Any failed refresh removes the stored tokens, so the user has to sign in
                     // again.
                     Clear();
-                    return null;
+                    return response;
                 }
             }
             else

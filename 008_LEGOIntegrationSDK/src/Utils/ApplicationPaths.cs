@@ -48,8 +48,8 @@ namespace LEGO.IntegrationSDK.Utils
         }
 
         /// <summary>
-        /// The result nests LEGOSDK/Prod under the cache folder, which is not the flat
-        /// Configs/ApplicationConfiguration.json path that ClearCachedConfigs deletes.
+        /// The result nests LEGOSDK/Prod under the cache folder, as LEGORoot.ClearCachedConfigs
+        /// expects.
         /// </summary>
         public static string GetApplicationConfigurationPath()
         {

@@ -37,7 +37,7 @@ namespace UnityEngine
         /// <summary>Stand-in only: an asset that Load returns for this resource path (no extension).</summary>
         public static void RegisterAsset(string path, Object asset)
         {
-            lock (s_Gate) s_Assets[Normalize(path)] = asset;
+            lock (s_Gate) { s_Assets[Normalize(path)] = asset; s_Cache.Clear(); }
         }
 
         /// <summary>

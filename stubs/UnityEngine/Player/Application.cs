@@ -1,4 +1,4 @@
-// Stand-in for the engine's Application: folders, platform and product facts, OpenURL (prints only) and Quit (a flag the loop reads).
+// Stand-in for the engine's Application: folders, platform and product facts, OpenURL (hands the URL to a settable browser, else prints) and Quit (a flag the loop reads).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -100,7 +100,14 @@ namespace UnityEngine
             }
         }
 
-        public static void OpenURL(string url) => Console.Out.WriteLine("Application.OpenURL: " + url);
+        /// <summary>Stand-in only: the browser OpenURL hands the URL to (null: the URL is printed).</summary>
+        public static Action<string> OpenURLHandler { get; set; }
+
+        public static void OpenURL(string url)
+        {
+            if (OpenURLHandler != null) OpenURLHandler(url);
+            else Console.Out.WriteLine("Application.OpenURL: " + url);
+        }
 
         public static void Quit() => s_QuitRequested = true;
 

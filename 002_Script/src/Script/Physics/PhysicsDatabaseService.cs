@@ -152,8 +152,8 @@ namespace Script.Physics
 
                     _defaultDatabase.LoadPhysicsForModel(path, modelId, list =>
                     {
-                        // The callback removes the id without taking the lock.
-                        _modelIdSetInReaderQueue.Remove(modelId);
+                        // The callback runs on the reader thread, so it takes the lock too.
+                        lock (this) _modelIdSetInReaderQueue.Remove(modelId);
                     });
 
                     return false;
@@ -165,7 +165,7 @@ namespace Script.Physics
 
                     _defaultDatabase.LoadPhysicsForModel(officialPath, modelId, list =>
                     {
-                        _modelIdSetInReaderQueue.Remove(modelId);
+                        lock (this) _modelIdSetInReaderQueue.Remove(modelId);
                     });
 
                     return false;
@@ -177,7 +177,7 @@ namespace Script.Physics
 
                     _customDatabase.LoadPhysicsForModel(path, modelId, list =>
                     {
-                        _modelIdSetInReaderQueue.Remove(modelId);
+                        lock (this) _modelIdSetInReaderQueue.Remove(modelId);
                     });
 
                     return false;

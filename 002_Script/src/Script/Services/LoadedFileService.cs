@@ -1,5 +1,4 @@
 using System;
-using Script.Temp;
 
 namespace Script.Services
 {

@@ -241,12 +241,12 @@ namespace Script.Services
                     var result = await _tokenService.LoginWithLEGOAccessTokenAsync(_session.AccessToken);
 
                     // A. Login success.
-                    if (result.Status == LoginStatus.SUCCESS)
+                    if (result.Status == LoginStatus.Success)
                     {
                         ShowSignInSuccessMessage();
                     }
                     // B. Required to merge PriviNex Account.
-                    else if (result.Status == LoginStatus.PRIVINEX_ACCOUNT_NEEDED)
+                    else if (result.Status == LoginStatus.AccountNotLinked)
                     {
                         ShowAccountMergeFlowMessage();
                     }
@@ -335,13 +335,13 @@ namespace Script.Services
 
         /// <summary>
         /// This retries only the PriviNex token exchange with the existing LEGO session and does
-        /// not reopen the browser login. A second PRIVINEX_ACCOUNT_NEEDED is shown as a plain
+        /// not reopen the browser login. A second AccountNotLinked is shown as a plain
         /// failure.
         /// </summary>
         private async UniTaskVoid TrySignIntoPriviNexAndHandleResponseAsync()
         {
             var result = await _tokenService.LoginWithLEGOAccessTokenAsync(_session.AccessToken);
-            if (result.Status == LoginStatus.SUCCESS)
+            if (result.Status == LoginStatus.Success)
             {
                 ShowSignInSuccessMessage();
             }

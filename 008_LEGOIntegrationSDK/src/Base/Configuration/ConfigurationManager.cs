@@ -549,6 +549,7 @@ namespace LEGO.IntegrationSDK.Base.Configuration
 
         private void WriteAllText<T>(string text, T config) where T : GenericConfiguration
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(ApplicationPaths.GetCachedConfigsPaths(), ApplicationPaths.GetConfigurationName<T>(config))));
             File.WriteAllText(
                 Path.Combine(
                     ApplicationPaths.GetCachedConfigsPaths(), 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using LEGO.IntegrationSDK.LEGOID;
 using LEGO.IntegrationSDK.Utils;
 using UnityEngine;
-using LEGO.IntegrationSDK.ConnectedLamp;
 
 namespace LEGO.IntegrationSDK.Base.Networking
 {
@@ -60,7 +59,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             int requiredAuthorizationLevel = 0,
             float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, headers: headers, @params: @params); }, 
+            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, headers: headers, querryParams: @params); }, 
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Get, 
                                                     authenticate: authenticate,
@@ -78,7 +77,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             int requiredAuthorizationLevel = 0,
             float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, stringData: data, form: form, headers: headers, @params: @params); 
+            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, body: data, form: form, headers: headers, querryParams: @params); 
                                                     },
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Post, 
@@ -98,7 +97,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             int requiredAuthorizationLevel = 0,
             float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, rawData: rawData, form: form, headers: headers, @params: @params);},
+            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, rawdata: rawData, form: form, headers: headers, querryParams: @params);},
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Put, 
                                                     authenticate: authenticate,
@@ -115,7 +114,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             int requiredAuthorizationLevel = 0,
             float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri,  headers: headers, @params: @params); }, 
+            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri,  headers: headers, querryParams: @params); }, 
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Delete, 
                                                     authenticate: authenticate,
@@ -133,7 +132,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             int requiredAuthorizationLevel = 0,
             float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, stringData: stringData, headers: headers, @params: @params); 
+            return await SendRequest<HttpResponse>(() => { return _requestFactory.CreateRequest(uri: uri, body: stringData, headers: headers, querryParams: @params); 
                                                     },
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Put, 
@@ -146,7 +145,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
         public async Task<HttpResponse> Head(Uri uri, Dictionary<string, string> @params = null, Dictionary<string, string> headers = null, bool authenticate = false,
             int requiredAuthorizationLevel = 0, float timeoutInSeconds = -1)
         {
-            return await SendRequest<HttpResponse>(() => {return _requestFactory.CreateRequest(uri: uri,  headers: headers, @params: @params); }, 
+            return await SendRequest<HttpResponse>(() => {return _requestFactory.CreateRequest(uri: uri,  headers: headers, querryParams: @params); }, 
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Head, 
                                                     authenticate: authenticate,
@@ -191,7 +190,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             float timeoutInSeconds = -1)
         {
             return await SendRequest<byte[]>(
-                () => { return _requestFactory.CreateRequest(uri: uri, headers: headers, @params: @params); }, 
+                () => { return _requestFactory.CreateRequest(uri: uri, headers: headers, querryParams: @params); }, 
                                                     uri: uri, 
                                                     requestMethod: HttpStrings.RequestMethod_Get, 
                                                     binaryResponse: true, 
@@ -231,9 +230,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
                 var refreshResult = await _authenticationProvider.RefreshSession();
                 if( refreshResult.StatusCode != (int)HttpStatusCode.SUCCESS_OK && refreshResult.StatusCode != (int)HttpStatusCode.SUCCESS_CREATED)
                 {
-                    // This assumes a failed refresh carries an Exception. If it is null, the log
-                    // line throws.
-                    _legoDebugLogger.LegoDebug(LogCategory.Error, "Something went wrong when refreshing the session.  " + refreshResult.StatusCode + " : " + refreshResult.Exception.Message);
+                    _legoDebugLogger.LegoDebug(LogCategory.Error, "Something went wrong when refreshing the session.  " + refreshResult.StatusCode + " : " + refreshResult.Exception?.Message);
                     return responseMapper != null ? responseMapper(refreshResult) : refreshResult as TResponse;
                 }
             }

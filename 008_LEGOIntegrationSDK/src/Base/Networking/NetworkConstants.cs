@@ -1,24 +1,6 @@
 namespace LEGO.IntegrationSDK.Base.Networking
 {
 
-    public enum HTTPHeaderRequestField
-    {
-        IfModifiedSince,
-        ContentType,
-        Accept
-    }
-
-    public enum HTTPHeaderAcceptedContent
-    {
-        Json
-    }
-
-    public enum HTTPHeaderResponseField
-    {
-        ETag,
-        LastModified
-    }
-
     public static class NetworkConstantMethodExtensions
     {
         /// <summary>
@@ -46,7 +28,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
         {
             switch (requestField)
             {
-                case HTTPHeaderAcceptedContent.Json:
+                case HTTPHeaderAcceptedContent.JSON:
                     return "application/json";
 
                 default:

@@ -53,7 +53,7 @@ namespace LEGO.IntegrationSDK.LEGOID.Profile
 				UnityEngine.Object.DestroyImmediate(UserProfile.Avatar);
 			}
 			LEGODebugLogger.LegoDebug(LogCategory.Info, "Profile service - Start get userinfo");
-			var result = await _httpService.Get(_configurationManager.openIDConfiguration.UserInfoEndpoint);
+			var result = await _httpService.Get(_configurationManager.openIDConfiguration.UserInfoEndpoint, null, null, true);
 			if (result.StatusCode == 200 || result.StatusCode == 201)
 			{
 				LEGODebugLogger.LegoDebug(LogCategory.Info, "Profile service - Get userinfo ok, creating user profile");

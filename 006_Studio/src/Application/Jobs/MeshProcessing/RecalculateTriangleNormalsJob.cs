@@ -1,4 +1,4 @@
-using Studio.DataModel.Mesh;
+using Script.Jobs;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

@@ -41,6 +41,7 @@ namespace Script.UI_Script.Toolkit.Views
         public readonly RadioButtonGroup RadioButtonGroup;
 
         private readonly IModelExportPreferences _modelExportPreferences;
+        private bool _confirmed;
 
         /// <inheritdoc />
         public ExportLxfmlPopupView(IViewRoot viewRoot, IShadowRoot shadowRoot, ITooltipService tooltipService, IModelExportPreferences modelExportPreferences) : base(viewRoot, shadowRoot)
@@ -89,6 +90,7 @@ namespace Script.UI_Script.Toolkit.Views
             // The chosen version is saved before Confirmed is raised.
             _modelExportPreferences.LXFMLExportVersion.Value = version;
 
+            _confirmed = true;
             Confirmed?.Invoke(settings);
             Close();
         }
@@ -100,8 +102,9 @@ namespace Script.UI_Script.Toolkit.Views
 
         public override void Close()
         {
-            // Every close raises Cancelled, so after a confirm Cancelled also follows Confirmed.
-            Cancelled?.Invoke();
+            // A close after a confirm is no cancel.
+            if (!_confirmed)
+                Cancelled?.Invoke();
             base.Close();
         }
 

@@ -1,0 +1,22 @@
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Studio.BFF.Model
+{
+    /// <summary>
+    /// What a set list is sorted by: set number, release year or part count.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum LEGOSetSortTypeDTO
+    {
+        [EnumMember(Value = "SET")]
+        SET,
+
+        [EnumMember(Value = "RELEASE")]
+        RELEASE,
+
+        [EnumMember(Value = "PART")]
+        PART
+    }
+}

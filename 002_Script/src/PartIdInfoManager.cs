@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.IO;
+using Studio.Application.Services;
+using Studio.DataModel.Info;
+using StudioPath = Script.Supports.StudioPath;
+
+/// <summary>
+/// The parts catalogue, read from {App}/data/StudioPartDefinition.txt: tab-separated with a header row,
+/// columns Studio item no, base Studio item no, LDraw item no, BL item no, description. LDraw numbers are
+/// matched without case and without the ".dat" extension; the first row for a number wins.
+/// </summary>
+public class PartIdInfoManager
+{
+    private const string PartDefinitionFile = "StudioPartDefinition.txt";
+
+    private readonly Dictionary<string, PartInfo> _byLDrawItemNo = new Dictionary<string, PartInfo>();
+    private readonly Dictionary<string, PartInfo> _byStudioItemNo = new Dictionary<string, PartInfo>();
+
+    public static PartIdInfoManager Instance { get; private set; }
+
+    public PartIdInfoManager(StudioPath.AppDirectory appDirectory, IFileSystemService fileSystemService)
+    {
+        string path = Path.Combine(appDirectory.Path, "data", PartDefinitionFile);
+        if (fileSystemService.FileExists(path))
+        {
+            string[] lines = fileSystemService.ReadAllLines(path);
+            for (int i = 1; i < lines.Length; i++)
+            {
+                string[] fields = lines[i].Split('\t');
+                if (fields.Length < 3)
+                {
+                    continue;
+                }
+                PartInfo info = new PartInfo
+                {
+                    StudioItemNo = fields[0],
+                    BaseStudioItemNo = string.IsNullOrEmpty(fields[1]) ? fields[0] : fields[1],
+                    LDrawItemNo = fields[2],
+                    BLItemNo = fields.Length > 3 ? fields[3] : string.Empty,
+                    Description = fields.Length > 4 ? fields[4] : string.Empty,
+                };
+                _byLDrawItemNo.TryAdd(LDrawKey(info.LDrawItemNo), info);
+                _byStudioItemNo.TryAdd(info.StudioItemNo, info);
+            }
+        }
+        Instance = this;
+    }
+
+    public PartInfo GetFirstMappingInfoFromLDraw(string ldrawItemNo)
+    {
+        return ldrawItemNo != null && _byLDrawItemNo.TryGetValue(LDrawKey(ldrawItemNo), out PartInfo info) ? info : null;
+    }
+
+    public PartInfo GetMappingInfoFromStudioItemNo(string studioItemNo)
+    {
+        return studioItemNo != null && _byStudioItemNo.TryGetValue(studioItemNo, out PartInfo info) ? info : null;
+    }
+
+    private static string LDrawKey(string ldrawItemNo)
+    {
+        string key = ldrawItemNo.ToLower();
+        return key.EndsWith(".dat") ? key.Substring(0, key.Length - 4) : key;
+    }
+}

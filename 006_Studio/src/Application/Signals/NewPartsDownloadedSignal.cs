@@ -1,0 +1,9 @@
+namespace Studio.Application.Signals
+{
+    /// <summary>
+    /// Fired when a new-parts update has been downloaded and unpacked.
+    /// </summary>
+    public class NewPartsDownloadedSignal
+    {
+    }
+}

@@ -1,0 +1,21 @@
+namespace Studio.DataModel.Info
+{
+    /// <summary>
+    /// One part of the catalogue: its numbers in each catalogue and the part it is a variant of.
+    /// </summary>
+    public class PartInfo
+    {
+        public string StudioItemNo;
+
+        /// <summary>
+        /// The part this one is a variant of; equal to StudioItemNo for a base part.
+        /// </summary>
+        public string BaseStudioItemNo;
+
+        public string LDrawItemNo;
+
+        public string BLItemNo;
+
+        public string Description;
+    }
+}

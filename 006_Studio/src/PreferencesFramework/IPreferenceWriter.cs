@@ -1,0 +1,7 @@
+namespace Studio.PreferencesFramework
+{
+    public interface IPreferenceWriter
+    {
+        void Write(string key, string value);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Studio.PreferencesFramework.PreferenceTypes
+{
+    [CreateAssetMenu(menuName = "Studio/Preferences/BoolPreference")]
+    public class BoolPreference : PreferenceBase<bool>
+    {
+    }
+}

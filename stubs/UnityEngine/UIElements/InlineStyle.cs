@@ -1,0 +1,32 @@
+// Stand-in machinery (no engine counterpart in this form): the inline style of one element.
+namespace UnityEngine.UIElements
+{
+    internal sealed class InlineStyle : IStyle
+    {
+        public StyleEnum<DisplayStyle> display { get; set; }
+
+        public StyleBackground backgroundImage { get; set; }
+
+        public StyleColor backgroundColor { get; set; }
+
+        public StyleLength width { get; set; }
+
+        public StyleLength height { get; set; }
+
+        public StyleLength left { get; set; }
+
+        public StyleLength top { get; set; }
+
+        public StyleLength right { get; set; }
+
+        public StyleLength bottom { get; set; }
+
+        public StyleFloat flexGrow { get; set; }
+
+        public StyleFloat flexShrink { get; set; }
+
+        public StyleFloat opacity { get; set; } = 1f;
+
+        public StyleScale scale { get; set; } = Scale.None();
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.UIElements.LengthUnit.
+namespace UnityEngine.UIElements
+{
+    public enum LengthUnit
+    {
+        Pixel,
+        Percent
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.UIElements.PointerMoveEvent.
+namespace UnityEngine.UIElements
+{
+    public class PointerMoveEvent : PointerEventBase<PointerMoveEvent>
+    {
+    }
+}

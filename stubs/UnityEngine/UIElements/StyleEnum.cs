@@ -1,0 +1,26 @@
+// Stand-in for UnityEngine.UIElements.StyleEnum<T>: an enum style value or a keyword.
+namespace UnityEngine.UIElements
+{
+    public struct StyleEnum<T> where T : struct, System.IConvertible
+    {
+        public T value { get; set; }
+
+        public StyleKeyword keyword { get; set; }
+
+        public StyleEnum(T v)
+        {
+            value = v;
+            keyword = StyleKeyword.Undefined;
+        }
+
+        public StyleEnum(StyleKeyword keyword)
+        {
+            value = default;
+            this.keyword = keyword;
+        }
+
+        public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
+
+        public static implicit operator StyleEnum<T>(StyleKeyword keyword) => new StyleEnum<T>(keyword);
+    }
+}

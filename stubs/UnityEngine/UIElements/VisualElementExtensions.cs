@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.UIElements.VisualElementExtensions: adding and removing manipulators.
+namespace UnityEngine.UIElements
+{
+    public static class VisualElementExtensions
+    {
+        public static void AddManipulator(this VisualElement ele, IManipulator manipulator)
+        {
+            if (manipulator != null)
+            {
+                manipulator.target = ele;
+            }
+        }
+
+        public static void RemoveManipulator(this VisualElement ele, IManipulator manipulator)
+        {
+            if (manipulator != null && manipulator.target == ele)
+            {
+                manipulator.target = null;
+            }
+        }
+    }
+}

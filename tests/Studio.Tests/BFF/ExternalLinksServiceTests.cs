@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using Cysharp.Threading.Tasks;
+using Script.Services;
+using Xunit;
+using StudioPath = Script.Supports.StudioPath;
+
+namespace Studio.Tests.BFF
+{
+    /// <summary>
+    /// External links as the start joins them: built-in defaults, the cached file, the backend's
+    /// list merged over them and cached.
+    /// </summary>
+    public class ExternalLinksServiceTests
+    {
+        [Fact]
+        public void TheBackendsLinksAreMergedOverTheDefaultsAndCached()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = HostScene.LoadFirstScene(out _);
+            var cacheDirectory = container.Resolve<StudioPath.CachedApplicationDataDirectory>().Path;
+            // As on a run where the parts library has saved its cache there.
+            Directory.CreateDirectory(cacheDirectory);
+            var cacheFile = Path.Combine(cacheDirectory, "external_links_cache.json");
+
+            var links = container.Resolve<IExternalLinksService>();
+            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => File.Exists(cacheFile)));
+
+            Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
+            Assert.Equal("https://help.maker.example/hc/en-us", help);
+            Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.Sketchfab_Login, out _));
+            Assert.Contains("https://help.maker.example/hc/en-us", File.ReadAllText(cacheFile));
+        }
+
+        [Fact]
+        public void WithTheServiceDownTheCachedFileIsUsed()
+        {
+            _ = BackendStandIn.Port;
+            var container = HostScene.LoadFirstScene(out _);
+            var cacheDirectory = container.Resolve<StudioPath.CachedApplicationDataDirectory>().Path;
+            Directory.CreateDirectory(cacheDirectory);
+            File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "{ \"/HelpPage\": \"https://cached.example/help\" }");
+
+            var links = container.Resolve<IExternalLinksService>();
+
+            Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
+            Assert.Equal("https://cached.example/help", help);
+        }
+    }
+}
