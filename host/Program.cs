@@ -1,4 +1,7 @@
-// The start's entry point: `dotnet run` from host/ keeps the program's folders under host/run/.
+// The start's entry point: `dotnet run [-- [root] [--quit-after SECONDS]]` from host/ keeps the program's folders
+// under host/run/ (or root). It runs until the program quits or nothing is left to do; --quit-after stands in for
+// the user closing the window after that many seconds of frames.
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,9 +12,18 @@ namespace Studio.Host
     {
         public static int Main(string[] args)
         {
-            StudioHost.Prepare(args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
+            var rest = new List<string>(args);
+            var maxFrames = int.MaxValue;
+            var quitAfter = rest.IndexOf("--quit-after");
+            if (quitAfter >= 0)
+            {
+                maxFrames = int.Parse(rest[quitAfter + 1]) * 60;
+                rest.RemoveRange(quitAfter, 2);
+            }
+
+            StudioHost.Prepare(rest.Count > 0 ? rest[0] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
-            PlayerLoopStandIn.Run(idleFrames: 60);
+            PlayerLoopStandIn.Run(maxFrames, idleFrames: 60);
             return 0;
         }
     }

@@ -28,6 +28,9 @@ namespace Studio.Host
             UnityEngine.Application.SetFolders(Path.Combine(root, "app", "Studio_Data"), Path.Combine(root, "persistent"),
                 Path.Combine(root, "temp"), Path.Combine(root, "app", "Studio_Data", "StreamingAssets"));
             SceneManager.RegisterScene(0, FirstSceneName, () => ComposeFirstScene());
+            // The install folder's TestServer2.txt points the update services at the stand-in update server.
+            Directory.CreateDirectory(Path.Combine(root, "app"));
+            File.Copy(Path.Combine(System.AppContext.BaseDirectory, "TestServer2.txt"), Path.Combine(root, "app", "TestServer2.txt"), true);
             // The machine around the engine: the user's browser, and trust in the stand-in servers on 127.0.0.1.
             UnityEngine.Application.OpenURLHandler = global::Stubs.Browser.SystemBrowser.Open;
             global::Stubs.Browser.SystemBrowser.TrustLoopbackCertificates();

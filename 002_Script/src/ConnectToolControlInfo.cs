@@ -55,7 +55,7 @@ public class ConnectToolControlInfo : MonoBehaviour
 		var isEditingSubmodelOrAssembly = SubModelEditingManager.Instance.IsEditingSubmodelOrAssembly;
 		var combinedMatrix = SubModelEditingManager.Instance.ParentCombinedTransformMatrix;
 		
-		if(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.ConnectTool)
+		if(Preferences.Instance.BLStudioConfig.ToolMode == ToolModeT.ConnectTool)
 		{
 			// pointing stud
 			Vector2 pointingConn = Vector2.zero;

@@ -1497,6 +1497,10 @@ public partial class LDrawModel : System.IDisposable
                         CustomBLItemNo = strValue;
                         parsedHeader = true;
                     }
+                    else if (getHeaderInfoFor(line, "CustomBrick", out strValue))
+                    {
+                        parsedHeader = true;
+                    }
                     else if (getHeaderInfoFor(line, "", out strValue))
                     {
                         if (strValue.Equals("LDraw.org Official Model Repository") || strValue.Equals("Unofficial Model"))
@@ -1636,8 +1640,6 @@ public partial class LDrawModel : System.IDisposable
         int startline = fileRange.StartIndex;
         int endLine = fileRange.EndIndex;
 
-        // This reads lines[0] rather than lines[startline], so the check for a multi-model file
-        // always looks at the first line of the array, not at the start of the range.
         line = lines[startline];
         if (lineIsMPDModelStart(line, out submodelName))
         {
@@ -3508,8 +3510,6 @@ public partial class LDrawModel : System.IDisposable
         stringBuilder.AppendFormat("0 {0} {1}\r\n", FlexibleBrickLockedControlPointHeader, string.Join(",", this.LockedControlPointIndexSet));
         if (m_totalBricks >= 0)
         {
-            // This writes "NumOfBricks: " with a colon, while parseHeaderFromLines matches the key
-            // "NumOfBricks" exactly as a token, so the written line is not recognised on reading.
             stringBuilder.AppendFormat("0 {0} {1}\r\n", "NumOfBricks: ", m_totalBricks);
         }
 

@@ -32,6 +32,10 @@ public class LDrawPathLibrary
         Parts,
         P,
         Parts_S,
+        DefaultType,
+        CUSTOM,
+        CUSTOM_SPACE,
+        CUSTOM_PRIMITIVE,
     }
 
     /// <summary>

@@ -14,7 +14,10 @@ public class NPSSurveyConfig
 
     public string URL_LogOut { get; set; } = "http://127.0.0.1/nps/logout";
 
-    public DateTime LastSurveyingDateTime { get; set; } = DateTime.MinValue;
+    /// <summary>
+    /// Until one is stored, this start: no invitation on a first run.
+    /// </summary>
+    public DateTime LastSurveyingDateTime { get; set; } = DateTime.UtcNow;
 
     public bool IsShowInvitationDialog => (DateTime.UtcNow - LastSurveyingDateTime).TotalDays >= k_SurveyIntervalDays;
 

@@ -56,6 +56,26 @@ public class PartIdInfoManager
         return studioItemNo != null && _byStudioItemNo.TryGetValue(studioItemNo, out PartInfo info) ? info : null;
     }
 
+    public PartInfo GetFirstMappingInfoFromLDrawLower(string ldrawItemNoLower)
+    {
+        return GetFirstMappingInfoFromLDraw(ldrawItemNoLower);
+    }
+
+    public string GetBLItemNoFromLDraw(string ldrawItemNo)
+    {
+        return GetFirstMappingInfoFromLDraw(ldrawItemNo)?.BLItemNo ?? string.Empty;
+    }
+
+    public string GetBLItemNoFromLDrawLower(string ldrawItemNoLower)
+    {
+        return GetBLItemNoFromLDraw(ldrawItemNoLower);
+    }
+
+    public string GetBLDescriptionFromLDrawItemNo(string ldrawItemNo)
+    {
+        return GetFirstMappingInfoFromLDraw(ldrawItemNo)?.Description ?? string.Empty;
+    }
+
     private static string LDrawKey(string ldrawItemNo)
     {
         string key = ldrawItemNo.ToLower();

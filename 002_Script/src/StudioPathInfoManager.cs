@@ -16,4 +16,15 @@ public class StudioPathInfoManager
     /// </summary>
     public string DefaultSubmodelPaletteModelDataDirectory =>
         Path.Combine(StudioPathBase<AppDataDirectory>.Instance.Path, "SubmodelPalette", "ModelData") + Path.DirectorySeparatorChar;
+
+    /// <summary>
+    /// The custom parts folder as a full path, for prefix matching.
+    /// </summary>
+    public string CustomPartsDir => Path.GetFullPath(StudioPathBase<CustomPartsDirectory>.Instance.Path);
+
+    /// <summary>
+    /// The replace info from the update server, ending with a separator.
+    /// </summary>
+    public string StudioReplaceInfoDirectory =>
+        Path.Combine(StudioPathBase<AppDataDirectory>.Instance.Path, "ReplaceInfo") + Path.DirectorySeparatorChar;
 }

@@ -340,7 +340,7 @@ public class Tabbar_TabItem : MonoBehaviour
         // Recovery copies are never written when running in the macOS editor.
         if (Application.platform != RuntimePlatform.OSXEditor)
         {
-            if (Preferences.Instance.BelleMexConfig.IsEnableAutoRecovery)
+            if (Preferences.Instance.BLStudioConfig.IsEnableAutoRecovery)
             {
                 if (IsNeedAutoSave)
                 {

@@ -877,7 +877,7 @@ public class GlobalConnectivityManager {
         return result.IsSuccess;
     }
     public bool getTransformToSnapInForSubBrick(out Matrix4x4 newTransform, Camera viewportCamera, Vector3 pointingPos, LDrawPart draggingSubPart, bool isHitGround) {
-        if(!Preferences.Instance.BelleMexConfig.UseSnapIn) {
+        if(!Preferences.Instance.BLStudioConfig.UseSnapIn) {
             newTransform = Matrix4x4.identity;
             return false;
         }
@@ -910,7 +910,7 @@ public class GlobalConnectivityManager {
         return false;
     }
     public bool getTransformToSnapIn(out Matrix4x4 newTransform, Camera viewportCamera, bool isHitGround, Vector3 newPartPosOnPart, Vector3 newPartPosOnGround, LDrawPart draggingPart) {
-        if(!Preferences.Instance.BelleMexConfig.UseSnapIn) {
+        if(!Preferences.Instance.BLStudioConfig.UseSnapIn) {
             newTransform = Matrix4x4.identity;
             return false;
         }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Studio.Common;
 using System;
 using System.Collections.Generic;
 using System.Security.Permissions;
@@ -408,7 +409,7 @@ public class LDrawTextureAtlas
 	static public void ReplaceModelWithAtlasForWeb(HashSet<LDrawModel> atlasModelSet, HashSet<LDrawModel> modelSet)
 	{
 		// At quality 2 or above, atlas models are used as they are, with no web rebuild.
-		if (Preferences.Instance.Appearance.RenderingQuality >= 2)
+		if (Preferences.Instance.Appearance.RenderingQuality.Value >= 2)
         {
 			foreach (LDrawModel model in atlasModelSet)
 				modelSet.Add(model);

@@ -35,6 +35,11 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Script.Physics.ConnectivityDatabaseService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Physics.ColliderDatabaseService>().AsSingle();
             Container.BindInterfacesAndSelfTo<StudioBFFAPIConfigurationWithToken>().AsSingle();
+            // Preferences: read back from the player prefs as the program starts.
+            var preferences = new Preferences();
+            Container.Bind<Preferences>().FromInstance(preferences).AsSingle();
+            Container.Bind<Script.Preference.IAppearancePreferences>().FromInstance(preferences.Appearance).AsSingle();
+            Container.Bind<Studio.Connectivity.IConnectivityPreferences>().To<Script.Physics.ConnectivityPreferencesService>().AsSingle();
 
             // Views: each is built on a fresh clone of its layout under Resources/Views.
             Container.Bind<IViewRootFactory>().To<ViewRootFactory>().AsSingle();
@@ -86,6 +91,24 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<Services.GalleryModelUploader.IGalleryModelUploaderService>().To<Services.GalleryModelUploader.GalleryModelUploaderService>().AsSingle();
             Container.Bind<Script.Services.IThirdPartyServicesStatusService>().To<Script.Services.ThirdPartyServicesStatusService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.LoginStartupService>().AsSingle();
+            // Data updates from the update server; <AppDirectory>/TestServer2.txt names another server.
+            Container.BindInterfacesAndSelfTo<Studio.Application.Services.DataManagement.NetworkFileService>().AsSingle();
+            Container.Bind<StudioPathInfoManager>().FromInstance(StudioPathInfoManager.Instance).AsSingle().IfNotBound();
+            Container.BindInterfacesAndSelfTo<Studio.Application.Services.DataManagement.PartsUpdateService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Studio.Application.Services.DataManagement.ReplaceInfoUpdateService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Studio.Application.Services.DataManagement.ContestPaletteUpdateService>().AsSingle()
+                .WithArguments(ContestInfoURL(Container.Resolve<Script.Supports.StudioPath.AppDirectory>().Path),
+                    System.IO.Path.Combine(Container.Resolve<Script.Supports.StudioPath.AppDataDirectory>().Path, "ContestPalette"));
+        }
+
+        /// <summary>
+        /// The contest list beside the other update folders of the update server.
+        /// </summary>
+        private static string ContestInfoURL(string appDirectory)
+        {
+            var testServerFile = System.IO.Path.Combine(appDirectory, "TestServer2.txt");
+            var server = System.IO.File.Exists(testServerFile) ? System.IO.File.ReadAllText(testServerFile).Trim() : "https://updates.example/Studio2.0";
+            return server.Substring(0, server.LastIndexOf('/') + 1) + "Contest/ContestInfo.json";
         }
 
         private static IViewRoot ViewRoot(DiContainer container, string layoutName)

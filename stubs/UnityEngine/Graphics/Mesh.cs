@@ -9,6 +9,7 @@ namespace UnityEngine
         private Vector3[] m_Vertices = Array.Empty<Vector3>();
         private Vector3[] m_Normals = Array.Empty<Vector3>();
         private Vector2[] m_UV = Array.Empty<Vector2>();
+        private Vector2[] m_UV2 = Array.Empty<Vector2>();
         private Color[] m_Colors = Array.Empty<Color>();
         private int[] m_Indices = Array.Empty<int>();
         private MeshTopology m_Topology = MeshTopology.Triangles;
@@ -34,6 +35,12 @@ namespace UnityEngine
         {
             get => (Vector2[])m_UV.Clone();
             set => m_UV = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
+        }
+
+        public Vector2[] uv2
+        {
+            get => (Vector2[])m_UV2.Clone();
+            set => m_UV2 = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
         }
 
         public Color[] colors

@@ -1,9 +1,10 @@
 namespace Script.LDrawFiles
 {
     /// <summary>
-    /// Gives the primitives of a step their unique ids.
+    /// Gives the steps of a model, and what they hold, their unique ids.
     /// </summary>
     public interface IUIDGenerator
     {
+        void AssignUID(LDrawStep step);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Script.Preferences;
 using Studio.Application.RuntimeInfo.DataTypes;
 using Studio.Application.Signals;
 using Studio.DataModel.Preferences.DataTypes;

@@ -4,7 +4,6 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using Script.PriviNex.Analytics;
-using Script.Preferences;
 using Studio.Application.Mapping;
 using Studio.Application.Services;
 using Studio.Application.Signals;

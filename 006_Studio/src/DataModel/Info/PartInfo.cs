@@ -17,5 +17,20 @@ namespace Studio.DataModel.Info
         public string BLItemNo;
 
         public string Description;
+
+        public string BLItemKey;
+
+        public int BLCategoryIndex;
+
+        public bool IsAssembly;
+
+        public FlexiblePartType FlexiblePartType;
+
+        public bool IsFlexible => FlexiblePartType != FlexiblePartType.None;
+
+        /// <summary>
+        /// Degrees about x, y and z added to the camera angle when the part is rendered alone.
+        /// </summary>
+        public UnityEngine.Vector3 RenderAngleOffset;
     }
 }

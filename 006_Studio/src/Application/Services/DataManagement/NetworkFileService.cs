@@ -10,6 +10,7 @@ using Studio.Application.Exceptions;
 using Studio.Application.Services.DataManagement;
 using Studio.DataModel.Version;
 using Studio.Common.Client;
+using StudioPath = Script.Supports.StudioPath;
 
 namespace Studio.Application.Services.DataManagement
 {
@@ -25,7 +26,7 @@ namespace Studio.Application.Services.DataManagement
 
         public static NetworkFileService Instance;
 
-        public NetworkFileService(Configuration.Path.StudioPath.AppDirectory appDirectoryPath,
+        public NetworkFileService(StudioPath.AppDirectory appDirectoryPath,
             IRequestClient requestClient, IFileSystemService fileSystemService)
         {
             _appFolderPath = appDirectoryPath.Path;

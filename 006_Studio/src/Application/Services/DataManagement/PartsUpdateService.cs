@@ -1,6 +1,8 @@
 using Cysharp.Threading.Tasks;
 using Ionic.Zip;
-using Studio.Application.Configuration.Path;
+using StudioPath = Script.Supports.StudioPath;
+using Script.Patcher;
+using Script.Supports;
 using Studio.Application.Services.DataManagement;
 using Studio.Application.Utility;
 using Studio.DataModel.Info;
@@ -147,7 +149,7 @@ namespace Studio.Application.Services.DataManagement
                     continue;
                 }
 
-                if (u.Mode != UpdateModeT.Invisible)
+                if (u.Mode != UpdateModeT.Silent)
                 {
                     IsNeedToShowNewPartsNotification = true;
                 }
@@ -175,7 +177,7 @@ namespace Studio.Application.Services.DataManagement
                     return false;
                 }
 
-                await using var fileStream = _fileSystemService.GetFileStream(destFilePath);
+                await using (var fileStream = _fileSystemService.GetFileStream(destFilePath))
                 using (var zipFile = ZipFile.Read(fileStream))
                 {
                     foreach (var zipEntry in zipFile)
@@ -233,7 +235,7 @@ namespace Studio.Application.Services.DataManagement
 
         public void RemoveAllCachedUpdates()
         {
-            _fileSystemService.DeleteDirectory(_newPartsDirectory, true);
+            _fileSystemService.DeleteDirectory(_newPartsUpdatesDirectory, true);
         }
 
         public async UniTask RebuildIndexAsync()

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Studio.Application.Configuration.Path;
+using StudioPath = Script.Supports.StudioPath;
 using Studio.Application.Services.DataManagement;
 using UnityEngine;
 

@@ -1,0 +1,142 @@
+using Newtonsoft.Json;
+using Script.Preference;
+using UnityEngine;
+
+/// <summary>
+/// The program's settings in groups. Each group is kept in the player prefs under "Preferences." and its
+/// name: LoadAll reads them (the constructor does it once), SaveAll writes them, and setting BLStudioConfig
+/// writes that group at once. Appearance keeps each of its values on its own as it is set.
+/// </summary>
+public class Preferences
+{
+    public delegate void VoidDelegate();
+
+    private const string k_KeyPrefix = "Preferences.";
+
+    private static readonly JsonSerializerSettings s_JsonSettings = new JsonSerializerSettings
+    {
+        ObjectCreationHandling = ObjectCreationHandling.Replace,
+    };
+
+    private BLStudioConfig m_BLStudioConfig = new BLStudioConfig();
+
+    private int m_ScreenWidth;
+    private int m_ScreenHeight;
+
+    public event VoidDelegate onScreenSizeChanged;
+
+    public Preferences()
+    {
+        Instance = this;
+        LoadAll();
+        m_ScreenWidth = Screen.width;
+        m_ScreenHeight = Screen.height;
+    }
+
+    public static Preferences Instance { get; private set; }
+
+    public BLStudioConfig BLStudioConfig
+    {
+        get { return m_BLStudioConfig; }
+        set
+        {
+            m_BLStudioConfig = value;
+            Write(nameof(BLStudioConfig), value);
+            PlayerPrefs.Save();
+        }
+    }
+
+    public IAppearancePreferences Appearance { get; } = new AppearancePreferences();
+
+    public LayoutInfo LayoutInfo { get; } = new LayoutInfo();
+
+    public NPSSurveyConfig NPSConfig { get; } = new NPSSurveyConfig();
+
+    public RecentlyOpenedModels RecentlyOpenedModels { get; } = new RecentlyOpenedModels();
+
+    public HomeScreenPref HomeScreenConfig { get; } = new HomeScreenPref();
+
+    public InstructionMakerPref InstructionMakerPref { get; } = new InstructionMakerPref();
+
+    public ColorPalettePref ColorPalette { get; } = new ColorPalettePref();
+
+    public KeyboardShortcutPref KeyboardShortcutPref { get; } = new KeyboardShortcutPref();
+
+    /// <summary>
+    /// The shortcuts of the instruction maker, kept apart from the build-mode ones.
+    /// </summary>
+    public KeyboardShortcutPref Ins_KeyboardShortcutPref { get; } = new KeyboardShortcutPref();
+
+    /// <summary>
+    /// Reads every group back into the objects already handed out, so listeners stay attached.
+    /// </summary>
+    public void LoadAll()
+    {
+        Read(nameof(BLStudioConfig), m_BLStudioConfig);
+        Read(nameof(LayoutInfo), LayoutInfo);
+        Read(nameof(NPSConfig), NPSConfig);
+        Read(nameof(RecentlyOpenedModels), RecentlyOpenedModels);
+        Read(nameof(InstructionMakerPref), InstructionMakerPref);
+        Read(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
+        Read(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
+        ColorPalette.MyFavoriteColors.Clear();
+        ColorPalette.MyFavoriteColors.AddRange(new ColorPalettePref(PlayerPrefs.GetString(k_KeyPrefix + nameof(ColorPalette), null)).MyFavoriteColors);
+        var homeScreen = new HomeScreenPref(PlayerPrefs.GetString(k_KeyPrefix + nameof(HomeScreenConfig), null));
+        HomeScreenConfig.Filter_CategoryType = homeScreen.Filter_CategoryType;
+        HomeScreenConfig.Filter_SortType = homeScreen.Filter_SortType;
+        HomeScreenConfig.Filter_SortOrder = homeScreen.Filter_SortOrder;
+        HomeScreenConfig.Filter_Published = homeScreen.Filter_Published;
+        HomeScreenConfig.Filter_Visibility = homeScreen.Filter_Visibility;
+        HomeScreenConfig.IsExpandingGallery = homeScreen.IsExpandingGallery;
+        HomeScreenConfig.Filter_MyStudio_PublishStatus = homeScreen.Filter_MyStudio_PublishStatus;
+    }
+
+    public void SaveAll()
+    {
+        Write(nameof(BLStudioConfig), m_BLStudioConfig);
+        Write(nameof(LayoutInfo), LayoutInfo);
+        Write(nameof(NPSConfig), NPSConfig);
+        Write(nameof(RecentlyOpenedModels), RecentlyOpenedModels);
+        Write(nameof(InstructionMakerPref), InstructionMakerPref);
+        Write(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
+        Write(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
+        PlayerPrefs.SetString(k_KeyPrefix + nameof(ColorPalette), ColorPalette.ToString());
+        PlayerPrefs.SetString(k_KeyPrefix + nameof(HomeScreenConfig), HomeScreenConfig.ToString());
+        PlayerPrefs.Save();
+    }
+
+    /// <summary>
+    /// Raises onScreenSizeChanged when the window has another size than at the last check
+    /// (entering or leaving full screen changes it).
+    /// </summary>
+    public void checkFullScreen()
+    {
+        if (Screen.width == m_ScreenWidth && Screen.height == m_ScreenHeight)
+            return;
+        m_ScreenWidth = Screen.width;
+        m_ScreenHeight = Screen.height;
+        onScreenSizeChanged?.Invoke();
+    }
+
+    /// <summary>
+    /// 60 or 30 frames a second as Appearance.UseMaxFrameRate60 says while the window has focus, 10 without.
+    /// </summary>
+    public void ConfigureTargetFrameRate(bool isFocused)
+    {
+        Application.targetFrameRate = !isFocused ? 10 : Appearance.UseMaxFrameRate60.Value ? 60 : 30;
+    }
+
+    private static void Read(string name, object target)
+    {
+        var stored = PlayerPrefs.GetString(k_KeyPrefix + name, null);
+        if (!string.IsNullOrEmpty(stored))
+        {
+            JsonConvert.PopulateObject(stored, target, s_JsonSettings);
+        }
+    }
+
+    private static void Write(string name, object value)
+    {
+        PlayerPrefs.SetString(k_KeyPrefix + name, JsonConvert.SerializeObject(value));
+    }
+}
