@@ -9,12 +9,13 @@ using StudioPath = Script.Supports.StudioPath;
 /// columns Studio item no, base Studio item no, LDraw item no, BL item no, description. LDraw numbers are
 /// matched without case and without the ".dat" extension; the first row for a number wins.
 /// </summary>
-public class PartIdInfoManager
+public class PartIdInfoManager : IPartInfoService
 {
     private const string PartDefinitionFile = "StudioPartDefinition.txt";
 
     private readonly Dictionary<string, PartInfo> _byLDrawItemNo = new Dictionary<string, PartInfo>();
     private readonly Dictionary<string, PartInfo> _byStudioItemNo = new Dictionary<string, PartInfo>();
+    private readonly Dictionary<string, PartInfo> _byBLItemNo = new Dictionary<string, PartInfo>();
 
     public static PartIdInfoManager Instance { get; private set; }
 
@@ -41,6 +42,10 @@ public class PartIdInfoManager
                 };
                 _byLDrawItemNo.TryAdd(LDrawKey(info.LDrawItemNo), info);
                 _byStudioItemNo.TryAdd(info.StudioItemNo, info);
+                if (!string.IsNullOrEmpty(info.BLItemNo))
+                {
+                    _byBLItemNo.TryAdd(info.BLItemNo.ToLower(), info);
+                }
             }
         }
         Instance = this;
@@ -59,6 +64,19 @@ public class PartIdInfoManager
     public PartInfo GetFirstMappingInfoFromLDrawLower(string ldrawItemNoLower)
     {
         return GetFirstMappingInfoFromLDraw(ldrawItemNoLower);
+    }
+
+    /// <summary>
+    /// The BL item numbers of the catalogue, lower case.
+    /// </summary>
+    public IEnumerable<string> GetKnownBLItemNos()
+    {
+        return _byBLItemNo.Keys;
+    }
+
+    public PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo)
+    {
+        return blItemNo != null && _byBLItemNo.TryGetValue(blItemNo.ToLower(), out PartInfo info) ? info : null;
     }
 
     public string GetBLItemNoFromLDraw(string ldrawItemNo)
@@ -80,5 +98,15 @@ public class PartIdInfoManager
     {
         string key = ldrawItemNo.ToLower();
         return key.EndsWith(".dat") ? key.Substring(0, key.Length - 4) : key;
+    }
+
+    /// <summary>
+    /// The name a model is written under in a file with BL ids: its BL item number with ".dat" when
+    /// the catalogue maps it, else its file name.
+    /// </summary>
+    public string GetEmbeddingFileName(LDrawModel model)
+    {
+        string blItemNo = GetBLItemNoFromLDraw(model.FileName);
+        return string.IsNullOrEmpty(blItemNo) ? model.FileName : blItemNo + ".dat";
     }
 }

@@ -28,12 +28,16 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<LDrawPathLibrary>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<PartnerColorLibrary>().AsSingle();
             // Physics data: the parts catalogue, the file readers and the connectivity and collider databases.
-            Container.Bind<PartIdInfoManager>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<PartIdInfoManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<Studio.Connectivity.PhysicsFileReaderQueue>().AsSingle();
             Container.Bind<Studio.Connectivity.PhysicsFileReaderMap>().AsSingle();
             Container.Bind<Studio.Application.Services.Physics.IPhysicsLoadingService>().To<Studio.Application.Services.Physics.PhysicsLoadingService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Physics.ConnectivityDatabaseService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Physics.ColliderDatabaseService>().AsSingle();
+            // Model core: the loaded file and the model library, which reads parts on its own thread.
+            Container.BindInterfacesAndSelfTo<Script.Services.LoadedFileService>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<ModelLibrary>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<BLBrickMetaInfoManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<StudioBFFAPIConfigurationWithToken>().AsSingle();
             // Preferences: read back from the player prefs as the program starts.
             var preferences = new Preferences();
@@ -87,6 +91,8 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<Script.Services.IExternalLinksService>().To<Script.Services.ExternalLinksService>().AsSingle();
             Container.BindInterfacesAndSelfTo<StatusAPI>().AsSingle();
             Container.BindInterfacesAndSelfTo<LEGOSetsAPI>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ItemInfoAPI>().AsSingle();
+            Container.BindInterfacesAndSelfTo<PriceGuideAPI>().AsSingle();
             Container.BindInterfacesAndSelfTo<GalleryModelAPI>().AsSingle();
             Container.Bind<Services.GalleryModelUploader.IGalleryModelUploaderService>().To<Services.GalleryModelUploader.GalleryModelUploaderService>().AsSingle();
             Container.Bind<Script.Services.IThirdPartyServicesStatusService>().To<Script.Services.ThirdPartyServicesStatusService>().AsSingle();

@@ -16,5 +16,32 @@ namespace Studio.Connectivity
         public PhysicalT ConnType { get; }
 
         public Matrix4x4 TransformMatrix { get; set; }
+
+        public LDrawPart ParentPart { get; set; }
+
+        public LDrawPart OriginalParentPart { get; set; }
+
+        /// <summary>
+        /// The placement in world space: the parent part's transform applied to TransformMatrix.
+        /// </summary>
+        public Matrix4x4 WorldTransformMatrix { get; private set; }
+
+        /// <summary>
+        /// A copy of the same kind, to be placed on another part.
+        /// </summary>
+        public static IConnectivity copy(IConnectivity original)
+        {
+            return ((Connectivity)original).Copy();
+        }
+
+        public void updateConnectivityOrientationInfo()
+        {
+            WorldTransformMatrix = ParentPart != null ? ParentPart.TransformMatrix * TransformMatrix : TransformMatrix;
+        }
+
+        protected virtual Connectivity Copy()
+        {
+            return new Connectivity(ConnType, TransformMatrix) { ParentPart = ParentPart, OriginalParentPart = OriginalParentPart };
+        }
     }
 }

@@ -43,7 +43,7 @@ namespace Studio.Connectivity
                             matrix[row, column] = reader.ReadSingle();
                         }
                     }
-                    list.Add(new Connectivity((PhysicalT)type, matrix));
+                    list.Add(type == (int)PhysicalT.Stud ? new Stud(matrix) : type == (int)PhysicalT.Hole ? new Hole(matrix) : new Connectivity((PhysicalT)type, matrix));
                 }
                 file = new ConnectivityFile(list);
                 return true;

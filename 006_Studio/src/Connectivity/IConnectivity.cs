@@ -6,5 +6,11 @@ namespace Studio.Connectivity
     public interface IConnectivity : IPhysics
     {
         PhysicalT ConnType { get; }
+
+        LDrawPart ParentPart { get; set; }
+
+        LDrawPart OriginalParentPart { get; set; }
+
+        void updateConnectivityOrientationInfo();
     }
 }

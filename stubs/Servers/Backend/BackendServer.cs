@@ -35,6 +35,7 @@ namespace Studio.Stubs.Backend
         private readonly JArray _sets;
         private readonly JObject _inventories;
         private readonly JObject _collections;
+        private readonly JObject _items;
         private readonly string _signInUserInfoUrl;
         private readonly int _uploadSizeLimit;
         private readonly string _editModelUrlFormat;
@@ -57,6 +58,7 @@ namespace Studio.Stubs.Backend
             _sets = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "sets.json")));
             _inventories = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "inventories.json")));
             _collections = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "collections.json")));
+            _items = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "items.json")));
             _users = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "users.json")));
             _externalLinks = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "external_links.json")));
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/api/");
@@ -139,6 +141,8 @@ namespace Studio.Stubs.Backend
                     "GET sets/categories" => (200, new { categories = _sets.Select(x => (string)x["categoryName"]).Distinct().OrderBy(c => c, StringComparer.Ordinal) }),
                     "GET gallery/upload-url" => Caller(context.Request) == null ? (401, new { error = "sign in to upload" }) : (200, UploadForm()),
                     "POST gallery/models" => RegisterModel(Caller(context.Request), (string)request["fileKey"], (string)request["modelName"]),
+                    "POST items/meta/batch" => (200, ItemsMeta((JArray)request["items"])),
+                    "POST priceguide/batch" => (200, PriceGuide((JArray)request["items"], (string)request["vatType"])),
                     "GET content/external-links" => (200, ExternalLinks(context.Request.QueryString["locale"])),
                     _ => (404, (object)new { error = "no route " + route })
                 };
@@ -329,6 +333,38 @@ namespace Studio.Stubs.Backend
         /// <summary>
         /// The locale's links, else English.
         /// </summary>
+        private JToken Item(string itemNumber)
+        {
+            return itemNumber == null ? null : _items.Properties().FirstOrDefault(p => string.Equals(p.Name, itemNumber, StringComparison.OrdinalIgnoreCase))?.Value;
+        }
+
+        /// <summary>
+        /// Weight and colours of each asked item items.json knows, under the number as asked.
+        /// </summary>
+        private object ItemsMeta(JArray items)
+        {
+            return new
+            {
+                items = (items ?? new JArray()).Select(x => (string)x["itemNumber"]).Where(n => Item(n) != null)
+                    .Select(n => new { itemNumber = n, weight = (double)Item(n)["weight"], colors = ((JObject)Item(n)["colors"]).Properties().Select(c => new { colorId = int.Parse(c.Name) }) })
+            };
+        }
+
+        /// <summary>
+        /// The price of each asked item and colour in the VAT type's currency ("VATInc_EUR" → EUR); unknown ones are left out.
+        /// </summary>
+        private object PriceGuide(JArray items, string vatType)
+        {
+            var currency = (vatType ?? "VATInc_USD").Substring("VATInc_".Length);
+            return new
+            {
+                items = (items ?? new JArray()).Select(x => (ItemNumber: (string)x["itemNumber"], ColorId: (int)x["colorId"]))
+                    .Select(x => (x.ItemNumber, x.ColorId, Price: Item(x.ItemNumber)?["colors"]?[x.ColorId.ToString()]?[currency]))
+                    .Where(x => x.Price != null)
+                    .Select(x => new { itemNumber = x.ItemNumber, colorId = x.ColorId, avgPrice = (double)x.Price })
+            };
+        }
+
         private object ExternalLinks(string locale)
         {
             return new { links = _externalLinks[locale ?? "en"] ?? _externalLinks["en"] };

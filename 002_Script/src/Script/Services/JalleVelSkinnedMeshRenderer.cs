@@ -4,6 +4,7 @@ using Script.Supports;
 using UnityEngine;
 using UnityEngine.Events;
 using Zenject;
+using StudioPath = Script.Supports.StudioPath;
 
 namespace Script.Services
 {

@@ -5,11 +5,11 @@ namespace Studio.DataModel.Info
     /// </summary>
     public class BasicProgressData
     {
-        public int Total { get; }
+        public int Total { get; set; }
 
-        public int ProgressValue { get; }
+        public int ProgressValue { get; set; }
 
-        public string Text { get; }
+        public string Text { get; set; }
 
         public BasicProgressData(int total, int progressValue, string text)
         {

@@ -1,0 +1,23 @@
+using System.Net.Http;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Studio.BFF.Model;
+using Studio.Common.Client;
+
+namespace Studio.BFF.API
+{
+    /// <summary>
+    /// IItemInfoAPI over the backend's item routes, sent with the access token.
+    /// </summary>
+    public class ItemInfoAPI : BFFApiClient, IItemInfoAPI
+    {
+        public ItemInfoAPI(StudioBFFAPIConfigurationWithToken configuration) : base(configuration)
+        {
+        }
+
+        public UniTask<APIResponse<ItemMetaInfoBatchResponseDTO>> PostBatchMetaInfoQueryAsync(ItemIDsBatchQueryDTO query, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<ItemMetaInfoBatchResponseDTO>(HttpMethod.Post, "items/meta/batch", query, true, cancellationToken);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Studio.BFF.Model
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum ItemTypeDTO
+    {
+        [EnumMember(Value = "PART")]
+        Part
+    }
+}
