@@ -31,6 +31,18 @@ namespace Studio.Host
             // The install folder's TestServer2.txt points the update services at the stand-in update server.
             Directory.CreateDirectory(Path.Combine(root, "app"));
             File.Copy(Path.Combine(System.AppContext.BaseDirectory, "TestServer2.txt"), Path.Combine(root, "app", "TestServer2.txt"), true);
+            // A fresh install folder gets the host's small LDraw library (parts, primitives, index files).
+            var ldraw = Path.Combine(root, "app", "ldraw");
+            if (!Directory.Exists(ldraw))
+            {
+                var source = Path.Combine(System.AppContext.BaseDirectory, "ldraw");
+                foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                {
+                    var target = Path.Combine(ldraw, Path.GetRelativePath(source, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+            }
             // The machine around the engine: the user's browser, and trust in the stand-in servers on 127.0.0.1.
             UnityEngine.Application.OpenURLHandler = global::Stubs.Browser.SystemBrowser.Open;
             global::Stubs.Browser.SystemBrowser.TrustLoopbackCertificates();

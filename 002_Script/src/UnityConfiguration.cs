@@ -11,10 +11,12 @@ using Script.UI_Script.Toolkit.Controllers;
 using Script.UI_Script.Toolkit.Views;
 using Script.Supports.Utils;
 using Studio.Application.Services;
+using Studio.Application.Services.DataManagement;
 using Studio.Application.Signals;
 using Studio.BFF.API;
 using Studio.Common.Client;
 using Studio.DataModel.Info;
+using Studio.DataModel.Version;
 using Studio.Supports.Utils;
 using System;
 using System.Collections.Generic;
@@ -29,16 +31,16 @@ using PartnerTool.OfficialBricks;
 public class UnityConfiguration : MonoBehaviour {
     BLBrickMetaInfoManager _brickMetaInfoManager = null;
     IUnityAnalyticsConsentController.Factory _consentControllerFactory;
-    ContestPaletteUpdater _contestPaletteUpdater = null;
+    IContestPaletteUpdateService _contestPaletteUpdater = null;
     string _currentDirectoryPath = null;
     string _patcherUpdateZipFilePath = null;
 
-    INetworkRepository _networkRepository = null;
-    NewPartsUpdater _newPartsUpdater = null;
+    INetworkFileService _networkRepository = null;
+    IPartsUpdateService _newPartsUpdater = null;
     PartIdInfoManager _partIdInfoManager = null;
     List<IPhysicsDatabaseService> _physicsDatabaseServices = null;
     Preferences _preferences = null;
-    ReplaceInfoUpdater _replaceInfoUpdater = null;
+    IReplaceInfoUpdateService _replaceInfoUpdater = null;
     SignalBus _signalBus = null;
     IStudioAnalyticsService _studioAnalyticsService = null;
     IStudioVersionInfoService _studioVersionInfoService = null;
@@ -79,19 +81,19 @@ public class UnityConfiguration : MonoBehaviour {
     [Inject]
     public void Init(
         Preferences preferences,
-        ContestPaletteUpdater contestPaletteUpdater,
+        IContestPaletteUpdateService contestPaletteUpdater,
         IStudioAnalyticsService studioAnalyticsService,
         IStudioVersionInfoService studioVersionInfoService,
         CurrentDirectory currentDirectoryPath,
         IFileSystemService fileSystemService,
         SignalBus signalBus,
-        NewPartsUpdater newPartsUpdater,
+        IPartsUpdateService newPartsUpdater,
         IUnityAnalyticsConsentController.Factory consentControllerFactory,
         BLBrickMetaInfoManager brickMetaInfoManager,
         IUnityAnalyticsPreferences unityAnalyticsPreferences,
         List<IPhysicsDatabaseService> physicsDatabaseServices,
-        INetworkRepository networkRepository,
-        ReplaceInfoUpdater replaceInfoUpdater,
+        INetworkFileService networkRepository,
+        IReplaceInfoUpdateService replaceInfoUpdater,
         PartIdInfoManager partIdInfoManager,
         PatcherUpdateZipFile patcherUpdateZipFile,
         ICriticalNotificationService notificationService,
@@ -749,7 +751,7 @@ public class UnityConfiguration : MonoBehaviour {
         LoadScene_BuildModeAsync().Forget();
     }
 
-    async UniTask UpdateNewsPartsAsync(List<UpdateInfo> newPartsUpdateInfos, CancellationToken cancellationToken)
+    async UniTask UpdateNewsPartsAsync(List<PartsUpdateInfo> newPartsUpdateInfos, CancellationToken cancellationToken)
     {
         await UniTask.Yield(cancellationToken);
         Debug.Log("Download New Parts");
@@ -773,13 +775,13 @@ public class UnityConfiguration : MonoBehaviour {
                 100, 
                 "Downloading new parts updates..." );
             await UniTask.Yield(cancellationToken);
-            var updateList = new List<UpdateInfo> {
+            var updateList = new List<PartsUpdateInfo> {
                 item
             };
 
             // A failed download does not stop the loop. The remaining items are still attempted,
             // and the failure is handled after the loop.
-            if (!await _newPartsUpdater.DownloadNewUpdatesAsync(new List<UpdateInfo>(updateList)))
+            if (!await _newPartsUpdater.DownloadNewUpdatesAsync(new List<PartsUpdateInfo>(updateList)))
             {
                 updateFailed = true;
             }

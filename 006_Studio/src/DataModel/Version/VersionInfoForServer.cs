@@ -27,5 +27,30 @@ namespace Studio.DataModel.Version
 
             return patchVersionList.Count != 0;
         }
+
+        /// <summary>
+        /// The listed versions after <paramref name="myVersion"/>; all of them when it is not listed.
+        /// </summary>
+        public List<string> getNewVersionDates(string myVersion)
+        {
+            var index = patchVersionList.IndexOf(myVersion?.Trim());
+            return patchVersionList.GetRange(index + 1, patchVersionList.Count - index - 1);
+        }
+
+        /// <summary>
+        /// A version the server no longer lists is not supported.
+        /// </summary>
+        public bool isMyVersionIsValid(string myVersion)
+        {
+            return patchVersionList.Contains(myVersion?.Trim());
+        }
+
+        /// <summary>
+        /// The version file marks no update as mandatory; an unlisted version is what forces one.
+        /// </summary>
+        public bool isHaveMandatory(string myVersion)
+        {
+            return false;
+        }
     }
 }
