@@ -5,11 +5,11 @@ namespace Studio.PriviNexAPI
         /// <summary>
         /// The folder where downloads are cached before they are moved into place.
         /// </summary>
-        public static string TemporaryCachePath { get; private set; }
+        private static string s_TemporaryCachePath;
 
         public static void OverrideTemporaryCachePath(string path)
         {
-            TemporaryCachePath = path;
+            s_TemporaryCachePath = path;
         }
     }
 }
