@@ -1,6 +1,7 @@
-// The start's entry point: `dotnet run [-- [root] [--quit-after SECONDS]]` from host/ keeps the program's folders
-// under host/run/ (or root). It runs until the program quits or nothing is left to do; --quit-after stands in for
-// the user closing the window after that many seconds of frames.
+// The start's entry point: `dotnet run [-- [root] [--quit-after SECONDS] [--click NAME,...]]` from host/ keeps the
+// program's folders under host/run/ (or root). It runs until the program quits or nothing is left to do; --quit-after
+// stands in for the user closing the window after that many seconds of frames, --click for the user answering the
+// dialogs with the buttons of those names.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -21,8 +22,22 @@ namespace Studio.Host
                 rest.RemoveRange(quitAfter, 2);
             }
 
+            var clicks = new List<string>();
+            var click = rest.IndexOf("--click");
+            if (click >= 0)
+            {
+                clicks.AddRange(rest[click + 1].Split(','));
+                rest.RemoveRange(click, 2);
+            }
+
             StudioHost.Prepare(rest.Count > 0 ? rest[0] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
+            if (clicks.Count > 0)
+            {
+                var user = new GameObject("HostUser").AddComponent<HostUser>();
+                user.ButtonNames = clicks;
+                Object.DontDestroyOnLoad(user.gameObject);
+            }
             PlayerLoopStandIn.Run(maxFrames, idleFrames: 60);
             return 0;
         }

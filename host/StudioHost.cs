@@ -18,6 +18,12 @@ namespace Studio.Host
     {
         public const string FirstSceneName = "Startup";
 
+        public const string BuildModeSceneName = "BuildMode";
+
+        private static bool s_projectContextComposed;
+
+        public const string ProductVersion = "2.1.0";
+
         /// <summary>
         /// Points the engine's folders at root and registers the scenes.
         /// </summary>
@@ -27,10 +33,39 @@ namespace Studio.Host
             HostFolderPath.Root = root;
             UnityEngine.Application.SetFolders(Path.Combine(root, "app", "Studio_Data"), Path.Combine(root, "persistent"),
                 Path.Combine(root, "temp"), Path.Combine(root, "app", "Studio_Data", "StreamingAssets"));
+            // The player's version, as the player settings give it: the newest that the stand-in update server lists.
+            UnityEngine.Application.SetProductInfo(null, null, ProductVersion);
             SceneManager.RegisterScene(0, FirstSceneName, () => ComposeFirstScene());
+            SceneManager.RegisterScene(1, BuildModeSceneName, () => ComposeBuildModeScene());
+            ComposeProjectContext();
+            // The build-mode scene's part prefab: one drawable element.
+            Resources.RegisterPrefab("Part", go => go.AddComponent<DrawableElement>());
+            // A file tab: its label, collaboration icon and close button.
+            Resources.RegisterPrefab("Tabbar_TabItem", go =>
+            {
+                go.AddComponent<UIWidget>();
+                go.AddComponent<UIToggle>();
+                var label = new GameObject("Label").AddComponent<UILabel>();
+                label.transform.SetParent(go.transform, false);
+                var icon = new GameObject("Icon").AddComponent<UISprite>();
+                icon.transform.SetParent(go.transform, false);
+                var close = new GameObject("Close").AddComponent<UIEventListener>();
+                close.transform.SetParent(go.transform, false);
+                if (typeof(BLStudio).Assembly.GetType("Tabbar_TabItem") is { } tabItem)
+                {
+                    go.AddComponent(tabItem);
+                }
+            });
             // The install folder's TestServer2.txt points the update services at the stand-in update server.
             Directory.CreateDirectory(Path.Combine(root, "app"));
             File.Copy(Path.Combine(System.AppContext.BaseDirectory, "TestServer2.txt"), Path.Combine(root, "app", "TestServer2.txt"), true);
+            // The partner tool's settings point the official-bricks update at the stand-in backend.
+            var partnerToolConfig = Path.Combine(root, "cache", "AppData", "partner-tool-config.json");
+            if (!File.Exists(partnerToolConfig))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(partnerToolConfig));
+                File.Copy(Path.Combine(System.AppContext.BaseDirectory, "partner-tool-config.json"), partnerToolConfig);
+            }
             // A fresh install folder gets the host's small LDraw library (parts, primitives, index files).
             var ldraw = Path.Combine(root, "app", "ldraw");
             if (!Directory.Exists(ldraw))
@@ -43,11 +78,21 @@ namespace Studio.Host
                     File.Copy(file, target);
                 }
             }
+            // The install folder's data gets the host's LDD and LXFML part mapping files.
+            foreach (var file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "appdata")))
+            {
+                var target = Path.Combine(root, "app", "data", Path.GetFileName(file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                if (!File.Exists(target))
+                    File.Copy(file, target);
+            }
             // The machine around the engine: the user's browser, and trust in the stand-in servers on 127.0.0.1.
             UnityEngine.Application.OpenURLHandler = global::Stubs.Browser.SystemBrowser.Open;
             global::Stubs.Browser.SystemBrowser.TrustLoopbackCertificates();
             // Asset types the code loads through Resources.
             ScriptableObjectAssets.Register(typeof(LanguageItem));
+            // The widget-kit prefabs the screens load.
+            NguiPrefabs.Register();
         }
 
         /// <summary>
@@ -55,14 +100,143 @@ namespace Studio.Host
         /// </summary>
         public static SceneContext ComposeFirstScene()
         {
+            var context = ComposeStudioContext();
+            // The start-up sequence: consent, notifications, updates, then the build-mode scene.
+            new GameObject("UnityConfiguration").AddComponent<UnityConfiguration>();
+            return context;
+        }
+
+        /// <summary>
+        /// The SceneContext of the program's scenes, with the path installer and the program's installer
+        /// and their fields as the editor sets them, and the widget kit's root.
+        /// </summary>
+        private static SceneContext ComposeStudioContext()
+        {
             var contextObject = new GameObject("SceneContext");
             var pathInstaller = contextObject.AddComponent<StudioPathMonoInstaller>();
             SetPathFields(pathInstaller);
             var studioInstaller = contextObject.AddComponent<StudioMonoInstaller>();
             SetField(studioInstaller, "_externalEndPointsMapFilePath",
                 HostFolderPath.Create(Path.Combine(System.AppContext.BaseDirectory, "ExternalEndPointsMap.json")));
+            SetField(studioInstaller, "_unityAnalyticsPreferences", PreferencesAsset<Script.Preference.UnityAnalyticsPreferences>(
+                "_isOptedIn", "_hasDisplayedOptInDialog", "_hasPreviouslyTrackedData"));
+            SetField(studioInstaller, "_yesNoDialogDontShowAgainPreferences", PreferencesAsset<Script.Preference.YesNoDialogDontShowAgainPreferences>(
+                "_dontShowInstGeneratingSteps", "_dontShowInstReorderSortByOption", "_dontShowLEGOSetPaletteMessage", "_dontShowFirstTimeSignInMessage"));
+            SetField(studioInstaller, "_legoSetSearchPreferences", LEGOSetSearchPreferencesAsset());
             var context = contextObject.AddComponent<SceneContext>();
             context.Installers = new List<MonoInstaller> { pathInstaller, studioInstaller };
+            NguiPrefabs.ComposeUIRoot();
+            return context;
+        }
+
+        /// <summary>
+        /// The set search's preferences asset with its five preference assets, each kept under the asset's and the field's name.
+        /// </summary>
+        private static Script.Preference.LEGOSetSearchPreferences LEGOSetSearchPreferencesAsset()
+        {
+            var preferences = ScriptableObject.CreateInstance<Script.Preference.LEGOSetSearchPreferences>();
+            void Set<TPreference>(string field, object defaultValue = null) where TPreference : ScriptableObject
+            {
+                var preference = ScriptableObject.CreateInstance<TPreference>();
+                preference.name = nameof(Script.Preference.LEGOSetSearchPreferences) + field;
+                if (defaultValue != null)
+                {
+                    var defaultField = typeof(TPreference).BaseType.GetField("_defaultValue", BindingFlags.Instance | BindingFlags.NonPublic);
+                    defaultField.SetValue(preference, defaultValue);
+                }
+                SetField(preferences, field, preference);
+            }
+
+            Set<Studio.PreferencesFramework.PreferenceTypes.StringPreference>("_categoryFilter", "All sets");
+            Set<Script.Preference.PreferenceTypes.LEGOSetSortTypePreference>("_sortType");
+            Set<Script.Preference.PreferenceTypes.BLSortOrderPreference>("_sortOrder");
+            Set<Studio.PreferencesFramework.PreferenceTypes.BoolPreference>("_completeSetFilter");
+            Set<Studio.PreferencesFramework.PreferenceTypes.StringPreference>("_searchText", "");
+            return preferences;
+        }
+
+        /// <summary>
+        /// A preferences asset with its flag assets, each kept under the asset's and the field's name.
+        /// </summary>
+        private static T PreferencesAsset<T>(params string[] fields) where T : ScriptableObject
+        {
+            var preferences = ScriptableObject.CreateInstance<T>();
+            foreach (var field in fields)
+            {
+                var preference = ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.BoolPreference>();
+                preference.name = typeof(T).Name + field;
+                SetField(preferences, field, preference);
+            }
+
+            return preferences;
+        }
+
+        /// <summary>
+        /// The project context's own declarations, as its prefab holds them: the file-state signals that
+        /// objects outside the scenes (ColliderCountManager) hear through the project's SignalBus.
+        /// </summary>
+        private static void ComposeProjectContext()
+        {
+            if (s_projectContextComposed)
+                return;
+            s_projectContextComposed = true;
+            var container = ProjectContext.Instance.Container;
+            container.DeclareSignal<Studio.Application.Signals.FileState.FileLoadingSignal>();
+            container.DeclareSignal<Studio.Application.Signals.FileState.AllFilesClosedSignal>();
+        }
+
+        /// <summary>
+        /// The build-mode scene: a SceneContext with the first scene's installers and the build-mode
+        /// installer, the 3D view, and the editor's scene objects.
+        /// </summary>
+        public static SceneContext ComposeBuildModeScene()
+        {
+            var context = ComposeStudioContext();
+            context.Installers.Add(context.gameObject.AddComponent<BuildModeMonoInstaller>());
+
+            var viewport = new GameObject("Viewport").AddComponent<Script.UI_Script.Viewport.StudioViewport>();
+            viewport.ViewportCamera_go = new GameObject("ViewportCamera");
+            viewport.ViewportCamera_go.AddComponent<Camera>();
+            viewport.ViewportCamera_go.transform.SetParent(viewport.transform, false);
+            // The widget kit's UI root with the overlay panels the dialogs open on.
+            NguiPrefabs.ComposeUIRoot();
+
+            // The scene's scripts are found by name, as the scene file names them: one whose file is not
+            // built yet is left out of the scene.
+            var scripts = typeof(BLStudio).Assembly;
+            if (scripts.GetType("Studio.Startup.MonoInstallers.GameWorldMonoInstaller") is { } gameWorldInstallerType)
+            {
+                var gameWorldInstaller = (MonoInstaller)context.gameObject.AddComponent(gameWorldInstallerType);
+                // The recent-parts window starts hidden.
+                var recentWidgetPreferences = ScriptableObject.CreateInstance<Script.Preference.RecentWidgetPreferences>();
+                foreach (var field in new[] { "_width", "_height", "_posX", "_posY" })
+                {
+                    var preference = ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.IntPreference>();
+                    preference.name = "RecentWidgetPreferences" + field;
+                    SetField(recentWidgetPreferences, field, preference);
+                }
+
+                var isHidden = ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.BoolPreference>();
+                isHidden.name = "RecentWidgetPreferences_isHidden";
+                typeof(Studio.PreferencesFramework.PreferenceBase<bool>).GetField("_defaultValue", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(isHidden, true);
+                SetField(recentWidgetPreferences, "_isHidden", isHidden);
+                SetField(gameWorldInstaller, "_recentWidgetPreferences", recentWidgetPreferences);
+                context.Installers.Add(gameWorldInstaller);
+            }
+
+            if (scripts.GetType("Tabbar") is { } tabbar)
+            {
+                new GameObject("Tabbar").AddComponent(tabbar);
+            }
+
+            if (scripts.GetType("GameWorld") is { } gameWorldType)
+            {
+                var gameWorld = new GameObject("GameWorld").AddComponent(gameWorldType);
+                SetField(gameWorld, "_referenceImageRoot", new GameObject("ReferenceImageRoot").AddComponent<ReferenceImageRoot>());
+                gameWorldType.GetField("BuildingPalette_h").SetValue(gameWorld, new GameObject("BuildingPalette_h"));
+                gameWorldType.GetField("BuildingPalette_v").SetValue(gameWorld, new GameObject("BuildingPalette_v"));
+            }
+
             return context;
         }
 

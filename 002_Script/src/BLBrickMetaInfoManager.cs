@@ -181,6 +181,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoService, IInitializable, IDi
         // A null or empty number counts as loaded, so it never blocks AllMetaInfoAreLoaded.
         if (string.IsNullOrEmpty(blItemNo)) return true;
 
+        blItemNo = blItemNo.ToLower();
         if (blBrickMetaInfoDic.TryGetValue(blItemNo, out var metaInfo))
         {
             if (!metaInfo.IsNeedToUpdate)
@@ -231,6 +232,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoService, IInitializable, IDi
 
     public BrickColorInfo GetColorInfo(string blItemNo, int colorId)
     {
+        blItemNo = blItemNo?.ToLower();
         var colorInfoKey = GenerateKeyForColorInfo(blItemNo, colorId);
         if (blBrickColorInfoDic.TryGetValue(colorInfoKey, out var colorInfo))
         {
@@ -619,14 +621,14 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoService, IInitializable, IDi
                     var colInfo = new BrickColorInfo() { ColorId = availableColors[i].ColorId };
                     metaInfo.AvailableColors[i] = colInfo;
 
-                    var colorInfoKey = GenerateKeyForColorInfo(metaInfoDTO.ItemNumber, colInfo.ColorId);
+                    var colorInfoKey = GenerateKeyForColorInfo(metaInfoDTO.ItemNumber.ToLower(), colInfo.ColorId);
                     blBrickColorInfoDic[colorInfoKey] = colInfo;
                 }
             }
 
-            blBrickMetaInfoDic[metaInfoDTO.ItemNumber] = metaInfo;
+            blBrickMetaInfoDic[metaInfoDTO.ItemNumber.ToLower()] = metaInfo;
             NotifyMetaInfoModifiedToModelAsync(metaInfoDTO.ItemNumber, false).Forget();
-            _metaInfoToWriteToDisk.Enqueue(new(metaInfoDTO.ItemNumber, metaInfo));
+            _metaInfoToWriteToDisk.Enqueue(new(metaInfoDTO.ItemNumber.ToLower(), metaInfo));
         }
 
         // Writes back every requested entry, including those the response left out. Their

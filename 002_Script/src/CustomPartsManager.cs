@@ -29,4 +29,38 @@ public class CustomPartsManager
         }
         return list;
     }
+
+    /// <summary>
+    /// The file names of the custom part files (.dat) in the parts folder.
+    /// </summary>
+    public List<string> GetCustomPartsNameList()
+    {
+        List<string> list = new List<string>();
+        foreach (string path in GetCustomPartsPathList())
+        {
+            list.Add(Path.GetFileName(path));
+        }
+        return list;
+    }
+
+    /// <summary>
+    /// The paths of the custom part files (.dat) in the parts folder, hidden files left out.
+    /// </summary>
+    public List<string> GetCustomPartsPathList()
+    {
+        List<string> list = new List<string>();
+        string partsFolder = Path.Combine(_customPartsDirectory, "parts");
+        if (Directory.Exists(partsFolder))
+        {
+            foreach (string path in Directory.GetFiles(partsFolder, "*.dat"))
+            {
+                if (!Path.GetFileName(path).StartsWith("."))
+                {
+                    list.Add(path.Replace("\\", "/"));
+                }
+            }
+        }
+        list.Sort(System.StringComparer.Ordinal);
+        return list;
+    }
 }

@@ -9,8 +9,8 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using PriviNex.Studio.PriviNexAPI.LDDModels;
 using Script.PriviNex.Analytics;
+using Script.Bucket;
 using Script.Physics;
 using Script.Services;
 using Script.Services.LEGOSetImport;
@@ -30,6 +30,7 @@ using UnityEngine;
 using Zenject;
 using Unity.Profiling;
 using Debug = UnityEngine.Debug;
+using Ins_StepItemDataManager = InstructionMaker.IStepItemDataService;
 using AppPath = Script.Supports.StudioPath.AppDirectory;
 using AppDataPath = Script.Supports.StudioPath.CachedApplicationDataDirectory;
 
@@ -120,6 +121,7 @@ public class GameWorld : MonoBehaviour
     
     public bool IsOnOpenOrLoadingModel { get { return !m_isOpenOrLoadModelIsCompleted; } }
     public bool IsOnExitRoutine { get; set; }
+    public bool IsHidedGround { get; set; }
     public bool m_isNeedOpenOrReLoadActiveModel;
 
     bool m_isModeChange;
@@ -488,7 +490,7 @@ public class GameWorld : MonoBehaviour
             var rOP = _preferences.RecentlyOpenedModels;
             step = -4;
 
-            GlobalConnectivityManager.Instance.initEventListenerForGameWorld();
+            GlobalConnectivityManager.Instance.initEventListenerForGameWorld(_signalBus);
 
             //DB building ins
             _ = Ins_StepItemDataManager.Instance;
@@ -526,10 +528,10 @@ public class GameWorld : MonoBehaviour
             _ = PartIdInfoManager.Instance;
             step = -10;
 
-            _ = CoupledBrickManager.Instacne;
+            _ = CoupledBrickManager.Instance;
             step = -11;
 
-            _ = BLCurrencyInfoManager.Instacne;
+            _ = BLCurrencyInfoManager.Instance;
             step = -12;
 
             _ = RenderManager.Instance;
@@ -1722,7 +1724,7 @@ public class GameWorld : MonoBehaviour
         IColliderDatabaseService colliderDatabaseService, IConnectivityDatabaseService connectivityDatabaseService, IStudioAnalyticsService studioAnalyticsService,
         TabbarManager tabbarManager, LocalRepository localRepository, IColorLibrary colorLibrary, StudioPathInfoManager studioPathInfoManager, AppPath appDirectoryPath,
         AppDataPath cachedApplicationDataDirectory, IBffAccessTokenService bffAccessTokenService, IReferenceImageService referenceImageService, IMyCollectionPartsPaletteService myCollectionPartsPaletteService,
-        RecentWidget_Factory recentWidgetFactory, ILoadedFileService loadedFileService, ILEGOSetImportService setImportService, ILEGOSetInfoService setInfoService, SignalBus signalBus,
+        RecentWidget_Factory recentWidgetFactory, ILoadedFileService loadedFileService, [InjectOptional] ILEGOSetImportService setImportService, ILEGOSetInfoService setInfoService, SignalBus signalBus,
         IURLOpener urlOpener, IExternalLinksService externalLinksService, INPSService npsService)
     {
         // Current is set here as well, so it is available before Awake runs.

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Welreto.Structs;
-using Studio.Application.Utilities.DataStructures.Palettes;
-using Studio.DataModel.InvCalc;
 
 /// <summary>
 /// Holds every brick palette: the fixed built-in ones plus user palettes, which are all listed in

@@ -34,11 +34,34 @@ public class LDrawFile
 
     public string FilePath { get; set; }
 
-    public bool IsModified { get; set; }
+    /// <summary>
+    /// Raised each time IsModified is set.
+    /// </summary>
+    public event Action OnModified;
+
+    private bool isModified;
+
+    public bool IsModified
+    {
+        get => isModified;
+        set
+        {
+            isModified = value;
+            OnModified?.Invoke();
+        }
+    }
 
     public LDrawModel MainModel { get; private set; }
 
+    /// <summary>
+    /// The main model first, then the sub-models.
+    /// </summary>
     public List<LDrawModel> SubModels { get; } = new List<LDrawModel>();
+
+    /// <summary>
+    /// The images placed beside the model as guides.
+    /// </summary>
+    public List<ReferenceImage> ReferenceImages { get; } = new List<ReferenceImage>();
 
     public LDrawModel ActiveModel
     {
@@ -55,7 +78,8 @@ public class LDrawFile
     }
 
     /// <summary>
-    /// The first model is the main one, the others are sub-models. All sub-models are named and
+    /// The first model is the main one, the others are sub-models; all are in SubModels, the main one
+    /// first, and all are registered as sub-models. All sub-models are named and
     /// registered in the model library before any model's parts are read, so parts find the
     /// sub-models they use whatever their order in the file.
     /// </summary>
@@ -81,10 +105,7 @@ public class LDrawFile
         {
             LDrawModel model = new LDrawModel();
             model.initHeaderWithLines(lines, range);
-            if (models.Count > 0)
-            {
-                AddSubModel(model, true);
-            }
+            AddSubModel(model, true);
             models.Add(model);
         }
         for (int i = 0; i < models.Count; i++)
@@ -98,7 +119,7 @@ public class LDrawFile
         }
     }
 
-    public void AddSubModel(LDrawModel model, bool replace)
+    public void AddSubModel(LDrawModel model, bool replace = false)
     {
         int index = SubModels.FindIndex(m => string.Equals(m.FileName, model.FileName, StringComparison.OrdinalIgnoreCase));
         if (index < 0)
@@ -144,9 +165,23 @@ public class LDrawFile
         MainModel?.writeToBuilder(false, stringBuilder);
         foreach (LDrawModel subModel in SubModels)
         {
-            subModel.writeToBuilder(false, stringBuilder);
+            if (subModel != MainModel)
+            {
+                subModel.writeToBuilder(false, stringBuilder);
+            }
         }
         return stringBuilder.ToString();
+    }
+
+    /// <summary>
+    /// Frees the meshes made for the file's models, as the file closes.
+    /// </summary>
+    public void DisposeCachedMesh()
+    {
+        foreach (LDrawModel model in SubModels)
+        {
+            model.DisposeCachedData();
+        }
     }
 
     /// <summary>

@@ -9,9 +9,9 @@ using PartnerTool.RedData;
 using Script.Bucket;
 using Script.PriviNex.Analytics;
 using Script.FeatureManagement;
-using Script.Localization;
 using Script.Supports;
 using Studio.Application.Services;
+using Studio.DataModel.Info;
 
 using Zenject;
 
@@ -20,7 +20,7 @@ using Zenject;
 /// name, so lookups and duplicate checks ignore case. The class also tracks the model file names
 /// hidden from the main palette.
 /// </summary>
-public class PaletteDataBase : IDisposable
+public class PaletteDataBase : IPaletteDatabase, IDisposable
 {
     const string k_MyCollectionPaletteName = "My Collection Parts";
     public const string NewPartsPaletteFileName = "newparts.txt";
@@ -323,11 +323,11 @@ public class PaletteDataBase : IDisposable
         loadedPaletteMap.Remove(palette.RootBucket.BucketName.ToLower());
         try
         {
-            // The new path is built from palette.Name before BucketName is changed below. The file
-            // is moved from the raw old bucket name.
-            FileSystemUtility.SanitizeFileName(palette.Name, out string safePaletteName);
+            // The file is moved from the name it was written under to the new name.
+            FileSystemUtility.SanitizeFileName(palette.Name, out string oldSafePaletteName);
+            FileSystemUtility.SanitizeFileName(newName, out string safePaletteName);
             palette.RootBucket.PalettePath = _studioPathInfoManager.BucketFolderDirectory + "Folders/" + safePaletteName;
-            File.Move(_studioPathInfoManager.BucketFolderDirectory + "Folders/" + palette.RootBucket.BucketName, palette.RootBucket.PalettePath);
+            File.Move(_studioPathInfoManager.BucketFolderDirectory + "Folders/" + oldSafePaletteName, palette.RootBucket.PalettePath);
         }
         catch (Exception e)
         {
@@ -942,4 +942,18 @@ public class PaletteDataBase : IDisposable
     {
         Instance = null;
     }
+
+    event VoidDelegate IPaletteDatabase.OnPaletteDataBaseChanged
+    {
+        add => onPaletteDataBaseChanged += value;
+        remove => onPaletteDataBaseChanged -= value;
+    }
+
+    void IPaletteDatabase.WriteFolderToLocal() => writeFolderToLocal();
+
+    BrickPalette IPaletteDatabase.CreateNewPalette(string newName) => createNewPalette(newName);
+
+    void IPaletteDatabase.AddPalette(BrickPalette newPalette, bool setIndex) => addPalette(newPalette, setIndex);
+
+    void IPaletteDatabase.RemovePalette(BrickPalette palette) => removePalette(palette);
 }

@@ -1,13 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
 using Studio.Application.Services;
+using Script.Supports;
 using Studio.DataModel.Info;
 using StudioPath = Script.Supports.StudioPath;
 
 /// <summary>
 /// The parts catalogue, read from {App}/data/StudioPartDefinition.txt: tab-separated with a header row,
 /// columns Studio item no, base Studio item no, LDraw item no, BL item no, description. LDraw numbers are
-/// matched without case and without the ".dat" extension; the first row for a number wins.
+/// matched without case and without the ".dat" extension; the first row for a number wins, except that the
+/// parts updates' rows replace the catalogue's.
 /// </summary>
 public class PartIdInfoManager : IPartInfoService
 {
@@ -19,36 +21,81 @@ public class PartIdInfoManager : IPartInfoService
 
     public static PartIdInfoManager Instance { get; private set; }
 
-    public PartIdInfoManager(StudioPath.AppDirectory appDirectory, IFileSystemService fileSystemService)
+    private readonly IFileSystemService _fileSystemService;
+    private readonly INewPartsUpdatePathList _newPartsUpdatePathList;
+
+    public PartIdInfoManager(StudioPath.AppDirectory appDirectory, IFileSystemService fileSystemService,
+        [Zenject.Inject(Optional = true)] INewPartsUpdatePathList newPartsUpdatePathList = null)
     {
-        string path = Path.Combine(appDirectory.Path, "data", PartDefinitionFile);
-        if (fileSystemService.FileExists(path))
+        _fileSystemService = fileSystemService;
+        _newPartsUpdatePathList = newPartsUpdatePathList;
+        ReadDefinitions(Path.Combine(appDirectory.Path, "data", PartDefinitionFile), false);
+        LoadNewPartsUpdates();
+        Instance = this;
+    }
+
+    /// <summary>
+    /// Reads the catalogue rows that the downloaded parts updates carry (a StudioPartDefinition.txt in
+    /// an update folder); a later update's row replaces the earlier one.
+    /// </summary>
+    public void LoadNewPartsUpdates()
+    {
+        if (_newPartsUpdatePathList == null || !_newPartsUpdatePathList.HasUpdatesDirectory)
         {
-            string[] lines = fileSystemService.ReadAllLines(path);
-            for (int i = 1; i < lines.Length; i++)
+            return;
+        }
+
+        foreach (var folder in _newPartsUpdatePathList.GetSortedNewPartsSubFolders())
+        {
+            ReadDefinitions(Path.Combine(folder, PartDefinitionFile), true);
+        }
+    }
+
+    private void ReadDefinitions(string path, bool replace)
+    {
+        if (!_fileSystemService.FileExists(path))
+        {
+            return;
+        }
+
+        string[] lines = _fileSystemService.ReadAllLines(path);
+        for (int i = 1; i < lines.Length; i++)
+        {
+            string[] fields = lines[i].Split('\t');
+            if (fields.Length < 3)
             {
-                string[] fields = lines[i].Split('\t');
-                if (fields.Length < 3)
-                {
-                    continue;
-                }
-                PartInfo info = new PartInfo
-                {
-                    StudioItemNo = fields[0],
-                    BaseStudioItemNo = string.IsNullOrEmpty(fields[1]) ? fields[0] : fields[1],
-                    LDrawItemNo = fields[2],
-                    BLItemNo = fields.Length > 3 ? fields[3] : string.Empty,
-                    Description = fields.Length > 4 ? fields[4] : string.Empty,
-                };
+                continue;
+            }
+            PartInfo info = new PartInfo
+            {
+                StudioItemNo = fields[0],
+                BaseStudioItemNo = string.IsNullOrEmpty(fields[1]) ? fields[0] : fields[1],
+                LDrawItemNo = fields[2],
+                BLItemNo = fields.Length > 3 ? fields[3] : string.Empty,
+                Description = fields.Length > 4 ? fields[4] : string.Empty,
+            };
+            if (replace)
+            {
+                _byLDrawItemNo[LDrawKey(info.LDrawItemNo)] = info;
+                _byStudioItemNo[info.StudioItemNo] = info;
+            }
+            else
+            {
                 _byLDrawItemNo.TryAdd(LDrawKey(info.LDrawItemNo), info);
                 _byStudioItemNo.TryAdd(info.StudioItemNo, info);
-                if (!string.IsNullOrEmpty(info.BLItemNo))
+            }
+            if (!string.IsNullOrEmpty(info.BLItemNo))
+            {
+                if (replace)
+                {
+                    _byBLItemNo[info.BLItemNo.ToLower()] = info;
+                }
+                else
                 {
                     _byBLItemNo.TryAdd(info.BLItemNo.ToLower(), info);
                 }
             }
         }
-        Instance = this;
     }
 
     public PartInfo GetFirstMappingInfoFromLDraw(string ldrawItemNo)

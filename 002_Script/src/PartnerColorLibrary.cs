@@ -123,6 +123,7 @@ public class PartnerColorLibrary : Script.Supports.BaseColorLibrary, IInitializa
             studioColor.RGBColor = new RGBColor(studioColor.RGBValue[0], studioColor.RGBValue[1], studioColor.RGBValue[2]);
             studioColor.Alpha = pc.rgba.a / 255f;
             studioColor.IsShowOnColorPalette = true;
+            studioColor.IsCustomColor = !pc.isActive;
 
             // set category name
             if (pc.materialType.Equals("Standard", StringComparison.CurrentCultureIgnoreCase))

@@ -60,6 +60,11 @@ public class Preferences
 
     public ColorPalettePref ColorPalette { get; } = new ColorPalettePref();
 
+    /// <summary>
+    /// The custom order of the building palette's groups.
+    /// </summary>
+    public BucketLibrary_CustomOrderPref BucketLibrary_CustomOrderConfig { get; private set; } = new BucketLibrary_CustomOrderPref();
+
     public KeyboardShortcutPref KeyboardShortcutPref { get; } = new KeyboardShortcutPref();
 
     /// <summary>
@@ -81,6 +86,7 @@ public class Preferences
         Read(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
         ColorPalette.MyFavoriteColors.Clear();
         ColorPalette.MyFavoriteColors.AddRange(new ColorPalettePref(PlayerPrefs.GetString(k_KeyPrefix + nameof(ColorPalette), null)).MyFavoriteColors);
+        BucketLibrary_CustomOrderConfig = new BucketLibrary_CustomOrderPref(PlayerPrefs.GetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), null));
         var homeScreen = new HomeScreenPref(PlayerPrefs.GetString(k_KeyPrefix + nameof(HomeScreenConfig), null));
         HomeScreenConfig.Filter_CategoryType = homeScreen.Filter_CategoryType;
         HomeScreenConfig.Filter_SortType = homeScreen.Filter_SortType;
@@ -102,6 +108,7 @@ public class Preferences
         Write(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
         PlayerPrefs.SetString(k_KeyPrefix + nameof(ColorPalette), ColorPalette.ToString());
         PlayerPrefs.SetString(k_KeyPrefix + nameof(HomeScreenConfig), HomeScreenConfig.ToString());
+        PlayerPrefs.SetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), BucketLibrary_CustomOrderConfig.ToString());
         PlayerPrefs.Save();
     }
 

@@ -1,6 +1,7 @@
+using Script.UI_Script.Toolkit.Handlers;
 using Studio.Application.Services;
 using UnityEngine;
-using UnityEngine.UI;
+using BelleMexWrapper = BLStudioWrapper;
 
 /// <summary>
 /// One tab for one open file. It shows the file name with a "*" while modified, resizes itself to

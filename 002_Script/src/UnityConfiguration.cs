@@ -9,7 +9,7 @@ using Script.Services;
 using Script.Supports.StudioPath;
 using Script.UI_Script.Toolkit.Controllers;
 using Script.UI_Script.Toolkit.Views;
-using Script.Supports.Utils;
+using Studio.Application.Utility;
 using Studio.Application.Services;
 using Studio.Application.Services.DataManagement;
 using Studio.Application.Signals;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PriviNex.Studio.Common;
 
 /// <summary>
 /// Update prompt in which Update now calls onSubmit and Not now or close calls onCancel; either way

@@ -35,7 +35,7 @@ public class Currency_Popup : MonoBehaviour {
 		getComponents();
 		trsBackGnd.GetComponent<UISprite>().width = popUpList.mWidth;
 		trsBorder.GetComponent<UISprite>().width = popUpList.mWidth;
-		createMenuItemByCurrencyInfo(BLCurrencyInfoManager.Instacne.getCurrencyInfos(), popUpList.mWidth);
+		createMenuItemByCurrencyInfo(BLCurrencyInfoManager.Instance.getCurrencyInfos(), popUpList.mWidth);
 	}
 	
 	

@@ -2,6 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Studio.Common;
+using Studio.Connectivity;
+using Extenstions = Studio.Connectivity.GridExtensions;
+using BelleMex = BLStudio;
 
 public class GlobalConnectivityManager {
     private const float PRECISION_FLOAT_ZERO = 0.02f;
@@ -163,12 +167,12 @@ public class GlobalConnectivityManager {
     #endregion
     #region FUNCTION OF GAME WORLD EVENT HANDLER
     /// <summary>
-    /// Must be called once GameWorld.Current exists, since the constructor does not hook game world
-    /// events; calling it twice would add each part twice.
+    /// Must be called once with the signal bus GameWorld fires its part signals on, since the
+    /// constructor does not hook game world events; calling it twice would add each part twice.
     /// </summary>
-    public void initEventListenerForGameWorld() {
-        GameWorld.Current.onAddedPart += addPart;
-        GameWorld.Current.onRemovedPart += removePart;
+    public void initEventListenerForGameWorld(Zenject.SignalBus signalBus) {
+        signalBus.Subscribe<Script.StudioZenject.Signals.Model.PartAddedSignal>(signal => addPart(signal.Part));
+        signalBus.Subscribe<Script.StudioZenject.Signals.Model.PartRemovedSignal>(signal => removePart(signal.Step, signal.Part));
     }
     #endregion
     /// <summary>
@@ -897,7 +901,7 @@ public class GlobalConnectivityManager {
             mat.SetColumn(3, mat.GetColumn(3) + (Vector4)(pointingPos - SelectionManager.Instance.StartHitPosInWorld));
         }
         else {
-            mat.SetColumn(3, mat.GetColumn(3) + (Vector4)(pointingPos - mat.MultiplyPoint3x4(FlexibleBrickManager.Instance.DraggingMass.pos)));
+            mat.SetColumn(3, mat.GetColumn(3) + (Vector4)(pointingPos - mat.MultiplyPoint3x4(FlexibleBrickManager.Instance.DraggingMass.Pos)));
         }
         // SetColumn with a Vector3 cast leaves w at 0, so m33 is set back to 1 for an affine
         // transform.
@@ -1255,7 +1259,7 @@ public class GlobalConnectivityManager {
         zoomScale = 2 / zoomScale;
         int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
         // Holding Shift narrows the search around the mouse from CoarseX15 to CoarseX3 units.
-        if(KeyboardShortCutManager.IsShift) {
+        if((Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))) {
             threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
         }
         threshold = (int)(threshold * zoomScale);
@@ -1394,7 +1398,7 @@ public class GlobalConnectivityManager {
         // the threshold is measured at the test position.
         Vector3 worldMousePos = SelectionManager.Instance.PointingPosInWorld + testPos - draggingPart.Position;
         int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
-        if(KeyboardShortCutManager.IsShift) {
+        if((Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))) {
             threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
         }
         for(int i = 0; i < selectingList.Count; i++) {
@@ -1775,7 +1779,7 @@ public class GlobalConnectivityManager {
     /// smallest box extent, or when one is hit by the rays along the four body diagonals, cast both
     /// ways.
     /// </summary>
-    private bool checkBox(ColliderBox boxCollider, Matrix4x4 partTransformMatrix) {
+    private bool checkBox(ICollider boxCollider, Matrix4x4 partTransformMatrix) {
         Vector3 centerPointInLDU = partTransformMatrix.MultiplyPoint3x4(boxCollider.TransformMatrix.GetColumn(3));
         Vector3 corner_a, corner_b, size;
         size = boxCollider.Size;

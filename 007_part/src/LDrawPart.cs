@@ -20,6 +20,9 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 
 	public LDrawPartDelegate onModelModified;
 
+	// Raised for every part whose model changed, after the part's own onModelModified.
+	public static LDrawPartDelegate onModelModified_s;
+
 	public LDrawPartDelegate onModelRenamed;
 
 	public LDrawPartDelegate onEnableStateChanged;
@@ -420,6 +423,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 			{
 				onModelModified(this);
 			}
+			onModelModified_s?.Invoke(this);
 		}
 	}
 
@@ -574,6 +578,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		{
 			onModelModified(this);
 		}
+		onModelModified_s?.Invoke(this);
 		// A change inside a nested sub-model is passed up so the sub-model holding this part also
 		// reports a change.
 		if (ParentStep != null && ParentStep.ParentModel != null && ParentStep.ParentModel.IsSavedAsSubModel)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BelleMex = BLStudio;
 using UnityEngine;
 
 /// <summary>

@@ -72,5 +72,13 @@ namespace Zenject
             Info.Concrete = typeof(TConcrete);
             return this;
         }
+
+        // The value is read from another bound object when it is first needed.
+        public ConcreteIdArgConditionCopyNonLazyBinder FromResolveGetter<TObj>(System.Func<TObj, TContract> getter)
+        {
+            Info.Source = BindSource.Method;
+            Info.Method = c => getter(c.Resolve<TObj>());
+            return this;
+        }
     }
 }

@@ -9,15 +9,18 @@ using Zenject;
 namespace Studio.Tests
 {
     /// <summary>
-    /// Loads the first scene the way host/ does, under a fresh root folder.
+    /// Loads the first scene the way host/ does, under a fresh root folder, without its start-up sequence.
     /// </summary>
     public static class HostScene
     {
-        public static DiContainer LoadFirstScene(out string root)
+        public static DiContainer LoadFirstScene(out string root, Action<string> beforeLoad = null)
         {
             root = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName());
             StudioHost.Prepare(root);
+            beforeLoad?.Invoke(root);
             SceneManager.LoadScene(0);
+            // Tests of single parts drive them directly: the start-up sequence (Startup/StartupScene) stays out.
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<UnityConfiguration>());
             UnityEngine.PlayerLoopStandIn.RunFrame();
             return UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
         }

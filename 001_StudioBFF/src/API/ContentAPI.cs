@@ -20,5 +20,17 @@ namespace Studio.BFF.API
         {
             return SendAsync<ExternalLinksResponseDTO>(HttpMethod.Get, "content/external-links?locale=" + Uri.EscapeDataString(locale), null, true, cancellationToken);
         }
+
+        public UniTask<APIResponse<AppNotificationsResponseDTO>> GetCriticalNotificationsAsync(AppTypeDTO appType, string appVersion, OSTypeDTO osType,
+            string osVersion, string locale, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<AppNotificationsResponseDTO>(HttpMethod.Get, "content/notifications?appType=" + appType + "&appVersion=" + Uri.EscapeDataString(appVersion)
+                + "&osType=" + osType + "&osVersion=" + Uri.EscapeDataString(osVersion) + "&locale=" + Uri.EscapeDataString(locale), null, true, cancellationToken);
+        }
+
+        public UniTask<APIResponse<FeaturedItemsResponseDTO>> GetFeaturedItemsAsync(string locale, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<FeaturedItemsResponseDTO>(HttpMethod.Get, "content/featured-items?locale=" + Uri.EscapeDataString(locale), null, true, cancellationToken);
+        }
     }
 }

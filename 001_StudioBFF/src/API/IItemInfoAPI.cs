@@ -11,5 +11,7 @@ namespace Studio.BFF.API
     public interface IItemInfoAPI
     {
         UniTask<APIResponse<ItemMetaInfoBatchResponseDTO>> PostBatchMetaInfoQueryAsync(ItemIDsBatchQueryDTO query, CancellationToken cancellationToken = default);
+
+        UniTask<APIResponse<InventoryItemDTO>> GetInventoryAsync(ItemTypeDTO itemType, string itemNumber, CancellationToken cancellationToken = default);
     }
 }

@@ -21,5 +21,11 @@ namespace Studio.BFF.API
             SortOrderDTO sortOrder, float partNotMissingRatio, string textFilter, CancellationToken cancellationToken = default);
 
         UniTask<APIResponse<LEGOSetCategoriesResponseDTO>> GetLEGOSetCategoriesAsync(CancellationToken cancellationToken = default);
+
+        UniTask<APIResponse<LEGOSetListResponseDTO>> GetPopularLEGOSetsAsync(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType,
+            SortOrderDTO sortOrder, float partNotMissingRatio, string textFilter, CancellationToken cancellationToken = default);
+
+        UniTask<APIResponse<LEGOSetListResponseDTO>> GetWantedListLEGOSetsAsync(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType,
+            SortOrderDTO sortOrder, float partNotMissingRatio, string textFilter, CancellationToken cancellationToken = default);
     }
 }

@@ -19,5 +19,10 @@ namespace Studio.BFF.API
         {
             return SendAsync<ItemMetaInfoBatchResponseDTO>(HttpMethod.Post, "items/meta/batch", query, true, cancellationToken);
         }
+
+        public UniTask<APIResponse<InventoryItemDTO>> GetInventoryAsync(ItemTypeDTO itemType, string itemNumber, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<InventoryItemDTO>(HttpMethod.Get, $"items/{itemType.ToString().ToUpperInvariant()}/{System.Uri.EscapeDataString(itemNumber)}/inventory", null, true, cancellationToken);
+        }
     }
 }

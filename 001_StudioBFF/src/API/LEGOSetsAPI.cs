@@ -38,6 +38,20 @@ namespace Studio.BFF.API
             return SendAsync<LEGOSetCategoriesResponseDTO>(HttpMethod.Get, "sets/categories", null, true, cancellationToken);
         }
 
+        public UniTask<APIResponse<LEGOSetListResponseDTO>> GetPopularLEGOSetsAsync(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType,
+            SortOrderDTO sortOrder, float partNotMissingRatio, string textFilter, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<LEGOSetListResponseDTO>(HttpMethod.Get,
+                "sets/popular" + Query(page, pageSize, categoryName, sortType, sortOrder, partNotMissingRatio, textFilter), null, true, cancellationToken);
+        }
+
+        public UniTask<APIResponse<LEGOSetListResponseDTO>> GetWantedListLEGOSetsAsync(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType,
+            SortOrderDTO sortOrder, float partNotMissingRatio, string textFilter, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<LEGOSetListResponseDTO>(HttpMethod.Get,
+                "sets/wanted" + Query(page, pageSize, categoryName, sortType, sortOrder, partNotMissingRatio, textFilter), null, true, cancellationToken);
+        }
+
         private static string Query(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType, SortOrderDTO sortOrder,
             float partNotMissingRatio, string textFilter)
         {

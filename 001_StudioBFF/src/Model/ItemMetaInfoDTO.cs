@@ -15,6 +15,18 @@ namespace Studio.BFF.Model
         [DataMember(Name = "weight", EmitDefaultValue = true)]
         public double Weight { get; set; }
 
+        /// <summary>
+        /// For a set: its box's size in centimetres.
+        /// </summary>
+        [DataMember(Name = "boxWidth", EmitDefaultValue = true)]
+        public double BoxWidth { get; set; }
+
+        [DataMember(Name = "boxHeight", EmitDefaultValue = true)]
+        public double BoxHeight { get; set; }
+
+        [DataMember(Name = "boxLength", EmitDefaultValue = true)]
+        public double BoxLength { get; set; }
+
         [DataMember(Name = "colors", EmitDefaultValue = true)]
         public List<ItemColorDTO> Colors { get; set; }
     }

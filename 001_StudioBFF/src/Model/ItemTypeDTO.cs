@@ -8,6 +8,10 @@ namespace Studio.BFF.Model
     public enum ItemTypeDTO
     {
         [EnumMember(Value = "PART")]
-        Part
+        Part,
+        [EnumMember(Value = "SET")]
+        Set,
+        [EnumMember(Value = "MINIFIG")]
+        Minifig
     }
 }

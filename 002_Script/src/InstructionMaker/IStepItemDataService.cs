@@ -1,6 +1,5 @@
 namespace InstructionMaker{
 using System.Collections.Generic;
-using DataModel;
 using UnityEngine;
 
     /// <summary>

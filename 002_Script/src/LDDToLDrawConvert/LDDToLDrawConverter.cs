@@ -1,6 +1,6 @@
 namespace LDDToLDrawConvert
 {
-    using Studio.Application.Configuration.Path;
+    using Script.Supports;
     using Studio.Application.Services;
     using Studio.DataModel.Info;
     using System;

@@ -18,11 +18,20 @@ namespace Studio.Startup.MonoInstallers
         [SerializeField]
         private DynamicPathBase _externalEndPointsMapFilePath;
 
+        [SerializeField]
+        private Script.Preference.UnityAnalyticsPreferences _unityAnalyticsPreferences;
+
+        [SerializeField]
+        private Script.Preference.YesNoDialogDontShowAgainPreferences _yesNoDialogDontShowAgainPreferences;
+
+        [SerializeField]
+        private Script.Preference.LEGOSetSearchPreferences _legoSetSearchPreferences;
+
         public override void InstallBindings()
         {
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
-            // LDraw core: feature flags (none on), part folders, the part path index and the colour table.
-            Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new Studio.DataModel.Info.OptionalFeature[0])).AsSingle();
+            // LDraw core: feature flags (parts updates and contests on), part folders, the part path index and the colour table.
+            Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new[] { Studio.DataModel.Info.OptionalFeature.CheckForBrickUpdates, Studio.DataModel.Info.OptionalFeature.CommunityContests })).AsSingle();
             Container.Bind<CustomPartsManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<Script.Supports.NewPartsUpdatePathList>().AsSingle().NonLazy();
             Container.Bind<LDrawPathLibrary>().AsSingle().NonLazy();
@@ -36,6 +45,8 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Script.Physics.ColliderDatabaseService>().AsSingle();
             // Model core: the loaded file and the model library, which reads parts on its own thread.
             Container.BindInterfacesAndSelfTo<Script.Services.LoadedFileService>().AsSingle().NonLazy();
+            // Reference images of the loaded file; their changes can be recorded for undo.
+            Container.Bind<Script.Services.IReferenceImageService>().To<Script.Services.ReferenceImageService>().AsSingle();
             Container.BindInterfacesAndSelfTo<ModelLibrary>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<BLBrickMetaInfoManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<StudioBFFAPIConfigurationWithToken>().AsSingle();
@@ -95,6 +106,20 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<PriceGuideAPI>().AsSingle();
             Container.BindInterfacesAndSelfTo<GalleryModelAPI>().AsSingle();
             Container.Bind<Services.GalleryModelUploader.IGalleryModelUploaderService>().To<Services.GalleryModelUploader.GalleryModelUploaderService>().AsSingle();
+            // Home screen: its preferences, the gallery, featured items, inventories and the texture caches.
+            Container.Bind<Script.Preference.IHomeScreenPreferences>().To<Script.Preference.HomeScreenPreferences>().AsSingle();
+            Container.Bind<Script.Preference.IHomeScreenGalleryPreferences>().To<Script.Preference.HomeScreenGalleryPreferences>().AsSingle();
+            Container.Bind<Script.Preference.IDismissedFeaturedItemPreferences>().To<Script.Preference.DismissedFeaturedItemPreferences>().AsSingle();
+            Container.Bind<Script.Services.IGalleryModelService>().To<Script.Services.GalleryModelService>().AsSingle();
+            Container.Bind<Script.Services.GalleryCategoryService.IGalleryCategoryService>().To<Script.Services.GalleryCategoryService.GalleryCategoryService>().AsSingle();
+            Container.Bind<Script.Services.FeaturedItems.IFeaturedItemService>().To<Script.Services.FeaturedItems.FeaturedItemService>().AsSingle();
+            Container.Bind<Script.Services.Inventory.IInventoryService>().To<Script.Services.Inventory.InventoryService>().AsSingle();
+            Container.Bind<Script.Services.Info.IAppLaunchIDService>().To<Script.Services.Info.AppLaunchIDService>().AsSingle();
+            Container.BindInterfacesTo<Script.Services.WebTextureCache>().AsSingle();
+            Container.BindFactory<Script.Services.IWebCache<Texture2D>, Script.Services.IWebCache<Texture2D>.Factory>().To<Script.Services.WebTextureCache>();
+            Container.Bind<Script.Services.VideoPlayback.IPlayingVideoFactory<RenderTexture>>().To<Script.Services.VideoPlayback.VideoOnRenderTextureFactory>().AsSingle();
+            HomeScreenInstaller.Install(Container);
+            Container.BindInterfacesTo<Script.Preference.LEGOSetSearchPreferences>().FromInstance(_legoSetSearchPreferences).AsSingle();
             Container.Bind<Script.Services.IThirdPartyServicesStatusService>().To<Script.Services.ThirdPartyServicesStatusService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.LoginStartupService>().AsSingle();
             // Data updates from the update server; <AppDirectory>/TestServer2.txt names another server.
@@ -105,6 +130,71 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Studio.Application.Services.DataManagement.ContestPaletteUpdateService>().AsSingle()
                 .WithArguments(ContestInfoURL(Container.Resolve<Script.Supports.StudioPath.AppDirectory>().Path),
                     System.IO.Path.Combine(Container.Resolve<Script.Supports.StudioPath.AppDataDirectory>().Path, "ContestPalette"));
+            // Palettes: official and red-data parts, the palette factories and the palette database, which loads every palette at start.
+            Container.BindInterfacesAndSelfTo<PartnerTool.OfficialBricks.OfficialPartsService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<PartnerTool.OfficialBricks.OfficialPartsLoader>().AsSingle();
+            Container.BindInterfacesAndSelfTo<PartnerTool.OfficialBricks.OfficialPartsVersionChecker>().AsSingle();
+            Container.Bind<PartnerTool.PartnerToolBackend.IPartnerToolConfigFileIOService>().To<PartnerTool.PartnerToolBackend.PartnerToolConfigFileIOService>().AsSingle();
+            Container.Bind<PartnerTool.PartnerToolBackend.IPartnerToolConfig>().FromResolveGetter<PartnerTool.PartnerToolBackend.IPartnerToolConfigFileIOService>(s => s.ReadConfigFileFromSystem()).AsSingle();
+            Container.Bind<PartnerTool.PartnerToolBackend.IPartnerToolApi>().To<PartnerTool.PartnerToolBackend.PartnerToolApi>().AsSingle();
+            Container.Bind<PartnerTool.OfficialBricks.IOfficialPartsUpdater>().To<PartnerTool.OfficialBricks.OfficialPartsUpdater>().AsSingle().IfNotBound();
+            Container.BindInterfacesAndSelfTo<PartnerTool.RedData.RedDataPartsService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<PartnerTool.RedData.RedDataPartsLoader>().AsSingle();
+            Container.BindFactory<Bucket, Bucket_Factory>();
+            Container.BindFactory<Bucket, Script.Bucket.BrickPaletteInitializationData, BrickPalette, Script.Bucket.BrickPalette_Factory>();
+            Container.BindInterfacesAndSelfTo<PaletteDataBase>().AsSingle()
+                .WithArguments(StudioPathInfoManager.ContestPaletteDirectory, StudioPathInfoManager.Instance.BucketFolderDirectory + "MyCollection").NonLazy();
+            Container.Bind<BucketLibrary>().AsSingle().NonLazy();
+            // Colour finder: the official colours by family, with search and the legacy toggle.
+            Container.Bind<Studio.View.Overlay.IOverlayShadowRoot>().To<ShadowRoot>().AsTransient();
+            Container.BindFactory<Studio.Startup.UIInstallers.IColorFinderOfficialColorsView, Studio.Startup.UIInstallers.IColorFinderOfficialColorsView.Factory>()
+                .FromMethod(c => c.Instantiate<Studio.Startup.UIInstallers.ColorFinderOfficialColorsView>(ViewRoot(c, "ColorFinderOfficialColorsView")));
+            Container.Bind<IColorFinder>().To<Script.PartnerTool.UI.ColorFinderOfficialColors.ColorFinderOfficialColorsController>().AsSingle();
+            Container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, Script.UI_Script.PopUpDialog.YesNoDialogWithDontShowAgainCheckBox, Script.UI_Script.PopUpDialog.YesNoDialogWithDontShowAgainCheckBox_Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.PopUpDialog.YesNoDialogWithDontShowAgainCheckBox>(ViewRoot(c, "YesNoDialogWithDontShowAgainCheckBox"), data));
+            // My Collection palette: the signed-in user's parts, kept in step on sign-in and sign-out.
+            Container.BindInterfacesAndSelfTo<MyInventoryAPI>().AsSingle();
+            Container.Bind<Script.UI_Script.PopUpDialog.OverlayShadowPanelRoot>().AsSingle();
+            Container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, Script.UI_Script.PopUpDialog.YesNoLearnMoreDialog, Script.UI_Script.PopUpDialog.YesNoLearnMoreDialog_Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.PopUpDialog.YesNoLearnMoreDialog>(ViewRoot(c, "YesNoLearnMoreDialog"), data));
+            Container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, Script.UI_Script.PopUpDialog.YesNoDialogStyle2, Script.UI_Script.PopUpDialog.YesNoDialogStyle2_Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.PopUpDialog.YesNoDialogStyle2>(ViewRoot(c, "YesNoDialogStyle2"), data));
+            Container.BindInterfacesAndSelfTo<Script.Services.MyCollectionPartsPaletteService>().AsSingle().WithArguments("https://studio.example/help/my-collection-parts");
+            Container.DeclareSignal<Studio.Application.Signals.HomeScreenClosedSignal>().OptionalSubscriber();
+            // The start-up sequence (UnityConfiguration): consent, versions, critical notifications, analytics.
+            Container.Bind<Script.Preference.IUnityAnalyticsPreferences>().FromInstance(_unityAnalyticsPreferences).AsSingle();
+            Container.Bind<Unity.Services.Analytics.IAnalyticsService>().FromInstance(Unity.Services.Analytics.AnalyticsService.Instance).AsSingle();
+            Container.BindInterfacesAndSelfTo<Script.Services.UnityAnalyticsService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Script.PriviNex.Analytics.StudioAnalyticsService>().AsSingle();
+            Container.Bind<Script.Patcher.IStudioVersionInfoService>().To<Script.Patcher.StudioVersionInfoService>().AsSingle();
+            Container.Bind<Script.Services.Info.IAppVersionService>().To<Script.Services.Info.AppVersionService>().AsSingle();
+            Container.Bind<Script.Services.Info.ISystemInfoService>().To<Script.Services.Info.SystemInfoService>().AsSingle();
+            Container.Bind<Script.Preference.ICriticalNotificationPreferences>().To<Script.Preference.CriticalNotificationPreferences>().AsSingle();
+            Container.Bind<Script.Services.ICriticalNotificationService>().To<Script.Services.CriticalNotificationService>().AsSingle();
+            Container.BindFactory<Script.UI_Script.Toolkit.Controllers.ICriticalNotificationController.InitializationData, Script.UI_Script.Toolkit.Controllers.ICriticalNotificationController, Script.UI_Script.Toolkit.Controllers.ICriticalNotificationController.Factory>()
+                .FromFactory<Studio.UI.Factories.ControllerFactory<Script.UI_Script.Toolkit.Controllers.ICriticalNotificationController.InitializationData, ICriticalNotificationPopupView, Script.UI_Script.Toolkit.Controllers.CriticalNotificationController, ICriticalNotificationPopupView.Factory>>();
+            Container.Bind<Script.Services.IStudioPartRevisionInfoService>().To<Script.Services.StudioPartRevisionInfoService>().AsSingle();
+            Container.DeclareSignal<Studio.Application.Signals.ApplicationStartSignal>();
+            Container.BindInterfacesTo<Studio.PreferencesFramework.PlayerPrefsPreferenceStorage>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Script.ActivityTracking.General.ReportShowHomeScreenSettingOnce>().AsSingle();
+            Container.Bind<Script.Preference.YesNoDialogDontShowAgainPreferences>().FromInstance(_yesNoDialogDontShowAgainPreferences).AsSingle();
+            Container.Bind<Script.Services.IPriviNexLoginDialogService>().To<Script.Services.PriviNexLoginDialogService>().AsSingle();
+            // Converters: LDD and LXFML files opened as LDraw models, LXFML 9.0 Lite export.
+            Container.Bind<LDDToLDrawConvert.ILDDToLDrawConverter>().To<LDDToLDrawConvert.LDDToLDrawConverter>().AsSingle();
+            Container.Bind<PartnerTool.LxfmlSupport.ICommunityLDrawMappingService>().To<PartnerTool.LxfmlSupport.CommunityLDrawMappingService>().AsSingle();
+            Container.Bind<PartnerTool.LxfmlSupport.ILDrawPartLxfmlConversionService>().To<PartnerTool.LxfmlSupport.LDrawPartLxfmlConversionService>().AsSingle();
+            Container.Bind<PartnerTool.LxfmlSupport.ILxfmlConverter>().To<PartnerTool.LxfmlSupport.LxfmlConverter>().AsSingle();
+            Container.Bind<LEGOModelImporter.ILDrawConverter>().To<PartnerTool.LxfmlSupport.LDrawConverter_V90>().AsSingle();
+            // Exports (OBJ, Collada) and wanted lists: part-out, conversion, upload.
+            Container.Bind<Script.Services.IObjSceneWriter>().To<Script.Services.ObjSceneWriter>().AsSingle();
+            Container.Bind<Script.Services.WantedLists.IPartOutService>().To<Script.Services.WantedLists.PartOutService>().AsSingle();
+            Container.Bind<Script.UI_Script.Exporter.IColladaExportJobFactory>().To<Script.UI_Script.Exporter.ColladaExportJobFactory>().AsSingle();
+            Container.Bind<Script.Services.ColladaExport.IColladaExportService>().To<Script.Services.ColladaExport.ColladaExportService>().AsSingle();
+            Container.Bind<Script.Services.WantedLists.IWantedListConverter>().To<Script.Services.WantedLists.WantedListConverter>().AsSingle();
+            Container.BindInterfacesAndSelfTo<WantedListAPI>().AsSingle();
+            Container.Bind<Script.Services.WantedLists.IWantedListUploadService>().To<Script.Services.WantedLists.WantedListUploadService>().AsSingle();
+            Container.BindFactory<Script.UI_Script.PopUpDialog.ITryAgainDialog.InitializationData, Script.UI_Script.PopUpDialog.ITryAgainDialog, Script.UI_Script.PopUpDialog.ITryAgainDialog.Factory>()
+                .FromMethod((c, data) => TryAgainWindow.Instantiate(data.Content, data.Title));
         }
 
         /// <summary>

@@ -38,7 +38,13 @@ namespace Studio.UI.Utility
 
         private static string ElementName(VisualElementReferenceAttribute attribute, string memberName)
         {
-            return string.IsNullOrEmpty(attribute.Name) ? memberName : attribute.Name;
+            if (!string.IsNullOrEmpty(attribute.Name))
+            {
+                return attribute.Name;
+            }
+
+            // [field: VisualElementReference] marks the backing field "<Name>k__BackingField" of a property.
+            return memberName.StartsWith("<") ? memberName.Substring(1, memberName.IndexOf('>') - 1) : memberName;
         }
 
         private static VisualElement Find(VisualElement root, string name, Type type)
@@ -74,6 +80,20 @@ namespace Studio.UI.Utility
         public static string FormatLabelLinkOpeningTag(string url, string color = null)
         {
             return $"<link=\"{url}\"><color={color ?? DefaultLinkColor}><u>";
+        }
+
+        /// <summary>
+        /// The scroll views inside this one stop taking the mouse wheel, so it scrolls this one.
+        /// </summary>
+        public static void DisallowChildScrolling(this ScrollView scrollView)
+        {
+            foreach (var child in scrollView.Query<ScrollView>().ToList())
+            {
+                if (child != scrollView)
+                {
+                    child.mouseWheelScrollSize = 0;
+                }
+            }
         }
     }
 }

@@ -59,6 +59,19 @@ namespace Studio.Common
             return compare(ref other, tolerance) == 0;
         }
 
+        /// <summary>
+        /// -1, 0 or 1 as a is below, equal to (within tolerance) or above b.
+        /// </summary>
+        public static int FastCompare(float a, float b, float tolerance)
+        {
+            return CompareCoordinate(a, b, tolerance);
+        }
+
+        public static bool FastApproximately(float a, float b, float tolerance)
+        {
+            return CompareCoordinate(a, b, tolerance) == 0;
+        }
+
         private static int CompareCoordinate(float a, float b, float tolerance)
         {
             if (System.Math.Abs(a - b) < tolerance)

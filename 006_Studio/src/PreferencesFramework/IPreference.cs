@@ -12,5 +12,10 @@ namespace Studio.PreferencesFramework
         T DefaultValue { get; }
 
         event Action<T, T> ValueChanged;
+
+        /// <summary>
+        /// Stores the value without raising ValueChanged.
+        /// </summary>
+        void SetValueWithoutNotify(T value);
     }
 }

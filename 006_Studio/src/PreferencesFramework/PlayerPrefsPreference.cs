@@ -43,5 +43,10 @@ namespace Studio.PreferencesFramework
                 }
             }
         }
+
+        public void SetValueWithoutNotify(T value)
+        {
+            _storage.Write(_key, _toText(value));
+        }
     }
 }

@@ -41,5 +41,10 @@ namespace Studio.PreferencesFramework
                 }
             }
         }
+
+        public void SetValueWithoutNotify(T value)
+        {
+            _storage.Write(Key, JsonConvert.SerializeObject(value));
+        }
     }
 }

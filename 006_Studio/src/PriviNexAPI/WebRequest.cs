@@ -11,5 +11,13 @@ namespace Studio.PriviNexAPI
         {
             s_TemporaryCachePath = path;
         }
+
+        /// <summary>
+        /// A GET request for the file at the address; add headers, then send it for a file.
+        /// </summary>
+        public static global::PriviNex.Studio.PriviNexAPI.FileRequest GetRequest(string url)
+        {
+            return new global::PriviNex.Studio.PriviNexAPI.FileRequest(url);
+        }
     }
 }

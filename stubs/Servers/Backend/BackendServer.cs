@@ -1,6 +1,7 @@
 // Stand-in for the program's backend (BFF). Listens on 127.0.0.1 only and answers from the data files it
-// ships (sets, inventories, collections, linked users, links, status): it filters, sorts and pages set
-// lists, and issues, checks and refreshes tokens (guest, or signed in from a LEGO ID token that the
+// ships (sets, inventories, collections, linked users, links, status, gallery, featured items, images): it
+// filters, sorts and pages set and gallery lists, keeps likes and views while it runs,
+// and issues, checks and refreshes tokens (guest, or signed in from a LEGO ID token that the
 // sign-in stand-in's userinfo confirms).
 using System;
 using System.Collections.Generic;
@@ -30,18 +31,23 @@ namespace Studio.Stubs.Backend
         private readonly Dictionary<string, TokenInfo> _tokens = new Dictionary<string, TokenInfo>();
         private readonly TimeSpan _tokenLifetime;
         private readonly JObject _externalLinks;
+        private readonly JArray _notifications;
         private readonly JArray _users;
         private readonly JObject _status;
         private readonly JArray _sets;
         private readonly JObject _inventories;
         private readonly JObject _collections;
         private readonly JObject _items;
+        private readonly string _dataDirectory;
+        private readonly JObject _gallery;
+        private readonly Dictionary<string, HashSet<int>> _likes = new Dictionary<string, HashSet<int>>();
         private readonly string _signInUserInfoUrl;
         private readonly int _uploadSizeLimit;
         private readonly string _editModelUrlFormat;
         private readonly byte[] _uploadSecret = RandomNumberGenerator.GetBytes(32);
         private readonly Dictionary<string, byte[]> _storedFiles = new Dictionary<string, byte[]>();
         private readonly List<(string UserId, string Name, byte[] File)> _models = new List<(string, string, byte[])>();
+        private readonly List<(string UserId, string Name, JArray Items)> _wantedLists = new List<(string, string, JArray)>();
         private readonly int _port;
         private static readonly HttpClient s_httpClient = new HttpClient();
 
@@ -61,6 +67,11 @@ namespace Studio.Stubs.Backend
             _items = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "items.json")));
             _users = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "users.json")));
             _externalLinks = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "external_links.json")));
+            _dataDirectory = dataDirectory;
+            _gallery = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "gallery.json")));
+            foreach (var like in (JObject)_gallery["likes"])
+                _likes[like.Key] = new HashSet<int>(like.Value.Values<int>());
+            _notifications = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "notifications.json")));
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/api/");
         }
 
@@ -70,6 +81,11 @@ namespace Studio.Stubs.Backend
         /// The gallery models uploaded while it runs.
         /// </summary>
         public IReadOnlyList<(string UserId, string Name, byte[] File)> Models => _models;
+
+        /// <summary>
+        /// The wanted lists uploaded, oldest first.
+        /// </summary>
+        public IReadOnlyList<(string UserId, string Name, JArray Items)> WantedLists => _wantedLists;
 
         /// <summary>
         /// From status.json; false stands for a PriviNex maintenance.
@@ -122,6 +138,18 @@ namespace Studio.Stubs.Backend
                     Respond(context, storageStatus, storageError == null ? null : new { error = storageError }, storageError);
                     return;
                 }
+                // The partner tool's official bricks database, behind its own API key rather than a token.
+                if (route == "GET partner-tool/OfficialBricks" || route.StartsWith("GET files/partner-tool/"))
+                {
+                    RespondPartnerTool(context, route);
+                    return;
+                }
+                // Images and model files are fetched without a token, as from the storage.
+                if (route.StartsWith("GET images/") || route.StartsWith("GET files/models/"))
+                {
+                    RespondFile(context, route.Substring(route.IndexOf(' ') + 1).Replace("files/", ""));
+                    return;
+                }
 
                 var request = context.Request.HasEntityBody
                     ? JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd())
@@ -131,6 +159,7 @@ namespace Studio.Stubs.Backend
                     "POST auth/token/anonymous" => (200, IssueToken(null)),
                     "POST auth/token/logged-in" => LoggedIn((string)request["accessToken"]),
                     "POST auth/token/refresh" => Refresh((string)request["token"]),
+                    _ when route.StartsWith("GET wanted-lists/") => WantedListPage(route.Substring("GET wanted-lists/".Length)),
                     _ when !IsAuthorized(context.Request) => (401, new { error = "missing, unknown or expired token" }),
                     "GET status" => (200, new { status = _status["apiStatus"], sunsetDate = _status["sunsetDate"] }),
                     "GET status/third-party-services" => (200, new { priviNexAvailable = PriviNexAvailable }),
@@ -138,12 +167,35 @@ namespace Studio.Stubs.Backend
                     "GET sets/collection" => Caller(context.Request) is string userId
                         ? (200, Sets(context.Request, _collections[userId]?.Values<string>().ToList() ?? new List<string>()))
                         : (401, new { error = "sign in to see your collection" }),
+                    // Every set counts as popular here.
+                    "GET sets/popular" => (200, Sets(context.Request, null)),
+                    "GET inventory/parts" => Caller(context.Request) is string partsOwner
+                        ? (200, MyParts(partsOwner))
+                        : (401, new { error = "sign in to see your parts" }),
+                    "GET sets/wanted" => Caller(context.Request) is string wanter
+                        ? (200, Sets(context.Request, _gallery["wantedLists"]?[wanter]?.Values<string>().ToList() ?? new List<string>()))
+                        : (401, new { error = "sign in to see your wanted list" }),
                     "GET sets/categories" => (200, new { categories = _sets.Select(x => (string)x["categoryName"]).Distinct().OrderBy(c => c, StringComparer.Ordinal) }),
                     "GET gallery/upload-url" => Caller(context.Request) == null ? (401, new { error = "sign in to upload" }) : (200, UploadForm()),
+                    "POST wanted-lists" => UploadWantedList(Caller(context.Request), (string)request["name"], request["items"] as JArray),
                     "POST gallery/models" => RegisterModel(Caller(context.Request), (string)request["fileKey"], (string)request["modelName"]),
                     "POST items/meta/batch" => (200, ItemsMeta((JArray)request["items"])),
                     "POST priceguide/batch" => (200, PriceGuide((JArray)request["items"], (string)request["vatType"])),
                     "GET content/external-links" => (200, ExternalLinks(context.Request.QueryString["locale"])),
+                    "GET content/featured-items" => (200, new { items = _gallery["featured"].Select(f => Absolute((JObject)f, "mediaUrl")) }),
+                    "GET gallery/categories" => (200, GalleryCategories()),
+                    "GET gallery/models" => (200, GalleryModels(context.Request, null)),
+                    "GET gallery/models/liked" => Caller(context.Request) is string liker
+                        ? (200, GalleryModels(context.Request, m => LikesOf(liker).Contains((int)m["modelId"])))
+                        : (401, new { error = "sign in to see your likes" }),
+                    "GET gallery/models/mine" => Caller(context.Request) is string owner
+                        ? (200, MyGalleryModels(context.Request, owner))
+                        : (401, new { error = "sign in to see your models" }),
+                    "POST gallery/models/liked-status" => (200, new { liked = ((JArray)request["modelIds"] ?? new JArray()).Select(id => Caller(context.Request) is string u && LikesOf(u).Contains((int)id)) }),
+                    _ when route.StartsWith("GET sets/") && route.EndsWith("/instructions") => Instructions(Uri.UnescapeDataString(route.Split('/')[1])),
+                    _ when route.StartsWith("GET items/") && route.EndsWith("/inventory") => Inventory(route.Split('/')[1], Uri.UnescapeDataString(route.Split('/')[2])),
+                    _ when route.Contains(" gallery/models/") => GalleryModel(route, Caller(context.Request), request),
+                    "GET content/notifications" => (200, Notifications(context.Request.QueryString)),
                     _ => (404, (object)new { error = "no route " + route })
                 };
             }
@@ -153,6 +205,213 @@ namespace Studio.Stubs.Backend
             }
 
             Respond(context, status, body);
+        }
+
+        private void RespondFile(HttpListenerContext context, string relativePath)
+        {
+            var path = Path.GetFullPath(Path.Combine(_dataDirectory, Uri.UnescapeDataString(relativePath)));
+            // Every catalogue item image is the same picture here.
+            if (relativePath.StartsWith("images/items/"))
+                path = Path.Combine(_dataDirectory, "images", "item.png");
+            if (!path.StartsWith(Path.GetFullPath(_dataDirectory)) || !File.Exists(path))
+            {
+                Respond(context, 404, new { error = "no file " + relativePath });
+                return;
+            }
+
+            var bytes = File.ReadAllBytes(path);
+            context.Response.StatusCode = 200;
+            context.Response.KeepAlive = false;
+            context.Response.ContentType = "application/octet-stream";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        private string AbsoluteUrl(string relative)
+        {
+            return relative == null ? null : $"http://127.0.0.1:{_port}/api/{relative}";
+        }
+
+        private JObject Absolute(JObject item, string field)
+        {
+            var copy = (JObject)item.DeepClone();
+            copy[field] = AbsoluteUrl((string)item[field]);
+            return copy;
+        }
+
+        private HashSet<int> LikesOf(string userId)
+        {
+            lock (_likes)
+                return _likes.TryGetValue(userId, out var likes) ? new HashSet<int>(likes) : new HashSet<int>();
+        }
+
+        private IEnumerable<JObject> GalleryModelEntries => _gallery["models"].Cast<JObject>();
+
+        private object GalleryCategories()
+        {
+            var main = new[] { "Staff Picks", "Popular", "Vehicles", "Space", "Mecha", "Building", "Animal", "Character", "Seasonal", "Life", "Misc" };
+            return new
+            {
+                categories = main.Select(c => new { name = c, isActivity = false })
+                    .Concat(_gallery["activities"].Values<string>().Select(c => new { name = c, isActivity = true }))
+            };
+        }
+
+        /// <summary>
+        /// A model as the lists give it, liked or not by the caller.
+        /// </summary>
+        private object ModelOut(JObject m, string caller)
+        {
+            var creator = (JObject)_gallery["users"][(string)m["creatorId"]];
+            lock (m)
+                return new
+                {
+                    modelId = (int)m["modelId"], modelName = (string)m["modelName"],
+                    creator = new { userId = (string)m["creatorId"], username = (string)creator["username"], avatarUrl = AbsoluteUrl((string)creator["avatarUrl"]) },
+                    mainThumbnailUrl = AbsoluteUrl((string)m["images"][0]), mainImageUrl = AbsoluteUrl((string)m["images"][0]),
+                    publishDate = m["publishDate"], creationDate = m["creationDate"], modifiedDate = m["modifiedDate"],
+                    viewCount = (int)m["viewCount"], downloadCount = (int)m["downloadCount"], likeCount = (int)m["likeCount"],
+                    isLiked = caller != null && LikesOf(caller).Contains((int)m["modelId"]),
+                    isDownloadable = (bool)m["isDownloadable"], isPublished = m["publishDate"].Type != JTokenType.Null
+                };
+        }
+
+        private static object Page(HttpListenerRequest request, List<object> sorted)
+        {
+            int page = int.Parse(request.QueryString["page"] ?? "1"), pageSize = int.Parse(request.QueryString["pageSize"] ?? "20");
+            return new { totalCount = sorted.Count, models = sorted.Skip((page - 1) * pageSize).Take(pageSize) };
+        }
+
+        /// <summary>
+        /// Published models of the category ("Popular" or none: all; "Staff Picks"; a main category or
+        /// an activity), visibility (for sale or not), publish date and text; sorted and paged.
+        /// </summary>
+        private object GalleryModels(HttpListenerRequest request, Func<JObject, bool> only)
+        {
+            var query = request.QueryString;
+            var category = query["category"];
+            var text = query["textFilter"];
+            var days = query["publishDate"] switch { "Last24Hours" => 1, "Last7Days" => 7, "Last30Days" => 30, _ => 0 };
+            var models = GalleryModelEntries.Where(m => m["publishDate"].Type != JTokenType.Null)
+                .Where(m => only == null || only(m))
+                .Where(m => string.IsNullOrEmpty(category) || category == "Popular" || (category == "Staff Picks" ? (bool)m["staffPick"]
+                    : (string)m["category"] == category || (string)m["activity"] == category))
+                .Where(m => query["visibility"] switch { "PublicModelForSale" => (bool)m["forSale"], "PublicModelNotForSale" => !(bool)m["forSale"], _ => true })
+                .Where(m => days == 0 || (DateTime)m["publishDate"] >= DateTime.UtcNow.AddDays(-days))
+                .Where(m => string.IsNullOrEmpty(text) || ((string)m["modelName"]).Contains(text, StringComparison.OrdinalIgnoreCase));
+            Func<JObject, object> key = query["sortType"] switch
+            {
+                "Likes" or "RecentlyLiked" => m => (int)m["likeCount"],
+                "Views" => m => (int)m["viewCount"],
+                "Downloads" => m => (int)m["downloadCount"],
+                _ => m => (DateTime)m["publishDate"]
+            };
+            var sorted = query["sortOrder"] == "Ascending" ? models.OrderBy(key) : models.OrderByDescending(key);
+            return Page(request, sorted.Select(m => ModelOut(m, Caller(request))).ToList());
+        }
+
+        private object MyGalleryModels(HttpListenerRequest request, string owner)
+        {
+            var query = request.QueryString;
+            var models = GalleryModelEntries.Where(m => (string)m["creatorId"] == owner)
+                .Where(m => query["publishStatus"] switch
+                {
+                    "StudioGallery" => m["publishDate"].Type != JTokenType.Null,
+                    "Unpublished" => m["publishDate"].Type == JTokenType.Null,
+                    _ => true
+                });
+            Func<JObject, object> key = query["sortType"] switch
+            {
+                "ModelName" => m => (string)m["modelName"],
+                "CreationDate" => m => (DateTime)m["creationDate"],
+                _ => m => (DateTime)m["modifiedDate"]
+            };
+            var sorted = query["sortOrder"] == "Ascending" ? models.OrderBy(key) : models.OrderByDescending(key);
+            return Page(request, sorted.Select(m => ModelOut(m, owner)).ToList());
+        }
+
+        /// <summary>
+        /// Details, like, view and download address of one model; an unpublished model is seen only
+        /// by its creator.
+        /// </summary>
+        private (int, object) GalleryModel(string route, string caller, JObject request)
+        {
+            var parts = route.Split(' ', '/');
+            var model = int.TryParse(parts[3], out var id) ? GalleryModelEntries.FirstOrDefault(m => (int)m["modelId"] == id) : null;
+            if (model == null || (model["publishDate"].Type == JTokenType.Null && (string)model["creatorId"] != caller))
+                return (404, new { error = "no model " + parts[3] });
+            var action = parts[0] + " " + (parts.Length > 4 ? parts[4] : "");
+            switch (action)
+            {
+                case "GET ":
+                    return (200, new
+                    {
+                        partCount = (int)model["partCount"], lotCount = (int)model["lotCount"], colorCount = (int)model["colorCount"],
+                        hasCustomParts = (bool)model["hasCustomParts"], imageUrls = model["images"].Values<string>().Select(AbsoluteUrl),
+                        description = model["description"].Select(c => Absolute((JObject)c, "mediaUrl"))
+                    });
+                case "POST view":
+                    lock (model)
+                        model["viewCount"] = (int)model["viewCount"] + 1;
+                    return (200, ModelOut(model, caller));
+                case "PUT like":
+                    if (caller == null)
+                        return (401, new { error = "sign in to like" });
+                    lock (_likes)
+                    {
+                        if (!_likes.ContainsKey(caller))
+                            _likes[caller] = new HashSet<int>();
+                        var changed = (bool)request["liked"] ? _likes[caller].Add(id) : _likes[caller].Remove(id);
+                        if (changed)
+                            lock (model)
+                                model["likeCount"] = (int)model["likeCount"] + ((bool)request["liked"] ? 1 : -1);
+                    }
+                    return (200, ModelOut(model, caller));
+                case "GET download-url":
+                    if (caller == null)
+                        return (401, new { error = "sign in to download" });
+                    if (!(bool)model["isDownloadable"] && (string)model["creatorId"] != caller)
+                        return (403, new { error = "the creator does not share this model's file" });
+                    lock (model)
+                        model["downloadCount"] = (int)model["downloadCount"] + 1;
+                    return (200, new { url = AbsoluteUrl($"files/models/{id}.io") });
+                default:
+                    return (404, new { error = "no route " + route });
+            }
+        }
+
+        /// <summary>
+        /// One booklet for each known set (by number without its variant): the cover image and the file's address.
+        /// </summary>
+        private (int, object) Instructions(string setId)
+        {
+            if (!_sets.Any(x => ((string)x["setNumber"]).Split('-')[0] == setId))
+                return (404, new { error = "no instructions for " + setId });
+            return (200, new[] { new { coverUrl = AbsoluteUrl($"images/items/IN/0/{setId}-1.png"), fileUrl = AbsoluteUrl($"files/instructions/{setId}.pdf") } });
+        }
+
+        /// <summary>
+        /// A set's parts, each in the first colour items.json knows for it.
+        /// </summary>
+        private (int, object) Inventory(string itemType, string itemNumber)
+        {
+            var set = itemType == "SET" ? _sets.Cast<JObject>().FirstOrDefault(x => (string)x["setNumber"] == itemNumber) : null;
+            if (set == null)
+                return (404, new { error = $"no inventory of {itemType} {itemNumber}" });
+            return (200, new
+            {
+                itemNumber, itemName = set["setName"], itemType = "SET",
+                subItems = ((JObject)set["parts"]).Properties().Select(p => new
+                {
+                    item = new
+                    {
+                        item = new { itemNumber = p.Name, itemName = "Part " + p.Name, itemType = "PART" },
+                        quantity = (int)p.Value, extraQuantity = 0,
+                        colorId = int.Parse(((JObject)Item(p.Name)?["colors"])?.Properties().First().Name ?? "0")
+                    }
+                })
+            });
         }
 
         private static void Respond(HttpListenerContext context, int status, object body, string reason = null)
@@ -167,6 +426,71 @@ namespace Studio.Stubs.Backend
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        /// A user's parts from inventories.json, each in the first colour items.json knows for it
+        /// (colour 0 when it knows none).
+        /// </summary>
+        private object MyParts(string userId)
+        {
+            var inventory = _inventories[userId] as JObject ?? new JObject();
+            return new
+            {
+                items = inventory.Properties().Select(p => new
+                {
+                    itemNumber = p.Name,
+                    color = int.TryParse((Item(p.Name)?["colors"] as JObject)?.Properties().FirstOrDefault()?.Name, out var color) ? color : 0,
+                    quantity = (int)p.Value
+                })
+            };
+        }
+
+        /// <summary>
+        /// The link to the official parts database (the folder partner-tool/OfficialParts.zip, zipped),
+        /// dated by its newest file, or the zip itself; both need the key in partner-tool/key.txt.
+        /// </summary>
+        private void RespondPartnerTool(HttpListenerContext context, string route)
+        {
+            var folder = Path.Combine(_dataDirectory, "partner-tool");
+            if (context.Request.Headers["x-api-key"] != File.ReadAllText(Path.Combine(folder, "key.txt")).Trim())
+            {
+                Respond(context, 403, new { error = "unknown api key" });
+                return;
+            }
+
+            var database = Path.Combine(folder, "OfficialParts.zip");
+            byte[] zip;
+            using (var stream = new MemoryStream())
+            {
+                using (var archive = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create, true))
+                {
+                    foreach (var file in Directory.GetFiles(database, "*", SearchOption.AllDirectories))
+                        System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(archive, file, Path.GetRelativePath(database, file).Replace('\\', '/'));
+                }
+                zip = stream.ToArray();
+            }
+
+            if (route.StartsWith("GET files/"))
+            {
+                context.Response.StatusCode = 200;
+                context.Response.KeepAlive = false;
+                context.Response.ContentType = "application/zip";
+                context.Response.ContentLength64 = zip.Length;
+                context.Response.OutputStream.Write(zip, 0, zip.Length);
+                context.Response.Close();
+                return;
+            }
+
+            var lastModified = Directory.GetFiles(database, "*", SearchOption.AllDirectories).Max(File.GetLastWriteTimeUtc);
+            Respond(context, 200, new
+            {
+                name = "OfficialParts.zip",
+                presignedUrl = AbsoluteUrl("files/partner-tool/OfficialParts.zip"),
+                utcExpiration = DateTime.UtcNow.AddHours(1),
+                utcLastModified = lastModified,
+                size = zip.Length
+            });
         }
 
         private string Sign(string fileKey)
@@ -201,6 +525,39 @@ namespace Studio.Stubs.Backend
             lock (_storedFiles)
                 _storedFiles[Encoding.UTF8.GetString(key)] = file;
             return (204, null);
+        }
+
+        /// <summary>
+        /// A signed-in user's wanted list: a name and items each with a type, number, colour and a positive
+        /// quantity; the answer names the page (on this server) where the user completes the list.
+        /// </summary>
+        private (int, object) UploadWantedList(string userId, string name, JArray items)
+        {
+            if (userId == null)
+                return (401, new { error = "sign in to upload a wanted list" });
+            if (string.IsNullOrWhiteSpace(name) || items == null || items.Count == 0
+                || items.Any(i => string.IsNullOrEmpty((string)i["itemType"]) || string.IsNullOrEmpty((string)i["itemNumber"])
+                    || i["colorId"] == null || (int?)i["quantity"] is not > 0))
+                return (400, new { error = "a wanted list needs a name and items with type, number, colour and quantity" });
+            lock (_wantedLists)
+            {
+                _wantedLists.Add((userId, name, items));
+                return (200, new { completeUploadUrl = $"http://127.0.0.1:{_port}/api/wanted-lists/{_wantedLists.Count}" });
+            }
+        }
+
+        /// <summary>
+        /// The page that completes an uploaded wanted list: its name and items.
+        /// </summary>
+        private (int, object) WantedListPage(string id)
+        {
+            lock (_wantedLists)
+            {
+                if (!int.TryParse(id, out var index) || index < 1 || index > _wantedLists.Count)
+                    return (404, new { error = "no such wanted list" });
+                var list = _wantedLists[index - 1];
+                return (200, new { name = list.Name, items = list.Items });
+            }
         }
 
         private (int, object) RegisterModel(string userId, string fileKey, string modelName)
@@ -343,10 +700,20 @@ namespace Studio.Stubs.Backend
         /// </summary>
         private object ItemsMeta(JArray items)
         {
+            // A set weighs its parts plus 50 g of box; the box grows with its number of lots.
+            var sets = (items ?? new JArray()).Where(x => (string)x["itemType"] == "SET")
+                .Select(x => _sets.Cast<JObject>().FirstOrDefault(s => (string)s["setNumber"] == (string)x["itemNumber"])).Where(s => s != null)
+                .Select(s => (object)new
+                {
+                    itemNumber = (string)s["setNumber"],
+                    weight = 50 + ((JObject)s["parts"]).Properties().Sum(p => (int)p.Value * ((double?)Item(p.Name)?["weight"] ?? 1)),
+                    boxWidth = 19 + ((JObject)s["parts"]).Count, boxHeight = 5, boxLength = 26
+                });
             return new
             {
-                items = (items ?? new JArray()).Select(x => (string)x["itemNumber"]).Where(n => Item(n) != null)
-                    .Select(n => new { itemNumber = n, weight = (double)Item(n)["weight"], colors = ((JObject)Item(n)["colors"]).Properties().Select(c => new { colorId = int.Parse(c.Name) }) })
+                items = (items ?? new JArray()).Where(x => (string)x["itemType"] != "SET").Select(x => (string)x["itemNumber"]).Where(n => Item(n) != null)
+                    .Select(n => (object)new { itemNumber = n, weight = (double)Item(n)["weight"], colors = ((JObject)Item(n)["colors"]).Properties().Select(c => new { colorId = int.Parse(c.Name) }) })
+                    .Concat(sets)
             };
         }
 
@@ -365,9 +732,39 @@ namespace Studio.Stubs.Backend
             };
         }
 
+        /// <summary>
+        /// The notifications whose app types and OS types include the caller's and whose version range
+        /// (fromVersion inclusive, toVersion exclusive) holds its version; texts in the asked locale
+        /// where the entry has them.
+        /// </summary>
+        private object Notifications(System.Collections.Specialized.NameValueCollection query)
+        {
+            var version = Version.Parse(query["appVersion"]);
+            bool Holds(JToken entry, string key, string value) => entry[key] == null || entry[key].Values<string>().Contains(value);
+            var matching = _notifications.Where(x => Holds(x, "appTypes", query["appType"]) && Holds(x, "osTypes", query["osType"])
+                && (x["fromVersion"] == null || Version.Parse((string)x["fromVersion"]) <= version)
+                && (x["toVersion"] == null || version < Version.Parse((string)x["toVersion"])));
+            return new
+            {
+                notifications = matching.Select(x =>
+                {
+                    var notification = (JObject)x.DeepClone();
+                    if (notification["localized"]?[query["locale"] ?? ""] is JObject texts)
+                        notification.Merge(texts);
+                    foreach (var key in new[] { "appTypes", "osTypes", "fromVersion", "toVersion", "localized" })
+                        notification.Remove(key);
+                    return notification;
+                })
+            };
+        }
+
         private object ExternalLinks(string locale)
         {
-            return new { links = _externalLinks[locale ?? "en"] ?? _externalLinks["en"] };
+            // "{self}" stands for this server's address, as links to its own images.
+            var links = (_externalLinks[locale ?? "en"] ?? _externalLinks["en"]).DeepClone();
+            foreach (var link in links)
+                link["href"] = ((string)link["href"]).Replace("{self}", $"http://127.0.0.1:{_port}/api");
+            return new { links };
         }
 
         private JObject IssueToken(string userId)

@@ -102,6 +102,23 @@ namespace UnityEngine
             m_Bounds = b;
         }
 
+        // The data copied into the caller's lists (cleared first), as the engine's list overloads do.
+        public void GetVertices(System.Collections.Generic.List<Vector3> vertices) => CopyInto(m_Vertices, vertices);
+
+        public void GetNormals(System.Collections.Generic.List<Vector3> normals) => CopyInto(m_Normals, normals);
+
+        public void GetUVs(int channel, System.Collections.Generic.List<Vector2> uvs) => CopyInto(channel == 0 ? m_UV : channel == 1 ? m_UV2 : Array.Empty<Vector2>(), uvs);
+
+        public void GetColors(System.Collections.Generic.List<Color> colors) => CopyInto(m_Colors, colors);
+
+        public void GetTriangles(System.Collections.Generic.List<int> triangles, int submesh) => CopyInto(m_Topology == MeshTopology.Triangles ? m_Indices : Array.Empty<int>(), triangles);
+
+        private static void CopyInto<T>(T[] source, System.Collections.Generic.List<T> target)
+        {
+            target.Clear();
+            target.AddRange(source);
+        }
+
         // Area-weighted vertex normals from the triangles.
         public void RecalculateNormals()
         {

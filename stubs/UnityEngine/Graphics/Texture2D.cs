@@ -17,6 +17,13 @@ namespace UnityEngine
             m_Pixels = new Color[width * height];
         }
 
+        /// <summary>
+        /// The format, mip maps and colour space only matter on a GPU; the pixels are kept the same way.
+        /// </summary>
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height)
+        {
+        }
+
         public Color GetPixel(int x, int y)
         {
             return m_Pixels[y * width + x];

@@ -5,6 +5,10 @@ namespace UnityEngine.UIElements
     {
         public Texture2D texture { get; set; }
 
+        public RenderTexture renderTexture { get; set; }
+
         public static Background FromTexture2D(Texture2D t) => new Background { texture = t };
+
+        public static Background FromRenderTexture(RenderTexture t) => new Background { renderTexture = t };
     }
 }

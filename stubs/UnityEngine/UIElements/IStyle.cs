@@ -24,9 +24,24 @@ namespace UnityEngine.UIElements
         StyleFloat flexGrow { get; set; }
 
         StyleFloat flexShrink { get; set; }
+        StyleEnum<FontStyle> unityFontStyleAndWeight { get; set; }
 
         StyleFloat opacity { get; set; }
 
         StyleScale scale { get; set; }
+
+        StyleEnum<FlexDirection> flexDirection { get; set; }
+
+        StyleEnum<Align> alignItems { get; set; }
+
+        StyleLength paddingTop { get; set; }
+
+        StyleLength paddingBottom { get; set; }
+
+        StyleLength marginRight { get; set; }
+
+        StyleEnum<TextOverflow> textOverflow { get; set; }
+
+        StyleEnum<Overflow> overflow { get; set; }
     }
 }

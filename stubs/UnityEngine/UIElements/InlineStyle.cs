@@ -25,8 +25,24 @@ namespace UnityEngine.UIElements
 
         public StyleFloat flexShrink { get; set; }
 
+        public StyleEnum<FontStyle> unityFontStyleAndWeight { get; set; }
+
         public StyleFloat opacity { get; set; } = 1f;
 
         public StyleScale scale { get; set; } = Scale.None();
+
+        public StyleEnum<FlexDirection> flexDirection { get; set; }
+
+        public StyleEnum<Align> alignItems { get; set; }
+
+        public StyleLength paddingTop { get; set; }
+
+        public StyleLength paddingBottom { get; set; }
+
+        public StyleLength marginRight { get; set; }
+
+        public StyleEnum<TextOverflow> textOverflow { get; set; }
+
+        public StyleEnum<Overflow> overflow { get; set; }
     }
 }

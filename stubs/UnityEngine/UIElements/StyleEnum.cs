@@ -22,5 +22,14 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
 
         public static implicit operator StyleEnum<T>(StyleKeyword keyword) => new StyleEnum<T>(keyword);
+
+        public static bool operator ==(StyleEnum<T> lhs, StyleEnum<T> rhs) =>
+            lhs.keyword == rhs.keyword && System.Collections.Generic.EqualityComparer<T>.Default.Equals(lhs.value, rhs.value);
+
+        public static bool operator !=(StyleEnum<T> lhs, StyleEnum<T> rhs) => !(lhs == rhs);
+
+        public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
+
+        public override int GetHashCode() => System.HashCode.Combine(value, keyword);
     }
 }

@@ -8,6 +8,11 @@ namespace UnityEngine.UIElements
 {
     public class VisualElement : Focusable
     {
+        // The UXML attributes every element reads (name and classes are read by the UXML loader).
+        public class UxmlTraits : UnityEngine.UIElements.UxmlTraits
+        {
+        }
+
         readonly List<VisualElement> _children = new List<VisualElement>();
         readonly List<string> _classes = new List<string>();
         readonly InlineStyle _style = new InlineStyle();

@@ -70,7 +70,7 @@ namespace Studio.Tests.BFF
             _ = BackendStandIn.Port;
             var configuration = HostScene.LoadFirstScene(out _).Resolve<StudioBFFAPIConfigurationWithToken>();
 
-            Assert.Throws<HttpRequestException>(() => WaitForToken(configuration));
+            Assert.Throws<Studio.Common.Client.ConnectionException>(() => WaitForToken(configuration));
         }
     
         internal static LoginResult SignIn(DiContainer container, string username)

@@ -42,7 +42,7 @@ namespace Studio.Tests.LDraw
 
             var file = new LDrawFile(Path.Combine(root, "models", "castle.mpd"));
 
-            var tower = Assert.Single(file.SubModels);
+            var tower = file.SubModels[1];
             Assert.Equal("tower.ldr", tower.FileName);
             Assert.True(tower.IsSubModel);
             Assert.Equal("castle.ldr", file.ActiveModel.FileName);
@@ -66,7 +66,7 @@ namespace Studio.Tests.LDraw
             reread.initWithLines(text.Split('\n'));
             WaitUntil(() => file.ActiveModel.IsFullyLoaded && reread.ActiveModel.IsFullyLoaded);
 
-            Assert.Equal(new[] { "tower.ldr" }, reread.SubModels.Select(m => m.FileName));
+            Assert.Equal(new[] { "castle.ldr", "tower.ldr" }, reread.SubModels.Select(m => m.FileName));
             Assert.True(reread.ActiveModel.compare(file.ActiveModel));
             Assert.Equal("Castle", reread.ActiveModel.Description);
             Assert.Equal("Studio tests", reread.ActiveModel.Author);

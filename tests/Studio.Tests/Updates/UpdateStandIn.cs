@@ -36,10 +36,8 @@ namespace Studio.Tests.Updates
         public static DiContainer LoadFirstScene(out string root)
         {
             _ = s_Port.Value;
-            var container = HostScene.LoadFirstScene(out root);
-            Directory.CreateDirectory(Path.Combine(root, "app", "ldraw"));
-            File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000");
-            return container;
+            return HostScene.LoadFirstScene(out root, folder =>
+                File.WriteAllText(Path.Combine(folder, "app", "ldraw", "version.txt"), "2000"));
         }
     }
 }

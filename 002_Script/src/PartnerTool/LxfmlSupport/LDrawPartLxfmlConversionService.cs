@@ -4,6 +4,7 @@ using PartnerTools.LxfmlReader.Runtime.DataModels;
 using PartnerTools.LxfmlReader.Runtime.Utils;
 using Script.FeatureManagement;
 using Studio.Application.Services;
+using Studio.DataModel.Info;
 using UnityEngine;
 
 namespace PartnerTool.LxfmlSupport

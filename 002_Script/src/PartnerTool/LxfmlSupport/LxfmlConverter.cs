@@ -49,7 +49,7 @@ namespace PartnerTool.LxfmlSupport
             foreach (var lxfmlGroup in lxfmlDoc.ModelOutlinerRootGroups)
             {
                 var group = CreateGroup(lxfmlGroup, subModels, uniqueBricks);
-                activeModel.addSubPrimitive(@group);
+                activeModel.addSubPrimitive(@group, false);
             }
 
             foreach (var lxfmlBrick in lxfmlDoc.Bricks)
@@ -65,7 +65,7 @@ namespace PartnerTool.LxfmlSupport
                     continue;
                 }
 
-                activeModel.addSubPrimitive(part);
+                activeModel.addSubPrimitive(part, false);
             }
 
             var ldrawModel = new LDrawModel
@@ -75,6 +75,7 @@ namespace PartnerTool.LxfmlSupport
             };
             ldrawModel.addStep(activeModel);
             file.AddSubModel(ldrawModel);
+            subModels.ForEach(m => file.AddSubModel(m));
             file.ActiveModel = ldrawModel;
             // The library receives every group submodel during CreateGroup, and this top-level
             // model last.
@@ -112,7 +113,7 @@ namespace PartnerTool.LxfmlSupport
                 foreach (var childGroup in lxfmlGroup.Children)
                 {
                     var childPart = CreateGroup(childGroup, subModels, uniqueBricks);
-                    subModelStep.addSubPrimitive(childPart);
+                    subModelStep.addSubPrimitive(childPart, false);
                 }
             }
 
@@ -134,7 +135,7 @@ namespace PartnerTool.LxfmlSupport
                     continue;
                 }
 
-                subModelStep.addSubPrimitive(lDrawPart);
+                subModelStep.addSubPrimitive(lDrawPart, false);
             }
             
             _modelLibrary.AddSubModel(subModel, false);
@@ -235,18 +236,18 @@ namespace PartnerTool.LxfmlSupport
             };
 
             var bricks = new List<LxfmlBrick>();
-            foreach (var brick in node.Bricks)
+            foreach (var brick in node.Bricks ?? new ModelOutliner.BrickNode[0])
             {
-                // Find returns null for a uuid with no matching brick, and that null is still
-                // added to the list.
+                // Find returns null for a uuid with no matching brick; such a brick is skipped.
                 var foundBrick = lxfmlDoc.Bricks.Find(b => b.Uuid == brick.LegoBrick);
-                bricks.Add(foundBrick);
+                if (foundBrick != null)
+                    bricks.Add(foundBrick);
             }
 
             group.Bricks = bricks;
 
             var children = new List<LxfmlModelOutlineGroup>();
-            foreach (var child in node.Children)
+            foreach (var child in node.Children ?? new ModelOutliner.GenericNode[0])
             {
                 var modelOutlinerGroup = GetGroupsFromModelOutliner(lxfmlDoc, child);
                 if (modelOutlinerGroup != null)

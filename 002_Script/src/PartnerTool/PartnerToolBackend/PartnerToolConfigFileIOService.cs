@@ -1,6 +1,6 @@
 using System.IO;
 using Newtonsoft.Json;
-using Studio.Application.Configuration.Path;
+using StudioPath = Script.Supports.StudioPath;
 using Studio.Application.Services;
 
 namespace PartnerTool.PartnerToolBackend
@@ -59,6 +59,7 @@ namespace PartnerTool.PartnerToolBackend
 		private void SaveConfigToFile(string path, IPartnerToolConfig config)
 		{
 			string json = JsonConvert.SerializeObject(config, Formatting.Indented);
+			_fileSystemService.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 			_fileSystemService.WriteAllText(path, json);
 		}
 	}

@@ -574,7 +574,7 @@ namespace PriviNex.PartUtils
             _signalBus?.Subscribe<PrimitivesRemovedSignal>(HandlePrimitivesChangedSignal<LDrawPrimitive>);
             _signalBus?.Subscribe<PrimitivesColorChangedSignal>(HandlePrimitivesChangedSignal<LDrawPrimitive>);
             _signalBus?.Subscribe<PartsModelChangedSignal>(HandlePrimitivesChangedSignal<LDrawPart>);
-            _signalBus?.Subscribe<Studio.Application.Signals.FileState.FileFullyLoadedSignal>(HandleNeedRebuildAll);
+            _signalBus?.Subscribe<global::Studio.Application.Signals.FileState.FileFullyLoadedSignal>(HandleNeedRebuildAll);
         }
 
         public void CleanUp()
@@ -586,7 +586,7 @@ namespace PriviNex.PartUtils
             _signalBus?.TryUnsubscribe<PrimitivesRemovedSignal>(HandlePrimitivesChangedSignal<LDrawPrimitive>);
             _signalBus?.TryUnsubscribe<PrimitivesColorChangedSignal>(HandlePrimitivesChangedSignal<LDrawPrimitive>);
             _signalBus?.TryUnsubscribe<PartsModelChangedSignal>(HandlePrimitivesChangedSignal<LDrawPart>);
-            _signalBus?.TryUnsubscribe<Studio.Application.Signals.FileState.FileFullyLoadedSignal>(HandleNeedRebuildAll);
+            _signalBus?.TryUnsubscribe<global::Studio.Application.Signals.FileState.FileFullyLoadedSignal>(HandleNeedRebuildAll);
         }
 
         public void Clear()

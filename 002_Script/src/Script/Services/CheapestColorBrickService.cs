@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Studio.Application.Services;
-using Script.Manager.BrickMetaInfo;
 using Newtonsoft.Json;
 using Script.UI_Script.PopUpDialog;
 using Studio.DataModel.BackendData;

@@ -8,7 +8,6 @@ using Studio.Application.Services;
 using Studio.BFF.API;
 using Studio.BFF.Model;
 using Studio.Application.Signals;
-using Studio.Application.Signals.Notification;
 using Zenject;
 
 namespace Script.Services

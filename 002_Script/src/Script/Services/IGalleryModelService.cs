@@ -14,11 +14,11 @@ namespace Script.Services
 		/// page and pageSize choose a slice of the results. All filters have defaults, so a call
 		/// with no filters returns recommended public models, newest first.
 		/// </summary>
-		UniTask<PagedResult<GalleryModel>> GetModelsAsync(int page, int pageSize, GalleryModelSortType sortType = GalleryModelSortType.DateUpdated, SortOrder sortOrder = SortOrder.Descending, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.All, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.OnlyPublic, GalleryCategoryFilter categoryFilter = GalleryCategoryFilter.Recommend, string searchText = "", CancellationToken cancellationToken = default);
+		UniTask<PagedResult<GalleryModel>> GetModelsAsync(int page, int pageSize, GalleryModelSortType sortType = GalleryModelSortType.PublishDate, SortOrder sortOrder = SortOrder.Descending, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.AnyTime, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.PublicModel, GalleryCategoryFilter categoryFilter = GalleryCategoryFilter.Recommend, string searchText = "", CancellationToken cancellationToken = default);
 		/// <summary>
 		/// Unlike the general list, this defaults to the staff-pick order and all visibilities.
 		/// </summary>
-		UniTask<PagedResult<GalleryModel>> GetStaffPickedModelsAsync(int page, int pageSize, GalleryModelSortType sortType = GalleryModelSortType.StaffPick, SortOrder sortOrder = SortOrder.Descending, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.All, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.All, string searchText = "", CancellationToken cancellationToken = default);
+		UniTask<PagedResult<GalleryModel>> GetStaffPickedModelsAsync(int page, int pageSize, GalleryModelSortType sortType = GalleryModelSortType.StaffPick, SortOrder sortOrder = SortOrder.Descending, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.AnyTime, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.PublicModel, string searchText = "", CancellationToken cancellationToken = default);
 		/// <summary>
 		/// The result holds one flag per model id, presumably in the same order as the ids passed
 		/// in.
@@ -28,13 +28,13 @@ namespace Script.Services
 		/// The publish-date filter comes before the sort type here, unlike GetModelsAsync, so
 		/// positional arguments do not line up between the two.
 		/// </summary>
-		UniTask<PagedResult<GalleryModel>> GetMyLikedModelsAsync(int page, int pageSize, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.All, GalleryModelSortType sortType = GalleryModelSortType.StaffPick, SortOrder sortOrder = SortOrder.Descending, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.All, GalleryCategoryFilter categoryFilter = GalleryCategoryFilter.Recommend, string searchText = "", CancellationToken cancellationToken = default);
+		UniTask<PagedResult<GalleryModel>> GetMyLikedModelsAsync(int page, int pageSize, GalleryPublishDateFilter publishedFilter = GalleryPublishDateFilter.AnyTime, GalleryModelSortType sortType = GalleryModelSortType.StaffPick, SortOrder sortOrder = SortOrder.Descending, GalleryVisibilityFilter visibilityFilter = GalleryVisibilityFilter.PublicModel, GalleryCategoryFilter categoryFilter = GalleryCategoryFilter.Recommend, string searchText = "", CancellationToken cancellationToken = default);
 		UniTask UpdateLikeAsync(int modelId, bool newLikeStatus, CancellationToken cancellationToken = default);
 
 		/// <summary>
 		/// By default this returns only published models.
 		/// </summary>
-		UniTask<PagedResult<GalleryModel>> GetMyModelsAsync(int page, int pageSize, MyModelsSortType sortType = MyModelsSortType.DateUpdated, SortOrder sortOrder = SortOrder.Descending, MyModelPublishStatus publishStatus = MyModelPublishStatus.Published, CancellationToken cancellationToken = default);
+		UniTask<PagedResult<GalleryModel>> GetMyModelsAsync(int page, int pageSize, MyModelsSortType sortType = MyModelsSortType.ModifiedDate, SortOrder sortOrder = SortOrder.Descending, MyModelPublishStatus publishStatus = MyModelPublishStatus.StudioGallery, CancellationToken cancellationToken = default);
 		
 		/// <summary>
 		/// Saves the model to the given path.

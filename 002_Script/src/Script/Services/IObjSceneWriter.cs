@@ -1,18 +1,15 @@
+using System;
 using Cysharp.Threading.Tasks;
 using Studio.DataModel.Info;
-using System;
 using UnityEngine;
 
 namespace Script.Services
 {
     /// <summary>
-    /// Exports the scene as an OBJ file.
+    /// Writes the loaded model as a Wavefront .obj with its .mtl beside it.
     /// </summary>
     public interface IObjSceneWriter
     {
-        /// <summary>
-        /// The matrix is applied to the exported scene. Progress reporting is optional.
-        /// </summary>
         UniTask WriteSceneAsObjAsync(string objPath, Matrix4x4 transform, IProgress<BasicProgressData> progress = null);
     }
 }

@@ -1,12 +1,9 @@
 using Cysharp.Threading.Tasks;
-using International;
 using Script.PriviNex.Analytics;
-using Script.EventTypes;
 using Script.Preference;
-using Script.Supports.Utils;
+using Studio.Application.Utility;
 using Script.UI_Script.Toolkit.Views;
 using Studio.Application.Services;
-using Studio.Preferences.Encryption;
 using System;
 using UnityEngine;
 using Zenject;

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using System;
 using System.Globalization;
 using JetBrains.Annotations;
-using Script.Services.General;
 using Script.UI_Script.Toolkit;
 using Script.UI_Script.Toolkit.Views;
 using Studio.DataModel.Preferences.DataTypes;
@@ -12,21 +11,6 @@ using Zenject;
 
 namespace Script.Services
 {
-    /// <summary>
-    /// Shows one tooltip at a time through a single shared panel; a new call replaces the text of
-    /// the previous one.
-    /// </summary>
-    public interface ITooltipService
-    {
-        bool IsTooltipVisible { get; }
-        string TooltipText { get; }
-
-        void ShowTooltip(string text, KeyboardShortcutItemT shortcut = KeyboardShortcutItemT.None,
-            ExternalLinkKeyEnum helpLinkKey = ExternalLinkKeyEnum.None);
-
-        void HideTooltip();
-    }
-
     [UsedImplicitly]
     public class TooltipService : ITooltipService, ITooltipHandler<StudioTooltip>, IInitializable, IDisposable
     {

@@ -1,5 +1,5 @@
 using Ionic.Zip;
-using LxfmlReader;
+using LDDToLDrawConvert;
 using Newtonsoft.Json;
 using PartnerTool.LxfmlSupport;
 using Script.FeatureManagement;
@@ -32,10 +32,10 @@ namespace Script.Supports
 
 		private System.Action<LDrawFile> _callback;
 		private bool _isTerminated = false;
-		private LDDLDrawConverter _lddLDrawConverter;
+		private ILDDToLDrawConverter _lddLDrawConverter;
 		private string _path;
 
-		public LDrawFileLoader(IStudioFileInfoService studioFileInfoService, ILDrawFileLoader.InitializationData data, SignalBus signalBus, ILxfmlConverter lxfmlConverter, IFeatureFlags featureFlags, Ins_InsData.Factory insDataFactory)
+		public LDrawFileLoader(IStudioFileInfoService studioFileInfoService, ILDrawFileLoader.InitializationData data, SignalBus signalBus, ILxfmlConverter lxfmlConverter, IFeatureFlags featureFlags, Ins_InsData.Factory insDataFactory, ILDDToLDrawConverter lddLDrawConverter)
 		{
 			_studioFileInfoService = studioFileInfoService;
 			_path = data.Path;
@@ -44,6 +44,7 @@ namespace Script.Supports
 			_lxfmlConverter = lxfmlConverter;
 			_featureFlags = featureFlags;
 			_insDataFactory = insDataFactory;
+			_lddLDrawConverter = lddLDrawConverter;
 		}
 
 		public void DoWork()
@@ -421,16 +422,14 @@ namespace Script.Supports
 				}
 				else
 				{
-					_lddLDrawConverter = LDDLDrawConverter.Instacne;
-
 					// Progress from the converter is forwarded as loading-progress signals.
-					_lddLDrawConverter.onProgressChanged += (text, c, t) =>
+					var progress = new System.Progress<Studio.DataModel.Info.BasicProgressData>(p =>
 					{
-						_signalBus.TryFire(new FileLoadingProgressChangedSignal(text, c, t));
-					};
+						_signalBus.TryFire(new FileLoadingProgressChangedSignal(p.Text, p.ProgressValue, p.Total));
+					});
 
 					loadedLDrawFile = new LDrawFile();
-					loadedLDrawFile.initWithLines(_lddLDrawConverter.convertLxfToLdr(_path).Split('\n'));
+					loadedLDrawFile.initWithLines(_lddLDrawConverter.ConvertLxfToLdr(_path, System.Threading.CancellationToken.None, progress).Split('\n'));
 					loadedLDrawFile.FilePath = _path;
 				}
 			}

@@ -1,4 +1,3 @@
-using Script.Supports.Utils;
 using UnityEngine;
 
 namespace Script.Supports

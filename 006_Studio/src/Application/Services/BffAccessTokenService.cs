@@ -76,8 +76,8 @@ namespace Studio.Application.Services
 
                 // Login to BFF server
                 var response = await _authorizationAPI.PostCreateLoggedInTokenAsync(new AuthorizationRequestDTO(accessToken), CancellationToken.None);
-                // A failed status throws here, and an APIException is caught below and reported as
-                // Undefined.
+                // A failed status throws here, and an APIException (or a backend that cannot be reached)
+                // is caught below and reported as Undefined.
                 response.EnsureSuccessStatusCode();
 
                 // Handle Profile Link Status
@@ -109,6 +109,11 @@ namespace Studio.Application.Services
             catch (APIException apiException)
             {
                 UnityEngine.Debug.LogException(apiException);
+                return new LoginResult(LoginStatus.Undefined);
+            }
+            catch (ConnectionException connectionException)
+            {
+                UnityEngine.Debug.LogException(connectionException);
                 return new LoginResult(LoginStatus.Undefined);
             }
             finally

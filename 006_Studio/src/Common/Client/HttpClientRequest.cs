@@ -41,8 +41,15 @@ namespace Studio.Common.Client
             if (Timeout > 0)
                 timeout.CancelAfter(TimeSpan.FromSeconds(Timeout));
 
-            var response = await _httpClient.SendAsync(_message, HttpCompletionOption.ResponseHeadersRead, timeout.Token);
-            return new HttpClientRequestResult(response);
+            try
+            {
+                var response = await _httpClient.SendAsync(_message, HttpCompletionOption.ResponseHeadersRead, timeout.Token);
+                return new HttpClientRequestResult(response);
+            }
+            catch (HttpRequestException e) when (ConnectionException.IsConnectionFailure(e))
+            {
+                throw new ConnectionException(e.Message, e);
+            }
         }
 
         public IRequestResult SendSync()
@@ -51,7 +58,14 @@ namespace Studio.Common.Client
             if (Timeout > 0)
                 timeout.CancelAfter(TimeSpan.FromSeconds(Timeout));
 
-            return new HttpClientRequestResult(_httpClient.Send(_message, HttpCompletionOption.ResponseContentRead, timeout.Token));
+            try
+            {
+                return new HttpClientRequestResult(_httpClient.Send(_message, HttpCompletionOption.ResponseContentRead, timeout.Token));
+            }
+            catch (HttpRequestException e) when (ConnectionException.IsConnectionFailure(e))
+            {
+                throw new ConnectionException(e.Message, e);
+            }
         }
 
         public void Dispose()

@@ -12,5 +12,7 @@ namespace Studio.DataModel.BackendData
         public string Username { get; set; }
 
         public Texture2D Avatar { get; set; }
+
+        public string AvatarUrl { get; set; }
     }
 }

@@ -16,6 +16,8 @@ namespace Studio.DataModel.Info
 
         public string BLItemNo;
 
+        public string LDDItemNo;
+
         public string Description;
 
         public string BLItemKey;
@@ -27,6 +29,11 @@ namespace Studio.DataModel.Info
         public FlexiblePartType FlexiblePartType;
 
         public bool IsFlexible => FlexiblePartType != FlexiblePartType.None;
+
+        /// <summary>
+        /// The parts catalogue maps it to an LDraw part, so Studio can place it.
+        /// </summary>
+        public bool IsOfficialPart => !string.IsNullOrEmpty(LDrawItemNo);
 
         /// <summary>
         /// Degrees about x, y and z added to the camera angle when the part is rendered alone.

@@ -33,6 +33,26 @@ namespace Studio.DataModel.Info
 
         public int ColorGroupIndex = -1;
 
+        /// <summary>
+        /// A legacy colour: no longer in the official portfolio.
+        /// </summary>
+        public bool IsCustomColor;
+
+        /// <summary>
+        /// The material, from the category index.
+        /// </summary>
+        public ColorType ColorType => (ColorType)CategoryIndex;
+
+        /// <summary>
+        /// Perceived lightness from 0 (black) to 1 (white).
+        /// </summary>
+        public float Brightness => 0.299f * RGBValue[0] + 0.587f * RGBValue[1] + 0.114f * RGBValue[2];
+
+        public bool IsInColorFamily(StudioColorFamily family)
+        {
+            return family == StudioColorFamily.All || ColorGroupIndex == (int)family;
+        }
+
         public void SetRGBByFloatArray(float[] rgb, bool updateRGBColor)
         {
             RGBValue = new float[] { rgb[0], rgb[1], rgb[2] };

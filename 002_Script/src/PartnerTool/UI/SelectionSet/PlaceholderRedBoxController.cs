@@ -1,6 +1,3 @@
-using Studio.PartnerTools.Common.Commands;
-using Studio.PartnerTools.InstructionBuilding;
-using Studio.PartnerTools.StudioApi;
 using Studio.UI;
 using UnityEngine;
 using PartnerTool.UI.SelectionSet;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Script.Analytics;
 using Script.PriviNex.Analytics;
-using Script.Manager.BrickMetaInfo;
 using Script.Services;
 using Script.Services.WantedLists;
 using Studio.Application.Services;

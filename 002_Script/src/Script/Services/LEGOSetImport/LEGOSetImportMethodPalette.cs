@@ -103,7 +103,7 @@ namespace Script.Services.LEGOSetImport
                 BrickSortingType = BrickPaletteInitializationData.BrickSortingT.Default,
             });
 
-            _paletteDatabase.addPalette(newBrickPalette, triggerDataChange: true);
+            _paletteDatabase.addPalette(newBrickPalette, setIndex: true);
 
             // Makes the new palette the default one.
             _blStudioConfig.DefaultPalette = newBrickPalette.Name;

@@ -196,7 +196,7 @@ namespace Script.Services.LEGOSetImport
         [SerializeField]
         private int _totalItemsToShow = 6;
         [SerializeField]
-        [Range(0f, 1f)]
+        [UnityEngine.Range(0f, 1f)]
         private float _minPartNotMissingRatio = 0.95f;
 
         public int ChunkSize => _chunkSize;

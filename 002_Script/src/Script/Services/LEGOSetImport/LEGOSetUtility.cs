@@ -90,10 +90,10 @@ namespace Script.Services.LEGOSetImport
             // Color 0 means the item inherits the enclosing item's color.
             var color = item.ColorId == 0 ? parentColor : item.ColorId;
             
-            if (handling == LEGOSetPartOutHandling.GetSubItems)
+            if (handling == LEGOSetPartOutHandling.PartOut)
             {
                 var subItems = item.Item.SubItems;
-                // A GetSubItems item with no sub-items falls through and is emitted as a single
+                // A PartOut item with no sub-items falls through and is emitted as a single
                 // result instead of vanishing.
                 if (subItems is { Count: > 0 })
                 {

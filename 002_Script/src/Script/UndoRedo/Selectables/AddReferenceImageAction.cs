@@ -1,6 +1,5 @@
 using System.Linq;
 using Script.Services;
-using Studio.Application.UndoRedo;
 
 namespace Script.UndoRedo.Selectables
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Script.Services;
-using Studio.Application.UndoRedo;
 
 namespace Script.UndoRedo.Selectables
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Script.Services;
-using Studio.Application.UndoRedo;
 
 namespace Script.UndoRedo.Selectables
 {

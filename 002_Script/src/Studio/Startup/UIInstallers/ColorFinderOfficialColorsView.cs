@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JLib.UnityEditor;
 using Script.PartnerTool.UI.ColorFinderOfficialColors;
 using Script.UI_Script.Toolkit.Views;
 using Studio.DataModel.Info;
-using Studio.Presentation.Services;
+using Script.Services;
 using Studio.UI;
-using Studio.View.Manipulators;
+using Script.UI_Script.Toolkit;
 using Studio.View.Overlay;
 using UnityEngine.UIElements;
 using Foldout = UnityEngine.UIElements.Foldout;

@@ -8,6 +8,7 @@ namespace Studio.Application.RuntimeInfo.DataTypes
         RotationGizmo,
         WelcomeScreen,
         ReferenceImage,
-        FlexibleBrick
+        FlexibleBrick,
+        Ldd_Feature_Universal_Home_Screen
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Studio.DataModel.IAP.BFFData;
 using Studio.UI;
 using Studio.UI.Handler;
 using Studio.UI.Manipulators;
@@ -57,7 +56,7 @@ namespace Script.UI_Script.Toolkit.Views
             var url = link switch
             {
                 PlaceholderLinkI18N => "https://www.gnu.org/licenses/old-licenses/gpl-2.0.en.html",
-                PlaceholderLinkCycles => "https://www.apache.org/licenses/LICENSE-2.0 Apache License 2.0",
+                PlaceholderLinkCycles => "https://www.apache.org/licenses/LICENSE-2.0",
                 PlaceholderLinkSharpPDF => "https://opensource.org/license/mit",
                 PlaceholderLinkPovRay => "https://www.gnu.org/licenses/old-licenses/gpl-2.0.en.html",
                 PlaceholderLinkEyesight => "https://help.example/help.asp?helpID=2079",

@@ -6,7 +6,7 @@ namespace Script.UI_Script.Toolkit.Views
     /// <summary>
     /// A backdrop element on the views' panel, added by Show and removed by Hide.
     /// </summary>
-    public class ShadowRoot : IShadowRoot
+    public class ShadowRoot : IShadowRoot, Studio.View.Overlay.IOverlayShadowRoot
     {
         public const string ShadowClass = "shadow-root";
 
@@ -31,6 +31,15 @@ namespace Script.UI_Script.Toolkit.Views
         {
             Element?.RemoveFromHierarchy();
             Element = null;
+        }
+
+        /// <summary>
+        /// Shows the backdrop without closing on click; disposing the result hides it.
+        /// </summary>
+        public Studio.View.Overlay.IOverlayShadow Create(int order, string tag)
+        {
+            Show(order, tag, false);
+            return new OverlayShadow(this);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using JetBrains.Annotations;
-using JLib;
 using Studio.View.SubComponents;
-using Studio.View.Utilities;
 using UnityEngine;
 
 namespace Studio.Presentation.UI.Views

@@ -270,10 +270,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         public void SetFiltersForStaffPicks()
         {
             _galleryPreferences.CategoryFilter.Value = GalleryCategoryFilter.StaffPicks.GetDisplayName();
-            _galleryPreferences.VisibilityFilter.Value = GalleryVisibilityFilter.PublicOnly;
+            _galleryPreferences.VisibilityFilter.Value = GalleryVisibilityFilter.PublicModel;
             _galleryPreferences.SortType.Value = GalleryModelSortType.Downloads;
             _galleryPreferences.SortOrder.Value = SortOrder.Descending;
-            _galleryPreferences.PublishDateFilter.Value = GalleryPublishDateFilter.AllTime;
+            _galleryPreferences.PublishDateFilter.Value = GalleryPublishDateFilter.AnyTime;
         }
 
         private void HandleViewComponentResetFiltersRequested()

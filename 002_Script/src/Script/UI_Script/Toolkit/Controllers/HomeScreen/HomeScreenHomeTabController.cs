@@ -363,10 +363,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             var result = await _galleryModelService.GetStaffPickedModelsAsync(
                 1,
                 k_StaffPickFetchCount,
-                GalleryModelSortType.LikeCount,
-                SortOrder.Desc,
-                GalleryPublishDateFilter.All,
-                GalleryVisibilityFilter.All,
+                GalleryModelSortType.Likes,
+                SortOrder.Descending,
+                GalleryPublishDateFilter.AnyTime,
+                GalleryVisibilityFilter.PublicModel,
                 "",
                 _updateStaffPicksCancellationToken.Token
             );
@@ -449,10 +449,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             var result = await _galleryModelService.GetMyLikedModelsAsync(
                 1,
                 k_LikedModelDisplayCount,
-                GalleryPublishDateFilter.All,
-                GalleryModelSortType.LikeCount,
-                SortOrder.Desc,
-                GalleryVisibilityFilter.All,
+                GalleryPublishDateFilter.AnyTime,
+                GalleryModelSortType.Likes,
+                SortOrder.Descending,
+                GalleryVisibilityFilter.PublicModel,
                 GalleryCategoryFilter.All,
                 "",
                 _updateLikedItemsCancellationToken.Token

@@ -13,7 +13,6 @@ using Studio.Application.Services;
 using Studio.DataModel.BackendData;
 using Studio.LEGOAPI.Models;
 using Studio.UI.Components;
-using Studio.UI.Components.List;
 using UnityEngine;
 using ItemType = Studio.DataModel.BackendData.ItemType;
 using Object = UnityEngine.Object;
@@ -105,13 +104,13 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             try
             {
                 Type desiredImporter = asPalette ? typeof(LEGOSetImportMethodPalette) : typeof(LEGOSetImportMethodLooseParts);
-                ILEGOSetImportMethod[] importMethods = await _setImportService.GetImportMethodsAsync(SetInfo);
+                var importMethods = await _setImportService.GetImportMethodsAsync(SetInfo);
                 // First throws if no method of the requested type is offered. The catch below logs
                 // it and the import is skipped.
                 ILEGOSetImportMethod importMethod = importMethods.First(m => desiredImporter.IsInstanceOfType(m));
                 // The initializer creates a new file so the import lands in the Model Editor
                 // rather than on the Set Details page.
-                await _setImportService.ImportInteractivelyAsync(SetInfo, importMethod, customTransformInitializer: async () =>
+                await _setImportService.ImportInteractivelyAsync(SetInfo, importMethod, confirmCallback: async () =>
                 {
                     // Make sure Studio is at the Model Editor page before we import, in case the user has the Set Details page open.
                     await _homeScreenController.CreateNewFile();
@@ -294,7 +293,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             lotCount = 0;
             lotCountMissing = 0;
 
-            IList<LEGOSetPartInfo> setPartInfo = _setInfoService.FlattenInventory(inventory, s_PartOutOptionsForPartList);
+            IReadOnlyList<LEGOSetPartInfo> setPartInfo = _setInfoService.FlattenInventory(inventory, s_PartOutOptionsForPartList);
             _parts = new List<LEGOSetPartInfo>(setPartInfo);
             foreach (LEGOSetPartInfo legoSetPartInfo in _parts)
             {

@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Infohazard.Core.Runtime;
-using Script.Application.Common;
 using Studio.Common.Observables;
 using Studio.DataModel.BackendData;
 using Studio.UI;
 using Studio.UI.Components;
 using Studio.UI.Controls;
 using Studio.UI.Dropdown;
-using Studio.UI.Help;
 using Studio.UI.Utility;
-using Unity.Properties;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Zenject;

@@ -1,5 +1,4 @@
 using System;
-using PriviNex.Studio.UI;
 using Script.Services;
 using Studio.Application.Services;
 using Studio.UI;

@@ -231,12 +231,12 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             // enabled or disabled.
             _importAsPartsButtonTooltipManipulator = new StudioTooltipManipulator(tooltipService,
                 k_ImportAsPartsButtonTooltip, 
-                KeyboardShortcutItemT.NONE, 
+                KeyboardShortcutItemT.None, 
                 ExternalLinkKeyEnum.None);
             
             _importAsPaletteButtonTooltipManipulator = new StudioTooltipManipulator(tooltipService,
                 k_ImportAsPaletteButtonTooltip, 
-                KeyboardShortcutItemT.NONE, 
+                KeyboardShortcutItemT.None, 
                 ExternalLinkKeyEnum.None);
             
             ImportAsPartsButton.AddManipulator(_importAsPartsButtonTooltipManipulator);

@@ -1,14 +1,10 @@
 using System;
 using Script.Services;
-using Script.UI_Script.Toolkit.UI_Toolkit;
 using Studio.DataModel.Preferences.DataTypes;
-using Studio.Services;
 using Studio.UI;
 using Studio.UI.Components;
 using Studio.UI.Manipulators;
 using Studio.UI.Utility;
-using Studio.UI.Views;
-using Studio.Utility.Extensions;
 using UnityEngine.UIElements;
 using Zenject;
 

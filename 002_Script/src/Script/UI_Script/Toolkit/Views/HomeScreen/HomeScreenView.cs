@@ -265,10 +265,10 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             StudioLogoImage.RegisterCallback<ClickEvent>(OnPressStudioLogoImage);
             StudioLogoImage.AddManipulator(new StudioCursorManipulator(MouseCursorManager.MouseState.Link));
             
-            NewButton.AddManipulator(new StudioTooltipManipulator(tooltipService, keyboardShortcut: KeyboardShortcutItemT.HomeScreen_New, 
-                externalLinkKey: ExternalLinkKeyEnum.HelpArticle_CreateANewDesign));
+            NewButton.AddManipulator(new StudioTooltipManipulator(tooltipService, shortcutItem: KeyboardShortcutItemT.HomeScreen_New, 
+                helpLinkKey: ExternalLinkKeyEnum.HelpArticle_CreateANewDesign));
 
-            OpenButton.AddManipulator(new StudioTooltipManipulator(tooltipService, keyboardShortcut: KeyboardShortcutItemT.HomeScreen_Open));
+            OpenButton.AddManipulator(new StudioTooltipManipulator(tooltipService, shortcutItem: KeyboardShortcutItemT.HomeScreen_Open));
             
             GalleryTabButton.AddManipulator(new StudioTooltipManipulator(tooltipService));
 
@@ -291,7 +291,7 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             // This tooltip is kept in a field so UpdateBackButtonElement can enable it only when
             // the button closes the screen, because its Close shortcut hint applies only in that
             // mode.
-            _backButtonTooltip = new StudioTooltipManipulator(tooltipService, keyboardShortcut: KeyboardShortcutItemT.Generic_Close);
+            _backButtonTooltip = new StudioTooltipManipulator(tooltipService, shortcutItem: KeyboardShortcutItemT.Generic_Close);
             BackButton.AddManipulator(_backButtonTooltip);
 
             // Apply the initial state after every element and the back button tooltip are set up,
@@ -437,9 +437,9 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
 
         private void UpdateBackButtonElement()
         {
-            // In Hidden mode the welcome label takes the place of the back button, so exactly one
+            // In None mode the welcome label takes the place of the back button, so exactly one
             // of the two is shown.
-            bool backButtonVisible = BackButtonMode != HomeScreenBackButtonMode.Hidden;
+            bool backButtonVisible = BackButtonMode != HomeScreenBackButtonMode.None;
 
             BackButton.style.display = backButtonVisible ? DisplayStyle.Flex : DisplayStyle.None;
             WelcomeLabel.style.display = backButtonVisible ? DisplayStyle.None : DisplayStyle.Flex;

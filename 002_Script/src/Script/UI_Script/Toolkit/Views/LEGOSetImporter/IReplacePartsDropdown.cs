@@ -1,9 +1,7 @@
 using System;
 using Studio.UI;
 using Studio.UI.Dropdown;
-using Studio.UI.Extensions;
 using Studio.UI.Utility;
-using Studio.UI.Utility.Font;
 using UnityEngine.UIElements;
 using Zenject;
 

@@ -3,9 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Studio.Common.Observables;
 using Studio.UI;
-using Studio.UI.Extensions;
 using Studio.UI.Utility;
-using Studio.UI.Utility.Font;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -15,7 +13,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
     /// One row pairing a missing part with its chosen replacement; SelectedReplacement is null
     /// while none is picked.
     /// </summary>
-    public interface IReplacementItemViewComponent : IDataViewComponent<IReplacementItemViewComponent.InitializationData>
+    public interface IReplacementItemViewComponent : IToolkitViewComponent, IDataViewComponent<IReplacementItemViewComponent.InitializationData>
     {
         IObservableValue<PartItemData?> SelectedReplacement { get; }
 

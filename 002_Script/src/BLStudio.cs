@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
+using Script.Services;
+using Script.StudioZenject.Signals.Model;
+using Studio.Application.Signals.FileState;
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// The editor's model operations: opening, creating and closing files and adding and removing
+/// parts. Some files call it BelleMex. Parts reach the scene through the signals it fires, which
+/// GameWorld handles.
+/// </summary>
+public class BLStudio : IModelLoaderService
+{
+    public delegate void VoidDelegate();
+
+    public delegate void LDrawPrimitiveDelegate(LDrawPrimitive primitive);
+
+    public delegate void LDrawPartCollectionDelegate(ICollection<LDrawPart> parts);
+
+    public enum AlignDirectionT
+    {
+        Top,
+        Bottom,
+        Left,
+        Right,
+        Near,
+        Far
+    }
+
+    public static BLStudio Instance { get; private set; }
+
+    public VoidDelegate onCompleteOpenModel;
+    public VoidDelegate onOpenLDrawFile;
+    public VoidDelegate onActiveModelChanged;
+    public VoidDelegate onPostChangeHide;
+    public LDrawPrimitiveDelegate onChangeHidePrimitive;
+    public LDrawPrimitiveDelegate onTransformPrimitive;
+    public LDrawPartCollectionDelegate onChangeHidePrimitives;
+
+    private readonly ILoadedFileService _loadedFileService;
+    private readonly ILoadedFileServiceSetter _loadedFileServiceSetter;
+    private readonly TabbarManager _tabbarManager;
+    private readonly SignalBus _signalBus;
+
+    // The file being opened, until it is fully loaded; an abort closes it again.
+    private LDrawFile _openingFile;
+
+    public BLStudio(ILoadedFileService loadedFileService, ILoadedFileServiceSetter loadedFileServiceSetter,
+        TabbarManager tabbarManager, SignalBus signalBus)
+    {
+        Instance = this;
+        _loadedFileService = loadedFileService;
+        _loadedFileServiceSetter = loadedFileServiceSetter;
+        _tabbarManager = tabbarManager;
+        _signalBus = signalBus;
+
+        _loadedFileService.ActiveModelChanged += () => onActiveModelChanged?.Invoke();
+        _signalBus.Subscribe<FileFullyLoadedSignal>(HandleFileFullyLoaded);
+    }
+
+    public LDrawFile LoadedFile => _loadedFileService.LoadedFile;
+
+    /// <summary>
+    /// The colour the building palette gives its colour-16 parts: the palette colour preference.
+    /// </summary>
+    public ColorTile? BuildingPaletteColor
+    {
+        get => new ColorTile(Preferences.Instance.BLStudioConfig.PaletteColorCode);
+        set => Preferences.Instance.BLStudioConfig.PaletteColorCode = value?.LDrawColorCode ?? 16;
+    }
+
+    private void HandleFileFullyLoaded()
+    {
+        _openingFile = null;
+        onCompleteOpenModel?.Invoke();
+    }
+
+    /// <summary>
+    /// Reads an .ldr or .mpd file and makes it the loaded file; GameWorld then adds its parts over
+    /// the next frames. A file that cannot be read is logged and nothing changes.
+    /// </summary>
+    public void openModelByPath(string path, bool setToModified = false, string defaultFilePath = null,
+        bool addToRecentlyOpenedModels = true, bool async = false)
+    {
+        LDrawFile file;
+        try
+        {
+            file = new LDrawFile(path);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            return;
+        }
+
+        if (file.ActiveModel == null)
+        {
+            Debug.LogError("No model in " + path);
+            return;
+        }
+
+        if (defaultFilePath != null)
+        {
+            file.FilePath = defaultFilePath;
+        }
+
+        file.IsModified = setToModified;
+        _signalBus.TryFire(new FileLoadingSignal());
+        openModelByLDrawFile(file);
+    }
+
+    public void openModelByLDrawFile(LDrawFile ldrawFile)
+    {
+        _openingFile = ldrawFile;
+        _tabbarManager.AddLDrawFile(ldrawFile);
+        _loadedFileServiceSetter.SetLoadedFile(ldrawFile);
+        onOpenLDrawFile?.Invoke();
+    }
+
+    /// <summary>
+    /// Opens a new file holding one empty model.
+    /// </summary>
+    public UniTask newEmptyModel()
+    {
+        var file = new LDrawFile();
+        file.initWithLines(new[] { "0 Untitled Model", "0 Name: " + _tabbarManager.NewUntitledFileName() });
+        openModelByLDrawFile(file);
+        return UniTask.CompletedTask;
+    }
+
+    /// <summary>
+    /// Rolls back a file whose opening was aborted: it leaves the list of open files.
+    /// </summary>
+    public void CancelFileOpen()
+    {
+        if (_openingFile == null)
+            return;
+
+        _tabbarManager.RemoveLDrawFile(_openingFile);
+        _openingFile = null;
+    }
+
+    public void ClearLoadedFile()
+    {
+        _loadedFileServiceSetter.ClearLoadedFile();
+    }
+
+    public void addBrick(LDrawPart part)
+    {
+        var step = LoadedFile.ActiveModel.Steps[LoadedFile.ActiveModel.Steps.Count - 1];
+        BLStudioWrapper.Instance.insertBrick(step, part, step.SubPrimitives.Count, true, true);
+    }
+
+    /// <summary>
+    /// The file's LDraw text as a stream, as it is uploaded.
+    /// </summary>
+    public System.IO.Stream GetStreamForLDrawFile(LDrawFile ldrawFile)
+    {
+        return new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(ldrawFile.Write()));
+    }
+
+    public List<LDrawPart> getAllBricks()
+    {
+        return new List<LDrawPart>(LoadedFile.ActiveModel.SubLDrawPartsList);
+    }
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// The building palette panel that replaces the selected parts, with its search box.
+/// </summary>
+public class BuildingPalettePanel_Replace : MonoBehaviour
+{
+    public static BuildingPalettePanel_Replace Current { get; private set; }
+
+    /// <summary>
+    /// The text the palette's parts are filtered by; empty shows them all.
+    /// </summary>
+    public string SearchKeyword { get; set; } = "";
+
+    private void Awake()
+    {
+        Current = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (Current == this)
+        {
+            Current = null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Represent
+{
+    /// <summary>
+    /// A text label shown in the 3D scene.
+    /// </summary>
+    public class Label
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Script.PriviNex.Analytics
+{
+    /// <summary>
+    /// What a wanted list was made from.
+    /// </summary>
+    public enum AddToWantedListMode
+    {
+        Model,
+        ModelWithoutPalette
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Script.Services.Info
+{
+    public class AppLaunchIDService : IAppLaunchIDService
+    {
+        public string CurrentAppLaunchID { get; } = Guid.NewGuid().ToString("N");
+    }
+}

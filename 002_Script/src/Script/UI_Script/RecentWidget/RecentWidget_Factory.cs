@@ -1,0 +1,11 @@
+using Zenject;
+
+namespace Script.UI_Script.RecentWidget
+{
+    /// <summary>
+    /// Opens the recent-parts window.
+    /// </summary>
+    public class RecentWidget_Factory : PlaceholderFactory<RecentWidget>
+    {
+    }
+}

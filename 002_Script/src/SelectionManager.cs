@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using Script.Supports;
+using UnityEngine;
+
+/// <summary>
+/// The selected parts, the part under the pointer and the state of a drag. A part knows whether
+/// it is selected; clearing the selection first tells listeners, who may still read the list.
+/// </summary>
+public class SelectionManager
+{
+    public delegate void VoidDelegate();
+
+    public delegate void LDrawPartDelegate(LDrawPart part);
+
+    private static SelectionManager s_instance;
+
+    public static SelectionManager Instance => s_instance ??= new SelectionManager();
+
+    public static List<EventDelegate> onChangeDraggingState = new List<EventDelegate>();
+
+    public VoidDelegate onPrepareClear;
+    public LDrawPartDelegate onRemoved;
+
+    private bool _isOnDraggingBrick;
+
+    public List<LDrawPart> SelectingList { get; } = new List<LDrawPart>();
+
+    /// <summary>
+    /// The selection in the order the parts stand in their steps.
+    /// </summary>
+    public List<LDrawPart> SortedSelectingList =>
+        SelectingList.OrderBy(p => p.ParentStep?.Index ?? 0).ThenBy(p => p.ParentStep?.SubPrimitives.IndexOf(p) ?? 0).ToList();
+
+    public int SelectingCount => SelectingList.Count;
+
+    public LDrawPart HeaderBrick => SelectingList.Count > 0 ? SelectingList[0] : null;
+
+    public PointingBrickInfo PointingBrickInfo { get; set; }
+
+    public Vector3 PointingPosInWorld { get; set; }
+
+    public Vector3 StartHitPosInWorld { get; set; }
+
+    public LDrawPart DraggingBrick { get; set; }
+
+    public Dictionary<LDrawPart, Matrix4x4> DraggingTransformMap { get; } = new Dictionary<LDrawPart, Matrix4x4>();
+
+    public Dictionary<LDrawPart, Matrix4x4> InitialTransformMap { get; } = new Dictionary<LDrawPart, Matrix4x4>();
+
+    public bool IsOnDraggingBrickByPaste { get; set; }
+
+    public bool IsOnDraggingBrick
+    {
+        get => _isOnDraggingBrick;
+        set
+        {
+            if (_isOnDraggingBrick == value)
+                return;
+            _isOnDraggingBrick = value;
+            EventDelegate.Execute(onChangeDraggingState);
+        }
+    }
+
+    public void addToSelection(IEnumerable<LDrawPart> parts)
+    {
+        foreach (var part in parts)
+        {
+            if (part.IsSelected)
+                continue;
+            SelectingList.Add(part);
+            part.IsSelected = true;
+        }
+    }
+
+    public void removeFromSelection(LDrawPart part)
+    {
+        if (!SelectingList.Remove(part))
+            return;
+        part.IsSelected = false;
+        onRemoved?.Invoke(part);
+    }
+
+    public void clearSelection()
+    {
+        if (SelectingList.Count == 0)
+            return;
+        onPrepareClear?.Invoke();
+        foreach (var part in SelectingList)
+        {
+            part.IsSelected = false;
+        }
+        SelectingList.Clear();
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// What a cell of the voxel world holds.
+/// </summary>
+public enum WorldStateT
+{
+    Empty,
+    Surface
+}

@@ -1,0 +1,6 @@
+namespace Studio.UI.Components
+{
+    public interface IImageSlideViewComponent : ISlideViewComponent<ImageSlideData>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Studio.PreferencesFramework.PreferenceTypes
+{
+    [CreateAssetMenu(menuName = "Studio/Preferences/StringPreference")]
+    public class StringPreference : PreferenceBase<string>
+    {
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for NGUI's UIInput: a text field's value, its placeholder and its submit/change lists.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIInput : MonoBehaviour
+{
+    public static UIInput current;
+
+    public string defaultText = "";
+    public bool selectAllTextOnFocus = true;
+    public List<EventDelegate> onSubmit = new List<EventDelegate>();
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    [SerializeField]
+    private string mValue = "";
+
+    public string value
+    {
+        get => mValue;
+        set
+        {
+            value ??= "";
+            if (mValue == value)
+            {
+                return;
+            }
+            mValue = value;
+            UIInput was = current;
+            current = this;
+            EventDelegate.Execute(onChange);
+            current = was;
+        }
+    }
+
+    public bool isSelected
+    {
+        get => UICamera.selectedObject == gameObject;
+        set
+        {
+            if (value)
+            {
+                UICamera.selectedObject = gameObject;
+            }
+            else if (UICamera.selectedObject == gameObject)
+            {
+                UICamera.selectedObject = null;
+            }
+        }
+    }
+
+    // What the field does on Enter: runs onSubmit.
+    public void Submit()
+    {
+        UIInput was = current;
+        current = this;
+        EventDelegate.Execute(onSubmit);
+        current = was;
+    }
+}

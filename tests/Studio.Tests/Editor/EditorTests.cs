@@ -1,0 +1,124 @@
+using System.IO;
+using System.Linq;
+using Script.Architecture;
+using Script.Services;
+using Studio.Application.Signals.FileState;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests.Editor
+{
+    public class EditorTests
+    {
+        [Fact]
+        public void ViewingASubModelAndGoingBackToTheParentRestoresTheParent()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "castle.mpd"));
+            var file = studio.LoadedFile;
+            var castle = file.ActiveModel;
+
+            SubModelViewHistoryManager.Instance.ViewSubModel(castle);
+            file.ActiveModel = file.SubModels[1];
+
+            Assert.True(SubModelViewHistoryManager.Instance.HasHistory);
+            SubModelViewHistoryManager.Instance.BackToParent();
+            Assert.Same(castle, file.ActiveModel);
+            Assert.False(SubModelViewHistoryManager.Instance.HasHistory);
+        }
+
+        [Fact]
+        public void TheModelContextCountsTheLoadedModelsCollidersConnectionsBricksAndSteps()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var contextService = container.Resolve<IModelContextService>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var model = studio.LoadedFile.ActiveModel;
+            EditorScene.RunFramesUntil(() => model.IsFullyLoadedWithPhysicalInfo);
+
+            var context = contextService.GetLoadedModelContext();
+
+            var box = model.Steps[0].SubParts.First().Model;
+            Assert.False(context.IsSubmodel);
+            Assert.Equal(3, context.Bricks);
+            Assert.Equal(2, context.Steps);
+            Assert.True(box.ColliderList.Count > 0);
+            Assert.Equal(3 * box.ColliderList.Count, context.Colliders);
+            Assert.Equal(3 * box.ConnectivityList.Count, context.Connectivities);
+        }
+
+        [Fact]
+        public void AnActiveSubModelCountsAsASubmodelInTheModelContext()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "castle.mpd"));
+            studio.LoadedFile.ActiveModel = studio.LoadedFile.SubModels[1];
+            EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
+
+            Assert.True(container.Resolve<IModelContextService>().GetLoadedModelContext().IsSubmodel);
+        }
+
+        [Fact]
+        public void ChangingAPartsColourUpdatesTheLoadedModelsColoursOnTheNextFrame()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var colors = container.Resolve<ILoadedModelColorService>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var firstPart = studio.LoadedFile.ActiveModel.Steps[0].SubParts.First();
+            EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
+
+            container.Resolve<BLStudioWrapper>().changeBrickColor(firstPart, 14);
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+
+            Assert.Equal(new[] { 14, 1, 2 }, colors.CurrentColors);
+        }
+
+        [Fact]
+        public void ClosingTheLoadedFileLoadsTheLastOpenFileAndClosingTheLastClearsIt()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var tabbarManager = container.Resolve<TabbarManager>();
+            var allClosed = 0;
+            container.Resolve<SignalBus>().Subscribe<AllFilesClosedSignal>(() => allClosed++);
+            studio.newEmptyModel();
+            var empty = studio.LoadedFile;
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+
+            tabbarManager.CloseLDrawFile(studio.LoadedFile);
+            Assert.Same(empty, studio.LoadedFile);
+            Assert.Empty(empty.ActiveModel.Steps.SelectMany(s => s.SubPrimitives));
+            Assert.Equal(0, allClosed);
+
+            tabbarManager.CloseLDrawFile(empty);
+            Assert.Null(studio.LoadedFile);
+            Assert.Equal(1, allClosed);
+        }
+
+        [Fact]
+        public void TheColliderBudgetDropsTheSmallestCollidersWhenFullAndResetsWhenAFileLoads()
+        {
+            var container = EditorScene.Load(out var root);
+            var budget = ColliderCountManager.Instance;
+            budget.Reset();
+            var holder = new GameObject("Colliders");
+            var collider = holder.AddComponent<BoxCollider>();
+            for (long volume = 1; volume <= 220000; volume++)
+            {
+                Assert.True(budget.AddCollider(volume, collider));
+            }
+
+            // Full: the smallest 20000 volumes go, and smaller colliders are refused from then on.
+            Assert.True(budget.CanAddCollider(300000));
+            Assert.False(budget.CanAddCollider(10));
+
+            container.Resolve<BLStudio>().openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            Assert.True(budget.CanAddCollider(10));
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Linq;
+using Script.PartnerTool.UI.ColorFinderOfficialColors;
+using Script.Services;
+using Script.UI_Script.Toolkit;
+using Studio.DataModel.Preferences.DataTypes;
+using Studio.UI.Services;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace Studio.Tests.Palettes
+{
+    /// <summary>
+    /// The official colour finder over the test colour table (LDraw/Data): Black, Bright Red,
+    /// Transparent and the legacy Bright Blue.
+    /// </summary>
+    public class ColorFinderTests
+    {
+        /// <summary>
+        /// Stands in for the tooltip service, which the start does not bind yet.
+        /// </summary>
+        private class TooltipStandIn : ITooltipService
+        {
+            public bool IsTooltipVisible => false;
+
+            public string TooltipText => null;
+
+            public void ShowTooltip(string text, KeyboardShortcutItemT shortcut = KeyboardShortcutItemT.None, ExternalLinkKeyEnum helpLinkKey = ExternalLinkKeyEnum.None)
+            {
+            }
+
+            public void ShowTooltip(StudioTooltip data, string defaultText = null)
+            {
+            }
+
+            public void HideTooltip()
+            {
+            }
+        }
+
+        [Fact]
+        public void ColourIsFoundByFamilyLegacyToggleAndSearchAndPicked()
+        {
+            var container = PaletteScene.Load(out _, extraBindings: c => c.Bind<ITooltipService>().FromInstance(new TooltipStandIn()));
+            var finder = container.Resolve<IColorFinder>();
+            var picked = -1;
+            finder.onColorSelected += tile => picked = tile.LDrawColorCode;
+            finder.IsHide = false;
+            var view = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel;
+            IEnumerable<string> Shown() => view.Query<ColorFinderColorTile>().ToList()
+                .Where(t => t.style.display == DisplayStyle.Flex).Select(t => t.Q<Label>("ColorName").text);
+
+            Assert.Equal(new[] { "Black", "Bright Red", "Transparent" }, Shown());
+            view.Q<Toggle>("ShowLegacyToggle").value = true;
+            Assert.Contains("Bright Blue (legacy)", Shown());
+            view.Q<RadioButton>("ColorFamilyRed").value = true;
+            Assert.Equal(new[] { "Bright Red" }, Shown());
+
+            view.Q<RadioButton>("ColorFamilyAll").value = true;
+            var search = view.Q<TextField>("SearchField");
+            search.value = "trans";
+            using (var enter = KeyDownEvent.GetPooled('\n', KeyCode.Return, EventModifiers.None))
+            {
+                enter.target = search;
+                search.SendEvent(enter);
+            }
+
+            Assert.Equal(47, picked);
+            Assert.True(finder.IsHide);
+        }
+
+        [Fact]
+        public void SearchMatchingSeveralColoursPicksNone()
+        {
+            var container = PaletteScene.Load(out _, extraBindings: c => c.Bind<ITooltipService>().FromInstance(new TooltipStandIn()));
+            var finder = container.Resolve<IColorFinder>();
+            var picked = false;
+            finder.onColorSelected += _ => picked = true;
+            finder.IsHide = false;
+            var search = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel.Q<TextField>("SearchField");
+
+            search.value = "b";
+            using (var enter = KeyDownEvent.GetPooled('\n', KeyCode.Return, EventModifiers.None))
+            {
+                enter.target = search;
+                search.SendEvent(enter);
+            }
+
+            Assert.False(picked);
+            Assert.False(finder.IsHide);
+        }
+    }
+}

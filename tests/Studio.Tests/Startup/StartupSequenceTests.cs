@@ -1,0 +1,148 @@
+using System.IO;
+using Ionic.Zip;
+using Script.Preference;
+using Studio.Tests.BFF;
+using Studio.Tests.Updates;
+using UnityEngine.UIElements;
+using Xunit;
+using StudioPath = Script.Supports.StudioPath;
+
+namespace Studio.Tests.Startup
+{
+    public class StartupSequenceTests
+    {
+        [Fact]
+        public void FirstRunAsksForConsentAndHonoursTheAnswer()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(consentAnswered: false);
+
+            scene.Click("AcceptButton");
+            scene.ConfirmNotificationsUntilBuildScene();
+
+            var preferences = scene.Container.Resolve<IUnityAnalyticsPreferences>();
+            Assert.True(preferences.HasDisplayedOptInDialog.Value);
+            Assert.True(preferences.IsOptedIn.Value);
+            Assert.True(((Unity.Services.Analytics.AnalyticsService)Unity.Services.Analytics.AnalyticsService.Instance).IsCollecting);
+        }
+
+        [Fact]
+        public void LaterRunDoesNotAskAgain()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var first = new StartupScene(consentAnswered: false);
+            first.Click("DeclineButton");
+            first.ConfirmNotificationsUntilBuildScene();
+
+            var later = new StartupScene(first.Root, consentAnswered: false);
+            later.RunUntil(() => later.Find<Button>("ConfirmButton") != null);
+
+            Assert.Null(later.Find<Button>("AcceptButton"));
+            Assert.False(later.Container.Resolve<IUnityAnalyticsPreferences>().IsOptedIn.Value);
+        }
+
+        [Fact]
+        public void CriticalNotificationsComeOneByOneAndDismissedOnesStayAway()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var first = new StartupScene();
+            first.RunUntil(() => first.Find<Toggle>("DismissToggle") != null);
+            StartupScene.Click(first.Find<Toggle>("DismissToggle"));
+
+            var titles = first.ConfirmNotificationsUntilBuildScene();
+            var later = new StartupScene(first.Root);
+
+            Assert.Equal(new[] { "Planned maintenance", "Please update" }, titles);
+            Assert.Equal(new[] { "Please update" }, later.ConfirmNotificationsUntilBuildScene());
+        }
+
+        [Fact]
+        public void UpdateOnANotificationLaunchesThePatcher()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(version: "2.0.0", beforeLoad: root =>
+            {
+                Directory.CreateDirectory(Path.Combine(root, "app", "Patcher"));
+                File.WriteAllText(Path.Combine(root, "app", "Patcher", "Patcher"), "#!/bin/sh\ntouch \"$(dirname \"$0\")/ran\"\n");
+            });
+
+            scene.Click("ConfirmButton");
+            scene.Click("UpdateButton");
+
+            scene.RunUntil(() => File.Exists(Path.Combine(scene.Root, "app", "Patcher", "ran")));
+            Assert.False(scene.InBuildScene);
+        }
+
+        [Fact]
+        public void NewerVersionOnTheServerIsOfferedAndNotNowGoesOn()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(version: "2.0.0");
+            scene.Click("ConfirmButton");
+            scene.Click("ConfirmButton");
+            UpdateCancelWindow window = null;
+            scene.RunUntil(() => (window = UnityEngine.Object.FindObjectOfType<UpdateCancelWindow>()) != null);
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+
+            Assert.StartsWith("Studio 2.1.0 has been released.", window.transform.Find("Panel/Msg").GetComponent<UILabel>().text);
+            UICamera.Notify(window.transform.Find("Panel/Not now").gameObject, "OnClick", null);
+            scene.RunUntil(() => scene.InBuildScene);
+        }
+
+        [Fact]
+        public void DataUpdatesAreAppliedDuringTheStart()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
+            var newPartsUpdates = scene.Container.Resolve<StudioPath.NewPartsUpdatesDirectory>().Path;
+            var contestPalettes = Path.Combine(scene.Container.Resolve<StudioPath.AppDataDirectory>().Path, "ContestPalette");
+            var replaceInfo = StudioPathInfoManager.Instance.StudioReplaceInfoDirectory;
+
+            scene.ConfirmNotificationsUntilBuildScene();
+
+            Assert.True(File.Exists(Path.Combine(newPartsUpdates, "2002", "parts", "992002.dat")));
+            Assert.True(File.Exists(Path.Combine(contestPalettes, "ContestInfo.txt")));
+            Assert.True(File.Exists(Path.Combine(replaceInfo, "version.txt")));
+        }
+
+        [Fact]
+        public void PatcherZipIsAppliedAtStartAndEntriesOutsideTheInstallFolderAreSkipped()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(beforeLoad: root =>
+            {
+                Directory.CreateDirectory(Path.Combine(root, "data"));
+                using var zip = new ZipFile();
+                zip.AddEntry("bin/new.dll", "new");
+                zip.AddEntry("../outside.txt", "x");
+                zip.Save(Path.Combine(root, "data", "PatcherUpdate.zip"));
+            });
+
+            scene.ConfirmNotificationsUntilBuildScene();
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(scene.Root, "app", "bin", "new.dll")));
+            Assert.False(File.Exists(Path.Combine(scene.Root, "outside.txt")));
+            Assert.False(File.Exists(Path.Combine(scene.Root, "data", "PatcherUpdate.zip")));
+        }
+
+        [Fact]
+        public void StartWithTheServersDownReportsItAndFinishesOnLocalData()
+        {
+            BackendStandIn.Start().Dispose();
+            UpdateStandIn.Start().Dispose();
+            var scene = new StartupScene();
+
+            scene.RunUntil(() => scene.Find<Label>("TitleLabel")?.text == "Connection Error");
+            scene.Click("OkayButton");
+
+            scene.RunUntil(() => scene.InBuildScene);
+        }
+    }
+}
