@@ -98,6 +98,12 @@ namespace Studio.Host
                 style.m_Button_Trash = Child(item.transform, "trash").AddComponent<UIButton>();
                 root.AddComponent<RenderImage_CameraConfig_PopUp>().m_menuItemPrefab = item;
             });
+            // One sub-model's line in the several-sub-models selection panel.
+            Resources.RegisterPrefab("UI Elements/BrickInfo/ModelInfoItem", root =>
+            {
+                root.AddComponent<UIWidget>();
+                Child(root.transform, "LabelForSubmodelName").AddComponent<UILabel>();
+            });
             Resources.RegisterPrefab("UI Elements/ProgressCircular", root =>
             {
                 root.tag = "PopUpMessage";

@@ -1,7 +1,7 @@
-// The start's entry point: `dotnet run [-- [root] [--quit-after SECONDS] [--click NAME,...]]` from host/ keeps the
-// program's folders under host/run/ (or root). It runs until the program quits or nothing is left to do; --quit-after
-// stands in for the user closing the window after that many seconds of frames, --click for the user answering the
-// dialogs with the buttons of those names.
+// The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--files FILE...]]`
+// from host/ keeps the program's folders under host/run/ (or DIR); the program itself opens the files named.
+// It runs until the program quits or nothing is left to do; --quit-after stands in for the user closing the window
+// after that many seconds of frames, --click for the user answering the dialogs with the buttons of those names.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -30,7 +30,8 @@ namespace Studio.Host
                 rest.RemoveRange(click, 2);
             }
 
-            StudioHost.Prepare(rest.Count > 0 ? rest[0] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
+            var root = rest.IndexOf("--root");
+            StudioHost.Prepare(root >= 0 ? rest[root + 1] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
             if (clicks.Count > 0)
             {

@@ -123,6 +123,7 @@ namespace Studio.Host
             SetField(studioInstaller, "_yesNoDialogDontShowAgainPreferences", PreferencesAsset<Script.Preference.YesNoDialogDontShowAgainPreferences>(
                 "_dontShowInstGeneratingSteps", "_dontShowInstReorderSortByOption", "_dontShowLEGOSetPaletteMessage", "_dontShowFirstTimeSignInMessage"));
             SetField(studioInstaller, "_legoSetSearchPreferences", LEGOSetSearchPreferencesAsset());
+            SetField(studioInstaller, "_staticKeyboardShortcuts", StaticKeyboardShortcutsAsset());
             var context = contextObject.AddComponent<SceneContext>();
             context.Installers = new List<MonoInstaller> { pathInstaller, studioInstaller };
             NguiPrefabs.ComposeUIRoot();
@@ -156,6 +157,35 @@ namespace Studio.Host
         }
 
         /// <summary>
+        /// The shipped keyboard shortcuts as the asset lists them: Escape, delete, the edit commands on both
+        /// platforms' keys, and the file commands' Windows keys.
+        /// </summary>
+        private static Script.Services.StaticKeyboardShortcutsScriptableObject StaticKeyboardShortcutsAsset()
+        {
+            var asset = ScriptableObject.CreateInstance<Script.Services.StaticKeyboardShortcutsScriptableObject>();
+            void Add(string keyString, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item) =>
+                asset.KeyboardShortcutsList.Add(new Script.Services.StaticKeyboardShortcutsScriptableObject.KeyboardShortcutPair { KeyString = keyString, KeyboardShortcutItem = item });
+
+            Add("Escape", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Escape);
+            Add("Delete", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Delete);
+            Add("Backspace", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Delete_Alternative);
+            foreach (var modifier in new[] { "Ctrl+", "Cmd+" })
+            {
+                Add(modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Undo);
+                Add("Shift+" + modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Redo);
+                Add(modifier + "X", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Cut);
+                Add(modifier + "C", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Copy);
+                Add(modifier + "V", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Paste);
+            }
+            Add("Ctrl+Y", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Redo);
+            Add("Ctrl+N", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.New);
+            Add("Ctrl+O", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Open);
+            Add("Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Save);
+            Add("Shift+Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.SaveAs);
+            return asset;
+        }
+
+        /// <summary>
         /// A preferences asset with its flag assets, each kept under the asset's and the field's name.
         /// </summary>
         private static T PreferencesAsset<T>(params string[] fields) where T : ScriptableObject
@@ -181,8 +211,8 @@ namespace Studio.Host
                 return;
             s_projectContextComposed = true;
             var container = ProjectContext.Instance.Container;
-            container.DeclareSignal<Studio.Application.Signals.FileState.FileLoadingSignal>();
-            container.DeclareSignal<Studio.Application.Signals.FileState.AllFilesClosedSignal>();
+            container.DeclareSignal<Studio.Application.Signals.FileState.FileLoadingSignal>().OptionalSubscriber();
+            container.DeclareSignal<Studio.Application.Signals.FileState.AllFilesClosedSignal>().OptionalSubscriber();
         }
 
         /// <summary>

@@ -32,13 +32,23 @@ public class BLStudio : IModelLoaderService
 
     public static BLStudio Instance { get; private set; }
 
-    public VoidDelegate onCompleteOpenModel;
-    public VoidDelegate onOpenLDrawFile;
-    public VoidDelegate onActiveModelChanged;
-    public VoidDelegate onPostChangeHide;
-    public LDrawPrimitiveDelegate onChangeHidePrimitive;
-    public LDrawPrimitiveDelegate onTransformPrimitive;
-    public LDrawPartCollectionDelegate onChangeHidePrimitives;
+    // The editor outlives a reload of the build-mode scene, and so do the singletons that listen to
+    // it: its events are kept across the instances the scenes make.
+    private static VoidDelegate s_onCompleteOpenModel;
+    private static VoidDelegate s_onOpenLDrawFile;
+    private static VoidDelegate s_onActiveModelChanged;
+    private static VoidDelegate s_onPostChangeHide;
+    private static LDrawPrimitiveDelegate s_onChangeHidePrimitive;
+    private static LDrawPrimitiveDelegate s_onTransformPrimitive;
+    private static LDrawPartCollectionDelegate s_onChangeHidePrimitives;
+
+    public VoidDelegate onCompleteOpenModel { get => s_onCompleteOpenModel; set => s_onCompleteOpenModel = value; }
+    public VoidDelegate onOpenLDrawFile { get => s_onOpenLDrawFile; set => s_onOpenLDrawFile = value; }
+    public VoidDelegate onActiveModelChanged { get => s_onActiveModelChanged; set => s_onActiveModelChanged = value; }
+    public VoidDelegate onPostChangeHide { get => s_onPostChangeHide; set => s_onPostChangeHide = value; }
+    public LDrawPrimitiveDelegate onChangeHidePrimitive { get => s_onChangeHidePrimitive; set => s_onChangeHidePrimitive = value; }
+    public LDrawPrimitiveDelegate onTransformPrimitive { get => s_onTransformPrimitive; set => s_onTransformPrimitive = value; }
+    public LDrawPartCollectionDelegate onChangeHidePrimitives { get => s_onChangeHidePrimitives; set => s_onChangeHidePrimitives = value; }
 
     private readonly ILoadedFileService _loadedFileService;
     private readonly ILoadedFileServiceSetter _loadedFileServiceSetter;

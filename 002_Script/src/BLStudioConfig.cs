@@ -35,6 +35,11 @@ public class BLStudioConfig
 
     public SelectionModeType SelectionMode { get; set; } = SelectionModeType.Default;
 
+    /// <summary>
+    /// The grid the selection moves on by keys.
+    /// </summary>
+    public Studio.Connectivity.GridType GridType { get; set; } = Studio.Connectivity.GridType.Medium;
+
     public SelectionModeType Ins_SelectionMode
     {
         get { return m_Ins_SelectionMode; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Script.StudioZenject.Signals.Model;
 using Zenject;
 
@@ -98,6 +99,177 @@ public class BLStudioWrapper
         Changed(step);
         _signalBus.TryFire(new PartsModelChangedSignal(step, new[] { part }));
         _signalBus.TryFire(new PrimitivesAddedSignal(step, new LDrawPrimitive[] { part }));
+    }
+
+    /// <summary>
+    /// Makes a new sub-model of the loaded file from the parts, which keep their places: one part
+    /// showing the new sub-model takes the place of the first of them.
+    /// </summary>
+    public LDrawPart createSubmodel(List<LDrawPart> parts)
+    {
+        if (parts.Count == 0)
+            return null;
+
+        var file = _blStudio.LoadedFile;
+        var model = new LDrawModel();
+        model.FileName = file.NewSubModelName("Submodel.ldr");
+        model.Description = model.FileName;
+        model.IsParsed = true;
+        var modelStep = new LDrawStep();
+        model.addStep(modelStep);
+        file.AddSubModel(model, true);
+
+        var first = parts[0];
+        var step = first.ParentStep;
+        var index = step.SubPrimitives.IndexOf(first);
+        var subModelPart = new LDrawPart(model.FileName);
+        subModelPart.ColorCode = 16;
+        subModelPart.TransformMatrix = UnityEngine.Matrix4x4.identity;
+        foreach (var part in parts.ToArray())
+        {
+            removeBrick(part, false);
+            part.ParentStep = modelStep;
+            modelStep.SubPrimitives.Add(part);
+        }
+
+        model.notifyModified();
+        insertBrick(step, subModelPart, index, false, true);
+        return subModelPart;
+    }
+
+    /// <summary>
+    /// Puts the parts of the sub-model the part shows in the part's place, each moved by the
+    /// part's transform; with keepSubModelPart the sub-model part stays as well.
+    /// </summary>
+    public void partsOutSubmodel(LDrawPart subModelPart, bool isAddUndoAction, bool keepSubModelPart, bool isNotify)
+    {
+        var step = subModelPart.ParentStep;
+        var model = subModelPart.Model;
+        if (step == null || model == null)
+            return;
+
+        var index = step.SubPrimitives.IndexOf(subModelPart);
+        foreach (var modelStep in model.Steps)
+        {
+            foreach (var part in modelStep.SubParts.ToList())
+            {
+                var copy = new LDrawPart(part);
+                copy.TransformMatrix = subModelPart.TransformMatrix * part.TransformMatrix;
+                if (copy.ColorCode == 16)
+                {
+                    copy.ColorCode = subModelPart.ColorCode;
+                }
+                insertBrick(step, copy, ++index, false, isNotify);
+            }
+        }
+
+        if (!keepSubModelPart)
+        {
+            removeBrick(subModelPart, false);
+        }
+    }
+
+    public void partsOutSubmodels(List<LDrawPart> subModelParts, bool isAddUndoAction, bool keepSubModelParts, bool isNotify)
+    {
+        foreach (var part in subModelParts.ToArray())
+        {
+            partsOutSubmodel(part, isAddUndoAction, keepSubModelParts, isNotify);
+        }
+    }
+
+    /// <summary>
+    /// Links the selected sub-model parts: each shows the sub-model of the first of them.
+    /// </summary>
+    public void linkSelectingSubModels(bool isAddUndoAction)
+    {
+        var parts = SelectionManager.Instance.SortedSelectingList.FindAll(p => p.Model != null && p.Model.IsUserLevelSubModel);
+        if (parts.Count < 2)
+            return;
+
+        foreach (var part in parts.Skip(1))
+        {
+            if (part.Model != parts[0].Model)
+            {
+                linkAPartToSubModel(part, parts[0].Model, isAddUndoAction);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Moves the selection so that the head part stands at the position given; the other selected
+    /// parts keep their places relative to it.
+    /// </summary>
+    public void translateSelectingBricks(LDrawPart headPart, UnityEngine.Vector3 position, bool isAddUndoAction, bool isNotify)
+    {
+        var move = UnityEngine.Matrix4x4.Translate(position - headPart.Position);
+        Transform(SelectionManager.Instance.SelectingList.Count > 0 ? SelectionManager.Instance.SelectingList : new List<LDrawPart> { headPart }, move);
+    }
+
+    /// <summary>
+    /// Turns the parts by degree around the axis through the pivot.
+    /// </summary>
+    public void rotateBricks(List<LDrawPart> parts, UnityEngine.Vector3 axis, float degree, UnityEngine.Vector3 pivot, bool isAddUndoAction, bool isNotify)
+    {
+        var turn = UnityEngine.Matrix4x4.Translate(pivot) * UnityEngine.Matrix4x4.Rotate(UnityEngine.Quaternion.AngleAxis(degree, axis)) *
+                   UnityEngine.Matrix4x4.Translate(-pivot);
+        Transform(parts, turn);
+    }
+
+    /// <summary>
+    /// Moves each selected part along one axis to the place of the one farthest in the direction
+    /// (top is up, which is -y in LDraw), keeping the other coordinates.
+    /// </summary>
+    public void AlignSelectingBricks(BLStudio.AlignDirectionT direction, bool isAddUndoAction, bool isNotify)
+    {
+        var parts = SelectionManager.Instance.SelectingList;
+        if (parts.Count < 2)
+            return;
+        int axis = direction == BLStudio.AlignDirectionT.Left || direction == BLStudio.AlignDirectionT.Right ? 0
+            : direction == BLStudio.AlignDirectionT.Top || direction == BLStudio.AlignDirectionT.Bottom ? 1 : 2;
+        bool toMax = direction == BLStudio.AlignDirectionT.Right || direction == BLStudio.AlignDirectionT.Bottom ||
+                     direction == BLStudio.AlignDirectionT.Near;
+        float target = toMax ? parts.Max(p => p.Position[axis]) : parts.Min(p => p.Position[axis]);
+        var action = isAddUndoAction ? new TransformBricksAction(parts) : null;
+        foreach (var part in parts.ToList())
+        {
+            var move = UnityEngine.Vector3.zero;
+            move[axis] = target - part.Position[axis];
+            Transform(new List<LDrawPart> { part }, UnityEngine.Matrix4x4.Translate(move));
+        }
+        if (action != null)
+        {
+            action.UpdateToTransform(parts);
+            UndoRedoManager.Instance.addAction(action);
+        }
+    }
+
+    /// <summary>
+    /// Starts bending the flexible part.
+    /// </summary>
+    public void ActivateFlexibleBrick(LDrawPart part)
+    {
+        FlexibleBrickManager.Instance.ActivateFlexibleBrick(part);
+    }
+
+    public void EditAssemblyBrick(LDrawPart part)
+    {
+    }
+
+    public void snapInSelectedBricks(bool isAddUndoAction, bool isNotify)
+    {
+    }
+
+    private void Transform(List<LDrawPart> parts, UnityEngine.Matrix4x4 change)
+    {
+        foreach (var part in parts)
+        {
+            part.TransformMatrix = change * part.TransformMatrix;
+            _blStudio.onTransformPrimitive?.Invoke(part);
+            if (part.ParentStep != null)
+            {
+                Changed(part.ParentStep);
+            }
+        }
     }
 
     /// <summary>

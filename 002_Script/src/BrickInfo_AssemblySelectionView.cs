@@ -1,7 +1,5 @@
 using UnityEngine;
 using Script;
-using Script.Manager;
-using Script.Manager.BL;
 using Script.Manager.BrickMetaInfo;
 using Script.Services;
 using Script.UndoRedo;

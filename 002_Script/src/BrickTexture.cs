@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PriviNex.Studio.Common.Runtime.DataKit;
-using Script.Manager;
 using Studio.Application.Services;
 using Newtonsoft.Json;
-using Script.Manager.BrickMetaInfo;
-using Script.Manager.Preferences.Datatypes;
 using Script.Services;
 using Script.Supports;
 using Studio.Application;
@@ -16,7 +12,6 @@ using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using Studio.DataModel.Preferences;
 using Studio.DataModel.Preferences.DataTypes;
-using Studio.DataModel.Preferences.Util;
 using UnityEngine;
 using Zenject;
 

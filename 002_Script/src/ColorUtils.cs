@@ -23,4 +23,12 @@ public static class ColorUtils
     {
         return Array.IndexOf(CategoryNames, categoryName);
     }
+
+    /// <summary>
+    /// The colour a price is shown in: green up to 0.10, red from 1.00, blended between.
+    /// </summary>
+    public static UnityEngine.Color GetColorForPrice(float price)
+    {
+        return UnityEngine.Color.Lerp(UnityEngine.Color.green, UnityEngine.Color.red, (price - 0.1f) / 0.9f);
+    }
 }

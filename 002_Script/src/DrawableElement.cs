@@ -40,6 +40,10 @@ public class DrawableElement : MonoBehaviour
     private void OnDestroy()
     {
         s_elements.Remove(this);
+        if (LDrawPart != null)
+        {
+            LDrawPart.onTransformChanged -= OnUpdatePartTransform;
+        }
     }
 
     /// <summary>
@@ -48,6 +52,8 @@ public class DrawableElement : MonoBehaviour
     public void draw(LDrawPart part, int colorCode)
     {
         LDrawPart = part;
+        // The object follows the part when it is moved.
+        part.onTransformChanged += OnUpdatePartTransform;
         FaceMeshRenderer ??= gameObject.AddComponent<MeshRenderer>();
         FaceMeshRenderer.material = new Material();
         meshCollider ??= gameObject.AddComponent<MeshCollider>();

@@ -1,3 +1,5 @@
+using System.Linq;
+
 /// <summary>
 /// Edits of flexible parts (hoses, chains) bent through their control points.
 /// </summary>
@@ -28,6 +30,58 @@ public class FlexibleBrickManager
     public event System.Action onActivate;
 
     public event System.Action onDeactivate;
+
+    private FlexibleBrickUndoHandler _flexibleBrickUndoHandler;
+
+    public FlexibleBrickUndoHandler FlexibleBrickUndoHandler => _flexibleBrickUndoHandler ??= new FlexibleBrickUndoHandler(this);
+
+    /// <summary>
+    /// True when the segment is the first or last of the active part's model.
+    /// </summary>
+    public bool IsEndNode(LDrawPart segment)
+    {
+        var segments = ActiveSegments();
+        return segment != null && segments.Count > 0 && (segments[0] == segment || segments[segments.Count - 1] == segment);
+    }
+
+    /// <summary>
+    /// Finds a selected end segment of the active part; segment is the one found.
+    /// </summary>
+    public bool IsEndSubPartSelected(out LDrawPart segment)
+    {
+        segment = ActiveSegments().FirstOrDefault(s => s.IsSelected && IsEndNode(s));
+        return segment != null;
+    }
+
+    /// <summary>
+    /// The mass standing for the segment: at its position, fixed for an end segment.
+    /// </summary>
+    public Script.FlexiblePartManipulator.Mass GetMass(LDrawPart segment)
+    {
+        return new Script.FlexiblePartManipulator.Mass(1f, segment.Position, IsEndNode(segment));
+    }
+
+    public void LockOrUnlockFlexiblePartControlPoints()
+    {
+    }
+
+    public void UnlockAllFlexiblePartControlPoints()
+    {
+    }
+
+    private System.Collections.Generic.List<LDrawPart> ActiveSegments()
+    {
+        var segments = new System.Collections.Generic.List<LDrawPart>();
+        if (ActiveFlexibleBrick?.Model == null)
+        {
+            return segments;
+        }
+        foreach (LDrawStep step in ActiveFlexibleBrick.Model.Steps)
+        {
+            segments.AddRange(step.SubPrimitives.OfType<LDrawPart>());
+        }
+        return segments;
+    }
 
     public void ActivateFlexibleBrick(LDrawPart part)
     {

@@ -1171,9 +1171,6 @@ public class GameWorld : MonoBehaviour
         _lastCompletedModelLoadedPartsCount = 0;
         LastCompletedModelPartsCountException = null;
 
-        m_isNeedReLoad = false;
-
-
         //open progress bar
         ProgressBox.Instance(!m_isNeedReLoad, true, 13);
         if (m_isNeedReLoad)
@@ -1184,6 +1181,8 @@ public class GameWorld : MonoBehaviour
         {
             ProgressBox.current.Text = "Parsing a file...";
         }
+
+        m_isNeedReLoad = false;
 
         SelectionManager.Instance.clearSelection();
 

@@ -13,7 +13,7 @@ public class Ins_InsData {
 	private const string k_RootNodeName = "Instruction";
 	private const string k_PagesNodeName = "Pages";
 
-	private Script.InstructionMaker.Ins_ImageResources _imageResources = new Script.InstructionMaker.Ins_ImageResources();
+	private Script.InstructionMaker.InsImageResourceCollection _imageResources = new Script.InstructionMaker.InsImageResourceCollection();
 	private LDrawFile m_ldrawFile = null;
 
 	/// <summary>
@@ -119,7 +119,7 @@ public class Ins_InsData {
 		}
 	}
 
-	public Script.InstructionMaker.Ins_ImageResources ImageResources {
+	public Script.InstructionMaker.InsImageResourceCollection ImageResources {
 		get {
 			return _imageResources;
 		}
@@ -206,7 +206,7 @@ public class Ins_InsData {
 					ContentItemCollectionData.InitWithXml(contentItemsNode as XmlElement);
 				}
 
-				XmlNodeList customLayoutNodes = rootNode?.SelectNodes("CustomLayout");
+				XmlNodeList customLayoutNodes = rootNode?.SelectSingleNode("CustomLayouts")?.SelectNodes("CustomLayout");
 				for (int i = 0; i < customLayoutNodes?.Count; ++i) {
 					var customLayoutData = new Ins_CustomLayoutData(customLayoutNodes.Item(i) as XmlElement);
 					// A duplicate custom layout id makes Add throw. The catch below then stops
@@ -234,7 +234,7 @@ public class Ins_InsData {
 
 		// Only the first submodel's steps make up the main step list. Each step gets its own
 		// one-slot page.
-		List<Ins_SerializedLDrawStep> steps = Ins_StepItemDataManager.Instance.SerializeSteps2(ldrawFile, LoadedFileService.Instance.LoadedFile.SubModels[0]);
+		List<Ins_SerializedLDrawStep> steps = InstructionMaker.IStepItemDataService.Instance.SerializeSteps2(ldrawFile, LoadedFileService.Instance.LoadedFile.SubModels[0]);
 		for (int i = 0; i < steps.Count; i++) {
 			Ins_SerializedLDrawStep serializedStep = steps[i];
 			var stepItemData = new Ins_StepItemData();
@@ -348,7 +348,7 @@ public class Ins_InsData {
 
 		// RegenerateCalloutData runs first, so steps taken out of a callout are treated as
 		// ordinary steps in the matching below.
-		List<Ins_SerializedLDrawStep> serializedStepList = Ins_StepItemDataManager.Instance.SerializeSteps2(ldrawFile, ldrawFile.SubModels[0]);
+		List<Ins_SerializedLDrawStep> serializedStepList = InstructionMaker.IStepItemDataService.Instance.SerializeSteps2(ldrawFile, ldrawFile.SubModels[0]);
 		List<Ins_PageItemData> pageDataList = PageDataList;
 
 		RegenerateCalloutData(serializedStepList);
@@ -378,7 +378,7 @@ public class Ins_InsData {
 					// are skipped. A serialized step that does not match this slot is queued in
 					// newSerializedStepList and placed before this page.
 					for (int step = currentStepIndex; step < serializedStepList.Count; ++step) {
-						var stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStepList[step]);
+						var stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStepList[step]);
 						if (stepItemData.IsStepInCallOut) {
 							continue;
 						}
@@ -407,7 +407,7 @@ public class Ins_InsData {
 								if (step < serializedStepList.Count) {
 									// AccessPath가 변경되었다, 다음 페이지에서 처리된다.
 									for (; step < serializedStepList.Count; ++step) {
-										stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStepList[step]);
+										stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStepList[step]);
 										if (stepItemData.IsStepInCallOut) {
 											continue;
 										}
@@ -493,7 +493,7 @@ public class Ins_InsData {
 						if(lastPageData.SlotDataList[j].IsEmptySlot) {
 							Ins_StepItemData stepItemData = null;
 							var newSerializedStep = newSerializedStepList[0];
-							stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(newSerializedStep);
+							stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(newSerializedStep);
 							stepItemData.SerializedStep = newSerializedStep;
 							lastPageData.SlotDataList[j].AddContentData(stepItemData);
 							newSerializedStepList.Remove(newSerializedStep);
@@ -510,7 +510,7 @@ public class Ins_InsData {
 					for (int k = 0; k < numSlot; ++k) {
 						var serializedStep = newSerializedStepList[j * numSlot + k];
 						
-						Ins_StepItemData stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+						Ins_StepItemData stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 						stepItemData.SerializedStep = serializedStep;
 						var slotData = new Ins_SlotItemData(stepItemData);
 						slotDataListForNewPageData.Add(slotData);
@@ -524,7 +524,7 @@ public class Ins_InsData {
 				for (int k = (numPages *numSlot); k < newSerializedStepList.Count; ++k) {
 					var serializedStep = newSerializedStepList[k];
 					
-					Ins_StepItemData stepItemData =  Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+					Ins_StepItemData stepItemData =  InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 					stepItemData.SerializedStep = serializedStep;
 					var slotData = new Ins_SlotItemData(stepItemData);
 					var newPageData = _pageItemDataFactory.Create(this);
@@ -562,7 +562,7 @@ public class Ins_InsData {
 						Ins_StepItemData stepItemData = null;
 						for (int s = currentStepIndex; s < serializedStepList.Count; ++s) {
 							var serializedStep = serializedStepList[s];
-							stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+							stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 							if (stepItemData.IsStepInCallOut) continue;
 							
 							stepItemData.SerializedStep = serializedStep;
@@ -579,7 +579,7 @@ public class Ins_InsData {
 				var slotDataListForNewPageData = new List<Ins_SlotItemData>();
 				for (int s = currentStepIndex; s < serializedStepList.Count; ++s) {
 					var serializedStep = serializedStepList[s];
-					Ins_StepItemData stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+					Ins_StepItemData stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 					if (stepItemData.IsStepInCallOut)
 						continue;
 					stepItemData.SerializedStep = serializedStepList[s];
@@ -601,7 +601,7 @@ public class Ins_InsData {
 			else {
 				for (int s = currentStepIndex; s < serializedStepList.Count; s++) {
 					var serializedStep = serializedStepList[s];
-					Ins_StepItemData stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+					Ins_StepItemData stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 					if (stepItemData.IsStepInCallOut) continue;
 					stepItemData.SerializedStep = serializedStep;
 					
@@ -629,7 +629,7 @@ public class Ins_InsData {
 		}
 		// The step manager is rebuilt from the new serialized list only after PageDataList has
 		// been replaced.
-		Ins_StepItemDataManager.Instance.Rebuild(ldrawFile, serializedStepList);
+		InstructionMaker.IStepItemDataService.Instance.Rebuild(ldrawFile, serializedStepList);
 	}
 
 	/// <summary>
@@ -667,7 +667,7 @@ public class Ins_InsData {
 		for (int i = 0; i < serializedStepList.Count; i++) {
 			var serializedStep = serializedStepList[i];
 
-			stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
+			stepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep);
 
 			// Each step is added to every root whose access path contains its own, in list order,
 			// so the order matches the order of the callout steps.
@@ -750,7 +750,7 @@ public class Ins_InsData {
 					}
 					data.RemoveCallout(callOut);
 
-					Ins_StepItemDataManager.Instance.RemoveCalloutRoot(callOut.RootSerializedLDrawStep);
+					InstructionMaker.IStepItemDataService.Instance.RemoveCalloutRoot(callOut.RootSerializedLDrawStep);
 				}
 			}
 		}
@@ -764,7 +764,7 @@ public class Ins_InsData {
 		LoadedFileService.Instance.LoadedFile.InsData.PageDataList.RemoveRange(startIndex, Mathf.Min(removingPageList.Count, LoadedFileService.Instance.LoadedFile.InsData.PageDataList.Count - startIndex));
 		LoadedFileService.Instance.LoadedFile.InsData.PageDataList.InsertRange(startIndex, addingPageList);
 
-		Ins_StepItemDataManager.Instance.Rebuild(LoadedFileService.Instance.LoadedFile, null);
+		InstructionMaker.IStepItemDataService.Instance.Rebuild(LoadedFileService.Instance.LoadedFile, null);
 		if (notify) {
 			LoadedFileService.Instance.LoadedFile.InsData.NotifyPageDataChanged();
 		}
@@ -1176,7 +1176,7 @@ public class Ins_InsData {
 			out int startPageIndex,
 			out int startSlotIndex) {
 
-		var serializedStepList = Ins_StepItemDataManager.Instance.SerializedStepList;
+		var serializedStepList = InstructionMaker.IStepItemDataService.Instance.SerializedStepList;
 		int stepIndex = serializedStepList.IndexOf(stepData.SerializedStep);
 
 		Ins_SerializedLDrawStep calloutRootStep = null;
@@ -1190,7 +1190,7 @@ public class Ins_InsData {
 		}
 
 		if (calloutRootStep != null) {
-			stepData = Ins_StepItemDataManager.Instance.GetStepItemData(calloutRootStep);
+			stepData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(calloutRootStep);
 		}
 
 		Ins_SlotItemData slotData = stepData.ParentSlotItemData;
@@ -1314,8 +1314,8 @@ public class Ins_InsData {
 				if (targetSlotData.IsForStep == false) continue;
 				if (!isPartNotCalloutTarget && targetSlotData.StepItemData.SerializedStep.IsAccessPathContain(submodelRoot)) {
 					if (targetSlotData.StepItemData.HasCalloutSteps()) {
-						foreach (Ins_CallOutItemData callOutData in targetSlotData.StepItemData.GetCallouts()) {
-							targetStepDataList.AddRange(callOutData.GetCalloutSteps());
+						foreach (Ins_CallOutItemData callOut in targetSlotData.StepItemData.GetCallouts()) {
+							targetStepDataList.AddRange(callOut.GetCalloutSteps());
 						}
 						targetSlotData.StepItemData.ClearCallout();
 					}
@@ -1483,7 +1483,7 @@ public class Ins_InsData {
 		callOutData.RemoveFromParentStep();
 
 		// The callout root is removed after the callout is detached from its parent step.
-		Ins_StepItemDataManager.Instance.RemoveCalloutRoot(callOutData.RootSerializedLDrawStep);
+		InstructionMaker.IStepItemDataService.Instance.RemoveCalloutRoot(callOutData.RootSerializedLDrawStep);
 
 		NotifyPageDataChanged();
 	}
@@ -1642,7 +1642,7 @@ public class Ins_InsData {
 		return retval;
 	}
 
-	private bool TryParseGuidFromXMLNode(XmlNode node, out Guid guid) {
+	internal static bool TryParseGuidFromXMLNode(XmlNode node, out Guid guid) {
 		guid = Guid.Empty;
 
 		var element = node as XmlElement;

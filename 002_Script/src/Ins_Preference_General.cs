@@ -45,12 +45,12 @@ public class Ins_Preference_General : MonoBehaviour
         });
 
         // Static event, removed in OnDestroy.
-        Ins_PreferencesWindow.onCancel += HandleCancel;
+        PreferencesWindow.onCancel += HandleCancel;
     }
     
 
     void OnDestroy()
     {
-        Ins_PreferencesWindow.onCancel -= HandleCancel;
+        PreferencesWindow.onCancel -= HandleCancel;
     }
 }

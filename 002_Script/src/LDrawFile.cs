@@ -54,6 +54,16 @@ public class LDrawFile
     public LDrawModel MainModel { get; private set; }
 
     /// <summary>
+    /// The model's instruction, saved inside the model file.
+    /// </summary>
+    public Ins_InsData InsData { get; set; }
+
+    /// <summary>
+    /// What the file records about the program that saved it.
+    /// </summary>
+    public StudioFileInfo StudioFileInfo { get; set; } = new StudioFileInfo();
+
+    /// <summary>
     /// The main model first, then the sub-models.
     /// </summary>
     public List<LDrawModel> SubModels { get; } = new List<LDrawModel>();

@@ -58,6 +58,11 @@ public class LDrawStep
 
     public LDrawModel ParentModel { get; set; }
 
+    /// <summary>
+    /// The camera the step's instruction picture starts from, when the step sets one.
+    /// </summary>
+    public CameraControlInfo CameraControlInfo { get; set; }
+
     public int Index { get; set; }
 
     public bool IsCertified { get; private set; }

@@ -7,4 +7,18 @@ using UnityEngine;
 public class OrbitControl : MonoBehaviour
 {
     public float ZoomScale { get; set; } = 1f;
+
+    /// <summary>
+    /// True while the camera looks at the model upside down, which turns the keys' up and down.
+    /// </summary>
+    public bool m_isInverted;
+
+    /// <summary>
+    /// Slides the camera across the view, by delta in screen pixels at zoom scale 1: the model
+    /// moves with delta.
+    /// </summary>
+    public void pan(Vector2 delta)
+    {
+        transform.position -= (transform.right * delta.x + transform.up * delta.y) / ZoomScale;
+    }
 }

@@ -35,6 +35,43 @@ public class PartIdInfoManager : IPartInfoService
     }
 
     /// <summary>
+    /// Reloads the turns the gallery renders parts with. The render rotation data is in no file of
+    /// the first commit.
+    /// </summary>
+    public void loadRenderRotationInfo(System.Action onLoaded, bool isForced)
+    {
+    }
+
+    private readonly Dictionary<string, PartInfo> _customPreviewAngles = new Dictionary<string, PartInfo>();
+
+    /// <summary>
+    /// The preview angle entry kept for a part the catalogue does not list, made on first use.
+    /// </summary>
+    public PartInfo GetCustomPreviewAngleFromLDrawItemNo(string ldrawItemNo)
+    {
+        if (!_customPreviewAngles.TryGetValue(ldrawItemNo, out var info))
+        {
+            info = new PartInfo { LDrawItemNo = ldrawItemNo };
+            _customPreviewAngles[ldrawItemNo] = info;
+        }
+        return info;
+    }
+
+    /// <summary>
+    /// Keeps the preview angle entries of parts the catalogue does not list.
+    /// </summary>
+    public void SetCustomPreviewAngle(List<PartInfo> partInfoList)
+    {
+        foreach (var info in partInfoList)
+        {
+            if (GetFirstMappingInfoFromLDraw(info.LDrawItemNo) == null)
+            {
+                _customPreviewAngles[info.LDrawItemNo] = info;
+            }
+        }
+    }
+
+    /// <summary>
     /// Reads the catalogue rows that the downloaded parts updates carry (a StudioPartDefinition.txt in
     /// an update folder); a later update's row replaces the earlier one.
     /// </summary>

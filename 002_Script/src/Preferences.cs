@@ -68,6 +68,11 @@ public class Preferences
     public KeyboardShortcutPref KeyboardShortcutPref { get; } = new KeyboardShortcutPref();
 
     /// <summary>
+    /// The user's A/B test group, drawn once per test.
+    /// </summary>
+    public ABTestConfig ABTestConfig { get; } = new ABTestConfig();
+
+    /// <summary>
     /// The shortcuts of the instruction maker, kept apart from the build-mode ones.
     /// </summary>
     public KeyboardShortcutPref Ins_KeyboardShortcutPref { get; } = new KeyboardShortcutPref();
@@ -84,6 +89,7 @@ public class Preferences
         Read(nameof(InstructionMakerPref), InstructionMakerPref);
         Read(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
         Read(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
+        Read(nameof(ABTestConfig), ABTestConfig);
         ColorPalette.MyFavoriteColors.Clear();
         ColorPalette.MyFavoriteColors.AddRange(new ColorPalettePref(PlayerPrefs.GetString(k_KeyPrefix + nameof(ColorPalette), null)).MyFavoriteColors);
         BucketLibrary_CustomOrderConfig = new BucketLibrary_CustomOrderPref(PlayerPrefs.GetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), null));
@@ -106,6 +112,7 @@ public class Preferences
         Write(nameof(InstructionMakerPref), InstructionMakerPref);
         Write(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
         Write(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
+        Write(nameof(ABTestConfig), ABTestConfig);
         PlayerPrefs.SetString(k_KeyPrefix + nameof(ColorPalette), ColorPalette.ToString());
         PlayerPrefs.SetString(k_KeyPrefix + nameof(HomeScreenConfig), HomeScreenConfig.ToString());
         PlayerPrefs.SetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), BucketLibrary_CustomOrderConfig.ToString());

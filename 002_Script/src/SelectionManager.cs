@@ -22,6 +22,11 @@ public class SelectionManager
     public VoidDelegate onPrepareClear;
     public LDrawPartDelegate onRemoved;
 
+    /// <summary>
+    /// Run after the selection changed.
+    /// </summary>
+    public List<EventDelegate> onChanged = new List<EventDelegate>();
+
     private bool _isOnDraggingBrick;
 
     public List<LDrawPart> SelectingList { get; } = new List<LDrawPart>();
@@ -50,6 +55,52 @@ public class SelectionManager
 
     public bool IsOnDraggingBrickByPaste { get; set; }
 
+    /// <summary>
+    /// The selected things other than parts.
+    /// </summary>
+    public List<ISelectable> SelectingListSelectables { get; } = new List<ISelectable>();
+
+    /// <summary>
+    /// The selected segment of a flexible part being bent, or null.
+    /// </summary>
+    public LDrawPart SelectingSubBrick { get; set; }
+
+    public ISelectable DraggingSelectable { get; set; }
+
+    public Vector3 StartBrickPosInWorld { get; set; }
+
+    /// <summary>
+    /// The mean of the selected parts' positions, in the edited model's space.
+    /// </summary>
+    public Vector3 CenterOfSelectingList => CenterOf(SelectingList.Select(p => p.Position));
+
+    public Vector3 CenterOfSelectingListSelectables => CenterOf(SelectingListSelectables.Select(s => s.Position));
+
+    /// <summary>
+    /// Takes the selected parts' transforms as those the drag starts from.
+    /// </summary>
+    public void updateDraggingTransform()
+    {
+        DraggingTransformMap.Clear();
+        foreach (var part in SelectingList)
+        {
+            DraggingTransformMap[part] = part.TransformMatrix;
+        }
+    }
+
+    private static Vector3 CenterOf(IEnumerable<Vector3> positions)
+    {
+        var list = positions.ToList();
+        if (list.Count == 0)
+            return Vector3.zero;
+        var sum = Vector3.zero;
+        foreach (var position in list)
+        {
+            sum += position;
+        }
+        return sum / list.Count;
+    }
+
     public bool IsOnDraggingBrick
     {
         get => _isOnDraggingBrick;
@@ -71,6 +122,7 @@ public class SelectionManager
             SelectingList.Add(part);
             part.IsSelected = true;
         }
+        EventDelegate.Execute(onChanged);
     }
 
     public void removeFromSelection(LDrawPart part)
@@ -79,6 +131,7 @@ public class SelectionManager
             return;
         part.IsSelected = false;
         onRemoved?.Invoke(part);
+        EventDelegate.Execute(onChanged);
     }
 
     public void clearSelection()
@@ -91,5 +144,6 @@ public class SelectionManager
             part.IsSelected = false;
         }
         SelectingList.Clear();
+        EventDelegate.Execute(onChanged);
     }
 }

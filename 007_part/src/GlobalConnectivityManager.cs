@@ -276,8 +276,7 @@ public class GlobalConnectivityManager {
         }
     }
     /// <summary>
-    /// removePart needs the part's ConnectivityList and matrix lists to be non-null;
-    /// removeConnectivityPosMapNConnections checks for null, but these loops do not.
+    /// A part removed before its connectivity was read has nothing to take out of the index.
     /// </summary>
     public void removePart(LDrawStep step, LDrawPart part) {
         if(part.Model != null && part.Model.IsSavedAsSubModel) {
@@ -294,7 +293,7 @@ public class GlobalConnectivityManager {
         }
         #endregion
         #region REGISTER CONNS
-        foreach(Connectivity conn in part.ConnectivityList) {
+        foreach(Connectivity conn in part.ConnectivityList ?? new List<IConnectivity>()) {
             m_allConnectivitySet.Remove(conn);
         }
         #endregion

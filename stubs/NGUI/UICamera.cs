@@ -13,8 +13,10 @@ public class UICamera : MonoBehaviour
         public Vector2 delta;
         public GameObject current;
         public GameObject pressed;
+        public GameObject dragged;
     }
 
+    public delegate void BoolDelegate(GameObject go, bool state);
     public delegate void MoveDelegate(Vector2 delta);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
 
@@ -27,6 +29,9 @@ public class UICamera : MonoBehaviour
     // While set (the window lost focus), widgets get no events.
     public static bool ignoreAllEvents;
     public static MoveDelegate onMouseMove;
+    // Raised by the kit when the pointer enters or leaves a widget, and when a widget is pressed or released.
+    public static BoolDelegate onHover;
+    public static BoolDelegate onPress;
     public static KeyCodeDelegate onKey;
 
     public static bool IsFilteredOut(GameObject go)

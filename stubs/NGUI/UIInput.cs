@@ -4,6 +4,11 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
+    /// <summary>
+    /// A validator: the character to add, or '\0' to refuse it.
+    /// </summary>
+    public delegate char OnValidate(string text, int charIndex, char addedChar);
+
     public static UIInput current;
 
     public string defaultText = "";

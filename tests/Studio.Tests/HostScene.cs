@@ -18,6 +18,8 @@ namespace Studio.Tests
             root = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName());
             StudioHost.Prepare(root);
             beforeLoad?.Invoke(root);
+            // The SDK's session is static: a sign-in of an earlier test would be restored as at a later start.
+            LEGO.IntegrationSDK.LEGORoot.session?.Clear();
             SceneManager.LoadScene(0);
             // Tests of single parts drive them directly: the start-up sequence (Startup/StartupScene) stays out.
             UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<UnityConfiguration>());

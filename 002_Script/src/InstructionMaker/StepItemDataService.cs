@@ -76,6 +76,9 @@ namespace InstructionMaker
         /// </summary>
         public void Rebuild(LDrawFile ldrawFile, List<Ins_SerializedLDrawStep> serializedSteps = null)
         {
+            // Serializes before the tables are cleared, so unchanged steps are reused from them.
+            // Assumes SubModels has at least one entry; an empty list throws here.
+            var newSerializedSteps = ldrawFile == null ? null : serializedSteps ?? SerializeSteps2(ldrawFile, ldrawFile.SubModels[0]);
             Clear();
             _calloutRoots.Clear();
 
@@ -84,8 +87,7 @@ namespace InstructionMaker
                 return;
             }
 
-            // Assumes SubModels has at least one entry; an empty list throws here.
-            SerializedStepList = serializedSteps ?? SerializeSteps2(ldrawFile, ldrawFile.SubModels[0]);
+            SerializedStepList = newSerializedSteps;
             foreach (var serializedStep in SerializedStepList)
             {
                 // One LDraw step can map to several serialized steps when its submodel is placed

@@ -43,10 +43,17 @@ namespace Studio.Startup.MonoInstallers
             Container.DeclareSignal<UploadToMyModelsFailedSignal>().OptionalSubscriber();
             Container.BindInterfacesTo<Script.ActivityTracking.Services.UploadToMyModelsTrackingService>().AsSingle();
 
+            // The instruction maker's data of the loaded model: its documents, pages and the step table.
+            Container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            Container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
+            Container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            Container.BindInterfacesAndSelfTo<InstructionMaker.StepItemDataService>().AsSingle().NonLazy();
+
+            // The exit routine's signal: the home screen, when open, hears it.
+            Container.DeclareSignal<TryingToQuitSignal>().OptionalSubscriber();
             Container.DeclareSignal<FileFullyLoadedSignal>();
             Container.DeclareSignal<FileLoadingProgressChangedSignal>();
             Container.DeclareSignal<FileClosedSignal>();
-            Container.DeclareSignal<TryingToQuitSignal>();
             Container.DeclareSignal<PrimitivesAddedSignal>();
             Container.DeclareSignal<PrimitivesRemovedSignal>();
             Container.DeclareSignal<PrimitivesColorChangedSignal>();

@@ -26,6 +26,10 @@ namespace Studio.Startup.MonoInstallers
     {
         public static void Install(DiContainer container)
         {
+            // The home screen tells when it opens and which feature was used, and closes when the program quits.
+            container.DeclareSignal<Studio.Application.Signals.HomeScreenOpenSignal>().OptionalSubscriber();
+            container.DeclareSignal<Studio.Application.Signals.FeatureTagActivatedSignal>().OptionalSubscriber();
+
             container.BindFactory<IHomeScreenView, IHomeScreenView.Factory>()
                 .FromMethod(c => c.Instantiate<HomeScreenView>(c.Resolve<IViewRootFactory>().Create("Views/HomeScreenView")));
             container.BindFactory<IHomeScreenController, IHomeScreenController.Factory>()

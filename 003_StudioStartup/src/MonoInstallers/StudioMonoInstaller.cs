@@ -27,6 +27,9 @@ namespace Studio.Startup.MonoInstallers
         [SerializeField]
         private Script.Preference.LEGOSetSearchPreferences _legoSetSearchPreferences;
 
+        [SerializeField]
+        private Script.Services.StaticKeyboardShortcutsScriptableObject _staticKeyboardShortcuts;
+
         public override void InstallBindings()
         {
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
@@ -55,6 +58,15 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<Preferences>().FromInstance(preferences).AsSingle();
             Container.Bind<Script.Preference.IAppearancePreferences>().FromInstance(preferences.Appearance).AsSingle();
             Container.Bind<Studio.Connectivity.IConnectivityPreferences>().To<Script.Physics.ConnectivityPreferencesService>().AsSingle();
+            // Keyboard shortcuts: the shipped fixed ones merged with the user's build-mode map.
+            Container.Bind<Studio.Application.RuntimeInfo.DataTypes.StudioMode>().FromInstance(Studio.Application.RuntimeInfo.DataTypes.StudioMode.BuildMode).AsSingle();
+            Container.Bind<Script.Services.StaticKeyboardShortcutsScriptableObject>().FromInstance(_staticKeyboardShortcuts).AsSingle();
+            Container.DeclareSignal<Studio.Application.Signals.KeyboardShortcutsUpdatedSignal>().OptionalSubscriber();
+            Container.BindInterfacesAndSelfTo<Script.Services.KeyboardShortcutsMapService>().AsSingle();
+            // Tooltips: one panel, shown by the tooltip service with the shortcut of the command.
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.TooltipPanel, Script.UI_Script.Toolkit.Views.TooltipPanel.Factory>()
+                .FromMethod(c => c.Instantiate<Script.UI_Script.Toolkit.Views.TooltipPanel>(new object[] { ViewRoot(c, "TooltipPanel") }));
+            Container.BindInterfacesAndSelfTo<Script.Services.TooltipService>().AsSingle();
 
             // Views: each is built on a fresh clone of its layout under Resources/Views.
             Container.Bind<IViewRootFactory>().To<ViewRootFactory>().AsSingle();

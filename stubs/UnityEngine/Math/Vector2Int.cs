@@ -32,6 +32,8 @@ namespace UnityEngine
 
         public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
 
+        public static implicit operator Vector2(Vector2Int v) => new Vector2(v.m_X, v.m_Y);
+
         public bool Equals(Vector2Int other) => m_X == other.m_X && m_Y == other.m_Y;
 
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);

@@ -36,10 +36,13 @@ namespace Studio.Tests.BFF
         public void WithTheServiceDownTheCachedFileIsUsed()
         {
             _ = BackendStandIn.Port;
-            var container = HostScene.LoadFirstScene(out _);
-            var cacheDirectory = container.Resolve<StudioPath.CachedApplicationDataDirectory>().Path;
-            Directory.CreateDirectory(cacheDirectory);
-            File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "{ \"/HelpPage\": \"https://cached.example/help\" }");
+            // Written before the start, which makes the service (the tooltip service asks for it).
+            var container = HostScene.LoadFirstScene(out _, root =>
+            {
+                var cacheDirectory = Path.Combine(root, "cache", "AppData");
+                Directory.CreateDirectory(cacheDirectory);
+                File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "{ \"/HelpPage\": \"https://cached.example/help\" }");
+            });
 
             var links = container.Resolve<IExternalLinksService>();
 

@@ -40,6 +40,11 @@ namespace Studio.Tests.BFF
 
             second.TrySetResult("fresh");
             await prepare.WaitAsync(TimeSpan.FromSeconds(5));
+            // The token is applied by the source's own continuation, which may run just after the waiting caller's.
+            for (var i = 0; i < 100 && configuration.AccessToken == null; i++)
+            {
+                await Task.Delay(10);
+            }
             Assert.Equal("fresh", configuration.AccessToken);
         }
 

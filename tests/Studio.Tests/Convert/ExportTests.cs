@@ -61,6 +61,26 @@ namespace Studio.Tests.Convert
             Assert.Equal("Y_UP", document.SelectSingleNode("//c:up_axis", names).InnerText);
         }
 
+        [Fact]
+        public void AnAnimatedRenderShowingTheBuildExportsItsCopyAndLeavesTheModelAsItWas()
+        {
+            var container = LDrawScene.Load(out var root);
+            var file = LoadFile(container, Path.Combine(root, "models", "house.ldr"));
+            var path = Path.Combine(root, "export", "house.dae");
+            var config = new KOGRendererConfig
+            {
+                IsAnim = true, Anim_IsShowBuildingSeq = true, Anim_BuildingSeqType = KOGRendererConfig.BuildingSeqType.ByPart
+            };
+
+            HostScene.RunFramesUntilDone(container.Resolve<IColladaExportService>().ExportColladaForRenderAsync(path, file, new CameraInformation(), config, false));
+
+            var document = new XmlDocument();
+            document.Load(path);
+            Assert.Equal(3, document.GetElementsByTagName("instance_geometry").Count);
+            // The loaded model keeps its own two steps.
+            Assert.Equal(2, file.ActiveModel.Steps.Count);
+        }
+
         internal static LDrawFile LoadFile(Zenject.DiContainer container, string path)
         {
             var file = new LDrawFile(path);
@@ -68,7 +88,8 @@ namespace Studio.Tests.Convert
             while (!file.ActiveModel.IsFullyLoaded)
             {
                 Assert.True(DateTime.UtcNow < deadline, "timed out");
-                Thread.Sleep(10);
+                PlayerLoopStandIn.RunFrame();
+                Thread.Sleep(5);
             }
 
             container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(file);

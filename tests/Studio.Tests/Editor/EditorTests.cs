@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Script.Architecture;
@@ -27,6 +28,36 @@ namespace Studio.Tests.Editor
             SubModelViewHistoryManager.Instance.BackToParent();
             Assert.Same(castle, file.ActiveModel);
             Assert.False(SubModelViewHistoryManager.Instance.HasHistory);
+        }
+
+        [Fact]
+        public void GoingBackWithNoHistoryShowsTheMainModel()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            // The history follows the editor from before the file opens, as the sub-model views make it.
+            var history = SubModelViewHistoryManager.Instance;
+            studio.openModelByPath(Path.Combine(root, "models", "castle.mpd"));
+            var file = studio.LoadedFile;
+            file.ActiveModel = file.SubModels[1];
+
+            history.BackToParent();
+
+            Assert.Same(file.SubModels[0], file.ActiveModel);
+        }
+
+        [Fact]
+        public void AFileThatCannotBeReadLeavesTheOpenFilesAsTheyWere()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var house = studio.LoadedFile;
+
+            studio.openModelByPath(Path.Combine(root, "models", "missing.ldr"));
+
+            Assert.Same(house, studio.LoadedFile);
+            Assert.Single(container.Resolve<TabbarManager>().OpenedLDrawFileList);
         }
 
         [Fact]
@@ -76,6 +107,38 @@ namespace Studio.Tests.Editor
             UnityEngine.PlayerLoopStandIn.RunFrame();
 
             Assert.Equal(new[] { 14, 1, 2 }, colors.CurrentColors);
+        }
+
+        [Fact]
+        public void PartsMadeIntoASubModelAndTakenOutAgainKeepTheirPlaces()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var wrapper = container.Resolve<BLStudioWrapper>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            HostScene.RunFramesUntilDone(Cysharp.Threading.Tasks.UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
+            var step = studio.LoadedFile.ActiveModel.Steps[1];
+            var parts = step.SubParts.ToList();
+
+            var subModelPart = wrapper.createSubmodel(parts);
+
+            Assert.Same(subModelPart, Assert.Single(step.SubParts));
+            Assert.Equal(parts, subModelPart.Model.Steps.Single().SubParts);
+            Assert.Equal(2, studio.LoadedFile.SubModels.Count);
+
+            // A second sub-model made of the same parts' copies, linked to the first, shows the first.
+            var other = wrapper.createSubmodel(new List<LDrawPart> { new LDrawPart(parts[0]) { ParentStep = step } });
+            var selection = container.Resolve<SelectionManager>();
+            selection.clearSelection();
+            selection.addToSelection(new[] { subModelPart, other });
+            wrapper.linkSelectingSubModels(false);
+            Assert.Same(subModelPart.Model, other.Model);
+            wrapper.removeBrick(other, false);
+
+            wrapper.partsOutSubmodel(subModelPart, false, false, true);
+
+            Assert.Equal(parts.Select(p => p.Position), step.SubParts.Select(p => p.Position));
+            Assert.Equal(new[] { 1, 2 }, step.SubParts.Select(p => p.ColorCode));
         }
 
         [Fact]

@@ -31,6 +31,29 @@ namespace Studio.Tests.Editor
         }
 
         [Fact]
+        public void MovingAndTurningTheSelectionMovesItsObjects()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var loaded = 0;
+            container.Resolve<SignalBus>().Subscribe<FileFullyLoadedSignal>(() => loaded++);
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            EditorScene.RunFramesUntil(() => loaded > 0);
+            var parts = studio.LoadedFile.ActiveModel.Steps[1].SubParts.ToList();
+            var selection = container.Resolve<SelectionManager>();
+            selection.clearSelection();
+            selection.addToSelection(parts);
+            var wrapper = container.Resolve<BLStudioWrapper>();
+
+            wrapper.translateSelectingBricks(parts[0], new Vector3(60, 0, -10), false, true);
+            wrapper.rotateBricks(parts, Vector3.up, 180, new Vector3(60, 0, -10), false, true);
+
+            Assert.Equal(new Vector3(60, 0, -10), parts[0].Position);
+            var second = GameWorld.Current.LDrawPartToDrawableElementDic[parts[1]].transform.localPosition;
+            Assert.True((new Vector3(100, -24, -20) - second).magnitude < 0.001f, second.ToString());
+        }
+
+        [Fact]
         public void ANewEmptyModelIsFullyLoadedAtOnce()
         {
             var container = EditorScene.Load(out _);
@@ -45,7 +68,7 @@ namespace Studio.Tests.Editor
         }
 
         [Fact]
-        public void AbortingALoadRollsTheFileBackAndOpensTheHomeScreen()
+        public void AbortingALoadRollsTheOpeningFileBack()
         {
             var container = EditorScene.Load(out var root);
             var studio = container.Resolve<BLStudio>();

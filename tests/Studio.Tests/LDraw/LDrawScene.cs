@@ -16,7 +16,9 @@ namespace Studio.Tests.LDraw
             root = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName());
             StudioHost.Prepare(root);
             CopyDirectory(DataDirectory(), root);
+            LEGO.IntegrationSDK.LEGORoot.session?.Clear();
             SceneManager.LoadScene(0);
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<UnityConfiguration>());
             UnityEngine.PlayerLoopStandIn.RunFrame();
             return UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
         }

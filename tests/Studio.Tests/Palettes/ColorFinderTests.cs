@@ -17,32 +17,10 @@ namespace Studio.Tests.Palettes
     /// </summary>
     public class ColorFinderTests
     {
-        /// <summary>
-        /// Stands in for the tooltip service, which the start does not bind yet.
-        /// </summary>
-        private class TooltipStandIn : ITooltipService
-        {
-            public bool IsTooltipVisible => false;
-
-            public string TooltipText => null;
-
-            public void ShowTooltip(string text, KeyboardShortcutItemT shortcut = KeyboardShortcutItemT.None, ExternalLinkKeyEnum helpLinkKey = ExternalLinkKeyEnum.None)
-            {
-            }
-
-            public void ShowTooltip(StudioTooltip data, string defaultText = null)
-            {
-            }
-
-            public void HideTooltip()
-            {
-            }
-        }
-
         [Fact]
         public void ColourIsFoundByFamilyLegacyToggleAndSearchAndPicked()
         {
-            var container = PaletteScene.Load(out _, extraBindings: c => c.Bind<ITooltipService>().FromInstance(new TooltipStandIn()));
+            var container = PaletteScene.Load(out _);
             var finder = container.Resolve<IColorFinder>();
             var picked = -1;
             finder.onColorSelected += tile => picked = tile.LDrawColorCode;
@@ -73,7 +51,7 @@ namespace Studio.Tests.Palettes
         [Fact]
         public void SearchMatchingSeveralColoursPicksNone()
         {
-            var container = PaletteScene.Load(out _, extraBindings: c => c.Bind<ITooltipService>().FromInstance(new TooltipStandIn()));
+            var container = PaletteScene.Load(out _);
             var finder = container.Resolve<IColorFinder>();
             var picked = false;
             finder.onColorSelected += _ => picked = true;

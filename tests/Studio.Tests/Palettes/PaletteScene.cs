@@ -27,7 +27,9 @@ namespace Studio.Tests.Palettes
             seed?.Invoke(root);
             // Another test's extra bindings must not reach this scene.
             SceneContext.ExtraBindingsInstallMethod = extraBindings;
+            LEGO.IntegrationSDK.LEGORoot.session?.Clear();
             SceneManager.LoadScene(0);
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<UnityConfiguration>());
             UnityEngine.PlayerLoopStandIn.RunFrame();
             return UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
         }

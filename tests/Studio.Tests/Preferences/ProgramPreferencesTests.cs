@@ -13,6 +13,7 @@ namespace Studio.Tests.Preferences
         {
             StudioHost.Prepare(root);
             SceneManager.LoadScene(0);
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<UnityConfiguration>());
             PlayerLoopStandIn.RunFrame();
             return Object.FindObjectOfType<SceneContext>().Container;
         }

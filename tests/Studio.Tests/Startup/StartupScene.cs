@@ -27,6 +27,7 @@ namespace Studio.Tests.Startup
             }
 
             beforeLoad?.Invoke(Root);
+            LEGO.IntegrationSDK.LEGORoot.session?.Clear();
             SceneManager.LoadScene(0);
             Container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
             Panel = ((ViewRootFactory)Container.Resolve<IViewRootFactory>()).Panel;

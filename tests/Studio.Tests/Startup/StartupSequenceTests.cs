@@ -138,11 +138,21 @@ namespace Studio.Tests.Startup
             BackendStandIn.Start().Dispose();
             UpdateStandIn.Start().Dispose();
             var scene = new StartupScene();
+            var titles = new System.Collections.Generic.List<string>();
 
-            scene.RunUntil(() => scene.Find<Label>("TitleLabel")?.text == "Connection Error");
-            scene.Click("OkayButton");
+            scene.RunUntil(() =>
+            {
+                if (scene.Find<Button>("OkayButton") is { } okay)
+                {
+                    titles.Add(okay.parent.Q<Label>("TitleLabel").text);
+                    StartupScene.Click(okay);
+                }
 
-            scene.RunUntil(() => scene.InBuildScene);
+                return scene.InBuildScene;
+            });
+
+            // A connection kept open from an earlier start ends with a reset rather than a refusal: the backend error then.
+            Assert.Contains(titles, title => title == "Connection Error" || title == "Backend Error");
         }
     }
 }

@@ -44,15 +44,16 @@ namespace Studio.Tests.UI
             IOkayDialogWithCheckbox.SubmitData? result = null;
             dialog.Submitted += r => result = r;
             Assert.Equal("Close", dialog.OkayButton.text);
-            Assert.Equal(2, panel.childCount);
+            // Besides the tooltip panel, which the tooltip service keeps there.
+            Assert.Equal(3, panel.childCount);
 
             Click(dialog.Checkbox);
             Click(dialog.CloseButton);
 
             Assert.False(result.Value.IsOkay);
             Assert.True(result.Value.IsChecked);
-            // The popup and its backdrop are gone.
-            Assert.Equal(0, panel.childCount);
+            // The popup and its backdrop are gone; the tooltip panel stays.
+            Assert.Equal(1, panel.childCount);
         }
 
         [Fact]
@@ -103,7 +104,8 @@ namespace Studio.Tests.UI
             overlay.Close();
 
             Assert.Equal("Done", overlay.LabelText);
-            Assert.Equal(0, container.Resolve<IViewRootFactory>().Panel.childCount);
+            // Only the tooltip panel stays.
+            Assert.Equal(1, container.Resolve<IViewRootFactory>().Panel.childCount);
         }
 
         [Fact]

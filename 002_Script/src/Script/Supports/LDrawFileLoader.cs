@@ -3,13 +3,11 @@ using LDDToLDrawConvert;
 using Newtonsoft.Json;
 using PartnerTool.LxfmlSupport;
 using Script.FeatureManagement;
-using Script.LEGOAPIIntegration;
 using Script.Physics;
 using Script.Services;
 using Studio.Application.Signals.FileState;
 using Studio.Connectivity;
 using Studio.DataModel;
-using Studio.UI.sub_application;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -33,6 +31,7 @@ namespace Script.Supports
 		private System.Action<LDrawFile> _callback;
 		private bool _isTerminated = false;
 		private ILDDToLDrawConverter _lddLDrawConverter;
+		private readonly System.Threading.CancellationTokenSource _lddCancellation = new System.Threading.CancellationTokenSource();
 		private string _path;
 
 		public LDrawFileLoader(IStudioFileInfoService studioFileInfoService, ILDrawFileLoader.InitializationData data, SignalBus signalBus, ILxfmlConverter lxfmlConverter, IFeatureFlags featureFlags, Ins_InsData.Factory insDataFactory, ILDDToLDrawConverter lddLDrawConverter)
@@ -429,7 +428,7 @@ namespace Script.Supports
 					});
 
 					loadedLDrawFile = new LDrawFile();
-					loadedLDrawFile.initWithLines(_lddLDrawConverter.ConvertLxfToLdr(_path, System.Threading.CancellationToken.None, progress).Split('\n'));
+					loadedLDrawFile.initWithLines(_lddLDrawConverter.ConvertLxfToLdr(_path, _lddCancellation.Token, progress).Split('\n'));
 					loadedLDrawFile.FilePath = _path;
 				}
 			}
@@ -588,7 +587,7 @@ namespace Script.Supports
 
 			if (_lddLDrawConverter != null)
 			{
-				_lddLDrawConverter.Cancel();
+				_lddCancellation.Cancel();
 			}
 		}
 	}

@@ -10,6 +10,10 @@ namespace Script.UI_Script.Viewport
     {
         public GameObject ViewportCamera_go;
 
+        public ViewportCameraRig ViewportCameraRig;
+
+        public ViewportBrickControl ViewportBrickControl;
+
         private void Awake()
         {
             ViewportsManager.Instance.ViewportList.Add(this);

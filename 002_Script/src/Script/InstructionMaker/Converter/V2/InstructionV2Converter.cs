@@ -100,12 +100,13 @@ namespace Script.InstructionMaker.Converter.V2
                                 foreach (XmlNode slotNode in slotNodeList)
                                 {
                                         var stepNode = slotNode.SelectSingleNode("Step");
+                                        var parentGuid = pageGuid;
 
                                         if (stepNode != null)
                                         {
                                                 // When the slot has a Step, that step's GUID
-                                                // replaces the page GUID as the ParentGUID value.
-                                                if (!Ins_InsData.TryParseGuidFromXMLNode(stepNode, out pageGuid))
+                                                // is the ParentGUID value for this slot's items.
+                                                if (!Ins_InsData.TryParseGuidFromXMLNode(stepNode, out parentGuid))
                                                         throw new XmlException("Invalid Instructions data format: Step node missing GUID attribute.");
                                         }
 
@@ -117,7 +118,7 @@ namespace Script.InstructionMaker.Converter.V2
 
                                                 foreach (XmlNode elementNode in elementNodes)
                                                 {
-                                                        ((XmlElement)elementNode).SetAttribute("ParentGUID", pageGuid.ToString());
+                                                        ((XmlElement)elementNode).SetAttribute("ParentGUID", parentGuid.ToString());
                                                         slotNode.RemoveChild(elementNode);
                                                         contentItemsNode.AppendChild(elementNode);
                                                 }

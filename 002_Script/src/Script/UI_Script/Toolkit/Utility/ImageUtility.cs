@@ -20,7 +20,8 @@ namespace Script.UI_Script.Toolkit.Utility
                 return null;
             }
 
-            var url = image.Url.StartsWith("https:") ? image.Url : $"https:{image.Url}";
+            // Addresses without a scheme ("//host/...") are fetched over https.
+            var url = image.Url.StartsWith("http") ? image.Url : $"https:{image.Url}";
 
             var texture = await cache.GetOrDownload(url);
 

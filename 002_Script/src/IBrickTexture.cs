@@ -1,0 +1,6 @@
+/// <summary>
+/// A part tile of the building palette (BrickTexture).
+/// </summary>
+public interface IBrickTexture
+{
+}
