@@ -53,12 +53,17 @@ public class BLStudioWrapper
         _signalBus.TryFire(new PrimitivesRemovedSignal(step, new LDrawPrimitive[] { part }));
     }
 
-    public void removeBricks(List<LDrawPart> parts, bool isAddUndoAction, bool isNotify, bool isForced)
+    public void removeBricks(List<LDrawPart> parts, bool isAddUndoAction, bool isNotify = true, bool isForced = false)
     {
         foreach (var part in parts.ToArray())
         {
             removeBrick(part, isAddUndoAction);
         }
+    }
+
+    public void addBrick(LDrawPart part)
+    {
+        _blStudio.addBrick(part);
     }
 
     public void changeBrickColor(LDrawPart part, int colorCode)

@@ -23,6 +23,8 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<LocalRepository>().FromInstance(LocalRepository.Instance).AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.LoadedModelColorService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.CheapestColorBrickService>().AsSingle();
+            Container.Bind<Script.Services.LEGOSetImport.ILEGOSetImportMethod>().To<Script.Services.LEGOSetImport.LEGOSetImportMethodLooseParts>().AsSingle();
+            Container.Bind<Script.Services.LEGOSetImport.ILEGOSetImportMethod>().To<Script.Services.LEGOSetImport.LEGOSetImportMethodPalette>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.ModelContextService.ModelContextService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Services.QueuedFileOpenService>().AsSingle();
             Container.Bind<Script.Services.INPSService>().To<Script.Services.NPSService>().AsSingle();

@@ -11,7 +11,7 @@ namespace Studio.DataModel.Info
 
         public string Text { get; set; }
 
-        public BasicProgressData(int total, int progressValue, string text)
+        public BasicProgressData(int total, int progressValue, string text = null)
         {
             Total = total;
             ProgressValue = progressValue;

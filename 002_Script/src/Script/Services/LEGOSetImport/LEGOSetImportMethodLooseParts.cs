@@ -4,6 +4,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using Script.Services.LEGOSetImport.Categories;
 using Studio.Application.Services;
+using Studio.Common;
 using UnityEngine;
 using Zenject;
 

@@ -32,6 +32,24 @@ namespace Script.UI_Script.Viewport
             }
         }
 
+        /// <summary>
+        /// Moves the camera along its view direction until the open model's bounds fill the view. No frames are
+        /// drawn here, so the animated move takes no time.
+        /// </summary>
+        public void zoomToFit(bool isAnimated)
+        {
+            var camera = ViewportCamera_go != null ? ViewportCamera_go.GetComponent<Camera>() : null;
+            var model = BLStudio.Instance != null ? BLStudio.Instance.LoadedFile?.ActiveModel : null;
+            if (camera == null || model == null)
+            {
+                return;
+            }
+
+            var bounds = model.Bounds;
+            var distance = bounds.extents.magnitude / (float)System.Math.Sin(camera.fieldOfView * System.Math.PI / 360.0);
+            camera.transform.position = bounds.center - camera.transform.forward * distance;
+        }
+
         public void reConfigureBackgroundColor()
         {
             var camera = ViewportCamera_go != null ? ViewportCamera_go.GetComponent<Camera>() : null;

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Script.Services.LEGOSetImport;
+using Studio.Tests.Editor;
+using Xunit;
+
+namespace Studio.Tests.SetImport
+{
+    public class LoosePartsImportTests
+    {
+        [Fact]
+        public void ASetsPartsAreAddedToTheOpenModelAndThoseWithoutAnLDrawNumberAreReported()
+        {
+            using var backend = BFF.BackendStandIn.Start();
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
+            var lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            var before = lastStep.SubParts.Count();
+            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
+            var parts = new List<LEGOSetPartInfo>
+            {
+                new LEGOSetPartInfo { BLItemNumber = "bx4", LDrawItemNumber = "box4.dat", LDrawColorID = 4, Quantity = 2 },
+                new LEGOSetPartInfo { BLItemNumber = "unknown", Quantity = 1 }
+            };
+
+            var import = method.ImportSetAsync(default, parts, null, CancellationToken.None);
+            HostScene.RunFramesUntilDone(import);
+
+            Assert.Equal("unknown", Assert.Single(import.AsTask().Result).BLItemNumber);
+            Assert.Equal(before + 2, lastStep.SubParts.Count());
+            Assert.All(lastStep.SubParts.Skip(before), p => Assert.Equal(4, p.ColorCode));
+        }
+    }
+}
