@@ -1,5 +1,6 @@
 // Stands in for the user answering the program's dialogs (host option --click): about once a second it clicks
-// the first button of an open view whose name is one of the given names, in the order given.
+// the first button of an open view, or of an open window on the older widget kit, whose name is one of the given
+// names, in the order given.
 using System.Collections.Generic;
 using Studio.UI.Services;
 using UnityEngine;
@@ -19,6 +20,19 @@ namespace Studio.Host
             if (++_frames % 60 != 0)
             {
                 return;
+            }
+
+            foreach (var name in ButtonNames)
+            {
+                foreach (var widgetButton in FindObjectsOfType<UIButton>())
+                {
+                    if (widgetButton.name == name && widgetButton.gameObject.activeInHierarchy)
+                    {
+                        Debug.Log("The user clicks " + name);
+                        UICamera.Notify(widgetButton.gameObject, "OnClick", null);
+                        return;
+                    }
+                }
             }
 
             var context = FindObjectOfType<SceneContext>();

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
+using Cysharp.Threading.Tasks;
 using Script.Supports.StudioPath;
+using Studio.Application.Services;
 
 /// <summary>
 /// The user's own part files: the folders under the custom parts directory that hold them, in the
 /// order they are searched.
 /// </summary>
-public class CustomPartsManager
+public class CustomPartsManager : ICustomPartService
 {
     private static readonly string[] s_PartSubFolders = { "parts", "parts/s", "p", "p/48" };
 
@@ -62,5 +64,15 @@ public class CustomPartsManager
         }
         list.Sort(System.StringComparer.Ordinal);
         return list;
+    }
+
+    /// <summary>
+    /// A model holding only the header of the part file at path.
+    /// </summary>
+    public async UniTask<LDrawModel> ReadCustomPartHeaderAsync(string path)
+    {
+        var model = new LDrawModel();
+        model.initHeaderWithLines(await File.ReadAllLinesAsync(path));
+        return model;
     }
 }

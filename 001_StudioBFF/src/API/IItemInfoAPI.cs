@@ -12,6 +12,8 @@ namespace Studio.BFF.API
     {
         UniTask<APIResponse<ItemMetaInfoBatchResponseDTO>> PostBatchMetaInfoQueryAsync(ItemIDsBatchQueryDTO query, CancellationToken cancellationToken = default);
 
+        UniTask<APIResponse<SimilarItemsBatchResponseDTO>> PostBatchSimilarItemsQueryAsync(ItemIDsBatchQueryDTO query, CancellationToken cancellationToken = default);
+
         UniTask<APIResponse<InventoryItemDTO>> GetInventoryAsync(ItemTypeDTO itemType, string itemNumber, CancellationToken cancellationToken = default);
     }
 }

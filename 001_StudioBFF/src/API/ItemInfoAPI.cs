@@ -20,6 +20,11 @@ namespace Studio.BFF.API
             return SendAsync<ItemMetaInfoBatchResponseDTO>(HttpMethod.Post, "items/meta/batch", query, true, cancellationToken);
         }
 
+        public UniTask<APIResponse<SimilarItemsBatchResponseDTO>> PostBatchSimilarItemsQueryAsync(ItemIDsBatchQueryDTO query, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<SimilarItemsBatchResponseDTO>(HttpMethod.Post, "items/similar/batch", query, true, cancellationToken);
+        }
+
         public UniTask<APIResponse<InventoryItemDTO>> GetInventoryAsync(ItemTypeDTO itemType, string itemNumber, CancellationToken cancellationToken = default)
         {
             return SendAsync<InventoryItemDTO>(HttpMethod.Get, $"items/{itemType.ToString().ToUpperInvariant()}/{System.Uri.EscapeDataString(itemNumber)}/inventory", null, true, cancellationToken);

@@ -75,6 +75,8 @@ namespace Studio.Startup.MonoInstallers
                 .To<HomeScreenModelDetailsTabController>();
             container.BindFactory<IHomeScreenController, IHomeScreenLEGOSetsTabViewComponent, IWebCache<Texture2D>, IHomeScreenLEGOSetsTabController, IHomeScreenLEGOSetsTabController.Factory>()
                 .To<HomeScreenLEGOSetsTabController>();
+            container.BindFactory<IHomeScreenController, IHomeScreenLEGOSetDetailsTabViewComponent, IWebCache<Texture2D>, IHomeScreenLEGOSetDetailsTabController, IHomeScreenLEGOSetDetailsTabController.Factory>()
+                .To<HomeScreenLEGOSetDetailsTabController>();
             container.BindFactory<GalleryModel, IGalleryModelLikeStatusUpdater, IWebCache<Texture2D>, IGalleryItemController, IGalleryItemController.Factory>()
                 .To<GalleryItemController>();
             container.BindFactory<GalleryModel, IWebCache<Texture2D>, IMyStudioItemController, IMyStudioItemController.Factory>()
@@ -88,6 +90,7 @@ namespace Studio.Startup.MonoInstallers
             container.BindFactory<ITutorialBannerViewComponent, ITutorialBannerController, ITutorialBannerController.Factory>()
                 .To<TutorialBannerController>();
             container.Bind<ITutorialBannerPreferences>().To<TutorialBannerPreferences>().AsSingle();
+            container.Bind<Script.Tutorial.ITutorialManager>().To<TutorialManager>().AsSingle();
 
             // The set lists and suggestions.
             container.Bind<ILEGOSetSuggestionServiceSettings>().FromInstance(ScriptableObject.CreateInstance<LEGOSetSuggestionServiceSettings>()).AsSingle();

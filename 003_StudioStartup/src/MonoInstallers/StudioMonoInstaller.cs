@@ -35,7 +35,7 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
             // LDraw core: feature flags (parts updates and contests on), part folders, the part path index and the colour table.
             Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new[] { Studio.DataModel.Info.OptionalFeature.CheckForBrickUpdates, Studio.DataModel.Info.OptionalFeature.CommunityContests })).AsSingle();
-            Container.Bind<CustomPartsManager>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<CustomPartsManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<Script.Supports.NewPartsUpdatePathList>().AsSingle().NonLazy();
             Container.Bind<LDrawPathLibrary>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<PartnerColorLibrary>().AsSingle();
@@ -131,6 +131,18 @@ namespace Studio.Startup.MonoInstallers
             Container.BindFactory<Script.Services.IWebCache<Texture2D>, Script.Services.IWebCache<Texture2D>.Factory>().To<Script.Services.WebTextureCache>();
             Container.Bind<Script.Services.VideoPlayback.IPlayingVideoFactory<RenderTexture>>().To<Script.Services.VideoPlayback.VideoOnRenderTextureFactory>().AsSingle();
             HomeScreenInstaller.Install(Container);
+            // Set import: the replacement suggestions and choices, the replace dialog's controllers, the success dialog and the import
+            // (the build-mode scene adds the import methods).
+            Container.Bind<Script.Preference.ILEGOSetPartReplacementPreferences>().To<Script.Preference.LEGOSetPartReplacementPreferences>().AsSingle();
+            Container.Bind<Script.Services.LEGOSetImport.IPartReplacementService>().To<Script.Services.LEGOSetImport.PartReplacementService>().AsSingle();
+            Container.BindFactory<System.Collections.Generic.IReadOnlyList<Script.Services.LEGOSetImport.LEGOSetPartInfo>, System.Collections.Generic.IReadOnlyList<string>, Script.Services.LEGOSetImport.ILEGOSetPartReplaceController, Script.Services.LEGOSetImport.ILEGOSetPartReplaceController.Factory>()
+                .To<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.LEGOSetPartReplaceController>();
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacementItemViewComponent, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.IReplacementItemController, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.IReplacementItemController.Factory>()
+                .To<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ReplacementItemController>();
+            Container.BindFactory<string, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ILEGOSetImportSuccessController, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ILEGOSetImportSuccessController.Factory>()
+                .FromMethod((c, setNumber) => c.Instantiate<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.LEGOSetImportSuccessController>(setNumber,
+                    c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.LEGOSetImportSuccessView>(ViewRoot(c, "LEGOSetImportSuccessView"))));
+            Container.Bind<Script.Services.LEGOSetImport.ILEGOSetImportService>().To<Script.Services.LEGOSetImport.LEGOSetImportService>().AsSingle();
             Container.BindInterfacesTo<Script.Preference.LEGOSetSearchPreferences>().FromInstance(_legoSetSearchPreferences).AsSingle();
             Container.Bind<Script.Services.IThirdPartyServicesStatusService>().To<Script.Services.ThirdPartyServicesStatusService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.LoginStartupService>().AsSingle();

@@ -180,6 +180,7 @@ namespace Studio.Stubs.Backend
                     "POST wanted-lists" => UploadWantedList(Caller(context.Request), (string)request["name"], request["items"] as JArray),
                     "POST gallery/models" => RegisterModel(Caller(context.Request), (string)request["fileKey"], (string)request["modelName"]),
                     "POST items/meta/batch" => (200, ItemsMeta((JArray)request["items"])),
+                    "POST items/similar/batch" => (200, SimilarItems((JArray)request["items"])),
                     "POST priceguide/batch" => (200, PriceGuide((JArray)request["items"], (string)request["vatType"])),
                     "GET content/external-links" => (200, ExternalLinks(context.Request.QueryString["locale"])),
                     "GET content/featured-items" => (200, new { items = _gallery["featured"].Select(f => Absolute((JObject)f, "mediaUrl")) }),
@@ -714,6 +715,25 @@ namespace Studio.Stubs.Backend
                 items = (items ?? new JArray()).Where(x => (string)x["itemType"] != "SET").Select(x => (string)x["itemNumber"]).Where(n => Item(n) != null)
                     .Select(n => (object)new { itemNumber = n, weight = (double)Item(n)["weight"], colors = ((JObject)Item(n)["colors"]).Properties().Select(c => new { colorId = int.Parse(c.Name) }) })
                     .Concat(sets)
+            };
+        }
+
+        /// <summary>
+        /// For each asked item, the other items.json items in its family (the same first three digits: 3001 → 3003),
+        /// as parts with similar moulds; the other kinds of likeness are empty.
+        /// </summary>
+        private object SimilarItems(JArray items)
+        {
+            return new
+            {
+                items = (items ?? new JArray()).Select(x => (string)x["itemNumber"]).Where(n => n != null).Select(n => new
+                {
+                    itemType = "PART", itemNumber = n,
+                    similarPartsWithSimilarMolds = _items.Properties()
+                        .Where(p => p.Name != n && n.Length >= 3 && n.Take(3).All(char.IsDigit) && p.Name.StartsWith(n.Substring(0, 3)))
+                        .Select(p => new { itemNumber = p.Name, name = "Part " + p.Name }),
+                    similarPartsWithDifferentMolds = new object[0], similarAssembliesWithDifferentColors = new object[0], sameItemsWithSimilarPatterns = new object[0]
+                })
             };
         }
 

@@ -183,5 +183,21 @@ namespace Studio.Tests.Editor
             container.Resolve<BLStudio>().openModelByPath(Path.Combine(root, "models", "house.ldr"));
             Assert.True(budget.CanAddCollider(10));
         }
+
+        [Fact]
+        public void ClosingTheLastFilesTabOpensTheHomeScreen()
+        {
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            var homeScreens = 0;
+            container.Resolve<SignalBus>().Subscribe<Studio.Application.Signals.HomeScreenOpenSignal>(() => homeScreens++);
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+
+            Tabbar.Current.OpenedTabMap[studio.LoadedFile].close(true);
+
+            Assert.Null(studio.LoadedFile);
+            Assert.Empty(Tabbar.Current.OpenedTabMap);
+            Assert.Equal(1, homeScreens);
+        }
     }
 }

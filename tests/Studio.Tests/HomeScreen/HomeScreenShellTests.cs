@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using Script.Preference;
 using Script.Services;
 using Script.Services.LEGOSetImport.Categories;
-using Script.Tutorial;
 using Script.UI_Script.Toolkit.Controllers.HomeScreen;
 using Script.UI_Script.Toolkit.Views.HomeScreen;
 using Studio.DataModel.BackendData;
@@ -17,18 +16,15 @@ using Zenject;
 namespace Studio.Tests.HomeScreen
 {
     /// <summary>
-    /// The home screen's shell through IHomeScreenController.Factory, in the first scene. Three of the
-    /// classes it needs are not there (the tutorial, not built yet; the model loader, which the
-    /// build-mode scene binds; the set details tab, which waits for the set import), so the test binds
-    /// ones that record.
+    /// The home screen's shell through IHomeScreenController.Factory, in the first scene. The model loader
+    /// it needs is bound by the build-mode scene, so the test binds one that records.
     /// </summary>
     public class HomeScreenShellTests
     {
-        private class Recorder : ITutorialManager, IModelLoaderService, IHomeScreenLEGOSetDetailsTabController
+        private class Recorder : IModelLoaderService
         {
             public readonly List<string> Calls = new List<string>();
 
-            public void StartTutorial() => Calls.Add("tutorial");
             public void openModelByPath(string path, bool setToModified = false, string defaultFilePath = null, bool addToRecentlyOpenedModels = true, bool async = false) => Calls.Add("open " + path);
             public void openModelByLDrawFile(LDrawFile ldrawFile) => Calls.Add("open file");
             public UniTask newEmptyModel()
@@ -36,10 +32,6 @@ namespace Studio.Tests.HomeScreen
                 Calls.Add("new");
                 return UniTask.CompletedTask;
             }
-            public LEGOSetQueryResultItem SetInfo => default;
-            public UniTask LoadLEGOSetDetailsAsync(LEGOSetQueryResultItem setInfo) => UniTask.CompletedTask;
-            public void Activate() { }
-            public void Deactivate() { }
         }
 
         private static (VisualElement, Recorder, IHomeScreenController) OpenHomeScreen(DiContainer container)
@@ -47,10 +39,7 @@ namespace Studio.Tests.HomeScreen
             var recorder = new Recorder();
             // The build-mode scene declares the quit signal, which the home screen hears.
             container.DeclareSignal<Studio.Application.Signals.TryingToQuitSignal>();
-            container.Bind<ITutorialManager>().FromInstance(recorder).AsSingle();
             container.Bind<IModelLoaderService>().FromInstance(recorder).AsSingle();
-            container.BindFactory<IHomeScreenController, IHomeScreenLEGOSetDetailsTabViewComponent, IWebCache<Texture2D>, IHomeScreenLEGOSetDetailsTabController, IHomeScreenLEGOSetDetailsTabController.Factory>()
-                .FromMethod((c, controller, view, cache) => recorder);
             var homeScreen = container.Resolve<IHomeScreenController.Factory>().Create();
             return (container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"), recorder, homeScreen);
         }
@@ -98,7 +87,7 @@ namespace Studio.Tests.HomeScreen
         }
 
         [Fact]
-        public void TheTutorialButtonStartsTheTutorialAndCloses()
+        public void TheTutorialButtonClosesTheHomeScreenAndOpensNoFile()
         {
             using var backend = BackendStandIn.Start();
             var container = HomeScreenTabsTests.Scene();
@@ -106,7 +95,7 @@ namespace Studio.Tests.HomeScreen
 
             UI.DialogTests.Click(root.Q<Button>("TutorialTabButton"));
 
-            Assert.Equal(new[] { "tutorial" }, recorder.Calls);
+            Assert.Empty(recorder.Calls);
             Assert.Null(container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"));
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Studio.Common.Observables;
-using PriviNex.Studio.LEGOAPI.InternalScripts;
 using Cysharp.Threading.Tasks;
 using NUnit.Framework;
 using Script.Preference;
