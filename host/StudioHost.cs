@@ -259,6 +259,11 @@ namespace Studio.Host
                 new GameObject("Tabbar").AddComponent(tabbar);
             }
 
+            // The keyboard shortcuts and the menu commands they run.
+            var shortcuts = new GameObject("KeyboardShortCutManager");
+            shortcuts.AddComponent<MenuHandler>();
+            shortcuts.AddComponent<KeyboardShortCutManager>();
+
             if (scripts.GetType("GameWorld") is { } gameWorldType)
             {
                 var gameWorld = new GameObject("GameWorld").AddComponent(gameWorldType);

@@ -28,6 +28,12 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Script.Services.ModelContextService.ModelContextService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Services.QueuedFileOpenService>().AsSingle();
             Container.Bind<Script.Services.INPSService>().To<Script.Services.NPSService>().AsSingle();
+            // What the keyboard shortcuts act on: the open views, the palette colour, the base plate, the action palettes.
+            Container.Bind<Studio.UI.IViewStack>().To<Studio.UI.ViewStack>().AsSingle();
+            Container.Bind<Script.Services.ISelectedColorService>().To<Script.Services.SelectedColorService>().AsSingle();
+            Container.Bind<Script.Preference.IBasePlatePreferences>().To<Script.Preference.BasePlatePreferences>().AsSingle();
+            Container.Bind<Script.UI_Script.ActionPalette.IActionPaletteService>().To<Script.UI_Script.ActionPalette.ActionPaletteService>().AsSingle();
+            Container.Bind<FlexibleBrickManager>().FromInstance(FlexibleBrickManager.Instance).AsSingle();
             // Selection sets of the open files, and the dialog that uploads the loaded model to My Models.
             Container.BindInterfacesTo<PartnerTool.LxfmlSupport.SelectionSetsManager>().AsSingle();
             Container.BindFactory<UploadToMyModelsDialog, UploadToMyModelsDialog_Factory>().FromMethod(c =>

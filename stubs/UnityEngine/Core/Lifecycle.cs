@@ -203,6 +203,20 @@ namespace UnityEngine
             }
         }
 
+        // OnGUI of every started, enabled behaviour, for the event in Event.current.
+        internal static void RunOnGUI()
+        {
+            int n = Snapshot();
+            for (int i = 0; i < n; i++)
+            {
+                var mb = s_Buffer[i];
+                s_Buffer[i] = null;
+                if (mb.m_Destroyed || !mb.m_Started || !mb.m_EnabledState) continue;
+                var m = Methods(mb).OnGUI;
+                if (m != null) LifecycleMethods.Call(mb, m);
+            }
+        }
+
         static int Snapshot()
         {
             int n = s_Live.Count;

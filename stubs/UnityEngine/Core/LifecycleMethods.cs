@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         static readonly ConcurrentDictionary<Type, LifecycleMethods> s_Cache = new ConcurrentDictionary<Type, LifecycleMethods>();
 
-        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit;
+        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnGUI;
         public int ExecutionOrder;
 
         public static LifecycleMethods For(Type type) => s_Cache.GetOrAdd(type, Build);
@@ -28,6 +28,7 @@ namespace UnityEngine
                 OnDisable = Find(type, "OnDisable"),
                 OnDestroy = Find(type, "OnDestroy"),
                 OnApplicationQuit = Find(type, "OnApplicationQuit"),
+                OnGUI = Find(type, "OnGUI"),
                 ExecutionOrder = order?.order ?? 0
             };
         }

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs one frame: Start for new components, Update, coroutines, LateUpdate, end of frame, deferred destroys,
+        /// Runs one frame: Start for new components, Update, coroutines, LateUpdate, OnGUI for queued input events, end of frame, deferred destroys,
         /// with queued UniTask work at each PlayerLoopTiming and posted continuations in between; advances Time.
         /// Returns false once Application.Quit was called.
         /// </summary>
@@ -60,6 +60,13 @@ namespace UnityEngine
                 Lifecycle.RunUpdates(true);
                 Pump(PlayerLoopTiming.LastPreLateUpdate, PlayerLoopTiming.PostLateUpdate);
                 CoroutineScheduler.Pump(true);
+                // Queued input events go to OnGUI one by one, as Event.current.
+                while (Event.TryDequeueStandIn(out var input))
+                {
+                    Event.current = input;
+                    Lifecycle.RunOnGUI();
+                    Event.current = new Event();
+                }
                 PlayerLoopRunner.PumpEndOfFrame();
                 s_Context.Drain();
                 Pump(PlayerLoopTiming.LastPostLateUpdate);

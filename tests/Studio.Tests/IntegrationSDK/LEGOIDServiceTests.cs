@@ -170,6 +170,8 @@ namespace Studio.Tests.IntegrationSDK
         {
             var legoId = SignInStandIn.StartProgram().Resolve<ILEGOIDService>();
             SignInStandIn.Run(legoId.Register(true, true, 30));
+            // The profile arrives after the sign-in completes.
+            SignInStandIn.WaitFor(() => LEGORoot.profileService.UserProfile != null);
             var displayNames = new DisplayNameService(LEGORoot.httpService);
             bool? refused = null, accepted = null;
 

@@ -1,0 +1,43 @@
+using System.IO;
+using System.Linq;
+using Script.Preference;
+using Studio.Tests.Editor;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests.Shortcuts
+{
+    public class ShortcutSceneTests
+    {
+        [Fact]
+        public void CtrlZPressedInTheBuildModeSceneUndoesTheLastEdit()
+        {
+            // A user who does not open the home screen on start.
+            LDraw.LDrawScene.Load(out var root);
+            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
+            var container = EditorScene.LoadBuildMode();
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var parts = studio.getAllBricks().ToArray();
+            var before = parts.Select(p => p.Position).ToArray();
+            container.Resolve<SelectionManager>().addToSelection(parts);
+            container.Resolve<BLStudioWrapper>().AlignSelectingBricks(BLStudio.AlignDirectionT.Top, true, true);
+            PlayerLoopStandIn.RunFrame();
+            Assert.NotEqual(before, parts.Select(p => p.Position));
+
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Z });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+
+            Assert.Equal(before, parts.Select(p => p.Position));
+        }
+    }
+}
