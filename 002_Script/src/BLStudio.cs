@@ -54,18 +54,20 @@ public class BLStudio : IModelLoaderService
     private readonly ILoadedFileServiceSetter _loadedFileServiceSetter;
     private readonly TabbarManager _tabbarManager;
     private readonly SignalBus _signalBus;
+    private readonly Script.Supports.ILDrawFileLoader.Factory _lDrawFileLoaderFactory;
 
     // The file being opened, until it is fully loaded; an abort closes it again.
     private LDrawFile _openingFile;
 
     public BLStudio(ILoadedFileService loadedFileService, ILoadedFileServiceSetter loadedFileServiceSetter,
-        TabbarManager tabbarManager, SignalBus signalBus)
+        TabbarManager tabbarManager, SignalBus signalBus, Script.Supports.ILDrawFileLoader.Factory lDrawFileLoaderFactory)
     {
         Instance = this;
         _loadedFileService = loadedFileService;
         _loadedFileServiceSetter = loadedFileServiceSetter;
         _tabbarManager = tabbarManager;
         _signalBus = signalBus;
+        _lDrawFileLoaderFactory = lDrawFileLoaderFactory;
 
         _loadedFileService.ActiveModelChanged += () => onActiveModelChanged?.Invoke();
         _signalBus.Subscribe<FileFullyLoadedSignal>(HandleFileFullyLoaded);
@@ -89,16 +91,16 @@ public class BLStudio : IModelLoaderService
     }
 
     /// <summary>
-    /// Reads an .ldr or .mpd file and makes it the loaded file; GameWorld then adds its parts over
+    /// Reads an .ldr, .mpd, .io or .lxf/.lxfml file and makes it the loaded file; GameWorld then adds its parts over
     /// the next frames. A file that cannot be read is logged and nothing changes.
     /// </summary>
     public void openModelByPath(string path, bool setToModified = false, string defaultFilePath = null,
         bool addToRecentlyOpenedModels = true, bool async = false)
     {
-        LDrawFile file;
+        LDrawFile file = null;
         try
         {
-            file = new LDrawFile(path);
+            _lDrawFileLoaderFactory.Create(new Script.Supports.ILDrawFileLoader.InitializationData { Path = path, Callback = f => file = f }).DoWork();
         }
         catch (Exception e)
         {
@@ -106,7 +108,7 @@ public class BLStudio : IModelLoaderService
             return;
         }
 
-        if (file.ActiveModel == null)
+        if (file?.ActiveModel == null)
         {
             Debug.LogError("No model in " + path);
             return;

@@ -73,6 +73,22 @@ public class LDrawFile
     /// </summary>
     public List<ReferenceImage> ReferenceImages { get; } = new List<ReferenceImage>();
 
+    /// <summary>
+    /// The custom parts saved inside an .io file, with their path types, connectivity and colliders.
+    /// </summary>
+    public Dictionary<string, LDrawModel> CustomModelDic { get; } = new Dictionary<string, LDrawModel>();
+
+    public Dictionary<string, LDrawPathLibrary.PathType> CustomNameToPathTypeMap { get; } = new Dictionary<string, LDrawPathLibrary.PathType>();
+
+    public Dictionary<string, Studio.Connectivity.ConnectivityFile> CustomConnectivityDic { get; } = new Dictionary<string, Studio.Connectivity.ConnectivityFile>();
+
+    public Dictionary<string, Studio.Connectivity.ColliderFile> CustomColliderDic { get; } = new Dictionary<string, Studio.Connectivity.ColliderFile>();
+
+    /// <summary>
+    /// The thumbnail.png of an .io file.
+    /// </summary>
+    public byte[] ThumbnailBytes { get; set; }
+
     public LDrawModel ActiveModel
     {
         get

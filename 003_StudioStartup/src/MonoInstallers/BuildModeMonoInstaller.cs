@@ -53,6 +53,8 @@ namespace Studio.Startup.MonoInstallers
 
             // The instruction maker's data of the loaded model: its documents, pages and the step table.
             Container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            // The model file reader behind openModelByPath (.ldr, .mpd, .io, .lxf, .lxfml).
+            Container.BindFactory<Script.Supports.ILDrawFileLoader.InitializationData, Script.Supports.ILDrawFileLoader, Script.Supports.ILDrawFileLoader.Factory>().To<Script.Supports.LDrawFileLoader>();
             Container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
             Container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
             Container.BindInterfacesAndSelfTo<InstructionMaker.StepItemDataService>().AsSingle().NonLazy();

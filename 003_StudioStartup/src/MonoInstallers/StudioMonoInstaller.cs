@@ -44,6 +44,8 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Studio.Connectivity.PhysicsFileReaderQueue>().AsSingle();
             Container.Bind<Studio.Connectivity.PhysicsFileReaderMap>().AsSingle();
             Container.Bind<Studio.Application.Services.Physics.IPhysicsLoadingService>().To<Studio.Application.Services.Physics.PhysicsLoadingService>().AsSingle();
+            Container.Bind<Script.Physics.TemporaryPhysicsService>().AsSingle().NonLazy();
+            Container.Bind<Script.Services.IStudioFileInfoService>().To<Script.Services.StudioFileInfoService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Physics.ConnectivityDatabaseService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Physics.ColliderDatabaseService>().AsSingle();
             // Model core: the loaded file and the model library, which reads parts on its own thread.
@@ -139,6 +141,19 @@ namespace Studio.Startup.MonoInstallers
                 .To<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.LEGOSetPartReplaceController>();
             Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacementItemViewComponent, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.IReplacementItemController, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.IReplacementItemController.Factory>()
                 .To<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ReplacementItemController>();
+            // The replace dialog's view: its rows, each row's dropdown of replacements and their items, with part thumbnails and Part Designer.
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.ILEGOSetPartReplaceView, Script.UI_Script.Toolkit.Views.LEGOSetImporter.ILEGOSetPartReplaceView.Factory>()
+                .FromMethod(c => c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.LEGOSetPartReplaceView>(new object[] { ViewRoot(c, "LEGOSetPartReplaceView") }));
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacementItemViewComponent.InitializationData, Script.UI_Script.Toolkit.Views.LEGOSetImporter.ReplacementItemViewComponent, Script.UI_Script.Toolkit.Views.LEGOSetImporter.ReplacementItemViewComponent.Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.ReplacementItemViewComponent>(Layout("ReplacementItemViewComponent"), data));
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacePartsDropdown.InitializationData, Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacePartsDropdown, Script.UI_Script.Toolkit.Views.LEGOSetImporter.IReplacePartsDropdown.Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.ReplacePartsDropdown>(Layout("ReplacePartsDropdown"), data));
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.LEGOSetImporter.PartItemData, Script.UI_Script.Toolkit.Views.LEGOSetImporter.PartItemViewComponent, Script.UI_Script.Toolkit.Views.LEGOSetImporter.PartItemViewComponent.Factory>()
+                .FromMethod((c, data) => c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.PartItemViewComponent>(Layout("PartItemViewComponent"), data));
+            Container.BindFactory<Studio.UI.Dropdown.CustomDropdownContainer, Studio.UI.Dropdown.CustomDropdownContainer.Factory>();
+            Container.Bind<Script.Services.IThumbnailGenerator>().To<Script.Services.ThumbnailGenerator>().AsSingle();
+            Container.BindInterfacesTo<Script.Services.PartDesignerService>().AsSingle()
+                .WithArguments(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "PartDesigner"), System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "PartDesignerPath.txt"));
             Container.BindFactory<string, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ILEGOSetImportSuccessController, Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.ILEGOSetImportSuccessController.Factory>()
                 .FromMethod((c, setNumber) => c.Instantiate<Script.UI_Script.Toolkit.Controllers.LEGOSetImporter.LEGOSetImportSuccessController>(setNumber,
                     c.Instantiate<Script.UI_Script.Toolkit.Views.LEGOSetImporter.LEGOSetImportSuccessView>(ViewRoot(c, "LEGOSetImportSuccessView"))));
@@ -234,6 +249,11 @@ namespace Studio.Startup.MonoInstallers
         private static IViewRoot ViewRoot(DiContainer container, string layoutName)
         {
             return container.Resolve<IViewRootFactory>().Create("Views/" + layoutName);
+        }
+
+        private static UnityEngine.UIElements.VisualElement Layout(string layoutName)
+        {
+            return Resources.Load<UnityEngine.UIElements.VisualTreeAsset>("Views/" + layoutName).CloneTree();
         }
     }
 }

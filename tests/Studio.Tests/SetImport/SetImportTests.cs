@@ -1,14 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Script.Services.LEGOSetImport;
 using Script.Services.LEGOSetImport.Categories;
-using Script.UI_Script.Toolkit.Views.LEGOSetImporter;
-using Studio.Common.Observables;
 using Studio.Tests.Editor;
-using Studio.UI.Components;
+using Studio.Tests.Startup;
+using Studio.UI.Services;
 using UnityEngine.UIElements;
 using Xunit;
 
@@ -16,66 +14,56 @@ namespace Studio.Tests.SetImport
 {
     public class SetImportTests
     {
-        /// <summary>
-        /// The replace dialog's view (its layout is not built yet): rows as the controller makes them, and the user's clicks.
-        /// </summary>
-        private class ReplaceView : ILEGOSetPartReplaceView, IListViewComponent<IReplacementItemViewComponent.InitializationData, IReplacementItemViewComponent>
-        {
-            public readonly List<Row> Rows = new List<Row>();
-            public IListViewComponent<IReplacementItemViewComponent.InitializationData, IReplacementItemViewComponent> Replacements => this;
-            public IObservableValue<bool> IsLoading { get; set; } = new ObservableValue<bool>(true);
-            public event Action ReplacePartsButtonPressed;
-            public event Action Cancelled;
-            public event Action Closed;
-            public void PressReplace() => ReplacePartsButtonPressed?.Invoke();
-            public void HandleStickers(IReadOnlyList<string> stickerPartIDs) { }
-            public void DisplayUndeterminedTypePartsNote() { }
-            public void Close() => Closed?.Invoke();
-            public UniTask AwaitClose() => UniTask.CompletedTask;
-            public IReplacementItemViewComponent CreateItem(IReplacementItemViewComponent.InitializationData data = default)
-            {
-                var row = new Row { Data = data };
-                Rows.Add(row);
-                return row;
-            }
-            public void ClearItems() => Rows.Clear();
-            public void RemoveItem(IReplacementItemViewComponent item) => Rows.Remove((Row)item);
-            public void RemoveRange(int index, int count) => Rows.RemoveRange(index, count);
-        }
-
-        private class Row : IReplacementItemViewComponent
-        {
-            public VisualElement RootElement => null;
-            public IReplacementItemViewComponent.InitializationData Data { get; set; }
-            public IObservableValue<PartItemData?> SelectedReplacement { get; } = new ObservableValue<PartItemData?>();
-        }
-
         [Fact]
         public void ASetIsImportedAsLoosePartsWithAMissingPartReplacedInTheDialog()
         {
             using var backend = BFF.BackendStandIn.Start();
-            var container = EditorScene.Load(out var root);
-            var view = new ReplaceView();
-            container.BindFactory<ILEGOSetPartReplaceView, ILEGOSetPartReplaceView.Factory>().FromMethod(c => view);
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
-            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
-            var lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
-            var before = lastStep.SubParts.Count();
-            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
-
-            // None of the set's parts has an LDraw number in the test library, so each one is asked about.
-            var import = container.Resolve<ILEGOSetImportService>().ImportInteractivelyAsync(new LEGOSetQueryResultItem { SetNumber = "6000-1" }, method);
-            EditorScene.RunFramesUntil(() => !view.IsLoading.Value);
-            Assert.Equal(6, view.Rows.Count);
-            view.Rows.Single(r => r.Data.MissingPart.ID == "3001").SelectedReplacement.Value =
-                new PartItemData { ID = "bx4", LDrawFileName = "box4.dat", Description = "Box 4 x 4" };
-            view.PressReplace();
+            var import = StartImport(out var panel, out var lastStep, out var before);
+            var rows = panel.Query<VisualElement>("ReplacementItem").ToList();
+            Assert.Equal(6, rows.Count);
+            // 3001's row has no suggestion in the test library; its dropdown offers the library's custom part, which replaces it.
+            StartupScene.Click(rows.Single(r => r.Q<Label>("MissingPartID").text.Contains("3001")).Q("ReplacementPartContainer"));
+            StartupScene.Click(panel.Q("CustomDropdownContainer").Q("CustomPartsList").Q("PartItem"));
+            StartupScene.Click(panel.Q<Button>("ReplaceButton"));
             HostScene.RunFramesUntilDone(import);
 
             Assert.True(import.AsTask().Result);
             EditorScene.RunFramesUntil(() => lastStep.SubParts.Count() > before);
             Assert.Equal(before + 1, lastStep.SubParts.Count());
+        }
+
+        [Fact]
+        public void CancellingTheReplacementDialogClosesItAndImportsNothing()
+        {
+            using var backend = BFF.BackendStandIn.Start();
+            var import = StartImport(out var panel, out var lastStep, out var before);
+            StartupScene.Click(panel.Q<Button>("CancelButton"));
+            HostScene.RunFramesUntilDone(import);
+
+            Assert.False(import.AsTask().Result);
+            Assert.Null(panel.Q<Button>("ReplaceButton"));
+            Assert.Equal(before, lastStep.SubParts.Count());
+        }
+
+        /// <summary>
+        /// Opens the house model and imports set 6000-1 as loose parts until the replacement dialog has its rows.
+        /// </summary>
+        private static UniTask<bool> StartImport(out VisualElement panel, out LDrawStep lastStep, out int before)
+        {
+            var container = EditorScene.Load(out var root);
+            panel = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel;
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
+            lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            before = lastStep.SubParts.Count();
+            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
+
+            // None of the set's parts has an LDraw number in the test library, so each one is asked about.
+            var import = container.Resolve<ILEGOSetImportService>().ImportInteractivelyAsync(new LEGOSetQueryResultItem { SetNumber = "6000-1" }, method);
+            var dialog = panel;
+            EditorScene.RunFramesUntil(() => dialog.Q<Button>("ReplaceButton")?.enabledSelf == true);
+            return import;
         }
     }
 }

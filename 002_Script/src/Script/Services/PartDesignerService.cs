@@ -2,9 +2,6 @@ using System;
 using System.Threading;
 using Studio.Application.Services;
 using Zenject;
-using Studio.BFF.Shared.Contracts.Response.Public.ExternalLinks;
-using Studio.Connectivity.Services;
-using Studio.Connectivity.Services.BFF;
 using UnityEngine;
 
 namespace Script.Services

@@ -8,6 +8,7 @@ using Script.Services;
 using Studio.Application.Signals.FileState;
 using Studio.Connectivity;
 using Studio.DataModel;
+using Studio.DataModel.Info;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -151,7 +152,7 @@ namespace Script.Supports
 						// Parts saved by older non-editor versions use parse mode 0, everything
 						// else mode 1. This needs .info to be present, since StudioFileInfo is
 						// read here.
-						var isCustomPartsInWorld = loadedLDrawFile.StudioFileInfo.Version.version.VersionString != "Editor" &&
+						var isCustomPartsInWorld = loadedLDrawFile.StudioFileInfo.Version.version != "Editor" &&
 						                       VersionChecker.Compare(loadedLDrawFile.StudioFileInfo.Version.version, "2.24.2_1") < 0;
 						foreach (ZipEntry customPartZipEntry in customPartZipEntries)
 						{
@@ -550,8 +551,8 @@ namespace Script.Supports
 
 		private static void UpdateColorsForFilesOlderThanVersion2_1_3(LDrawFile ldrawFile)
 		{
-			// Files from the editor or from version 2.1.3_2 onward keep their colors unchanged.
-			if (ldrawFile.StudioFileInfo.Version.version.ToString() == "Editor" || VersionChecker.Compare(ldrawFile.StudioFileInfo.Version.version, "2.1.3_2") >= 0)
+			// Files without a version, from the editor or from version 2.1.3_2 onward keep their colors unchanged.
+			if (ldrawFile.StudioFileInfo.Version == null || ldrawFile.StudioFileInfo.Version.version.ToString() == "Editor" || VersionChecker.Compare(ldrawFile.StudioFileInfo.Version.version, "2.1.3_2") >= 0)
 			{
 				return;
 			}
