@@ -98,5 +98,114 @@ namespace Studio.Tests.HomeScreen
             Assert.Empty(recorder.Calls);
             Assert.Null(container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"));
         }
+
+        private static Studio.UI.ViewBase View(IHomeScreenController homeScreen)
+        {
+            // Shortcuts reach a view through the view stack; the test hands them to the home screen's view.
+            return (Studio.UI.ViewBase)typeof(Script.UI_Script.Toolkit.Controllers.HomeScreenController)
+                .GetField("_homeScreenView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(homeScreen);
+        }
+
+        private static void Shortcut(IHomeScreenController homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item)
+        {
+            using var evt = Script.Supports.Events.StudioKeyboardShortcutEvent.GetPooled(item);
+            View(homeScreen).HandleCustomEvent(evt);
+        }
+
+        [Fact]
+        public void HelpForumFeedbackAndTheLogoOpenTheirLinks()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = HomeScreenTabsTests.Scene();
+            var (root, _, _) = OpenHomeScreen(container);
+            var opened = new List<string>();
+            UnityEngine.Application.OpenURLHandler = opened.Add;
+            var links = container.Resolve<IExternalLinksService>();
+            var expected = new List<string>();
+            foreach (var key in new[] { ExternalLinkKeyEnum.HelpPage, ExternalLinkKeyEnum.UserForum, ExternalLinkKeyEnum.Forum_SubmitFeedback_EA, ExternalLinkKeyEnum.StudioLandingPage })
+            {
+                Assert.True(links.TryGetExternalLink(key, out var url));
+                expected.Add(url);
+            }
+
+            UI.DialogTests.Click(root.Q<Button>("HelpTabButton"));
+            UI.DialogTests.Click(root.Q<Button>("ForumTabButton"));
+            UI.DialogTests.Click(root.Q<Button>("FeedbackTabButton"));
+            UI.DialogTests.Click(root.Q("StudioLogo"));
+            // Feedback opens only in early access builds; this build is not one.
+            expected.RemoveAt(2);
+
+            Assert.False(container.Resolve<Script.Services.Info.IAppVersionService>().IsEarlyAccess);
+            Assert.Equal(expected, opened);
+        }
+
+        [Fact]
+        public void SigningInShowsTheUsersNameAndSignOutShowsSignInAgain()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = IntegrationSDK.SignInStandIn.StartProgram();
+            var (root, _, _) = OpenHomeScreen(container);
+            var panel = container.Resolve<IViewRootFactory>().Panel;
+
+            UI.DialogTests.Click(root.Q<Button>("SignInButton"));
+            UI.DialogTests.Click(panel.Q("OkayButton"));
+            IntegrationSDK.SignInStandIn.WaitFor(() => panel.Query<Label>("TitleLabel").ToList().Exists(l => l.text == "Sign in successful"));
+            UI.DialogTests.Click(panel.Q("OkayButton"));
+            var name = root.Q<Label>("UsernameLabel").text;
+            var signedIn = root.Q("SignedInElement").style.display.value;
+            UI.DialogTests.Click(root.Q<Button>("SignOutButton"));
+            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => root.Q<Button>("SignInButton").style.display.value == DisplayStyle.Flex));
+
+            Assert.Equal("TestBuilder", name);
+            Assert.Equal(DisplayStyle.Flex, signedIn);
+            Assert.Equal(DisplayStyle.None, root.Q("SignedInElement").style.display.value);
+        }
+
+        [Fact]
+        public void ForwardReturnsToTheDetailsThatBackLeft()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = HomeScreenTabsTests.Scene();
+            var (root, _, homeScreen) = OpenHomeScreen(container);
+            var model = GalleryServicesTests.Run(container.Resolve<IGalleryModelService>().GetStaffPickedModelsAsync(1, 10)).Items[0];
+            homeScreen.GoToModelDetails(model);
+            UI.DialogTests.Click(root.Q<Button>("BackButton"));
+            var backShown = IsShown(root, "HomeScreen_HomeTab");
+
+            Shortcut(homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Toggle_ForwardGesture);
+
+            Assert.True(backShown);
+            Assert.True(IsShown(root, "HomeScreen_ModelDetailsTab"));
+            Assert.False(IsShown(root, "HomeScreen_HomeTab"));
+        }
+
+        [Fact]
+        public void OpenAsksForAFileOpensItAndCloses()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = Studio.Tests.Editor.EditorScene.Load(out var folder);
+            var panel = container.Resolve<IViewRootFactory>().Panel;
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => panel.Q("HomeScreenView") != null);
+            var path = System.IO.Path.Combine(folder, "models", "house.ldr");
+            SFB.StandaloneFileBrowser.Enqueue(path);
+
+            UI.DialogTests.Click(panel.Q<Button>("OpenButton"));
+
+            Assert.Equal(path, container.Resolve<BLStudio>().LoadedFile.FilePath);
+            Assert.Null(panel.Q("HomeScreenView"));
+        }
+
+        [Fact]
+        public void CloseWithNoFileOpenStartsANewFile()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = HomeScreenTabsTests.Scene();
+            var (_, recorder, homeScreen) = OpenHomeScreen(container);
+
+            Shortcut(homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Generic_Close);
+
+            Assert.Equal(new[] { "new" }, recorder.Calls);
+            Assert.Null(container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"));
+        }
     }
 }
