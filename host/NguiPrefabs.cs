@@ -104,6 +104,47 @@ namespace Studio.Host
                 root.AddComponent<UIWidget>();
                 Child(root.transform, "LabelForSubmodelName").AddComponent<UILabel>();
             });
+            // The recent-parts window: its frame, the cells' panel (three by two cells) with the grid, the close
+            // button and the three resize handles.
+            Resources.RegisterPrefab("Widgets/RecentWidget", root =>
+            {
+                var frame = root.AddComponent<UIWidget>();
+                frame.width = 262;
+                frame.height = 222;
+                var panel = Child(root.transform, "Panel").transform;
+                var widget = root.AddComponent<RecentWidget>();
+                widget.m_CloseListener = Child(panel, "Close").AddComponent<UIEventListener>();
+                widget.m_ContainerPanel = Child(panel, "Container").AddComponent<UIPanel>();
+                widget.m_ContainerPanel.width = 240;
+                widget.m_ContainerPanel.height = 160;
+                widget.m_Grid = Child(widget.m_ContainerPanel.transform, "Grid").AddComponent<UIGrid>();
+                widget.m_Grid.cellWidth = widget.m_Grid.cellHeight = 80;
+                widget.m_resizeCorner = Resizer(panel, "ResizeCorner");
+                widget.m_resizeVertical = Resizer(panel, "ResizeVertical");
+                widget.m_resizeHorizontal = Resizer(panel, "ResizeHorizontal");
+            });
+            // One cell of the recent-parts window: the part's thumbnail, dragged into the view, with its pin button.
+            Resources.RegisterPrefab("Texture_Recent", root =>
+            {
+                root.AddComponent<UITexture>();
+                root.AddComponent<DragDropBrick>();
+                var pin = Child(root.transform, "Pin");
+                pin.AddComponent<UISprite>();
+                pin.AddComponent<UIEventListener>();
+                root.AddComponent<BrickTexture_Recent>().m_PinButton = pin.AddComponent<SBButton>();
+            });
+            // The design programme's invitation: learn more, start my build, don't show again (a check box) and close.
+            Resources.RegisterPrefab("ADP/ADPWindow", root =>
+            {
+                var panel = Window(root, "PopUpMessage");
+                Button(panel, "LearnMore", "Learn more");
+                Button(panel, "StartMyBuild", "Start my build");
+                var window = root.AddComponent<ADPWindow>();
+                window.m_Button_LearnMore = panel.Find("LearnMore").GetComponent<UIButton>();
+                window.m_Button_StartMyBuild = panel.Find("StartMyBuild").GetComponent<UIButton>();
+                window.m_Button_DontShowAgain = Child(panel, "DontShowAgain").AddComponent<SBButton>();
+                window.m_Button_Close = panel.Find("Title").Find("Close").gameObject.AddComponent<SBButton>();
+            });
             Resources.RegisterPrefab("UI Elements/ProgressCircular", root =>
             {
                 root.tag = "PopUpMessage";
@@ -157,6 +198,13 @@ namespace Studio.Host
             Child(title, "Label").AddComponent<UILabel>();
             Child(title, "Close").AddComponent<UIEventListener>();
             return panel;
+        }
+
+        private static UIDragResize Resizer(Transform parent, string name)
+        {
+            var handle = Child(parent, name);
+            handle.AddComponent<UIEventListener>();
+            return handle.AddComponent<UIDragResize>();
         }
 
         private static void Button(Transform parent, string name, string text)

@@ -1,7 +1,9 @@
-// The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--files FILE...]]`
+// The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--automated-test] [--keys KEY,...] [--files FILE...]]`
 // from host/ keeps the program's folders under host/run/ (or DIR); the program itself opens the files named.
 // It runs until the program quits or nothing is left to do; --quit-after stands in for the user closing the window
-// after that many seconds of frames, --click for the user answering the dialogs with the buttons of those names.
+// after that many seconds of frames, --click for the user answering the dialogs with the buttons of those names,
+// --automated-test switches on the program's own automated tests, --keys for the user pressing those keys (e.g.
+// ctrl+c) about once a second once a model is open.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -30,6 +32,15 @@ namespace Studio.Host
                 rest.RemoveRange(click, 2);
             }
 
+            StudioHost.AutomatedTestOn = rest.Remove("--automated-test");
+            var keys = new List<string>();
+            var keysAt = rest.IndexOf("--keys");
+            if (keysAt >= 0)
+            {
+                keys.AddRange(rest[keysAt + 1].Split(','));
+                rest.RemoveRange(keysAt, 2);
+            }
+
             var root = rest.IndexOf("--root");
             StudioHost.Prepare(root >= 0 ? rest[root + 1] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
@@ -38,6 +49,12 @@ namespace Studio.Host
                 var user = new GameObject("HostUser").AddComponent<HostUser>();
                 user.ButtonNames = clicks;
                 Object.DontDestroyOnLoad(user.gameObject);
+            }
+            if (keys.Count > 0)
+            {
+                var keyboard = new GameObject("HostKeys").AddComponent<HostKeys>();
+                keyboard.Keys = keys;
+                Object.DontDestroyOnLoad(keyboard.gameObject);
             }
             PlayerLoopStandIn.Run(maxFrames, idleFrames: 60);
             return 0;

@@ -22,6 +22,12 @@ namespace Studio.Host
 
         private static bool s_projectContextComposed;
 
+        /// <summary>
+        /// The build-mode scene's AutomatedTest runs the program's own tests (its IsOnTesting ticked, as in the
+        /// editor); the files they read are then copied from apptest/ into the root folder.
+        /// </summary>
+        public static bool AutomatedTestOn;
+
         public const string ProductVersion = "2.1.0";
 
         /// <summary>
@@ -86,6 +92,16 @@ namespace Studio.Host
                 if (!File.Exists(target))
                     File.Copy(file, target);
             }
+            if (AutomatedTestOn)
+            {
+                var source = Path.Combine(System.AppContext.BaseDirectory, "apptest");
+                foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                {
+                    var target = Path.Combine(root, Path.GetRelativePath(source, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target, true);
+                }
+            }
             // The machine around the engine: the user's browser, and trust in the stand-in servers on 127.0.0.1.
             UnityEngine.Application.OpenURLHandler = global::Stubs.Browser.SystemBrowser.Open;
             global::Stubs.Browser.SystemBrowser.TrustLoopbackCertificates();
@@ -93,6 +109,7 @@ namespace Studio.Host
             ScriptableObjectAssets.Register(typeof(LanguageItem));
             // The widget-kit prefabs the screens load.
             NguiPrefabs.Register();
+            PreferencesPrefabs.Register();
         }
 
         /// <summary>
@@ -124,6 +141,12 @@ namespace Studio.Host
                 "_dontShowInstGeneratingSteps", "_dontShowInstReorderSortByOption", "_dontShowLEGOSetPaletteMessage", "_dontShowFirstTimeSignInMessage"));
             SetField(studioInstaller, "_legoSetSearchPreferences", LEGOSetSearchPreferencesAsset());
             SetField(studioInstaller, "_staticKeyboardShortcuts", StaticKeyboardShortcutsAsset());
+            var storedUserInfo = ScriptableObject.CreateInstance<Script.Preference.StoredUserInfoPreference>();
+            var storedUserId = ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.StringPreference>();
+            storedUserId.name = nameof(Script.Preference.StoredUserInfoPreference) + "_id";
+            SetField(storedUserInfo, "_id", storedUserId);
+            SetField(studioInstaller, "_storedUserInfoPreference", storedUserInfo);
+            SetField(studioInstaller, "_modelExportPreferences", ModelExportPreferencesAsset());
             var context = contextObject.AddComponent<SceneContext>();
             context.Installers = new List<MonoInstaller> { pathInstaller, studioInstaller };
             NguiPrefabs.ComposeUIRoot();
@@ -153,6 +176,19 @@ namespace Studio.Host
             Set<Script.Preference.PreferenceTypes.BLSortOrderPreference>("_sortOrder");
             Set<Studio.PreferencesFramework.PreferenceTypes.BoolPreference>("_completeSetFilter");
             Set<Studio.PreferencesFramework.PreferenceTypes.StringPreference>("_searchText", "");
+            return preferences;
+        }
+
+        /// <summary>
+        /// The model export preferences asset with its LXFML version preference, kept under the asset's and the
+        /// field's name.
+        /// </summary>
+        private static Script.Preference.ModelExportPreferences ModelExportPreferencesAsset()
+        {
+            var preferences = ScriptableObject.CreateInstance<Script.Preference.ModelExportPreferences>();
+            var version = ScriptableObject.CreateInstance<Script.Preference.PreferenceTypes.LXFMLVersionPreference>();
+            version.name = nameof(Script.Preference.ModelExportPreferences) + "_lxfmlExportVersion";
+            SetField(preferences, "_lxfmlExportVersion", version);
             return preferences;
         }
 
@@ -259,10 +295,19 @@ namespace Studio.Host
                 new GameObject("Tabbar").AddComponent(tabbar);
             }
 
+            // The off-screen world that draws the recent-parts window's thumbnails.
+            new GameObject("RenderTextureWorld").AddComponent<RenderTextureWorld>();
+
             // The keyboard shortcuts and the menu commands they run.
             var shortcuts = new GameObject("KeyboardShortCutManager");
             shortcuts.AddComponent<MenuHandler>();
             shortcuts.AddComponent<KeyboardShortCutManager>();
+
+            if (scripts.GetType("AutomatedTest") is { } automatedTestType)
+            {
+                var automatedTest = new GameObject("AutomatedTest").AddComponent(automatedTestType);
+                automatedTestType.GetField("IsOnTesting").SetValue(automatedTest, AutomatedTestOn);
+            }
 
             if (scripts.GetType("GameWorld") is { } gameWorldType)
             {

@@ -55,13 +55,16 @@ public class BLStudio : IModelLoaderService
     private readonly TabbarManager _tabbarManager;
     private readonly SignalBus _signalBus;
     private readonly Script.Supports.ILDrawFileLoader.Factory _lDrawFileLoaderFactory;
+    private readonly Ins_InsData.Factory _insDataFactory;
 
     // The file being opened, until it is fully loaded; an abort closes it again.
     private LDrawFile _openingFile;
 
     public BLStudio(ILoadedFileService loadedFileService, ILoadedFileServiceSetter loadedFileServiceSetter,
-        TabbarManager tabbarManager, SignalBus signalBus, Script.Supports.ILDrawFileLoader.Factory lDrawFileLoaderFactory)
+        TabbarManager tabbarManager, SignalBus signalBus, Script.Supports.ILDrawFileLoader.Factory lDrawFileLoaderFactory,
+        Ins_InsData.Factory insDataFactory)
     {
+        _insDataFactory = insDataFactory;
         Instance = this;
         _loadedFileService = loadedFileService;
         _loadedFileServiceSetter = loadedFileServiceSetter;
@@ -87,6 +90,14 @@ public class BLStudio : IModelLoaderService
     private void HandleFileFullyLoaded()
     {
         _openingFile = null;
+        // Once its parts are in place, a file that brought no instruction (.io files keep theirs)
+        // gets one page a step of its main model; the step table is rebuilt from it on this signal.
+        LDrawFile file = _loadedFileService.LoadedFile;
+        if (file != null && file.InsData == null)
+        {
+            file.InsData = _insDataFactory.Create();
+            file.InsData.InitWithLDrawFile(file);
+        }
         onCompleteOpenModel?.Invoke();
     }
 

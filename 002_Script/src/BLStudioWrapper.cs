@@ -332,7 +332,8 @@ public class BLStudioWrapper
     }
 
     /// <summary>
-    /// Writes the loaded file as LDraw text to its path, or to the given one, which it then takes.
+    /// Writes the loaded file as LDraw text (zipped for an .io path) to its path, or to the given one, which it then
+    /// takes.
     /// </summary>
     public void saveModelToLocalFileSystem(string filePath = null)
     {
@@ -342,7 +343,19 @@ public class BLStudioWrapper
             file.FilePath = filePath;
         }
 
-        System.IO.File.WriteAllText(file.FilePath, file.Write());
+        if (file.FilePath.ToLower().EndsWith(".io"))
+        {
+            // An .io file is a zip holding the model's text, as LDrawFileLoader reads it.
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("modelv2.ldr", file.Write());
+                zip.Save(file.FilePath);
+            }
+        }
+        else
+        {
+            System.IO.File.WriteAllText(file.FilePath, file.Write());
+        }
         file.IsModified = false;
     }
 

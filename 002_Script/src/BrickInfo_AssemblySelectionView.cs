@@ -1,6 +1,5 @@
 using UnityEngine;
 using Script;
-using Script.Manager.BrickMetaInfo;
 using Script.Services;
 using Script.UndoRedo;
 using Studio.Application.Services;

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using Script.Manager.BrickMetaInfo;
 using Script.Services;
 using Script.UndoRedo;
 using Studio.Application.Services;

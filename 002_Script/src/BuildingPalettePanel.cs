@@ -23,6 +23,13 @@ public class BuildingPalettePanel : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Shows the palette in the mode that replaces the selected parts with the one picked.
+    /// </summary>
+    public void ShowReplaceMode()
+    {
+    }
+
     private void Awake()
     {
         Current = this;

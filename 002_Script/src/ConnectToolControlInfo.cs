@@ -78,7 +78,7 @@ public class ConnectToolControlInfo : MonoBehaviour
 						// Only points belonging to the pointed part inside a submodel are listed,
 						// unless the part is a modified flexible or assembly brick, in which case
 						// all its points are listed.
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
 							// skip hole
@@ -88,7 +88,7 @@ public class ConnectToolControlInfo : MonoBehaviour
 					}
 					foreach (MatrixItem sc in part.StudMatrixItemList) 
 					{
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
 							// Only studs at odd row and odd column indices are offered.
@@ -98,7 +98,7 @@ public class ConnectToolControlInfo : MonoBehaviour
 					}
 					foreach (MatrixItem sc in part.HoleMatrixItemList) 
 					{
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
 							pairConn.Add(sc);
@@ -107,7 +107,7 @@ public class ConnectToolControlInfo : MonoBehaviour
 					
 					foreach (var sc in pairConn) 
 					{
-						sc.UpdateConnectivityOrientationInfo();
+						sc.updateConnectivityOrientationInfo();
 						
 						if(sc.Length != 0)
 						{
@@ -231,38 +231,38 @@ public class ConnectToolControlInfo : MonoBehaviour
 					
 					foreach (Connectivity sc in part.ConnectivityList) 
 					{	
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
 							// Only points that can connect to the first pick are offered as the
 							// second.
-							if(sc.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+							if(sc.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
 								pairConn.Add(sc);
 						}
 					}
 					
 					foreach (MatrixItem sc in part.StudMatrixItemList) 
 					{
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
-							if(sc.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+							if(sc.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
 								pairConn.Add(sc);
 						}
 					}
 					foreach (MatrixItem sc in part.HoleMatrixItemList) 
 					{
-						if(sc.OriginalParentTransformable == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
+						if(sc.OriginalParentPart == SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
 						   part.Model.IsModifiedFlexibleOrAssemblyBrick)
 						{
-							if(sc.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+							if(sc.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
 								pairConn.Add(sc);
 						}
 					}
 					
 					foreach (var sc in pairConn) 
 					{
-						sc.UpdateConnectivityOrientationInfo();
+						sc.updateConnectivityOrientationInfo();
 						
 						if(sc.Length != 0)
 						{

@@ -13,6 +13,11 @@ public class DragDropBrick : MonoBehaviour
     /// </summary>
     public Matrix4x4 RepeatRotationMatrix { get; set; } = Matrix4x4.identity;
 
+    /// <summary>
+    /// The palette item the drag places, or null.
+    /// </summary>
+    public BucketItem BucketItem { get; set; }
+
     public void handleCancel()
     {
         if (draggingDragDropBrick == this)

@@ -630,7 +630,7 @@ public class GameWorld : MonoBehaviour
     private void callback_AcceptFileOpenMessage(IAsyncResult ar)
     {
         // Accept runs in a socket callback. Closing the listening socket, as OnDestroy and the
-        // exit routine do, ends a pending accept with ObjectDisposedException.
+        // exit routine do, ends a pending accept with ObjectDisposedException (on .NET, SocketException).
         var serverSocket = (Socket) ar.AsyncState;
         try
         {
@@ -641,7 +641,7 @@ public class GameWorld : MonoBehaviour
             workingSocket.BeginReceive(asyncObject.Buffer, 0, asyncObject.Buffer.Length, SocketFlags.None,
                 callback_ReceiveFileOpenMessage, asyncObject);
         }
-        catch (ObjectDisposedException)
+        catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
         {
             return; // when serverSocket is closed
         }

@@ -71,8 +71,8 @@ public class Ins_Preferences_Input : MonoBehaviour
         m_shortcutItemTypeToItem[item].UpdateKeyString("");
         m_updatedShortcutItemTSet.Add(item);
 
-        if (Ins_PreferencesWindow.Current != null)
-            Ins_PreferencesWindow.Current.IsChanged = true;
+        if (PreferencesWindow.Current != null)
+            PreferencesWindow.Current.IsChanged = true;
 
         return true;
     }
@@ -124,8 +124,8 @@ public class Ins_Preferences_Input : MonoBehaviour
         // update warning msg
         HandleShortcutOverwrited(item, newKeyString, overwritedCommand);
 
-        if (Ins_PreferencesWindow.Current != null)
-            Ins_PreferencesWindow.Current.IsChanged = true;
+        if (PreferencesWindow.Current != null)
+            PreferencesWindow.Current.IsChanged = true;
         
         return true;
     }
@@ -325,8 +325,8 @@ public class Ins_Preferences_Input : MonoBehaviour
                 m_updatedShortcutItemTSet.Add(item);
             }
 
-            if (Ins_PreferencesWindow.Current != null)
-                Ins_PreferencesWindow.Current.IsChanged = true;
+            if (PreferencesWindow.Current != null)
+                PreferencesWindow.Current.IsChanged = true;
         });
         
         m_clickableAreaEventListenerOnWarningMsg.onClick += HandleClickOverwritedCommand;
@@ -344,7 +344,7 @@ public class Ins_Preferences_Input : MonoBehaviour
         };
 
         // Static event, removed again in OnDestroy so a destroyed page is not called.
-        Ins_PreferencesWindow.onOkay += HandleApplyChanges;
+        PreferencesWindow.onOkay += HandleApplyChanges;
     }
 
     void Start()
@@ -360,7 +360,7 @@ public class Ins_Preferences_Input : MonoBehaviour
     void OnDestroy()
     {
         Current = null;
-        Ins_PreferencesWindow.onOkay -= HandleApplyChanges;
+        PreferencesWindow.onOkay -= HandleApplyChanges;
     }
     
 }

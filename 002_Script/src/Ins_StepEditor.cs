@@ -7,6 +7,22 @@ public class Ins_StepEditor : MonoBehaviour
 {
     public static Ins_StepEditor Current { get; private set; }
 
+    /// <summary>
+    /// The step shown and edited.
+    /// </summary>
+    public LDrawStep CurrentStep { get; set; }
+
+    /// <summary>
+    /// After a change to the shown step: the open file has unsaved changes.
+    /// </summary>
+    public void NotifyCurrentStepModified()
+    {
+        if (BLStudio.Instance?.LoadedFile != null)
+        {
+            BLStudio.Instance.LoadedFile.IsModified = true;
+        }
+    }
+
     private void Awake()
     {
         Current = this;

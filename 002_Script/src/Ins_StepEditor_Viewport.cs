@@ -9,6 +9,15 @@ public class Ins_StepEditor_Viewport : MonoBehaviour
 
     public ViewportCameraRig ViewportCameraRig;
 
+    public ViewportBrickControl ViewportBrickControl;
+
+    /// <summary>
+    /// The camera is not modelled: as the build mode's zoom to fit, this does nothing.
+    /// </summary>
+    public void zoomToFit()
+    {
+    }
+
     private void Awake()
     {
         Current = this;

@@ -89,6 +89,33 @@ public class LDrawFile
     /// </summary>
     public byte[] ThumbnailBytes { get; set; }
 
+    /// <summary>
+    /// The thumbnail.png inside the .io file at path; null for other files and an .io without one.
+    /// </summary>
+    public static byte[] ThumbnailBytesByPath(string path)
+    {
+        if (!path.EndsWith(".io", StringComparison.OrdinalIgnoreCase))
+        {
+            return null;
+        }
+
+        using (var zipFile = new Ionic.Zip.ZipFile(path))
+        {
+            zipFile.Password = "<zip-password>";
+            var entry = zipFile["thumbnail.png"];
+            if (entry == null)
+            {
+                return null;
+            }
+
+            using (var outputStream = new MemoryStream())
+            {
+                entry.Extract(outputStream);
+                return outputStream.ToArray();
+            }
+        }
+    }
+
     public LDrawModel ActiveModel
     {
         get

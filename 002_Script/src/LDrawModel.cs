@@ -3711,8 +3711,9 @@ public partial class LDrawModel : System.IDisposable
                         cachedRecursiveSubPartInUserLevelSubModelSet.Add(subPart);
                         cachedRecursiveSubPartInUserLevelSubModelList.Add(subPart);
                         // Same as above, but the recursion follows only user-level submodels, so
-                        // assemblies and flexible bricks are leaves here.
-                        if (subPart.Model.IsUserLevelSubModel)
+                        // assemblies and flexible bricks are leaves here. A part whose model the
+                        // library has not loaded yet (a file still loading) is a leaf too.
+                        if (subPart.Model?.IsUserLevelSubModel == true)
                         {
                             foreach (LDrawPart part in subPart.Model.RecursiveSubLDrawPartsInUserLevelSubModelSet)
                             {

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
+using Script.Preference;
+using Script.Services;
 using Script.UI_Script.Toolkit.Handlers;
+using Studio.Application.Services;
 using UnityEngine;
+using Zenject;
 
 /// <summary>
 /// The menu commands of the build-mode scene, which the menu bar and the keyboard shortcuts call;
@@ -12,6 +16,34 @@ using UnityEngine;
 public class MenuHandler : MonoBehaviour
 {
     public static MenuHandler Current { get; private set; }
+
+    private IRecentWidgetPreferences _recentWidgetPreferences;
+    private IBasePlatePreferences _basePlatePreferences;
+    private IPriviNexLoginDialogService _loginDialogService;
+    private IBffAccessTokenService _tokenService;
+    private UploadToMyModelsDialog_Factory _uploadToMyModelsDialogFactory;
+    private IExternalLinksService _externalLinksService;
+    private IURLOpener _urlOpener;
+    private Script.Services.ColladaExport.IColladaExportService _colladaExportService;
+    private Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory _homeScreenFactory;
+
+    [Inject]
+    public void Init(IRecentWidgetPreferences recentWidgetPreferences, IBasePlatePreferences basePlatePreferences,
+        IPriviNexLoginDialogService loginDialogService, IBffAccessTokenService tokenService,
+        UploadToMyModelsDialog_Factory uploadToMyModelsDialogFactory, IExternalLinksService externalLinksService,
+        IURLOpener urlOpener, Script.Services.ColladaExport.IColladaExportService colladaExportService,
+        Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory homeScreenFactory)
+    {
+        _recentWidgetPreferences = recentWidgetPreferences;
+        _basePlatePreferences = basePlatePreferences;
+        _loginDialogService = loginDialogService;
+        _tokenService = tokenService;
+        _uploadToMyModelsDialogFactory = uploadToMyModelsDialogFactory;
+        _externalLinksService = externalLinksService;
+        _urlOpener = urlOpener;
+        _colladaExportService = colladaExportService;
+        _homeScreenFactory = homeScreenFactory;
+    }
 
     private void Awake()
     {
@@ -37,6 +69,14 @@ public class MenuHandler : MonoBehaviour
     }
 
     public void HandleNew()
+    {
+        BLStudio.Instance.newEmptyModel().Forget();
+    }
+
+    /// <summary>
+    /// Starts a build for the design programme (its invitation window's "Start my build" and close).
+    /// </summary>
+    public void handleADP()
     {
         BLStudio.Instance.newEmptyModel().Forget();
     }
@@ -130,22 +170,46 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleCut()
     {
+        if (SelectionManager.Instance.SelectingCount == 0)
+        {
+            return;
+        }
+        HandleCopy();
+        HandleDelete();
     }
 
     public void HandleCopy()
     {
+        if (SelectionManager.Instance.SelectingCount > 0)
+        {
+            CopyNPasteManager.Instance.copy(SelectionManager.Instance.SortedSelectingList);
+        }
     }
 
+    /// <summary>
+    /// Adds the copied parts to the open model and selects them.
+    /// </summary>
     public void HandlePaste()
     {
+        List<LDrawPart> pasted = CopyNPasteManager.Instance.paste();
+        if (pasted.Count == 0)
+        {
+            return;
+        }
+        SelectionManager.Instance.clearSelection();
+        SelectionManager.Instance.addToSelection(pasted);
     }
 
     public void HandleImportModel()
     {
     }
 
+    /// <summary>
+    /// Opens the home screen on its LEGO sets tab, where a set is imported.
+    /// </summary>
     public void HandleImportLEGOSet()
     {
+        _homeScreenFactory?.Create().GoToLEGOSetsTab();
     }
 
     public void HandleImport3DModel()
@@ -160,8 +224,17 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Writes the loaded model's LDraw text to a file the user names; the model keeps its own path.
+    /// </summary>
     public void HandleExportAsLDraw()
     {
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        string path = AskExportPath(file, "ldr");
+        if (path != null)
+        {
+            System.IO.File.WriteAllText(path, file.Write());
+        }
     }
 
     public void HandleExportAsLxf()
@@ -170,6 +243,26 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleExportAsCollada()
     {
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        string path = _colladaExportService != null ? AskExportPath(file, "dae") : null;
+        if (path != null)
+        {
+            _colladaExportService.ExportColladaAsync(path, file, null).Forget();
+        }
+    }
+
+    /// <summary>
+    /// The file the user names for an export of the loaded model, or null without a model or on cancel.
+    /// </summary>
+    private static string AskExportPath(LDrawFile file, string extension)
+    {
+        if (file == null)
+        {
+            return null;
+        }
+        string name = string.IsNullOrEmpty(file.FilePath) ? "Untitled Model" : System.IO.Path.GetFileNameWithoutExtension(file.FilePath);
+        string path = SFB.StandaloneFileBrowser.SaveFilePanel("Export", "", name, extension);
+        return string.IsNullOrEmpty(path) ? null : path;
     }
 
     public void HandleExportToSketchFab()
@@ -188,36 +281,165 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Appends an empty step to the open model; parts added next go into it.
+    /// </summary>
     public void HandleAddStep()
     {
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        if (file == null)
+        {
+            return;
+        }
+        LDrawModel model = file.ActiveModel;
+        BLStudioWrapper.Instance.insertStep(file, model, model.Steps.Count, new LDrawStep(), true, true);
     }
 
+    /// <summary>
+    /// With one part selected: bends it if flexible, edits it if an assembly, or edits the sub-model in place.
+    /// </summary>
     public void HandleEditSubmodelOrAssemblyOrFlexiblePart()
     {
+        if (SelectionManager.Instance.SelectingCount != 1)
+        {
+            return;
+        }
+        LDrawPart part = SelectionManager.Instance.SelectingList[0];
+        if (part.Model == null)
+        {
+            return;
+        }
+        if (part.Model.IsFlexibleBrick)
+        {
+            BLStudioWrapper.Instance.ActivateFlexibleBrick(part);
+        }
+        else if (part.Model.IsAssembly)
+        {
+            BLStudioWrapper.Instance.EditAssemblyBrick(part);
+        }
+        else if (part.Model.IsSubModel)
+        {
+            SubModelEditingManager manager = SubModelEditingManager.Instance;
+            SelectionManager.Instance.clearSelection();
+            manager.onEditingSubModelChanged?.Invoke();
+            manager.EditingPartHistoryList.Add(part);
+            manager.onPostEditingSubModelChanged?.Invoke();
+        }
     }
 
+    /// <summary>
+    /// Shows the selected part's sub-model as the active model; return to upper model comes back.
+    /// </summary>
     public void HandleViewSubmodel()
     {
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        if (file == null || SelectionManager.Instance.SelectingCount != 1)
+        {
+            return;
+        }
+        LDrawModel model = SelectionManager.Instance.SelectingList[0].Model;
+        if (model == null || !model.IsSubModel)
+        {
+            return;
+        }
+        SelectionManager.Instance.clearSelection();
+        SubModelViewHistoryManager.Instance.ViewSubModel(file.ActiveModel);
+        file.ActiveModel = model;
     }
 
     public void HandleReturnToMainModel()
     {
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        if (file == null || file.ActiveModel == file.MainModel)
+        {
+            return;
+        }
+        SelectionManager.Instance.clearSelection();
+        file.ActiveModel = file.MainModel;
     }
 
+    /// <summary>
+    /// Leaves the sub-model edited in place, or else goes back to the model viewed before.
+    /// </summary>
     public void HandleReturnToUpperModel()
     {
+        if (BLStudio.Instance.LoadedFile == null)
+        {
+            return;
+        }
+        SubModelEditingManager manager = SubModelEditingManager.Instance;
+        if (manager.IsEditingPart)
+        {
+            SelectionManager.Instance.clearSelection();
+            manager.onEditingSubModelChanged?.Invoke();
+            manager.EditingPartHistoryList.RemoveAt(manager.EditingPartHistoryList.Count - 1);
+            manager.onPostEditingSubModelChanged?.Invoke();
+        }
+        else if (SubModelViewHistoryManager.Instance.HasHistory)
+        {
+            SelectionManager.Instance.clearSelection();
+            SubModelViewHistoryManager.Instance.BackToParent();
+        }
     }
 
+    /// <summary>
+    /// Hides the selected parts (they leave the selection), or shows them if all are hidden.
+    /// </summary>
     public void HandleHideOrShow()
     {
+        List<LDrawPart> parts = new List<LDrawPart>(SelectionManager.Instance.SelectingList);
+        if (parts.Count == 0)
+        {
+            return;
+        }
+        bool hide = parts.Any(p => !p.IsHided);
+        if (hide)
+        {
+            SelectionManager.Instance.clearSelection();
+        }
+        SetHided(parts, hide);
     }
 
     public void HandleShowAll()
     {
+        if (BLStudio.Instance.LoadedFile == null)
+        {
+            return;
+        }
+        SetHided(BLStudio.Instance.getAllBricks().Where(p => p.IsHided).ToList(), false);
     }
 
     public void HandleShowOnlySelectedBricks()
     {
+        if (BLStudio.Instance.LoadedFile == null || SelectionManager.Instance.SelectingCount == 0)
+        {
+            return;
+        }
+        List<LDrawPart> selected = SelectionManager.Instance.SelectingList;
+        List<LDrawPart> all = BLStudio.Instance.getAllBricks();
+        SetHided(all.Where(p => !selected.Contains(p) && !p.IsHided).ToList(), true);
+        SetHided(selected.Where(p => p.IsHided).ToList(), false);
+    }
+
+    /// <summary>
+    /// Sets the parts' hidden state and tells the editor's listeners, as the connectivity manager expects.
+    /// </summary>
+    private static void SetHided(List<LDrawPart> parts, bool isHided)
+    {
+        if (parts.Count == 0)
+        {
+            return;
+        }
+        foreach (LDrawPart part in parts)
+        {
+            part.IsHided = isHided;
+        }
+        BLStudio.Instance.onChangeHidePrimitives?.Invoke(parts);
+        BLStudio.Instance.onPostChangeHide?.Invoke();
+        if (BLStudio.Instance.LoadedFile != null)
+        {
+            BLStudio.Instance.LoadedFile.IsModified = true;
+        }
     }
 
     public void HandleModelInfo()
@@ -234,6 +456,10 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleZoomToFit(OrbitControl orbitControl = null, bool isSelectionOnly = false)
     {
+        if (ViewportsManager.Instance.CurrentViewport != null)
+        {
+            ViewportsManager.Instance.CurrentViewport.zoomToFit(false);
+        }
     }
 
     public void HandleSetAsOrigin(OrbitControl orbitControl, Vector3 origin)
@@ -250,28 +476,57 @@ public class MenuHandler : MonoBehaviour
         Screen.fullScreen = false;
     }
 
+    /// <summary>
+    /// Flips the recent-parts window: isHidden is its state now.
+    /// </summary>
     public void HandleSetRecentWidget(bool isHidden)
     {
+        if (_recentWidgetPreferences != null)
+        {
+            _recentWidgetPreferences.IsHidden.Value = !isHidden;
+        }
     }
 
+    /// <summary>
+    /// Flips the side panel: isMinimized is its state now.
+    /// </summary>
     public void HandleShowHideSidePanelPanels(bool isMinimized)
     {
+        Preferences.Instance.LayoutInfo.IsRightPanelMinimized = !isMinimized;
     }
 
     public void HandleHideAllPanels()
     {
+        Preferences.Instance.LayoutInfo.IsRightPanelMinimized = true;
+        Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized = true;
     }
 
     public void HandleShowAllPanels()
     {
+        Preferences.Instance.LayoutInfo.IsRightPanelMinimized = false;
+        Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized = false;
     }
 
     public void HandleHideGround()
     {
+        SetGroundHidden(true);
     }
 
     public void HandleShowGround()
     {
+        SetGroundHidden(false);
+    }
+
+    private void SetGroundHidden(bool isHidden)
+    {
+        if (_basePlatePreferences != null)
+        {
+            _basePlatePreferences.IsHidden.Value = isHidden;
+        }
+        if (GameWorld.Current != null)
+        {
+            GameWorld.Current.IsHidedGround = isHidden;
+        }
     }
 
     public void HandlePerspective()
@@ -284,18 +539,31 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleLogIn()
     {
+        _loginDialogService?.ShowLogin();
     }
 
     public void HandleLogOut()
     {
+        _tokenService?.Logout().Forget();
     }
 
+    /// <summary>
+    /// Opens the dialog that uploads the loaded model to My Models.
+    /// </summary>
     public void HandleUploadToMyBaseplate()
     {
+        if (_uploadToMyModelsDialogFactory != null && BLStudio.Instance.LoadedFile != null)
+        {
+            _uploadToMyModelsDialogFactory.Create();
+        }
     }
 
     public void HandleGotoMyBaseplate()
     {
+        if (_externalLinksService != null && _externalLinksService.TryGetExternalLink(ExternalLinkKeyEnum.MOCManagement_MyBaseplate, out var url))
+        {
+            _urlOpener.OpenURL(url);
+        }
     }
 
     public void HandleBuildTogether()
@@ -317,6 +585,10 @@ public class MenuHandler : MonoBehaviour
 
     public void HandlePreferences()
     {
+        if (PreferencesWindow.Current == null)
+        {
+            PreferencesWindow.Instantiate();
+        }
     }
 
     public void HandleExpandOrCollapseAllBuckets(bool isExpand)

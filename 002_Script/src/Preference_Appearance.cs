@@ -111,8 +111,8 @@ public class Preference_Appearance : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
-		_preferencesWindow.OnOkay -= HandleApply;
-		_preferencesWindow.OnCancel -= HandleCancel;
+		PreferencesWindow.onOkay -= HandleApply;
+		PreferencesWindow.onCancel -= HandleCancel;
 	}
 
 	private void Start() {
@@ -260,8 +260,8 @@ public class Preference_Appearance : MonoBehaviour {
 				_preferencesWindow.IsChanged = true;
 			}
 		});
-		_preferencesWindow.OnOkay += HandleApply;
-		_preferencesWindow.OnCancel += HandleCancel;
+		PreferencesWindow.onOkay += HandleApply;
+		PreferencesWindow.onCancel += HandleCancel;
 		InitGizmoSizeEventHandler();
 	}
 

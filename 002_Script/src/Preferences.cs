@@ -20,6 +20,10 @@ public class Preferences
 
     private BLStudioConfig m_BLStudioConfig = new BLStudioConfig();
 
+    private RecentWidgetConfig m_RecentWidgetConfig = new RecentWidgetConfig();
+
+    private ContestConfig m_ContestConfig;
+
     private int m_ScreenWidth;
     private int m_ScreenHeight;
 
@@ -45,6 +49,26 @@ public class Preferences
             PlayerPrefs.Save();
         }
     }
+
+    /// <summary>
+    /// The recent-parts window's place and size; setting it writes it at once.
+    /// </summary>
+    public RecentWidgetConfig RecentWidgetConfig
+    {
+        get { return m_RecentWidgetConfig; }
+        set
+        {
+            m_RecentWidgetConfig = value;
+            Write(nameof(RecentWidgetConfig), value);
+            PlayerPrefs.Save();
+        }
+    }
+
+    /// <summary>
+    /// The design programme's and contests' flags, kept by ContestConfig itself; read when first
+    /// asked for, since it looks into the contest palettes' folder.
+    /// </summary>
+    public ContestConfig ContestConfig => m_ContestConfig ??= new ContestConfig();
 
     public IAppearancePreferences Appearance { get; } = new AppearancePreferences();
 
@@ -84,6 +108,7 @@ public class Preferences
     {
         Read(nameof(BLStudioConfig), m_BLStudioConfig);
         Read(nameof(LayoutInfo), LayoutInfo);
+        Read(nameof(RecentWidgetConfig), m_RecentWidgetConfig);
         Read(nameof(NPSConfig), NPSConfig);
         Read(nameof(RecentlyOpenedModels), RecentlyOpenedModels);
         Read(nameof(InstructionMakerPref), InstructionMakerPref);
@@ -107,6 +132,7 @@ public class Preferences
     {
         Write(nameof(BLStudioConfig), m_BLStudioConfig);
         Write(nameof(LayoutInfo), LayoutInfo);
+        Write(nameof(RecentWidgetConfig), m_RecentWidgetConfig);
         Write(nameof(NPSConfig), NPSConfig);
         Write(nameof(RecentlyOpenedModels), RecentlyOpenedModels);
         Write(nameof(InstructionMakerPref), InstructionMakerPref);

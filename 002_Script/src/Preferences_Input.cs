@@ -237,7 +237,8 @@ public class Preferences_Input : MonoBehaviour {
 	private void HandleShortcutOverwrited(KeyboardShortcutItemT command, string shortcut,
 		KeyboardShortcutItemT oldCommand) {
 		if (oldCommand != KeyboardShortcutItemT.None) {
-			m_shortcutItemTypeToItem[oldCommand].UpdateKeyString("");
+			if (m_shortcutItemTypeToItem.ContainsKey(oldCommand))
+				m_shortcutItemTypeToItem[oldCommand].UpdateKeyString("");
 			m_warningLabel.gameObject.SetActive(true);
 			m_warningLabel.text = "The shortcut was in use by " + oldCommand + " and is now assigned to " +
 			                      command;
@@ -335,12 +336,12 @@ public class Preferences_Input : MonoBehaviour {
 				MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
 			}
 		};
-		preferencesWindow.OnOkay += HandleApplyChanges;
+		PreferencesWindow.onOkay += HandleApplyChanges;
 	}
 
 	private void OnDestroy() {
 		Current = null;
 		// Unsubscribe so the window does not call into a destroyed component.
-		preferencesWindow.OnOkay -= HandleApplyChanges;
+		PreferencesWindow.onOkay -= HandleApplyChanges;
 	}
 }

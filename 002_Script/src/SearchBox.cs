@@ -11,6 +11,18 @@ public class SearchBox : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Searches the parts for the keyword ("=function(...)" keywords filter by a rule). The parts
+    /// list is in no file of the first commit, so there is nothing to search.
+    /// </summary>
+    public void Search(string keyword)
+    {
+    }
+
+    public void SearchAlternatives()
+    {
+    }
+
     private void Awake()
     {
         Current = this;

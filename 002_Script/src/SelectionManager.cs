@@ -134,6 +134,36 @@ public class SelectionManager
         EventDelegate.Execute(onChanged);
     }
 
+    /// <summary>
+    /// Adds one part. No selection history is kept, so an undoable change acts as any other.
+    /// </summary>
+    public void addToSelection(LDrawPart part, bool isUndoable)
+    {
+        addToSelection(new[] { part });
+    }
+
+    public void removeFromSelection(LDrawPart part, bool isUndoable)
+    {
+        removeFromSelection(part);
+    }
+
+    /// <summary>
+    /// The box around the selected parts, in the edited model's space; an empty box at the origin
+    /// when nothing is selected.
+    /// </summary>
+    public Bounds getBoundsOfSelectingBricks()
+    {
+        if (SelectingList.Count == 0)
+            return new Bounds();
+        var bounds = new Bounds(SelectingList[0].getLeftTopNearCorner(), Vector3.zero);
+        foreach (var part in SelectingList)
+        {
+            bounds.Encapsulate(part.getLeftTopNearCorner());
+            bounds.Encapsulate(part.getRightBottomFarCorner());
+        }
+        return bounds;
+    }
+
     public void clearSelection()
     {
         if (SelectingList.Count == 0)

@@ -59,6 +59,30 @@ public class StudioPathInfoManager
         Path.Combine(StudioPathBase<AppDataDirectory>.Instance.Path, "CachedAppDataBackup") + Path.DirectorySeparatorChar;
 
     /// <summary>
+    /// The files of the program's own automated tests (OpenTestModel.io, ...), in the install folder, ending with a
+    /// separator.
+    /// </summary>
+    public static string AppTestFolderPath =>
+        Path.Combine(StudioPathBase<AppDirectory>.Instance.Path, "Test") + Path.DirectorySeparatorChar;
+
+    /// <summary>
+    /// The part mapping files, among them the new parts' review sheet: the install folder's data.
+    /// </summary>
+    public static string MappingInfoDirectory => Instance.ApplicationDataDirectory;
+
+    /// <summary>
+    /// The older gallery's cache (images, model files, banners), ending with a separator.
+    /// </summary>
+    public static string CachedGalleryItemDirectory =>
+        Path.Combine(StudioPathBase<CachedGalleryDataDirectory>.Instance.Path, "GalleryItems") + Path.DirectorySeparatorChar;
+
+    /// <summary>
+    /// The user manual in the install folder, ending with a separator.
+    /// </summary>
+    public static string ManualDirectory =>
+        Path.Combine(StudioPathBase<AppDirectory>.Instance.Path, "Manual") + Path.DirectorySeparatorChar;
+
+    /// <summary>
     /// The contest palettes the contest update writes, ending with a separator.
     /// </summary>
     public static string ContestPaletteDirectory =>

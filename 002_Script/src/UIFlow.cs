@@ -8,6 +8,14 @@ public class UIFlow : UIWidget
 {
     public float spacing;
 
+    /// <summary>
+    /// Puts child under the flow; Reposition places it.
+    /// </summary>
+    public void AddChild(Transform child)
+    {
+        child.SetParent(transform);
+    }
+
     public void Reposition()
     {
         float y = 0f;

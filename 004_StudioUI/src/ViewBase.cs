@@ -1,6 +1,7 @@
 using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine.UIElements;
+using Zenject;
 
 namespace Studio.UI
 {
@@ -21,6 +22,19 @@ namespace Studio.UI
         }
 
         public event Action Closed;
+
+        /// <summary>
+        /// A view the container makes joins the scene's view stack, so keys reach it while it is open;
+        /// scenes without a stack (the first scene) leave it out.
+        /// </summary>
+        [Inject]
+        public void JoinViewStack([InjectOptional] ViewStack viewStack = null)
+        {
+            if (viewStack != null && !_isClosed)
+            {
+                viewStack.Push(this);
+            }
+        }
 
         /// <summary>
         /// The root element of the view's tree.

@@ -5,11 +5,20 @@ namespace Studio.UI
 {
     /// <summary>
     /// The open views, topmost first, which get the keyboard's events before the editor does.
-    /// No file of the first commit opens a view onto the stack yet, so it starts and stays empty.
+    /// A view joins when the container makes it (ViewBase's inject method) and leaves when it closes.
     /// </summary>
     public class ViewStack : IViewStack
     {
         private readonly List<ViewBase> _views = new List<ViewBase>();
+
+        /// <summary>
+        /// Puts the view on top until it closes.
+        /// </summary>
+        public void Push(ViewBase view)
+        {
+            _views.Add(view);
+            view.Closed += () => _views.Remove(view);
+        }
 
         /// <summary>
         /// Offers the event to each open view from the top down; the first that handles it ends the walk.

@@ -1,5 +1,8 @@
 using UnityEngine;
 using System.Xml.Serialization;
+using Studio.Application.Services;
+using Studio.DataModel.BackendData;
+using Studio.DataModel.Info;
 
 /// <summary>
 /// One cell of the recent-parts grid; shows pin state and a name or price tooltip.
@@ -36,11 +39,11 @@ public class BrickTexture_Recent : MonoBehaviour {
 			if (!bucketItem.IsGroupRepresentative && partInfo != null) {
 				// 如果不是isHideUnavailableColorInBuildingPalette，并且bucket的颜色是black，则unavailable
 				if (Preferences.Instance.BLStudioConfig.IsHideUnavailableColorInBuildingPalette || bucketItem.ColorCode != 16) {
-					BLBrickPriceInfo priceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(partInfo.blItemNo, ColorLibrary.Instance.GetBLColorIdFromLDrawId(bucketItem.ColorCode == 16 ? Preferences.Instance.BLStudioConfig.PaletteColorCode : bucketItem.ColorCode));
-					if (priceInfo != null && priceInfo.getPrice() >= 0) {
+					BrickPriceInfo priceInfo = BLBrickMetaInfoManager.Instance.GetBLBrickPriceInfo(partInfo.BLItemNo, IColorLibrary.Instance.GetBLColorIdFromLDrawId(bucketItem.ColorCode == 16 ? Preferences.Instance.BLStudioConfig.PaletteColorCode : bucketItem.ColorCode));
+					if (priceInfo != null && priceInfo.GetPriceWithConfig(Preferences.Instance.BLStudioConfig) >= 0) {
 						CurrencyInfo currency = Preferences.Instance.BLStudioConfig.DefaultCurrency;
 						// Example: price 1.5 with exRate 0.9 shows "1.35"; at most three decimals.
-						UITooltip.Show( bucketItem.ModelName + ": " + bucketItem.Description + ", " + "Price: " + string.Format("{0:0.###}", priceInfo.getPrice() * currency.exRate) + " " + currency.code);
+						UITooltip.Show( bucketItem.ModelName + ": " + bucketItem.Description + ", " + "Price: " + string.Format("{0:0.###}", priceInfo.GetPriceWithConfig(Preferences.Instance.BLStudioConfig) * currency.exRate) + " " + currency.code);
 						return;
 					}
 				}

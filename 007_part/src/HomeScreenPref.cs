@@ -8,6 +8,12 @@ public class HomeScreenPref
 	public delegate void VoidDelegate();
 	public VoidDelegate onChangedFilter;
 	public VoidDelegate onChangedGalleryFullMode;
+
+	// The filter codes the gallery list request of the older online API takes.
+	public enum CategoryType { StuffPick, Popular, Vehicle, Military, Space, Mecha, Building, Animal, Character, Seasonal, Life, Misc, AFOL }
+	public enum SortType { TotalLikes = 1, Views, Downloads, RecentlyLiked, PublishDate }
+	public enum PublishedFilter { FilterByAnyTime, FilterByPast24Hours, FilterByPastWeek, FilterByPastMonth }
+	public enum VisibilityFilter { All, DisplayOnly, PublicOnly }
 	
 	private int m_Filter_CategoryType;
 	private int m_Filter_SortType = 1;

@@ -150,7 +150,7 @@ public class RecentWidget : MonoBehaviour {
 				// Cells already drawn are skipped unless a global redraw was requested.
 				if (!brickTexture.IsNeedReDraw && !m_isNeedReRenderList) continue;
 				dd.BucketItem = null;
-				if (!ModelLibrary.Instance.isModelOptimized(bucketItem.ModelFileName)) {
+				if (!ModelLibrary.Instance.IsModelOptimized(bucketItem.ModelFileName)) {
 					isAllRendered = false;
 					continue;
 				}
@@ -160,12 +160,12 @@ public class RecentWidget : MonoBehaviour {
 					baseData.PartName = bucketItem.ModelFileName; 
                     // Colour 16 is drawn in the current building palette colour.
                     if (bucketItem.ColorCode == 16) {
-						baseData.ColorCode = BLStudio.Instance.BuildingPaletteColor.LDrawColorCode;
+						baseData.ColorCode = BLStudio.Instance.BuildingPaletteColor.Value.LDrawColorCode;
 					} else {
 						baseData.ColorCode = bucketItem.ColorCode;
 					}
 
-					baseData.Model = ModelLibrary.Instance.getModelForFileName(bucketItem.ModelFileName, false);
+					baseData.Model = ModelLibrary.Instance.GetModelForFileName(bucketItem.ModelFileName, false);
 					RenderTextureWorld.current.RenderGameWorldToRenderTexture(
 						baseData, null, tex, true, null, false, 1.2f);
 				}
@@ -234,7 +234,7 @@ public class RecentWidget : MonoBehaviour {
 	/// <summary>
 	/// Also used for rendering-quality changes; both just redraw every thumbnail.
 	/// </summary>
-	private void HandleOutlineEdgeChanged() {
+	private void HandleOutlineEdgeChanged<T>(T oldValue, T newValue) {
 		m_isNeedReRenderList = true;
 		m_isNeedRenderList = true;
 	}
@@ -285,8 +285,8 @@ public class RecentWidget : MonoBehaviour {
 		};
 
 		Preferences.Instance.onScreenSizeChanged += HandleScreenSizeChanged;
-		Preferences.Instance.Appearance.onOutlineEdgeChanged += HandleOutlineEdgeChanged;	// 注意：这里只用了HandleOutlineEdgeChanged，表示redraw所有render
-		Preferences.Instance.Appearance.onBrickRenderingQualityChanged += HandleOutlineEdgeChanged;
+		Preferences.Instance.Appearance.OutlineEdge.ValueChanged += HandleOutlineEdgeChanged;	// 注意：这里只用了HandleOutlineEdgeChanged，表示redraw所有render
+		Preferences.Instance.Appearance.RenderingQuality.ValueChanged += HandleOutlineEdgeChanged;
 		BucketLibrary.Instance.Recent.onChange += HandleRecentPaletteChanged;
 		m_resizeCorner.GetComponent<UIEventListener>().onDragEnd += OnDragEnd;
 		m_resizeVertical.GetComponent<UIEventListener>().onDragEnd += OnDragEnd;
@@ -315,8 +315,8 @@ public class RecentWidget : MonoBehaviour {
 		Preferences.Instance.RecentWidgetConfig = config;
 		BucketLibrary.Instance.Recent.onChange -= HandleRecentPaletteChanged;
 		Preferences.Instance.onScreenSizeChanged -= HandleScreenSizeChanged;
-		Preferences.Instance.Appearance.onOutlineEdgeChanged -= HandleOutlineEdgeChanged;
-		Preferences.Instance.Appearance.onBrickRenderingQualityChanged -= HandleOutlineEdgeChanged;
+		Preferences.Instance.Appearance.OutlineEdge.ValueChanged -= HandleOutlineEdgeChanged;
+		Preferences.Instance.Appearance.RenderingQuality.ValueChanged -= HandleOutlineEdgeChanged;
 		Current = null;
 	}
 	

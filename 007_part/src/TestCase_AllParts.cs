@@ -1,4 +1,5 @@
 using System.Collections;
+using Script.Physics;
 using System.Collections.Generic;
 
 /// <summary>
@@ -37,12 +38,12 @@ public class TestCase_AllParts : TestCase
 				{
 					// Waits without limit; a part that never finishes loading stalls the test.
 					while (!ModelLibrary.Instance.isModelLoaded(ldrawItemNo) ||
-					       !ConnectivityLibrary.Instance.isConnectivityForModelLoaded(ldrawItemNo))
+					       !ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawItemNo))
 					{
 						yield return null;
 					}
 
-					LDrawModel model = ModelLibrary.Instance.getModelForFileName(ldrawItemNo);
+					LDrawModel model = ModelLibrary.Instance.GetModelForFileName(ldrawItemNo);
 					// the descriptiong can be changed whenever reloading the ldraw model.
 					while (!model.IsFullyLoadedWithPhysicalInfo)
 					{
@@ -55,8 +56,8 @@ public class TestCase_AllParts : TestCase
 						msg = "Model description is wrong.";
 					}
 
-					if (ConnectivityLibrary.Instance.getConnectivityForName(ldrawItemNo) == null ||
-						ConnectivityLibrary.Instance.getConnectivityForName(ldrawItemNo).Count == 0)
+					if (ConnectivityDatabaseService.Instance.GetPhysicsListForModel(ldrawItemNo) == null ||
+						ConnectivityDatabaseService.Instance.GetPhysicsListForModel(ldrawItemNo).Count == 0)
 					{
 						tempTestResult = TestResult.Fail;
 						msg = "Problem in getting connectivity: " + item.Description;

@@ -1,4 +1,5 @@
 using System.Collections;
+using Script.Physics;
 
 /// <summary>
 /// Checks every new part marked "7. In TestServer" in the review sheet against the mapping, the
@@ -38,16 +39,16 @@ public class TestCase_NewParts : TestCase
 			}
 
 			// PartInfo
-			PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(blItemNo);
+			var partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(blItemNo);
 			if (partInfo == null)
 			{
 				tempResult = TestResult.Fail;
 				msg = "PartInfo is null";
 			}
-			else if (!partInfo.ldrawItemNo.Equals(ldrawFileName))
+			else if (!partInfo.LDrawItemNo.Equals(ldrawFileName))
 			{
 				tempResult = TestResult.Fail;
-				msg = "LDrawFilename is not matching: " + ldrawFileName + ", " + partInfo.ldrawItemNo;
+				msg = "LDrawFilename is not matching: " + ldrawFileName + ", " + partInfo.LDrawItemNo;
 			}
 			// file open
 			else if (LDrawPathLibrary.Instance.getPartPath(ldrawFileName) == null)
@@ -59,12 +60,12 @@ public class TestCase_NewParts : TestCase
 			{
 				// Blocks until the model and its connectivity finish loading, with no timeout.
 				while (!ModelLibrary.Instance.isModelLoaded(ldrawFileName) ||
-					   !ConnectivityLibrary.Instance.isConnectivityForModelLoaded(ldrawFileName))
+					   !ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawFileName))
 				{
 					yield return null;
 				}
 
-				LDrawModel model = ModelLibrary.Instance.getModelForFileName(ldrawFileName);
+				LDrawModel model = ModelLibrary.Instance.GetModelForFileName(ldrawFileName);
 				// the descriptiong can be changed whenever reloading the ldraw model.
 				while (!model.IsFullyLoadedWithPhysicalInfo)
 				{
@@ -77,8 +78,8 @@ public class TestCase_NewParts : TestCase
 					msg = "Model description is wrong.";
 				}
 
-				if (ConnectivityLibrary.Instance.getConnectivityForName(ldrawFileName) == null ||
-					ConnectivityLibrary.Instance.getConnectivityForName(ldrawFileName).Count == 0)
+				if (ConnectivityDatabaseService.Instance.GetPhysicsListForModel(ldrawFileName) == null ||
+					ConnectivityDatabaseService.Instance.GetPhysicsListForModel(ldrawFileName).Count == 0)
 				{
 					tempResult = TestResult.Fail;
 					msg = "Problem in getting connectivity";

@@ -9,7 +9,6 @@ using Time = UnityEngine.Time;
 
 using System.IO;
 
-using TB;
 
 using PriviNex;
 using Ionic.Zip;
@@ -29,7 +28,7 @@ public class WelcomeScreen : MonoBehaviour
     {
         // vesion label
         VersionInfoForClient info = LocalRepository.Instance.getVersionInfo();
-        string s_version = "v" + ((info == null) ? "null" : info.version.ToStringForDisplay() );
+        string s_version = "v" + ((info == null) ? "null" : info.version.ToString() );
         m_VersionLabel.text = s_version;
 
         // recent creation texture

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIInput: a text field's value, its placeholder and its submit/change lists.
+// Stand-in for NGUI's UIInput: a text field's value, its placeholder and its submit/change/deselect lists.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,6 +15,7 @@ public class UIInput : MonoBehaviour
     public bool selectAllTextOnFocus = true;
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
+    public List<EventDelegate> onDeselected = new List<EventDelegate>();
 
     [SerializeField]
     private string mValue = "";
@@ -49,6 +50,10 @@ public class UIInput : MonoBehaviour
             else if (UICamera.selectedObject == gameObject)
             {
                 UICamera.selectedObject = null;
+                UIInput was = current;
+                current = this;
+                EventDelegate.Execute(onDeselected);
+                current = was;
             }
         }
     }

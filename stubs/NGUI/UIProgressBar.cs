@@ -26,6 +26,23 @@ public class UIProgressBar : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Sets the value; onChange runs only when notify is set.
+    /// </summary>
+    public void Set(float input, bool notify = true)
+    {
+        float v = Mathf.Clamp01(input);
+        if (mValue == v)
+        {
+            return;
+        }
+        mValue = v;
+        if (notify)
+        {
+            ForceUpdate();
+        }
+    }
+
     public virtual void ForceUpdate()
     {
         if (current != null)

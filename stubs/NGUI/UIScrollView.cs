@@ -27,6 +27,11 @@ public class UIScrollView : MonoBehaviour
     {
     }
 
+    public void UpdateScrollbars()
+    {
+        UpdateScrollbars(true);
+    }
+
     public void UpdateScrollbars(bool recalculateBounds)
     {
     }

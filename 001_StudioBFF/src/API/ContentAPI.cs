@@ -32,5 +32,12 @@ namespace Studio.BFF.API
         {
             return SendAsync<FeaturedItemsResponseDTO>(HttpMethod.Get, "content/featured-items?locale=" + Uri.EscapeDataString(locale), null, true, cancellationToken);
         }
+
+        public UniTask<APIResponse<FeedbackNotificationsResponseDTO>> GetFeedbackNotificationsAsync(AppTypeDTO appType, string appVersion, OSTypeDTO osType,
+            string osVersion, string locale, CancellationToken cancellationToken = default)
+        {
+            return SendAsync<FeedbackNotificationsResponseDTO>(HttpMethod.Get, "content/feedback-notifications?appType=" + appType + "&appVersion=" + Uri.EscapeDataString(appVersion)
+                + "&osType=" + osType + "&osVersion=" + Uri.EscapeDataString(osVersion) + "&locale=" + Uri.EscapeDataString(locale), null, true, cancellationToken);
+        }
     }
 }

@@ -19,5 +19,11 @@ namespace Studio.BFF.API
             string osVersion, string locale, CancellationToken cancellationToken = default);
 
         UniTask<APIResponse<FeaturedItemsResponseDTO>> GetFeaturedItemsAsync(string locale, CancellationToken cancellationToken = default);
+
+        /// <summary>
+        /// The feedback prompts for this release channel, version, system and locale.
+        /// </summary>
+        UniTask<APIResponse<FeedbackNotificationsResponseDTO>> GetFeedbackNotificationsAsync(AppTypeDTO appType, string appVersion, OSTypeDTO osType,
+            string osVersion, string locale, CancellationToken cancellationToken = default);
     }
 }

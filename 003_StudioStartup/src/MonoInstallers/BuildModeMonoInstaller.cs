@@ -28,8 +28,11 @@ namespace Studio.Startup.MonoInstallers
             Container.BindInterfacesAndSelfTo<Script.Services.ModelContextService.ModelContextService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Services.QueuedFileOpenService>().AsSingle();
             Container.Bind<Script.Services.INPSService>().To<Script.Services.NPSService>().AsSingle();
+            // Feedback prompts: counted on the features' signals, shown over the open views.
+            Container.BindInterfacesAndSelfTo<Script.Services.FeedbackNotificationService>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Script.Services.FeedbackNotificationViewService>().AsSingle().NonLazy();
             // What the keyboard shortcuts act on: the open views, the palette colour, the base plate, the action palettes.
-            Container.Bind<Studio.UI.IViewStack>().To<Studio.UI.ViewStack>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Studio.UI.ViewStack>().AsSingle();
             Container.Bind<Script.Services.ISelectedColorService>().To<Script.Services.SelectedColorService>().AsSingle();
             Container.Bind<Script.Preference.IBasePlatePreferences>().To<Script.Preference.BasePlatePreferences>().AsSingle();
             Container.Bind<Script.UI_Script.ActionPalette.IActionPaletteService>().To<Script.UI_Script.ActionPalette.ActionPaletteService>().AsSingle();

@@ -16,12 +16,8 @@ namespace Studio.Startup.MonoInstallers
         public override void InstallBindings()
         {
             Container.Bind<global::Script.Preference.IRecentWidgetPreferences>().FromInstance(_recentWidgetPreferences).AsSingle();
-            Container.BindFactory<global::Script.UI_Script.RecentWidget.RecentWidget, RecentWidget_Factory>().FromMethod(c =>
-            {
-                var widget = new GameObject("RecentWidget").AddComponent<global::Script.UI_Script.RecentWidget.RecentWidget>();
-                c.Inject(widget);
-                return widget;
-            });
+            // The window is the older widget kit's RecentWidget, which places itself from its preferences.
+            Container.BindFactory<global::RecentWidget, RecentWidget_Factory>().FromMethod(c => global::RecentWidget.Instance());
         }
     }
 }

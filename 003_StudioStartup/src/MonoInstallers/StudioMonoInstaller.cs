@@ -30,6 +30,12 @@ namespace Studio.Startup.MonoInstallers
         [SerializeField]
         private Script.Services.StaticKeyboardShortcutsScriptableObject _staticKeyboardShortcuts;
 
+        [SerializeField]
+        private Script.Preference.StoredUserInfoPreference _storedUserInfoPreference;
+
+        [SerializeField]
+        private Script.Preference.ModelExportPreferences _modelExportPreferences;
+
         public override void InstallBindings()
         {
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
@@ -205,6 +211,9 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<Unity.Services.Analytics.IAnalyticsService>().FromInstance(Unity.Services.Analytics.AnalyticsService.Instance).AsSingle();
             Container.BindInterfacesAndSelfTo<Script.Services.UnityAnalyticsService>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.PriviNex.Analytics.StudioAnalyticsService>().AsSingle();
+            // Usage events from pages that are not injected (the appearance page), and the modifier keys connectivity reads.
+            Container.Bind<Script.PriviNex.Analytics.EventTrackingHelper>().AsSingle().NonLazy();
+            Container.Bind<Studio.Connectivity.IConnectivityInput>().To<Script.Supports.KeyboardInputService>().AsSingle();
             Container.Bind<Script.Patcher.IStudioVersionInfoService>().To<Script.Patcher.StudioVersionInfoService>().AsSingle();
             Container.Bind<Script.Services.Info.IAppVersionService>().To<Script.Services.Info.AppVersionService>().AsSingle();
             Container.Bind<Script.Services.Info.ISystemInfoService>().To<Script.Services.Info.SystemInfoService>().AsSingle();
@@ -214,6 +223,18 @@ namespace Studio.Startup.MonoInstallers
                 .FromFactory<Studio.UI.Factories.ControllerFactory<Script.UI_Script.Toolkit.Controllers.ICriticalNotificationController.InitializationData, ICriticalNotificationPopupView, Script.UI_Script.Toolkit.Controllers.CriticalNotificationController, ICriticalNotificationPopupView.Factory>>();
             Container.Bind<Script.Services.IStudioPartRevisionInfoService>().To<Script.Services.StudioPartRevisionInfoService>().AsSingle();
             Container.DeclareSignal<Studio.Application.Signals.ApplicationStartSignal>();
+            // Tracking: the application start sent as a Snowplow event to the collector that the backend's analytics configuration names.
+            Container.BindInterfacesAndSelfTo<AnalyticsAPI>().AsSingle();
+            Container.Bind<Script.Preference.IStoredUserInfoPreference>().FromInstance(_storedUserInfoPreference).AsSingle();
+            Container.Bind<Studio.Snowplow.Tracking.IConfigurationProvider>().To<Script.Services.Tracking.TrackingConfigurationProvider>().AsSingle();
+            Container.Bind<Studio.Snowplow.Tracking.ITracking>().To<Studio.Snowplow.Tracking.SnowplowTracking>().AsSingle();
+            Container.Bind<Studio.Application.Mapping.StudioSnowplowTracking.ISignalToTrackingContextMapper>().To<Script.Services.Tracking.SignalMapper.ApplicationStartMapper>().AsSingle();
+            Container.Bind<Studio.Application.Services.StudioSnowplowTracking.Enricher.ITrackingContextEnricher>().To<Script.Services.Tracking.Enricher.ExperienceContextEnricher>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Script.Services.Tracking.LEGOSnowplowTrackingService>().AsSingle();
+            // Feedback prompts: what was answered, and the prompt's view (the build-mode scene binds the services).
+            Container.Bind<Script.Preference.IFeedbackNotificationPreferences>().To<Script.Preference.FeedbackNotificationPreferences>().AsSingle();
+            Container.BindFactory<IFeedbackNotificationView.InitializationData, IFeedbackNotificationView, IFeedbackNotificationView.Factory>()
+                .FromMethod((c, data) => c.Instantiate<FeedbackNotificationView>(ViewRoot(c, "FeedbackNotificationView"), data));
             Container.BindInterfacesTo<Studio.PreferencesFramework.PlayerPrefsPreferenceStorage>().AsSingle();
             Container.BindInterfacesAndSelfTo<Script.ActivityTracking.General.ReportShowHomeScreenSettingOnce>().AsSingle();
             Container.Bind<Script.Preference.YesNoDialogDontShowAgainPreferences>().FromInstance(_yesNoDialogDontShowAgainPreferences).AsSingle();
@@ -224,6 +245,10 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<PartnerTool.LxfmlSupport.ILDrawPartLxfmlConversionService>().To<PartnerTool.LxfmlSupport.LDrawPartLxfmlConversionService>().AsSingle();
             Container.Bind<PartnerTool.LxfmlSupport.ILxfmlConverter>().To<PartnerTool.LxfmlSupport.LxfmlConverter>().AsSingle();
             Container.Bind<LEGOModelImporter.ILDrawConverter>().To<PartnerTool.LxfmlSupport.LDrawConverter_V90>().AsSingle();
+            // The LXFML export popup: the version chosen is kept in the model export preferences.
+            Container.Bind<Script.Preference.IModelExportPreferences>().FromInstance(_modelExportPreferences).AsSingle();
+            Container.BindFactory<Script.UI_Script.Toolkit.Views.ExportLxfmlPopupView, Script.UI_Script.Toolkit.Views.ExportLxfmlPopupView.Factory>()
+                .FromMethod(c => c.Instantiate<Script.UI_Script.Toolkit.Views.ExportLxfmlPopupView>(new object[] { ViewRoot(c, "ExportLxfmlPopupView") }));
             // Exports (OBJ, Collada) and wanted lists: part-out, conversion, upload.
             Container.Bind<Script.Services.IObjSceneWriter>().To<Script.Services.ObjSceneWriter>().AsSingle();
             Container.Bind<Script.Services.WantedLists.IPartOutService>().To<Script.Services.WantedLists.PartOutService>().AsSingle();
@@ -234,6 +259,7 @@ namespace Studio.Startup.MonoInstallers
             Container.Bind<Script.Services.WantedLists.IWantedListUploadService>().To<Script.Services.WantedLists.WantedListUploadService>().AsSingle();
             Container.BindFactory<Script.UI_Script.PopUpDialog.ITryAgainDialog.InitializationData, Script.UI_Script.PopUpDialog.ITryAgainDialog, Script.UI_Script.PopUpDialog.ITryAgainDialog.Factory>()
                 .FromMethod((c, data) => TryAgainWindow.Instantiate(data.Content, data.Title));
+            Container.Bind<Ins_PageDesignZoomController>().AsSingle();
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for the program's backend (BFF). Listens on 127.0.0.1 only and answers from the data files it
 // ships (sets, inventories, collections, linked users, links, status, gallery, featured items, images): it
-// filters, sorts and pages set and gallery lists, keeps likes and views while it runs,
+// filters, sorts and pages set and gallery lists (also for the program's older API, under legacy/), keeps likes and views while it runs,
 // and issues, checks and refreshes tokens (guest, or signed in from a LEGO ID token that the
 // sign-in stand-in's userinfo confirms).
 using System;
@@ -32,6 +32,9 @@ namespace Studio.Stubs.Backend
         private readonly TimeSpan _tokenLifetime;
         private readonly JObject _externalLinks;
         private readonly JArray _notifications;
+        private readonly JObject _analytics;
+        private readonly JArray _feedbackNotifications;
+        private readonly List<JObject> _trackedEvents = new List<JObject>();
         private readonly JArray _users;
         private readonly JObject _status;
         private readonly JArray _sets;
@@ -72,6 +75,8 @@ namespace Studio.Stubs.Backend
             foreach (var like in (JObject)_gallery["likes"])
                 _likes[like.Key] = new HashSet<int>(like.Value.Values<int>());
             _notifications = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "notifications.json")));
+            _analytics = JObject.Parse(File.ReadAllText(Path.Combine(dataDirectory, "analytics.json")));
+            _feedbackNotifications = JArray.Parse(File.ReadAllText(Path.Combine(dataDirectory, "feedback_notifications.json")));
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/api/");
         }
 
@@ -91,6 +96,18 @@ namespace Studio.Stubs.Backend
         /// From status.json; false stands for a PriviNex maintenance.
         /// </summary>
         public bool PriviNexAvailable { get; set; }
+
+        /// <summary>
+        /// The events the collector received, oldest first, each with its event and contexts parsed.
+        /// </summary>
+        public IReadOnlyList<JObject> TrackedEvents
+        {
+            get
+            {
+                lock (_trackedEvents)
+                    return _trackedEvents.ToList();
+            }
+        }
 
         public void Start()
         {
@@ -159,7 +176,11 @@ namespace Studio.Stubs.Backend
                     "POST auth/token/anonymous" => (200, IssueToken(null)),
                     "POST auth/token/logged-in" => LoggedIn((string)request["accessToken"]),
                     "POST auth/token/refresh" => Refresh((string)request["token"]),
+                    // The tracking collector takes events without a token, as a Snowplow collector does.
+                    "POST collector/com.snowplowanalytics.snowplow/tp2" => Collect(request),
+                    "GET collector/events" => (200, new { events = TrackedEvents }),
                     _ when route.StartsWith("GET wanted-lists/") => WantedListPage(route.Substring("GET wanted-lists/".Length)),
+                    _ when route.Contains(" legacy/") => Legacy(route, context.Request, request),
                     _ when !IsAuthorized(context.Request) => (401, new { error = "missing, unknown or expired token" }),
                     "GET status" => (200, new { status = _status["apiStatus"], sunsetDate = _status["sunsetDate"] }),
                     "GET status/third-party-services" => (200, new { priviNexAvailable = PriviNexAvailable }),
@@ -197,6 +218,8 @@ namespace Studio.Stubs.Backend
                     _ when route.StartsWith("GET items/") && route.EndsWith("/inventory") => Inventory(route.Split('/')[1], Uri.UnescapeDataString(route.Split('/')[2])),
                     _ when route.Contains(" gallery/models/") => GalleryModel(route, Caller(context.Request), request),
                     "GET content/notifications" => (200, Notifications(context.Request.QueryString)),
+                    "GET content/feedback-notifications" => (200, FeedbackNotifications(context.Request.QueryString)),
+                    "GET analytics/configuration" => (200, AnalyticsConfiguration(context.Request)),
                     _ => (404, (object)new { error = "no route " + route })
                 };
             }
@@ -380,6 +403,93 @@ namespace Studio.Stubs.Backend
                 default:
                     return (404, new { error = "no route " + route });
             }
+        }
+
+        /// <summary>
+        /// The program's older online API (under legacy/, no token), which has no signed-in session here: its status,
+        /// the NPS survey's address, gallery lists filtered, sorted and paged by the codes of the program's gallery
+        /// filters (HomeScreenPref), a published model's page and views; likes, downloads and own models want a
+        /// session and answer 401. Answers are { udtServer: this clock in ms since 1970, data }; pictures are named
+        /// on the older file host.
+        /// </summary>
+        private (int, object) Legacy(string route, HttpListenerRequest request, JObject body)
+        {
+            (int status, object data) answer = route switch
+            {
+                "GET legacy/status" => (200, new { bOnline = PriviNexAvailable }),
+                "GET legacy/nps-survey" => (200, new { strURL = (string)_gallery["featured"].First(f => (string)f["title"] == "Survey")["linkUrl"] }),
+                "GET legacy/models" => (200, LegacyModels(request.QueryString)),
+                "GET legacy/models/mine" => (401, new { error = "sign in to see your models" }),
+                _ when route.StartsWith("GET legacy/models/") && route.Split('/').Length == 3 => LegacyModel(route.Split('/')[2]),
+                _ when route.Contains(" legacy/models/") => GalleryModel(route, null, body),
+                _ => (404, new { error = "no route " + route })
+            };
+            return answer.status == 200
+                ? (200, new { udtServer = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), data = answer.data })
+                : answer;
+        }
+
+        private object LegacyModels(System.Collections.Specialized.NameValueCollection query)
+        {
+            int Code(string name) => int.Parse(query[name] ?? "0");
+            // HomeScreenPref.CategoryType in order: staff picks, every model ("Popular"), then by category or activity.
+            var category = new[] { "Staff Picks", "Popular", "Vehicles", "Military", "Space", "Mecha", "Building", "Animal",
+                "Character", "Seasonal", "Life", "Misc", "AFOL Designer Program" }[Code("category")];
+            var days = new[] { 0, 1, 7, 30 }[Code("published")];
+            int visibility = Code("visibility"), user = Code("idUser");
+            var text = query["text"];
+            var models = GalleryModelEntries.Where(m => m["publishDate"].Type != JTokenType.Null)
+                .Where(m => category == "Popular" || (category == "Staff Picks" ? (bool)m["staffPick"]
+                    : (string)m["category"] == category || (string)m["activity"] == category))
+                // All, display only, downloadable.
+                .Where(m => visibility == 0 || (bool)m["isDownloadable"] == (visibility == 2))
+                .Where(m => days == 0 || (DateTime)m["publishDate"] >= DateTime.UtcNow.AddDays(-days))
+                .Where(m => string.IsNullOrEmpty(text) || ((string)m["modelName"]).Contains(text, StringComparison.OrdinalIgnoreCase))
+                .Where(m => user == 0 || (string)m["creatorId"] == user.ToString());
+            // HomeScreenPref.SortType from 1: likes, views, downloads, recently liked (by likes), publish date.
+            Func<JObject, object> key = Code("sortType") switch
+            {
+                2 => m => (int)m["viewCount"],
+                3 => m => (int)m["downloadCount"],
+                5 => m => (DateTime)m["publishDate"],
+                _ => m => (int)m["likeCount"]
+            };
+            var sorted = (Code("sortOrder") == 1 ? models.OrderByDescending(key) : models.OrderBy(key)).ToList();
+            int page = Code("page"), pageSize = Code("pageSize");
+            return new { nTotalCnt = sorted.Count, arrModels = sorted.Skip((page - 1) * pageSize).Take(pageSize).Select(LegacyModelOut).ToList() };
+        }
+
+        private (int, object) LegacyModel(string id)
+        {
+            var model = int.TryParse(id, out var modelId)
+                ? GalleryModelEntries.FirstOrDefault(m => (int)m["modelId"] == modelId && m["publishDate"].Type != JTokenType.Null)
+                : null;
+            if (model == null)
+                return (404, new { error = "no model " + id });
+            return (200, LegacyModelOut(model));
+        }
+
+        /// <summary>
+        /// A model as the older API gives it, in lists and alone; dates in ms since 1970.
+        /// </summary>
+        private object LegacyModelOut(JObject m)
+        {
+            long? Ms(JToken date) => date.Type == JTokenType.Null ? null : new DateTimeOffset((DateTime)date).ToUnixTimeMilliseconds();
+            var images = m["images"].Values<string>().Select(i => new { url = "//file.privinex.com/" + i }).ToList();
+            lock (m)
+                return new
+                {
+                    idModel = (int)m["modelId"], strModelName = (string)m["modelName"], strModelFileName = m["modelName"] + ".io",
+                    statusModel = m["publishDate"].Type == JTokenType.Null ? 0 : 1, isMine = false, bIsLiked = false,
+                    bDownloadable = (bool)m["isDownloadable"], nViewCnt = (int)m["viewCount"], nLikesCnt = (int)m["likeCount"],
+                    nDownCnt = (int)m["downloadCount"], nItemsCnt = (int)m["partCount"], nLotsCnt = (int)m["lotCount"],
+                    nColorsCnt = (int)m["colorCount"], udtCreate = Ms(m["creationDate"]), udtPublish = Ms(m["publishDate"]),
+                    dmMainImage = images[0], dmMainThumb = images[0],
+                    arrImages = images.Select(i => new { dmImage = i, dmThumbnail = i }).ToList(),
+                    arrContents = m["description"].Where(c => (string)c["contentType"] == "TEXT")
+                        .Select(c => new { strDescription = (string)c["htmlText"] }).ToList(),
+                    dmUserBuilder = new { dmUser = new { skUsername = (string)_gallery["users"][(string)m["creatorId"]]["username"] } }
+                };
         }
 
         /// <summary>
@@ -775,6 +885,73 @@ namespace Studio.Stubs.Backend
                         notification.Remove(key);
                     return notification;
                 })
+            };
+        }
+
+        private static bool Holds(JToken entry, string key, string value) => entry[key] == null || entry[key].Values<string>().Contains(value);
+
+        /// <summary>
+        /// Analytics on or off, the events switched on for the caller's app type and OS type, the
+        /// caller's address, and this server's collector.
+        /// </summary>
+        private object AnalyticsConfiguration(HttpListenerRequest request)
+        {
+            var query = request.QueryString;
+            return new
+            {
+                isEnabled = (bool)_analytics["isEnabled"],
+                clientIpAddress = request.RemoteEndPoint.Address.ToString(),
+                events = _analytics["events"].Select(e => new
+                {
+                    name = (string)e["name"],
+                    isEnabled = (bool)e["isEnabled"] && Holds(e, "appTypes", query["appType"]) && Holds(e, "osTypes", query["osType"])
+                }),
+                snowplowTrackerConfiguration = new
+                {
+                    applicationNamespace = _analytics["applicationNamespace"],
+                    applicationId = _analytics["applicationId"],
+                    unconsentedTrackingCollectorEndpoint = AbsoluteUrl("collector")
+                },
+                legoCompliantTrackingConfiguration = new { allowedCountriesEndpoint = AbsoluteUrl("analytics/allowed-countries") }
+            };
+        }
+
+        /// <summary>
+        /// Keeps each event of a tracker-protocol payload that names its kind, id, namespace and
+        /// application, with its self-describing event and contexts parsed; 400 if any lacks one.
+        /// </summary>
+        private (int, object) Collect(JObject payload)
+        {
+            if ((string)payload["schema"] != "iglu:com.snowplowanalytics.snowplow/payload_data/jsonschema/1-0-4" || payload["data"] is not JArray events)
+                return (400, new { error = "not a payload_data batch" });
+            var received = new List<JObject>();
+            foreach (JObject e in events)
+            {
+                if (new[] { "e", "eid", "tna", "aid" }.Any(k => string.IsNullOrEmpty((string)e[k])))
+                    return (400, new { error = "an event lacks e, eid, tna or aid" });
+                var copy = (JObject)e.DeepClone();
+                foreach (var key in new[] { "ue_pr", "co" })
+                    if (e[key] != null)
+                        copy[key] = JObject.Parse((string)e[key]);
+                received.Add(copy);
+            }
+            lock (_trackedEvents)
+                _trackedEvents.AddRange(received);
+            return (200, new { received = received.Count });
+        }
+
+        /// <summary>
+        /// The feedback prompts for the caller's app type, OS type and version (fromVersion inclusive,
+        /// toVersion exclusive).
+        /// </summary>
+        private object FeedbackNotifications(System.Collections.Specialized.NameValueCollection query)
+        {
+            var version = Version.Parse(query["appVersion"]);
+            return new
+            {
+                feedbackNotifications = _feedbackNotifications.Where(x => Holds(x, "appTypes", query["appType"]) && Holds(x, "osTypes", query["osType"])
+                    && (x["fromVersion"] == null || Version.Parse((string)x["fromVersion"]) <= version)
+                    && (x["toVersion"] == null || version < Version.Parse((string)x["toVersion"])))
             };
         }
 

@@ -22,6 +22,14 @@ namespace UnityEngine
                 pixelRect.y + pixelRect.height / 2f + local.y * focal / z, local.z);
         }
 
+        // The world point at a pixel of its rect and z in front of the camera (the inverse of WorldToScreenPoint).
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            float focal = pixelRect.height / 2f / (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+            return transform.TransformPoint(new Vector3((position.x - pixelRect.x - pixelRect.width / 2f) * position.z / focal,
+                (position.y - pixelRect.y - pixelRect.height / 2f) * position.z / focal, position.z));
+        }
+
         // The ray from the camera through a pixel of its rect (the inverse of WorldToScreenPoint).
         public Ray ScreenPointToRay(Vector3 pos)
         {

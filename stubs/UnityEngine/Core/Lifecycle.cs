@@ -334,9 +334,12 @@ namespace UnityEngine
         }
 
         // Destroys the root objects of every scene except the kept ones (all of them when includeKept).
+        // Last made first: the scene's context, which the host makes before the objects it injects, goes last.
         internal static void DestroySceneObjects(bool includeKept)
         {
-            foreach (var go in SceneGameObjects())
+            var gameObjects = SceneGameObjects();
+            gameObjects.Reverse();
+            foreach (var go in gameObjects)
                 if (!go.m_Destroyed && go.transform.parent == null && (includeKept || go.m_SceneHandle != DontDestroyOnLoadHandle))
                     DestroyGameObject(go);
         }

@@ -28,6 +28,27 @@ namespace Studio.Tests.Convert
         }
 
         [Fact]
+        public void AnIoFileBringsItsCustomPartsInstructionsAndReferenceImages()
+        {
+            var container = EditorScene.Load(out var root);
+            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 mypart.dat\n"),
+                (".info", "{\"version\":\"2.2.0\",\"total_parts\":1}"),
+                ("CustomParts/parts/mypart.dat", "0 My part\n0 Name: mypart.dat\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n"),
+                ("model.ins", "<Instruction><Pages><Page /></Pages></Instruction>"),
+                ("referenceImages.json", "[{\"ImageName\":\"front.png\",\"Opacity\":0.5}]"),
+                ("ReferenceImages/front.png", "png"));
+
+            container.Resolve<BLStudio>().openModelByPath(path);
+
+            var file = container.Resolve<BLStudio>().LoadedFile;
+            Assert.True(file.CustomModelDic["mypart.dat"].IsCustomModelInIO);
+            Assert.Equal("mypart.dat", file.ActiveModel.Steps.SelectMany(s => s.SubParts).Single().PartName);
+            Assert.Single(file.InsData.PageDataList);
+            var image = Assert.Single(file.ReferenceImages);
+            Assert.Equal((0.5f, "png"), (image.Opacity, System.Text.Encoding.ASCII.GetString(image.TextureData)));
+        }
+
+        [Fact]
         public void AnIoFileWithoutAModelLeavesTheOpenFilesAsTheyWere()
         {
             var container = EditorScene.Load(out var root);

@@ -99,17 +99,37 @@ namespace Studio.Tests.HomeScreen
             Assert.Null(container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"));
         }
 
-        private static Studio.UI.ViewBase View(IHomeScreenController homeScreen)
+        /// <summary>
+        /// The build-mode scene, where GameWorld opens the home screen at start, with keys the user bound to the
+        /// home screen's close (Ctrl+W) and forward (Ctrl+RightArrow); returns the screen's panel once it is open.
+        /// </summary>
+        private static (DiContainer, VisualElement) BuildModeWithHomeScreenKeys()
         {
-            // Shortcuts reach a view through the view stack; the test hands them to the home screen's view.
-            return (Studio.UI.ViewBase)typeof(Script.UI_Script.Toolkit.Controllers.HomeScreenController)
-                .GetField("_homeScreenView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(homeScreen);
+            Studio.Tests.LDraw.LDrawScene.Load(out _);
+            var keys = Object.FindObjectOfType<SceneContext>().Container.Resolve<global::Preferences>().KeyboardShortcutPref.KeyStringToShortcutItemDic;
+            keys["ctrl+w"] = Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Generic_Close;
+            keys["ctrl+rightarrow"] = Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Toggle_ForwardGesture;
+            var container = Studio.Tests.Editor.EditorScene.LoadBuildMode();
+            var panel = container.Resolve<IViewRootFactory>().Panel;
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => panel.Q("HomeScreenView") != null);
+            return (container, panel);
         }
 
-        private static void Shortcut(IHomeScreenController homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item)
+        /// <summary>
+        /// Ctrl and the key pressed, as the player loop hands key events to the shortcut manager.
+        /// </summary>
+        private static void PressCtrl(KeyCode key)
         {
-            using var evt = Script.Supports.Events.StudioKeyboardShortcutEvent.GetPooled(item);
-            View(homeScreen).HandleCustomEvent(evt);
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
         }
 
         [Fact]
@@ -165,15 +185,16 @@ namespace Studio.Tests.HomeScreen
         public void ForwardReturnsToTheDetailsThatBackLeft()
         {
             using var backend = BackendStandIn.Start();
-            var container = HomeScreenTabsTests.Scene();
-            var (root, _, homeScreen) = OpenHomeScreen(container);
-            var model = GalleryServicesTests.Run(container.Resolve<IGalleryModelService>().GetStaffPickedModelsAsync(1, 10)).Items[0];
-            homeScreen.GoToModelDetails(model);
+            var (_, root) = BuildModeWithHomeScreenKeys();
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => root.Q("HomeScreen_StaffPicksSection").Q<Button>("ImageButton") != null);
+            UI.DialogTests.Click(root.Q("HomeScreen_StaffPicksSection").Q<Button>("ImageButton"));
+            var detailsShown = IsShown(root, "HomeScreen_ModelDetailsTab");
             UI.DialogTests.Click(root.Q<Button>("BackButton"));
             var backShown = IsShown(root, "HomeScreen_HomeTab");
 
-            Shortcut(homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Toggle_ForwardGesture);
+            PressCtrl(KeyCode.RightArrow);
 
+            Assert.True(detailsShown);
             Assert.True(backShown);
             Assert.True(IsShown(root, "HomeScreen_ModelDetailsTab"));
             Assert.False(IsShown(root, "HomeScreen_HomeTab"));
@@ -199,13 +220,14 @@ namespace Studio.Tests.HomeScreen
         public void CloseWithNoFileOpenStartsANewFile()
         {
             using var backend = BackendStandIn.Start();
-            var container = HomeScreenTabsTests.Scene();
-            var (_, recorder, homeScreen) = OpenHomeScreen(container);
+            var (container, panel) = BuildModeWithHomeScreenKeys();
+            var before = container.Resolve<BLStudio>().LoadedFile;
 
-            Shortcut(homeScreen, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Generic_Close);
+            PressCtrl(KeyCode.W);
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => panel.Q("HomeScreenView") == null);
 
-            Assert.Equal(new[] { "new" }, recorder.Calls);
-            Assert.Null(container.Resolve<IViewRootFactory>().Panel.Q("HomeScreenView"));
+            Assert.Null(before);
+            Assert.NotNull(container.Resolve<BLStudio>().LoadedFile);
         }
     }
 }

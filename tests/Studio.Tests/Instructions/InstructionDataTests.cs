@@ -14,8 +14,6 @@ namespace Studio.Tests.Instructions
         {
             var container = InstructionScene.Load(out var file);
             var factory = container.Resolve<Ins_InsData.Factory>();
-            file.InsData = factory.Create();
-            file.InsData.InitWithLDrawFile(file);
             var xml = file.InsData.write();
 
             var loaded = factory.Create();
@@ -43,8 +41,6 @@ namespace Studio.Tests.Instructions
         public void RebuildingTheStepTableKeepsTheStepsOfAnUnchangedModel()
         {
             var container = InstructionScene.Load(out var file);
-            file.InsData = container.Resolve<Ins_InsData.Factory>().Create();
-            file.InsData.InitWithLDrawFile(file);
             var service = container.Resolve<IStepItemDataService>();
             service.Rebuild(file);
             var before = service.SerializedStepList.ToList();
@@ -64,8 +60,6 @@ namespace Studio.Tests.Instructions
         public void TheWheelsStepsBecomeACalloutOfTheStepThatPlacesThemAndStaySoOnUpdate()
         {
             var container = InstructionScene.Load(out var file);
-            file.InsData = container.Resolve<Ins_InsData.Factory>().Create();
-            file.InsData.InitWithLDrawFile(file);
             var service = container.Resolve<IStepItemDataService>();
             service.Rebuild(file);
 

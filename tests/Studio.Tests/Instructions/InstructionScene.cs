@@ -12,9 +12,11 @@ namespace Studio.Tests.Instructions
     /// </summary>
     public static class InstructionScene
     {
-        public static DiContainer Load(out LDrawFile file)
+        public static DiContainer Load(out LDrawFile file, bool showHomeScreen = true)
         {
-            var container = EditorScene.Load(out var root);
+            LDraw.LDrawScene.Load(out var root);
+            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = showHomeScreen;
+            var container = EditorScene.LoadBuildMode();
             var path = Path.Combine(root, "models", "wagon.mpd");
             File.Copy(ModelPath(), path);
             var loaded = 0;

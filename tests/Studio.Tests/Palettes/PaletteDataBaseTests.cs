@@ -33,7 +33,7 @@ namespace Studio.Tests.Palettes
             // The main palette lists the catalogue less the hidden part.
             var main = database.GetPalette("Main");
             Assert.Equal("Box 4 x 4", main.AllBucketItemList.Single(i => i.ModelFileName == "box4.dat").Description);
-            Assert.Equal(new[] { "box4.dat" }, main.Categories.SelectMany(c => c.AllBucketItemList).Select(i => i.ModelFileName));
+            Assert.Equal(new[] { "box4.dat", "3003.dat" }, main.Categories.SelectMany(c => c.AllBucketItemList).Select(i => i.ModelFileName));
         }
 
         [Fact]

@@ -35,5 +35,44 @@ namespace Studio.Tests.SetImport
             Assert.Equal(before + 2, lastStep.SubParts.Count());
             Assert.All(lastStep.SubParts.Skip(before), p => Assert.Equal(4, p.ColorCode));
         }
+
+        /// <summary>
+        /// Hands each progress report straight to the test, on the placing thread.
+        /// </summary>
+        private class OnReport : System.IProgress<Studio.DataModel.Info.BasicProgressData>
+        {
+            public System.Action Action;
+
+            public void Report(Studio.DataModel.Info.BasicProgressData value) => Action();
+        }
+
+        [Fact]
+        public void CancellingWhilePartsArePlacedRemovesThosePlacedSoFar()
+        {
+            using var backend = BFF.BackendStandIn.Start();
+            var container = EditorScene.Load(out var root);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
+            var lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            var before = lastStep.SubParts.Count();
+            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
+            var parts = new List<LEGOSetPartInfo>
+            {
+                new LEGOSetPartInfo { BLItemNumber = "bx4", LDrawItemNumber = "box4.dat", LDrawColorID = 4, Quantity = 1 },
+                new LEGOSetPartInfo { BLItemNumber = "bx4", LDrawItemNumber = "box4.dat", LDrawColorID = 1, Quantity = 1 }
+            };
+            using var cancel = new CancellationTokenSource();
+            var placed = new List<int>();
+            // The first report comes before any part is placed, the second after the first one.
+            var progress = new OnReport { Action = () => { placed.Add(lastStep.SubParts.Count() - before); if (placed.Count == 2) cancel.Cancel(); } };
+
+            var import = method.ImportSetAsync(default, parts, null, cancel.Token, progress);
+            HostScene.RunFramesUntilDone(import);
+
+            Assert.Equal(new[] { 0, 1 }, placed);
+            Assert.Empty(import.AsTask().Result);
+            Assert.Equal(before, lastStep.SubParts.Count());
+        }
     }
 }

@@ -20,16 +20,20 @@ namespace Studio.Tests.SetImport
             using var backend = BFF.BackendStandIn.Start();
             var import = StartImport(out var panel, out var lastStep, out var before);
             var rows = panel.Query<VisualElement>("ReplacementItem").ToList();
-            Assert.Equal(6, rows.Count);
-            // 3001's row has no suggestion in the test library; its dropdown offers the library's custom part, which replaces it.
-            StartupScene.Click(rows.Single(r => r.Q<Label>("MissingPartID").text.Contains("3001")).Q("ReplacementPartContainer"));
+            // 3003 is in the test library, so only the other five parts are asked about.
+            Assert.Equal(5, rows.Count);
+            var row3001 = rows.Single(r => r.Q<Label>("MissingPartID").text.Contains("3001"));
+            // The backend's similar part, 3003, is offered first; the dropdown also offers the library's custom part, which replaces it.
+            Assert.Contains("3003", row3001.Q<Label>("ReplacementPartID").text);
+            StartupScene.Click(row3001.Q("ReplacementPartContainer"));
             StartupScene.Click(panel.Q("CustomDropdownContainer").Q("CustomPartsList").Q("PartItem"));
             StartupScene.Click(panel.Q<Button>("ReplaceButton"));
             HostScene.RunFramesUntilDone(import);
 
             Assert.True(import.AsTask().Result);
-            EditorScene.RunFramesUntil(() => lastStep.SubParts.Count() > before);
-            Assert.Equal(before + 1, lastStep.SubParts.Count());
+            // The set's nine 3003 and the custom part for 3001.
+            EditorScene.RunFramesUntil(() => lastStep.SubParts.Count() >= before + 10);
+            Assert.Equal(before + 10, lastStep.SubParts.Count());
         }
 
         [Fact]
@@ -59,7 +63,7 @@ namespace Studio.Tests.SetImport
             before = lastStep.SubParts.Count();
             var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
 
-            // None of the set's parts has an LDraw number in the test library, so each one is asked about.
+            // Only 3003 of the set's parts has an LDraw number in the test library; each other one is asked about.
             var import = container.Resolve<ILEGOSetImportService>().ImportInteractivelyAsync(new LEGOSetQueryResultItem { SetNumber = "6000-1" }, method);
             var dialog = panel;
             EditorScene.RunFramesUntil(() => dialog.Q<Button>("ReplaceButton")?.enabledSelf == true);

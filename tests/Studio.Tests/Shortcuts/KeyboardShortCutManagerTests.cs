@@ -17,7 +17,7 @@ namespace Studio.Tests.Shortcuts
     public class KeyboardShortCutManagerTests
     {
         /// <summary>
-        /// No class of the first commit keeps the open views yet: none takes a key.
+        /// No view is open: none takes a key.
         /// </summary>
         private class NoViews : IViewStack
         {

@@ -139,6 +139,26 @@ namespace Studio.Tests.UI
             Assert.Null(tooltips.Shown);
         }
 
+        [Fact]
+        public void TheTooltipServiceShowsAnElementsTooltipWithItsShortcut()
+        {
+            var container = HostScene.LoadFirstScene(out _);
+            var tooltips = container.Resolve<Script.Services.TooltipService>();
+            var button = new Button();
+            button.AddManipulator(new Script.UI_Script.Toolkit.StudioTooltipManipulator(tooltips, "Undo",
+                Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Undo, timeDelay: 0.05f));
+
+            using (var enter = PointerEnterEvent.GetPooled(Vector2.zero))
+            {
+                enter.target = button;
+                button.SendEvent(enter);
+            }
+            HostScene.RunFramesUntilDone(Cysharp.Threading.Tasks.UniTask.Delay(100));
+
+            Assert.True(tooltips.IsTooltipVisible);
+            Assert.Equal("Undo (Ctrl+Z)", tooltips.TooltipText);
+        }
+
         private enum Page { One, Two }
 
         private class PageListener : ITabListener

@@ -217,7 +217,7 @@ namespace Script.Services
         /// </summary>
         async UniTask<List<FeedbackNotificationDTO>> LoadFeedbackNotificationsAsync()
         {
-            AppTypeDTO appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.Beta : AppTypeDTO.Stable;
+            AppTypeDTO appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.EarlyAccess : AppTypeDTO.Release;
             string appVersion = _appVersionService.AppVersion.ToString();
 
             Info.OSType osType = _systemInfoService.OSType;
@@ -225,7 +225,7 @@ namespace Script.Services
             switch (osType)
             {
                 case Info.OSType.MacOS:
-                    osTypeDTO = OSTypeDTO.MacOS;
+                    osTypeDTO = OSTypeDTO.Mac;
                     break;
                 case Info.OSType.Win32:
                     osTypeDTO = OSTypeDTO.Win32;

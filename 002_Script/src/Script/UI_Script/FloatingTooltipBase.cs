@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Studio.Application.Services.Backend;
+using Script.Services;
 using Studio.DataModel.Preferences.DataTypes;
 using Studio.Presentation.Services;
 using Zenject;
@@ -76,7 +76,7 @@ namespace Script.UI_Script
 
         private void ShowTooltip()
         {
-            _tooltipService?.ShowTooltip(_tooltipText ?? "", KeyboardShortcut.None,
+            _tooltipService?.ShowTooltip(_tooltipText ?? "", KeyboardShortcutItemT.None,
                 ExternalLinkKeyEnum.None);
         }
 

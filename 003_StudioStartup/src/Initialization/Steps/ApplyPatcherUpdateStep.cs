@@ -99,6 +99,7 @@ namespace Studio.Startup.Initialization.Steps
                                 }
 
                                 await UniTask.Delay(k_DelayAfterSuccessMs, DelayType.Realtime, cancellationToken: cancellationToken);
+                                stream.Dispose();
                                 _fileSystemService.DeleteFile(_patcherUpdateZipFilePath);
 
                                 StudioLauncherUtility.ChangePermissionOfExecutableOnOSX(_appDirectoryPath);

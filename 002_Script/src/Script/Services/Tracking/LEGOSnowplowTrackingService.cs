@@ -155,15 +155,15 @@ namespace Script.Services.Tracking
             
             var osType = _systemInfoService.OSType switch
             {
-                OSType.MacOS => OSTypeDTO.MacOS,
-                OSType.Win32 => OSTypeDTO.Windows32,
-                OSType.Win64 => OSTypeDTO.Windows64,
+                OSType.MacOS => OSTypeDTO.Mac,
+                OSType.Win32 => OSTypeDTO.Win32,
+                OSType.Win64 => OSTypeDTO.Win64,
                 _ => throw new NotSupportedException("Unsupported OS")
             };
             
             var osName = _systemInfoService.OSVersion;
             var analyticsConfigurationResponse = await _analyticsAPI.GetAnalyticsConfigurationAsync(appType, appVersion, osType, osName, cancellationToken);
-            if (analyticsConfigurationResponse.StatusCode != HttpStatusCode.OK)
+            if (analyticsConfigurationResponse.StatusCode != (int)HttpStatusCode.OK)
             {
                 throw new StudioWebServiceException(FailedAnalyticsConfigurationMessage, analyticsConfigurationResponse.StatusCode, analyticsConfigurationResponse.ErrorText);
             }

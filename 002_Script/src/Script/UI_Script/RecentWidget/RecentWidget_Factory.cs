@@ -5,7 +5,7 @@ namespace Script.UI_Script.RecentWidget
     /// <summary>
     /// Opens the recent-parts window.
     /// </summary>
-    public class RecentWidget_Factory : PlaceholderFactory<RecentWidget>
+    public class RecentWidget_Factory : PlaceholderFactory<global::RecentWidget>
     {
     }
 }

@@ -17,5 +17,11 @@ namespace Script.Services.Tracking.SignalMapper
         {
             typeof(ApplicationStartSignal)
         };
+
+        public bool TryMap(object signal, out ITrackingContext trackingContext)
+        {
+            trackingContext = signal is ApplicationStartSignal ? new ApplicationStartEvent(Application.platform.ToString()) : null;
+            return trackingContext != null;
+        }
     }
 }

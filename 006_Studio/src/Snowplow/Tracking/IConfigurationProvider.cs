@@ -1,0 +1,9 @@
+using Cysharp.Threading.Tasks;
+
+namespace Studio.Snowplow.Tracking
+{
+    public interface IConfigurationProvider
+    {
+        UniTask<IConfiguration> GetConfigurationAsync();
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The creator of a gallery model.
+/// </summary>
+public class BLMUserBuilder
+{
+    public BLMUser dmUser;
+}

@@ -1,0 +1,131 @@
+using System.Linq;
+using System.Reflection;
+using InstructionMaker;
+using Script.UndoRedo.InstMaker;
+using Studio.DataModel.Preferences.DataTypes;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests.Instructions
+{
+    public class InstructionMakerTests
+    {
+        /// <summary>
+        /// The instruction maker over the wagon, in its step editor at the step that places the two
+        /// wheels, for a user who does not open the home screen on start. Its scene has no build-mode
+        /// menu handler.
+        /// </summary>
+        private static DiContainer StepEditor(out LDrawFile file, out GameObject maker)
+        {
+            var container = InstructionScene.Load(out file, false);
+            Object.DestroyImmediate(MenuHandler.Current);
+            maker = new GameObject("InstructionMaker");
+            maker.AddComponent<InstructionModeUIManager>().Mode = InstructionModeUIManager.ModeT.StepEditor;
+            maker.AddComponent<Ins_StepEditor>().CurrentStep = file.SubModels[0].Steps[1];
+            maker.AddComponent<Ins_MenuHandler>();
+            return container;
+        }
+
+        [Fact]
+        public void TheOpenedModelHasItsInstructionWithOnePageAStep()
+        {
+            var container = InstructionScene.Load(out var file);
+
+            Assert.Equal(5, file.InsData.PageDataList.Count);
+            // The step table that the file's opening rebuilt knows the pages' steps.
+            var service = container.Resolve<IStepItemDataService>();
+            Assert.Same(file.InsData.PageDataList[4].SlotDataList[0].StepItemData, service.GetStepItemData(service.SerializedStepList[4]));
+        }
+
+        [Fact]
+        public void TheSelectToolsPopupSetsTheModeAndInvertsTheSelectionInTheStep()
+        {
+            StepEditor(out var file, out var maker);
+            var tool = new GameObject("Select");
+            tool.AddComponent<SBButton>();
+            var popup = tool.AddComponent<SBPopupListRoot>();
+            tool.AddComponent<Ins_ToolBar_Select>().targetIcon = new GameObject("Icon").AddComponent<UISprite>();
+            PlayerLoopStandIn.RunFrame();
+            var item = new GameObject("Item").AddComponent<SBMenuItem>();
+
+            item.OriginalText = "By Color";
+            popup.Select(item);
+            var wheels = file.SubModels[0].Steps[1].SubParts.ToList();
+            SelectionManager.Instance.addToSelection(new[] { wheels[0] });
+            item.OriginalText = "Invert Selection";
+            popup.Select(item);
+
+            Assert.Equal(SelectionModeType.Color, global::Preferences.Instance.BLStudioConfig.Ins_SelectionMode);
+            Assert.Equal("select-color-14px", tool.GetComponent<Ins_ToolBar_Select>().targetIcon.spriteName);
+            Assert.Equal(new[] { wheels[1] }, SelectionManager.Instance.SelectingList);
+        }
+
+        [Fact]
+        public void AMacMenuBarPickReachesItsCommandAndAMalformedOneIsDropped()
+        {
+            StepEditor(out _, out var maker);
+            var inspector = maker.AddComponent<Ins_PageDesign_Properties>();
+            var menuBar = maker.AddComponent<Ins_MenubarForMac>();
+            var handleCommand = typeof(Ins_MenubarForMac).GetMethod("handleCommand", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            handleCommand.Invoke(menuBar, new object[] { "Select:View\nHide Inspector:0" });
+            Assert.True(inspector.IsHide);
+            // A colon in the path makes four parts: the pick is dropped.
+            handleCommand.Invoke(menuBar, new object[] { "Select:View\nHide: Inspector:0" });
+            Assert.True(inspector.IsHide);
+        }
+
+        [Fact]
+        public void UndoingAPartDummyUpdateMarksTheFileModified()
+        {
+            StepEditor(out var file, out _);
+            UndoRedoManager.Instance.addAction(new Ins_PageDesign_UpdatePartDummyAction(file.SubModels[0].Steps[1].SubParts.First()));
+            file.IsModified = false;
+
+            UndoRedoManager.Instance.Undo();
+
+            Assert.True(file.IsModified);
+            Assert.False(UndoRedoManager.Instance.IsEmpty_Redo);
+        }
+
+        [Fact]
+        public void ShiftCtrlVInvertsTheSelectionThroughTheMenuHandler()
+        {
+            var container = StepEditor(out var file, out var maker);
+            var shortcuts = maker.AddComponent<Ins_KeyboardShortCutManager>();
+            container.Inject(shortcuts);
+            PlayerLoopStandIn.RunFrame();
+            var wheels = file.SubModels[0].Steps[1].SubParts.ToList();
+            SelectionManager.Instance.addToSelection(new[] { wheels[1] });
+
+            Input.SetKey(KeyCode.LeftShift, true);
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.V });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftShift, false);
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+
+            Assert.Equal(new[] { wheels[0] }, SelectionManager.Instance.SelectingList);
+        }
+
+        [Fact]
+        public void APartsPreviewOnThePageGrowsWithItsScale()
+        {
+            StepEditor(out var file, out var maker);
+            maker.AddComponent<Ins_RenderTextureWorldExtension>();
+            var box = file.SubModels[0].Steps[0].SubParts.First();
+
+            var size = Ins_StyleHelper.PreviewTexture.CalculateTextureSize(box, 1f);
+
+            Assert.True(size.x > 0 && size.y > 0);
+            Assert.Equal(2 * size.y, Ins_StyleHelper.PreviewTexture.CalculateTextureSize(box, 2f).y, 3);
+        }
+    }
+}

@@ -1,0 +1,152 @@
+using System.IO;
+using System.Linq;
+using Script.Preference;
+using Studio.Tests.Editor;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests.Shortcuts
+{
+    public class MenuCommandTests
+    {
+        private static DiContainer OpenHouse(out BLStudio studio) => Open("house.ldr", out studio);
+
+        private static DiContainer Open(string model, out BLStudio studio)
+        {
+            // A user who does not open the home screen on start.
+            LDraw.LDrawScene.Load(out var root);
+            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
+            var container = EditorScene.LoadBuildMode();
+            studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", model));
+            // The open ends in the next frame, which starts with an empty selection.
+            PlayerLoopStandIn.RunFrame();
+            return container;
+        }
+
+        private static void PressCtrl(KeyCode key)
+        {
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+        }
+
+        [Fact]
+        public void CtrlCThenCtrlVAddsASelectedCopyOfThePart()
+        {
+            var container = OpenHouse(out var studio);
+            var selection = container.Resolve<SelectionManager>();
+            var count = studio.getAllBricks().Count;
+            var original = studio.getAllBricks()[0];
+            selection.addToSelection(new[] { original });
+
+            PressCtrl(KeyCode.C);
+            Assert.Equal(count, studio.getAllBricks().Count);
+            PressCtrl(KeyCode.V);
+
+            var parts = studio.getAllBricks();
+            Assert.Equal(count + 1, parts.Count);
+            var copy = Assert.Single(selection.SelectingList);
+            Assert.NotSame(original, copy);
+            Assert.Contains(copy, parts);
+            Assert.Equal(original.PartName, copy.PartName);
+            Assert.Equal(original.Position, copy.Position);
+            Assert.Equal(original.ColorCode, copy.ColorCode);
+        }
+
+        [Fact]
+        public void HideOrShowHidesTheSelectionAndShowAllBringsItBack()
+        {
+            var container = OpenHouse(out var studio);
+            var selection = container.Resolve<SelectionManager>();
+            var part = studio.getAllBricks()[0];
+            selection.addToSelection(new[] { part });
+
+            MenuHandler.Current.HandleHideOrShow();
+            Assert.True(part.IsHided);
+            Assert.Empty(selection.SelectingList);
+            Assert.True(studio.LoadedFile.IsModified);
+
+            MenuHandler.Current.HandleShowAll();
+            Assert.False(part.IsHided);
+        }
+
+        [Fact]
+        public void CtrlBHidesTheGroundAndItsPreference()
+        {
+            var container = OpenHouse(out _);
+            var basePlate = container.Resolve<IBasePlatePreferences>();
+            var hidden = basePlate.IsHidden.Value;
+
+            PressCtrl(KeyCode.B);
+
+            Assert.Equal(!hidden, basePlate.IsHidden.Value);
+            Assert.Equal(!hidden, GameWorld.Current.IsHidedGround);
+        }
+
+        [Fact]
+        public void ExportAsLDrawWritesTheModelToTheFileNamed()
+        {
+            OpenHouse(out var studio);
+            var path = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName() + ".ldr");
+            SFB.StandaloneFileBrowser.Enqueue(path);
+
+            MenuHandler.Current.HandleExportAsLDraw();
+
+            Assert.Equal(studio.LoadedFile.Write(), File.ReadAllText(path));
+            Assert.NotEqual(path, studio.LoadedFile.FilePath);
+        }
+
+        [Fact]
+        public void ExportAsColladaWritesTheFileNamed()
+        {
+            OpenHouse(out _);
+            var path = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName() + ".dae");
+            SFB.StandaloneFileBrowser.Enqueue(path);
+
+            MenuHandler.Current.HandleExportAsCollada();
+
+            EditorScene.RunFramesUntil(() => File.Exists(path));
+            Assert.Contains("<COLLADA", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void ASubModelIsViewedAndLeftAgain()
+        {
+            var container = OpenHouse(out var studio);
+            var file = studio.LoadedFile;
+            var selection = container.Resolve<SelectionManager>();
+            selection.addToSelection(studio.getAllBricks());
+            MenuHandler.Current.HandleCreateIntoSubmodel();
+            var subModelPart = Assert.Single(selection.SelectingList);
+
+            MenuHandler.Current.HandleViewSubmodel();
+            Assert.Same(subModelPart.Model, file.ActiveModel);
+
+            MenuHandler.Current.HandleReturnToUpperModel();
+            Assert.Same(file.MainModel, file.ActiveModel);
+        }
+
+        [Fact]
+        public void CtrlTAddsAStepThatNewPartsGoInto()
+        {
+            OpenHouse(out var studio);
+            var steps = studio.LoadedFile.ActiveModel.Steps.Count;
+
+            PressCtrl(KeyCode.T);
+
+            Assert.Equal(steps + 1, studio.LoadedFile.ActiveModel.Steps.Count);
+            var part = new LDrawPart(studio.getAllBricks()[0]);
+            studio.addBrick(part);
+            Assert.Same(studio.LoadedFile.ActiveModel.Steps.Last(), part.ParentStep);
+        }
+    }
+}
