@@ -1,4 +1,4 @@
-// Stands in for the user pressing keys (host option --keys): once the build-mode scene's menu commands are there
+// Stands in for the user pressing keys (host option --keys): once the build-mode scene's (or the instruction maker's) menu commands are there
 // and a model is open, about once a second it presses the next of the given keys, e.g. "ctrl+c", "shift+ctrl+l", "b".
 using System;
 using System.Collections.Generic;
@@ -21,7 +21,7 @@ namespace Studio.Host
             }
             _held.Clear();
 
-            if (Keys.Count == 0 || MenuHandler.Current == null || BLStudio.Instance?.LoadedFile == null || ++_frames % 60 != 0)
+            if (Keys.Count == 0 || (MenuHandler.Current == null && Ins_MenuHandler.Current == null) || BLStudio.Instance?.LoadedFile == null || ++_frames % 60 != 0)
             {
                 return;
             }
@@ -45,7 +45,7 @@ namespace Studio.Host
                 Input.SetKey(modifier, true);
             }
 
-            Debug.Log("The user presses " + key);
+            Debug.Log("The user presses " + key + (Ins_MenuHandler.Current != null ? " in the instruction maker" : ""));
             Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = Enum.Parse<KeyCode>(parts[^1], true) });
         }
     }

@@ -62,6 +62,8 @@ namespace Studio.Host
                     go.AddComponent(tabItem);
                 }
             });
+            // The instruction maker, which the build mode's InstMaker command opens over the open model.
+            Resources.RegisterPrefab("InstructionMaker", ComposeInstructionMaker);
             // The install folder's TestServer2.txt points the update services at the stand-in update server.
             Directory.CreateDirectory(Path.Combine(root, "app"));
             File.Copy(Path.Combine(System.AppContext.BaseDirectory, "TestServer2.txt"), Path.Combine(root, "app", "TestServer2.txt"), true);
@@ -318,6 +320,26 @@ namespace Studio.Host
             }
 
             return context;
+        }
+
+        /// <summary>
+        /// The instruction maker's screen, as its scene holds it: the step editor and the page design, the main
+        /// menu, the menu handler and the keyboard shortcuts. It works on the file the build mode has open.
+        /// </summary>
+        public static void ComposeInstructionMaker(GameObject maker)
+        {
+            maker.AddComponent<InstructionModeUIManager>();
+            maker.AddComponent<Ins_StepEditor>();
+            maker.AddComponent<Ins_StepEditor_Viewport>();
+            maker.AddComponent<Ins_PageDesign_PageCardList>();
+            maker.AddComponent<Ins_PageDesign_PageView>();
+            maker.AddComponent<Ins_PageDesign_Navigator>();
+            maker.AddComponent<Ins_PageDesign_Properties>();
+            maker.AddComponent<Ins_RenderTextureWorldExtension>();
+            maker.AddComponent<Ins_MainMenu>();
+            maker.AddComponent<Ins_MenubarForMac>();
+            maker.AddComponent<Ins_MenuHandler>();
+            maker.AddComponent<Ins_KeyboardShortCutManager>();
         }
 
         private static void SetPathFields(StudioPathMonoInstaller installer)

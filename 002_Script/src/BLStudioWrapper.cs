@@ -345,10 +345,14 @@ public class BLStudioWrapper
 
         if (file.FilePath.ToLower().EndsWith(".io"))
         {
-            // An .io file is a zip holding the model's text, as LDrawFileLoader reads it.
+            // An .io file is a zip holding the model's text and its instruction, as LDrawFileLoader reads them.
             using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.AddEntry("modelv2.ldr", file.Write());
+                if (file.InsData != null)
+                {
+                    zip.AddEntry("model.ins", file.InsData.write());
+                }
                 zip.Save(file.FilePath);
             }
         }

@@ -1,12 +1,13 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Xml;
 using Ins_StyleHelper;
 using UnityEngine;
 
 /// <summary>
-/// The paper of the instruction: its size in millimetres (A4 by default), orientation and the unit
-/// it is shown in.
+/// The paper of the instruction: its size in millimetres (A4 by default), orientation, margins, the
+/// paper name and the unit it is shown in.
 /// </summary>
 public class Ins_PageSetupData
 {
@@ -27,6 +28,21 @@ public class Ins_PageSetupData
         {
             LengthUnit = unit;
         }
+        string[] margins = element.GetAttribute("Margins").Split(',');
+        if (margins.Length == 4)
+        {
+            Margins = new Vector4(ParseFloat(margins[0]), ParseFloat(margins[1]), ParseFloat(margins[2]), ParseFloat(margins[3]));
+        }
+        if (element.HasAttribute("PaperType"))
+        {
+            PaperType = element.GetAttribute("PaperType");
+        }
+    }
+
+    private static float ParseFloat(string text)
+    {
+        float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value);
+        return value;
     }
 
     /// <summary>
@@ -37,6 +53,13 @@ public class Ins_PageSetupData
     public bool IsPortrait { get; set; } = true;
 
     public LengthUnitT LengthUnit { get; set; } = LengthUnitT.Millimeters;
+
+    /// <summary>
+    /// Left, top, right and bottom margins, in millimetres.
+    /// </summary>
+    public Vector4 Margins { get; set; }
+
+    public string PaperType { get; set; } = "A4";
 
     /// <summary>
     /// The paper's width and height as it lies (landscape swaps them), in the given unit.
@@ -54,5 +77,7 @@ public class Ins_PageSetupData
         element.SetAttribute("Height", CustomSize.y.ToString(CultureInfo.InvariantCulture));
         element.SetAttribute("Portrait", IsPortrait ? "True" : "False");
         element.SetAttribute("Unit", LengthUnit.ToString());
+        element.SetAttribute("Margins", string.Join(",", new[] { Margins.x, Margins.y, Margins.z, Margins.w }.Select(m => m.ToString(CultureInfo.InvariantCulture))));
+        element.SetAttribute("PaperType", PaperType);
     }
 }

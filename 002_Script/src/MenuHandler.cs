@@ -26,6 +26,7 @@ public class MenuHandler : MonoBehaviour
     private IURLOpener _urlOpener;
     private Script.Services.ColladaExport.IColladaExportService _colladaExportService;
     private Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory _homeScreenFactory;
+    [Inject] private DiContainer _container;
 
     [Inject]
     public void Init(IRecentWidgetPreferences recentWidgetPreferences, IBasePlatePreferences basePlatePreferences,
@@ -84,6 +85,21 @@ public class MenuHandler : MonoBehaviour
     public void HandleOpen()
     {
         FileBrowserHelper.Current.OpenModel(null);
+    }
+
+    /// <summary>
+    /// Runs the command a menu item names, then onComplete.
+    /// </summary>
+    public void handleMenuSelection(string menuItemName, System.Action onComplete = null, bool isFromMenu = false)
+    {
+        switch (menuItemName)
+        {
+            case "Open File":
+            case "Open IO File":
+                HandleOpen();
+                break;
+        }
+        onComplete?.Invoke();
     }
 
     public void HandleSaveModel()
@@ -579,8 +595,41 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Renders a still with the photo-real renderer from the camera given, at the size of the render
+    /// preferences, to filePath; onCompleted is called once the image is written.
+    /// </summary>
+    public void OnHandleRenderByEyesight(string filePath, KOGRendererConfig config, RenderQueueItem.VoidDelegate onCompleted, KOGCameraInfo cameraInfo)
+    {
+        RenderPref pref = RenderPref.Instance;
+        int width = pref.IsCustomSize ? pref.CustomWidth : pref.ImageWidth;
+        int height = pref.IsCustomSize ? pref.CustomHeight : pref.ImageHeight;
+        RenderManager.Instance.RenderByEyesight(filePath, width, height, cameraInfo, config ?? new KOGRendererConfig(), onCompleted).Forget();
+    }
+
+    /// <summary>
+    /// Queues a POV-Ray render of the open model as the config says.
+    /// </summary>
+    public void OnHandleRenderByPov(PovConfig config)
+    {
+        var item = new RenderQueueItem(new Script.GuidedShoot.PovExporter(config));
+        item.LDrawFile = BLStudio.Instance.LoadedFile;
+        item.LDrawFilePath = item.LDrawFile?.FilePath;
+        RenderManager.Instance.AddToQueue(item);
+    }
+
+    /// <summary>
+    /// Opens the instruction maker on the open model; its menu handler and shortcuts take over from
+    /// the build mode's, which close.
+    /// </summary>
     public void HandleInstMaker()
     {
+        if (BLStudio.Instance?.LoadedFile == null)
+        {
+            return;
+        }
+        _container.InstantiatePrefabResource("InstructionMaker");
+        Destroy(gameObject);
     }
 
     public void HandlePreferences()

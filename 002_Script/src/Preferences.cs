@@ -84,6 +84,8 @@ public class Preferences
 
     public ColorPalettePref ColorPalette { get; } = new ColorPalettePref();
 
+    public PovrayPref PovrayPref { get; } = new PovrayPref();
+
     /// <summary>
     /// The custom order of the building palette's groups.
     /// </summary>
@@ -115,6 +117,7 @@ public class Preferences
         Read(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
         Read(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
         Read(nameof(ABTestConfig), ABTestConfig);
+        Read(nameof(PovrayPref), PovrayPref);
         ColorPalette.MyFavoriteColors.Clear();
         ColorPalette.MyFavoriteColors.AddRange(new ColorPalettePref(PlayerPrefs.GetString(k_KeyPrefix + nameof(ColorPalette), null)).MyFavoriteColors);
         BucketLibrary_CustomOrderConfig = new BucketLibrary_CustomOrderPref(PlayerPrefs.GetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), null));
@@ -139,6 +142,7 @@ public class Preferences
         Write(nameof(KeyboardShortcutPref), KeyboardShortcutPref);
         Write(nameof(Ins_KeyboardShortcutPref), Ins_KeyboardShortcutPref);
         Write(nameof(ABTestConfig), ABTestConfig);
+        Write(nameof(PovrayPref), PovrayPref);
         PlayerPrefs.SetString(k_KeyPrefix + nameof(ColorPalette), ColorPalette.ToString());
         PlayerPrefs.SetString(k_KeyPrefix + nameof(HomeScreenConfig), HomeScreenConfig.ToString());
         PlayerPrefs.SetString(k_KeyPrefix + nameof(BucketLibrary_CustomOrderConfig), BucketLibrary_CustomOrderConfig.ToString());

@@ -20,6 +20,69 @@ public class RenderManager
         RenderCameraConfig.SavePresets(PresetsFilePath, m_RendererConfigDic_Camera);
     }
 
+    /// <summary>
+    /// The image files of the renders asked for and not written yet; a render adds its path and removes it once
+    /// the image is written.
+    /// </summary>
+    public System.Collections.Generic.List<string> TargetFileNames { get; } = new System.Collections.Generic.List<string>();
+
+    private readonly System.Collections.Generic.Queue<RenderQueueItem> m_queue = new System.Collections.Generic.Queue<RenderQueueItem>();
+
+    private bool m_isQueueRunning;
+
+    /// <summary>
+    /// Queues a POV-Ray render; the queue renders one item a frame while it is not paused.
+    /// </summary>
+    public void AddToQueue(RenderQueueItem item)
+    {
+        m_queue.Enqueue(item);
+        if (!TargetFileNames.Contains(item.PovExporter.Config.filePath))
+        {
+            TargetFileNames.Add(item.PovExporter.Config.filePath);
+        }
+        if (!m_isQueueRunning)
+        {
+            RunQueue().Forget();
+        }
+    }
+
+    private async Cysharp.Threading.Tasks.UniTaskVoid RunQueue()
+    {
+        m_isQueueRunning = true;
+        while (m_queue.Count > 0)
+        {
+            await Cysharp.Threading.Tasks.UniTask.Yield();
+            if (IsQueuePaused)
+            {
+                continue;
+            }
+            RenderQueueItem item = m_queue.Dequeue();
+            item.QueueItemStatus = Script.GuidedShoot.RenderStatus.RENDERING;
+            PovConfig config = item.PovExporter.Config;
+            Renderers.StandInRenderer.Render(config.filePath, config.ImageWidth, config.ImageHeight, config.ImageFormat);
+            TargetFileNames.Remove(config.filePath);
+            item.QueueItemStatus = Script.GuidedShoot.RenderStatus.DONE;
+        }
+        m_isQueueRunning = false;
+    }
+
+    /// <summary>
+    /// Renders a still with the photo-real renderer on the next frame, from the camera given, in the format of
+    /// the path's extension; onCompleted is called once the image is written.
+    /// </summary>
+    public async Cysharp.Threading.Tasks.UniTaskVoid RenderByEyesight(string filePath, int width, int height, KOGCameraInfo cameraInfo,
+        KOGRendererConfig config, RenderQueueItem.VoidDelegate onCompleted)
+    {
+        if (!TargetFileNames.Contains(filePath))
+        {
+            TargetFileNames.Add(filePath);
+        }
+        await Cysharp.Threading.Tasks.UniTask.Yield();
+        Renderers.StandInRenderer.Render(filePath, width, height, System.IO.Path.GetExtension(filePath).TrimStart('.'));
+        TargetFileNames.Remove(filePath);
+        onCompleted?.Invoke();
+    }
+
     public bool IsQueuePausedByFileLoad { get; set; }
 
     public bool IsQueuePaused { get; private set; }

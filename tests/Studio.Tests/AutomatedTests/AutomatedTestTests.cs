@@ -63,12 +63,18 @@ namespace Studio.Tests.AutomatedTests
         }
 
         [Fact]
-        public void TheOpenConnectingGroupAndAnimationStepsCasesPassOnTheTestModels()
+        public void TheOpenSaveConnectingGroupAnimationStepsAndRenderCasesPassOnTheTestModels()
         {
-            var runner = LoadRunner(new TestCase_OpenModel(), new TestCase_ConnectingGroup(), new TestCase_Render_GenerateStepsForAnimation());
+            var runner = LoadRunner(new TestCase_OpenModel(), new TestCase_SaveModel(), new TestCase_ConnectingGroup(), new TestCase_Render_GenerateStepsForAnimation(),
+                new TestCase_Render_PhotoReal(), new TestCase_Render_PovRay());
 
             Assert.Equal("Every tests are passed", Run(runner));
             Assert.Empty(TabbarManager.Instance.OpenedLDrawFileList);
+            // The renders wrote images at the render preferences' size (1024 x 768 until one is chosen).
+            var png = File.ReadAllBytes(StudioPathInfoManager.AppTestFolderPath + "renderTestResult_PovRay.png");
+            Assert.Equal(1024, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+            Assert.Equal(768, (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+            Assert.True(File.Exists(StudioPathInfoManager.AppTestFolderPath + "renderTestResult_PhotoReal.png"));
         }
 
         [Fact]
@@ -98,19 +104,6 @@ namespace Studio.Tests.AutomatedTests
             Assert.Equal(new[] { 4, 14 }, tower.Select(p => p.ColorCode));
             Assert.Equal(new Vector3(40, -24, 0), tower[1].TransformMatrix.GetPosition());
             Assert.Equal(new Vector3(200, 0, 0), steps[1].SubParts.Single().TransformMatrix.GetPosition());
-        }
-
-        [Fact]
-        public void AModelSavedAsAnIoFileOpensAgainTheSame()
-        {
-            LoadRunner();
-            var original = Open("OpenTestModel.io");
-
-            BLStudioWrapper.Instance.saveModelToLocalFileSystem(StudioPathInfoManager.AppTestFolderPath + "SaveTestModel.io");
-            var saved = Open("SaveTestModel.io");
-
-            Assert.NotSame(original, saved);
-            Assert.True(original.ActiveModel.compare(saved.ActiveModel));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
+using Script.Services;
 using Script.Services.LEGOSetImport.Categories;
 using Script.UI_Script.Toolkit.Controllers.HomeScreen;
 using Script.UI_Script.Toolkit.Views.HomeScreen;
@@ -35,15 +36,21 @@ namespace Studio.Tests.HomeScreen
         }
 
         [Fact]
-        public void SetDetailsShowTheFieldsInstructionsAndParts()
+        public void SetDetailsShowTheFieldsImagesInstructionsAndParts()
         {
             using var backend = BackendStandIn.Start();
             var container = HomeScreenTabsTests.Scene();
             var opened = new List<string>();
             UnityEngine.Application.OpenURLHandler = opened.Add;
+            // The image address comes with the links the service fetches from the backend at start.
+            WaitFor(() => container.Resolve<IExternalLinksService>().TryGetExternalLink(ExternalLinkKeyEnum.PriviNex_ItemImageURL, out var url) && url.Contains("127.0.0.1"));
             var (view, _) = SetDetails(container);
             WaitFor(() => view.InstructionLinkList.Count == 1);
             WaitFor(() => view.Data.WeightInGrams > 0);
+            // The three slides are shown empty first, then filled as the images arrive.
+            WaitFor(() => view.ModelImageSlideShow.Slides is { Length: 3 } slides && slides.All(s => s.Texture != null));
+            // The three slides are shown empty first, then filled as the images arrive.
+            WaitFor(() => view.ModelImageSlideShow.Slides is { Length: 3 } slides && slides.All(s => s.Texture != null));
 
             UI.DialogTests.Click(view.InstructionLinkList[0].RootElement);
 

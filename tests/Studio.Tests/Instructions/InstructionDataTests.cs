@@ -10,14 +10,22 @@ namespace Studio.Tests.Instructions
     public class InstructionDataTests
     {
         [Fact]
-        public void TheModelsInstructionIsSavedAsXmlAndLoadsBackTheSame()
+        public void TheModelsInstructionIsSavedAsXmlInsideTheModelFileAndLoadsBackTheSame()
         {
             var container = InstructionScene.Load(out var file);
             var factory = container.Resolve<Ins_InsData.Factory>();
             var xml = file.InsData.write();
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".io");
+            BLStudioWrapper.Instance.saveModelToLocalFileSystem(path);
 
             var loaded = factory.Create();
-            loaded.InitWithByteArray(file, Encoding.UTF8.GetBytes(xml));
+            using (var zip = Ionic.Zip.ZipFile.Read(path))
+            using (var stream = new System.IO.MemoryStream())
+            {
+                zip["model.ins"].Extract(stream);
+                loaded.InitWithByteArray(file, stream.ToArray());
+            }
+            System.IO.File.Delete(path);
 
             // Five steps: the wagon's first, the wheel's two (both copies at once), the wagon's last two.
             Assert.Equal(5, loaded.PageDataList.Count);

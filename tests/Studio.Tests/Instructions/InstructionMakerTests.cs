@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using InstructionMaker;
@@ -12,19 +13,46 @@ namespace Studio.Tests.Instructions
     public class InstructionMakerTests
     {
         /// <summary>
-        /// The instruction maker over the wagon, in its step editor at the step that places the two
-        /// wheels, for a user who does not open the home screen on start. Its scene has no build-mode
-        /// menu handler.
+        /// The instruction maker opened by the build mode's command over the wagon, in its step editor
+        /// at the step that places the two wheels, for a user who does not open the home screen on start.
         /// </summary>
         private static DiContainer StepEditor(out LDrawFile file, out GameObject maker)
         {
             var container = InstructionScene.Load(out file, false);
-            Object.DestroyImmediate(MenuHandler.Current);
-            maker = new GameObject("InstructionMaker");
-            maker.AddComponent<InstructionModeUIManager>().Mode = InstructionModeUIManager.ModeT.StepEditor;
-            maker.AddComponent<Ins_StepEditor>().CurrentStep = file.SubModels[0].Steps[1];
-            maker.AddComponent<Ins_MenuHandler>();
+            MenuHandler.Current.HandleInstMaker();
+            PlayerLoopStandIn.RunFrame();
+            maker = InstructionModeUIManager.Current.gameObject;
+            Ins_StepEditor.Current.CurrentStep = file.SubModels[0].Steps[1];
             return container;
+        }
+
+        [Fact]
+        public void TheInstMakerShortcutOpensTheInstructionMakerOnTheOpenModel()
+        {
+            InstructionScene.Load(out var file, false);
+            // The user binds Shift+Ctrl+I to the command, which the shortcut editor lists.
+            var shortcuts = KeyboardShortCutManager.current;
+            Assert.Contains(KeyboardShortcutItemT.InstMaker, shortcuts.FamilyNameToCustomShortcutItemListDic["Toolbar"]);
+            shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["shift+ctrl+i"] = KeyboardShortcutItemT.InstMaker });
+
+            Input.SetKey(KeyCode.LeftShift, true);
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.I });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftShift, false);
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+
+            Assert.Equal(InstructionModeUIManager.ModeT.StepEditor, InstructionModeUIManager.Current.Mode);
+            Assert.NotNull(Ins_MenuHandler.Current);
+            Assert.Null(MenuHandler.Current);
+            Assert.Equal(5, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count);
+            Assert.Same(file.InsData.PageDataList, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList);
         }
 
         [Fact]
@@ -65,8 +93,8 @@ namespace Studio.Tests.Instructions
         public void AMacMenuBarPickReachesItsCommandAndAMalformedOneIsDropped()
         {
             StepEditor(out _, out var maker);
-            var inspector = maker.AddComponent<Ins_PageDesign_Properties>();
-            var menuBar = maker.AddComponent<Ins_MenubarForMac>();
+            var inspector = maker.GetComponent<Ins_PageDesign_Properties>();
+            var menuBar = maker.GetComponent<Ins_MenubarForMac>();
             var handleCommand = typeof(Ins_MenubarForMac).GetMethod("handleCommand", BindingFlags.NonPublic | BindingFlags.Instance);
 
             handleCommand.Invoke(menuBar, new object[] { "Select:View\nHide Inspector:0" });
@@ -92,10 +120,7 @@ namespace Studio.Tests.Instructions
         [Fact]
         public void ShiftCtrlVInvertsTheSelectionThroughTheMenuHandler()
         {
-            var container = StepEditor(out var file, out var maker);
-            var shortcuts = maker.AddComponent<Ins_KeyboardShortCutManager>();
-            container.Inject(shortcuts);
-            PlayerLoopStandIn.RunFrame();
+            StepEditor(out var file, out _);
             var wheels = file.SubModels[0].Steps[1].SubParts.ToList();
             SelectionManager.Instance.addToSelection(new[] { wheels[1] });
 
@@ -118,8 +143,7 @@ namespace Studio.Tests.Instructions
         [Fact]
         public void APartsPreviewOnThePageGrowsWithItsScale()
         {
-            StepEditor(out var file, out var maker);
-            maker.AddComponent<Ins_RenderTextureWorldExtension>();
+            StepEditor(out var file, out _);
             var box = file.SubModels[0].Steps[0].SubParts.First();
 
             var size = Ins_StyleHelper.PreviewTexture.CalculateTextureSize(box, 1f);

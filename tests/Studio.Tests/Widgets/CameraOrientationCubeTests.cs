@@ -1,5 +1,6 @@
 using Studio.Presentation.Camera;
 using Studio.Presentation.Services;
+using Studio.Presentation.UI.Presenters;
 using Studio.Presentation.UI.Views;
 using UnityEngine;
 using Xunit;
@@ -8,10 +9,8 @@ namespace Studio.Tests.Widgets
 {
     public class CameraOrientationCubeTests
     {
-        // The presenter that joins these needs KeyboardShortCutManager, which is not built yet; this checks what it
-        // stands on: the view's pointer position in pixels and the face the shared cube finds there.
         [Fact]
-        public void CubeViewGivesPointerInPixelsAndCubeFindsTheFaceThere()
+        public void AClickOnTheCubeGivesTheOrientationOfTheFaceUnderThePointer()
         {
             HostScene.LoadFirstScene(out _);
             var uiCamera = new GameObject("UI Camera").AddComponent<UnityEngine.Camera>();
@@ -24,22 +23,21 @@ namespace Studio.Tests.Widgets
             texture.height = 64;
             var view = cube.AddComponent<CameraOrientationCubeViewComponent>();
             typeof(CameraOrientationCubeViewComponent).GetField("_textureComponent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(view, texture);
-            Vector2 clicked = default;
-            view.Clicked += p => clicked = p;
+            var presenter = new CameraOrientationCubePresenter(view, new SharedCameraOrientationCubeService());
+            var picked = new System.Collections.Generic.List<CameraOrientation>();
+            presenter.OrientationSelected += picked.Add;
 
+            // The pointer at the view's centre: the cube facing the camera shows its back face, which gives the front
+            // view; turned a quarter, its left face.
             UICamera.currentTouch.pos = new Vector2(320f, 240f);
             UICamera.Notify(cube, "OnClick", null);
+            presenter.CameraRotation = Quaternion.Euler(0f, 90f, 0f);
+            UICamera.Notify(cube, "OnClick", null);
+            // A corner of the view misses the cube.
+            UICamera.currentTouch.pos = new Vector2(289f, 209f);
+            UICamera.Notify(cube, "OnClick", null);
 
-            Assert.Equal(32f, clicked.x, 3);
-            Assert.Equal(32f, clicked.y, 3);
-            var service = new SharedCameraOrientationCubeService();
-            var facing = new IOrientationCube.CubeState { Rotation = Quaternion.identity };
-            Assert.True(service.TryGetHitCubeFaceForClickPoint(facing, clicked / 64f, out var face));
-            Assert.Equal(CubeFace.Back, face);
-            var turned = facing with { Rotation = Quaternion.Inverse(Quaternion.Euler(0f, 90f, 0f)) };
-            Assert.True(service.TryGetHitCubeFaceForClickPoint(turned, clicked / 64f, out face));
-            Assert.Equal(CubeFace.Left, face);
-            Assert.False(service.TryGetHitCubeFaceForClickPoint(facing, new Vector2(0.02f, 0.02f), out _));
+            Assert.Equal(new[] { CameraOrientation.Front, CameraOrientation.Left }, picked);
         }
     }
 }

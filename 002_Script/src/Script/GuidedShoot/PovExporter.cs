@@ -5,5 +5,14 @@ namespace Script.GuidedShoot
     /// </summary>
     public class PovExporter
     {
+        public PovExporter(PovConfig config)
+        {
+            Config = config;
+        }
+
+        /// <summary>
+        /// The render's image, camera and scene settings.
+        /// </summary>
+        public PovConfig Config { get; }
     }
 }

@@ -5,6 +5,8 @@ namespace Script.GuidedShoot
     /// </summary>
     public enum RenderStatus
     {
-        READY
+        READY,
+        RENDERING,
+        DONE
     }
 }

@@ -14,6 +14,11 @@ namespace Script.UI_Script.Viewport
 
         public ViewportBrickControl ViewportBrickControl;
 
+        /// <summary>
+        /// The orbit control of this view's camera rig.
+        /// </summary>
+        public OrbitControl OrbitControl => ViewportCameraRig != null ? ViewportCameraRig.OrbitControl : null;
+
         private void Awake()
         {
             ViewportsManager.Instance.ViewportList.Add(this);
