@@ -77,6 +77,24 @@ namespace Studio.Tests.HomeScreen
         }
 
         [Fact]
+        public void TheTutorialBannerLaunchesTheTutorialAndOnceDismissedStaysHidden()
+        {
+            var container = HomeScreenTabsTests.Scene();
+            var (view, controller, navigation) = HomeTab(container);
+            var banner = (TutorialBannerViewComponent)view.TutorialBannerViewComponent;
+            controller.Activate();
+
+            UI.DialogTests.Click(banner.LaunchTutorialButton);
+            UI.DialogTests.Click(banner.DismissButton);
+            var (again, againController, _) = HomeTab(container);
+            againController.Activate();
+
+            Assert.Equal(new[] { "tutorial" }, navigation.Calls);
+            Assert.False(container.Resolve<Script.Preference.ITutorialBannerPreferences>().ShowBanner.Value);
+            Assert.Equal(DisplayStyle.None, ((TutorialBannerViewComponent)again.TutorialBannerViewComponent).RootElement.style.display.value);
+        }
+
+        [Fact]
         public void SignedOutTheHomeTabHidesLikesAndSuggestsNoIncompleteSets()
         {
             using var backend = BackendStandIn.Start();
