@@ -10,9 +10,9 @@ public class NPSSurveyConfig
     /// </summary>
     private const int k_SurveyIntervalDays = 90;
 
-    public string URL_LogIn { get; set; } = "http://127.0.0.1/nps/login";
+    public string URL_LogIn { get; set; } = "http://127.0.0.1/nps/login?";
 
-    public string URL_LogOut { get; set; } = "http://127.0.0.1/nps/logout";
+    public string URL_LogOut { get; set; } = "http://127.0.0.1/nps/logout?";
 
     /// <summary>
     /// Until one is stored, this start: no invitation on a first run.

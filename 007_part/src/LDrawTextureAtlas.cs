@@ -555,7 +555,7 @@ public class LDrawTextureAtlas
 				}
 				else
 				{
-					stringBuilder.AppendFormat("{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3}\r\n",
+					stringBuilder.AppendFormat("{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3} {16:f3}\r\n",
 						"3", -1,
 						vertexC.x, vertexC.y, -vertexC.z,
 						vertexB.x, vertexB.y, -vertexB.z,

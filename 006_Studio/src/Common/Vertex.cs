@@ -32,7 +32,7 @@ namespace Studio.Common
             v = position;
             this.colorCode = colorCode;
             normal = Vector3.zero;
-            textureUV = Vector2.zero;
+            textureUV = new Vector2(-1f, -1f);
             refIMeshList.Clear();
             refVertexIndexList.Clear();
         }

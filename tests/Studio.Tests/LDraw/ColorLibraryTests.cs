@@ -25,5 +25,20 @@ namespace Studio.Tests.LDraw
             // A mapping row whose LDD code is not in the official file gives no colour.
             Assert.Null(colors.GetStudioColorForLDrawCode(99));
         }
+
+        [Fact]
+        public void BrickLinkAndLddColourIdsMapToLDrawCodes()
+        {
+            var container = LDrawScene.Load(out _);
+            var colors = container.Resolve<IColorLibrary>();
+
+            Assert.Equal(4, colors.GetLDrawColorCodeFromBLId(5));
+            Assert.Equal(47, colors.GetLDrawColorCodeFromBLId(12));
+            Assert.Equal(1, colors.GetLDrawColorCodeFromLDDId(23));
+            Assert.Equal(0, colors.GetLDrawColorCodeFromLDDId(26));
+            // A row without a BrickLink id is not loaded, so its LDD id maps to nothing.
+            Assert.Equal(-1, colors.GetLDrawColorCodeFromLDDId(999));
+            Assert.Equal(-1, colors.GetLDrawColorCodeFromBLId(4));
+        }
     }
 }

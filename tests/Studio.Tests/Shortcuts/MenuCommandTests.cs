@@ -127,6 +127,8 @@ namespace Studio.Tests.Shortcuts
             selection.addToSelection(studio.getAllBricks());
             MenuHandler.Current.HandleCreateIntoSubmodel();
             var subModelPart = Assert.Single(selection.SelectingList);
+            // The new part finds its sub-model through the model library in a later frame.
+            EditorScene.RunFramesUntil(() => subModelPart.Model != null);
 
             MenuHandler.Current.HandleViewSubmodel();
             Assert.Same(subModelPart.Model, file.ActiveModel);
