@@ -237,8 +237,7 @@ public class Preferences_Input : MonoBehaviour {
 	private void HandleShortcutOverwrited(KeyboardShortcutItemT command, string shortcut,
 		KeyboardShortcutItemT oldCommand) {
 		if (oldCommand != KeyboardShortcutItemT.None) {
-			if (m_shortcutItemTypeToItem.ContainsKey(oldCommand))
-				m_shortcutItemTypeToItem[oldCommand].UpdateKeyString("");
+			m_shortcutItemTypeToItem[oldCommand].UpdateKeyString("");
 			m_warningLabel.gameObject.SetActive(true);
 			m_warningLabel.text = "The shortcut was in use by " + oldCommand + " and is now assigned to " +
 			                      command;
