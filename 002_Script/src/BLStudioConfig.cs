@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 /// <summary>
 /// Build-mode settings: tools, selection, palette, currency, snapping and start-up flags.
@@ -66,7 +67,7 @@ public class BLStudioConfig
 
     public string DefaultPalette { get; set; }
 
-    public CurrencyInfo DefaultCurrency { get; set; } = new CurrencyInfo { name = "US Dollar", code = "USD", exRate = 1f };
+    public CurrencyInfo DefaultCurrency { get; set; } = BLCurrencyInfoManager.Instance.getCurrencyInfos().First();
 
     /// <summary>
     /// LDraw colour code that palette items of the main colour (16) are priced and shown in.

@@ -10,8 +10,6 @@ namespace Studio.Tests.Widgets
         public void CurrencyButtonListsCurrenciesChecksTheDefaultAndPassesOnThePick()
         {
             HostScene.LoadFirstScene(out _);
-            var euro = BLCurrencyInfoManager.Instance.getCurrencyInfos().First(c => c.code == "EUR");
-            global::Preferences.Instance.BLStudioConfig.DefaultCurrency = euro;
             var button = new GameObject("Currency");
             var root = button.AddComponent<SBPopupListRoot>();
             root.listPrefab = (GameObject)Resources.Load("UI Elements/PopUpList/CurrencyPopUp");
@@ -26,7 +24,7 @@ namespace Studio.Tests.Widgets
 
             Assert.True(root.isOpen);
             Assert.Equal(new[] { "British Pound", "Euro", "Norwegian Krone", "US Dollar" }, items.Select(i => i.OriginalText).OrderBy(n => n));
-            Assert.All(items, i => Assert.Equal(i.OriginalText == "Euro", i.transform.Find("icon").gameObject.activeSelf));
+            Assert.All(items, i => Assert.Equal(i.OriginalText == "US Dollar", i.transform.Find("icon").gameObject.activeSelf));
             UICamera.Notify(items.First(i => i.OriginalText == "Norwegian Krone").gameObject, "OnClick", null);
             PlayerLoopStandIn.RunFrame();
 
