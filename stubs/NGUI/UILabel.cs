@@ -38,7 +38,26 @@ public class UILabel : UIWidget
 
     public int defaultFontSize => mFontSize;
 
-    public int finalFontSize => mFontSize;
+    // The size the text is printed at: under ShrinkContent, the largest size up to fontSize at which it fits the label.
+    public int finalFontSize
+    {
+        get
+        {
+            int size = mFontSize;
+            int savedSize = NGUIText.fontSize;
+            float savedWidth = NGUIText.rectWidth;
+            NGUIText.rectWidth = mWidth;
+            for (; overflowMethod == Overflow.ShrinkContent && size > 1; --size)
+            {
+                NGUIText.fontSize = size;
+                float h = NGUIText.CalculatePrintedSize(mText, true).y;
+                if (h <= mHeight && (maxLineCount <= 0 || h <= maxLineCount * size)) break;
+            }
+            NGUIText.fontSize = savedSize;
+            NGUIText.rectWidth = savedWidth;
+            return size;
+        }
+    }
 
     // Sets NGUIText's measure to this label's font size and width.
     public void UpdateNGUIText()

@@ -49,8 +49,6 @@ namespace Studio.Tests.HomeScreen
             WaitFor(() => view.Data.WeightInGrams > 0);
             // The three slides are shown empty first, then filled as the images arrive.
             WaitFor(() => view.ModelImageSlideShow.Slides is { Length: 3 } slides && slides.All(s => s.Texture != null));
-            // The three slides are shown empty first, then filled as the images arrive.
-            WaitFor(() => view.ModelImageSlideShow.Slides is { Length: 3 } slides && slides.All(s => s.Texture != null));
 
             UI.DialogTests.Click(view.InstructionLinkList[0].RootElement);
 

@@ -11,17 +11,25 @@ namespace Studio.Tests.SetImport
 {
     public class LoosePartsImportTests
     {
-        [Fact]
-        public void ASetsPartsAreAddedToTheOpenModelAndThoseWithoutAnLDrawNumberAreReported()
+        /// <summary>
+        /// The loose-parts import method of the build-mode scene, with house.ldr open and loaded.
+        /// </summary>
+        private static LEGOSetImportMethodLooseParts OpenHouse(out LDrawStep lastStep)
         {
-            using var backend = BFF.BackendStandIn.Start();
             var container = EditorScene.Load(out var root);
             var studio = container.Resolve<BLStudio>();
             studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
             HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
-            var lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            return container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
+        }
+
+        [Fact]
+        public void ASetsPartsAreAddedToTheOpenModelAndThoseWithoutAnLDrawNumberAreReported()
+        {
+            using var backend = BFF.BackendStandIn.Start();
+            var method = OpenHouse(out var lastStep);
             var before = lastStep.SubParts.Count();
-            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
             var parts = new List<LEGOSetPartInfo>
             {
                 new LEGOSetPartInfo { BLItemNumber = "bx4", LDrawItemNumber = "box4.dat", LDrawColorID = 4, Quantity = 2 },
@@ -50,13 +58,8 @@ namespace Studio.Tests.SetImport
         public void CancellingWhilePartsArePlacedRemovesThosePlacedSoFar()
         {
             using var backend = BFF.BackendStandIn.Start();
-            var container = EditorScene.Load(out var root);
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
-            HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
-            var lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
+            var method = OpenHouse(out var lastStep);
             var before = lastStep.SubParts.Count();
-            var method = container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();
             var parts = new List<LEGOSetPartInfo>
             {
                 new LEGOSetPartInfo { BLItemNumber = "bx4", LDrawItemNumber = "box4.dat", LDrawColorID = 4, Quantity = 1 },

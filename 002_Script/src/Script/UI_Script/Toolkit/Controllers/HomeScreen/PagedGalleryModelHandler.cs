@@ -43,8 +43,6 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
                 HomeScreenController.PageSize, HomeScreenController.PagesPerLoad, HomeScreenController.PagesPerLoad);
         }
 
-        public int LoadedModelCount => _handler.LoadedModelCount;
-
         public void Clear() => _handler.Clear();
 
         public void Refresh(bool loadSavedPosition) => _handler.Refresh(loadSavedPosition);

@@ -61,8 +61,6 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         public IReadOnlyList<TController> Controllers =>
             _models.Select(m => _controllers.TryGetValue(_getKey(m), out var c) ? c : null).Where(c => c != null).ToList();
 
-        public int LoadedModelCount => _models.Count;
-
         public bool HasMore => !_totalCount.HasValue || _models.Count < _totalCount.Value;
 
         public void Clear()

@@ -1,6 +1,5 @@
 using System;
 using Studio.UI;
-using UnityEngine;
 
 namespace Script.UI_Script.Toolkit.Views.HomeScreen
 {
@@ -11,8 +10,6 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
     {
         public event Action LaunchTutorialButtonPressed;
         public event Action DismissButtonPressed;
-
-        public void SetBannerImage(RenderTexture renderedImage);
 
         public void Dismiss();
     }
