@@ -2175,7 +2175,7 @@ public partial class LDrawModel : System.IDisposable
                     // inversion flag is toggled so mirroring is not lost.
                     for (int sub = 0; sub < part.Model.subPartsForDividingVertex.Count; sub++)
                     {
-                        LDrawPart newSubPart = new LDrawPart(part.Model.subPartsForDividingVertex[sub], false, null);
+                        LDrawPart newSubPart = new LDrawPart(part.Model.subPartsForDividingVertex[sub], false, null, true);
                         newSubPart.TransformMatrix = (mat * newSubPart.TransformMatrix);
                         if (part.IsInverted)
                         {
@@ -3207,7 +3207,7 @@ public partial class LDrawModel : System.IDisposable
                 {
                     continue;
                 }
-                verticesList = part.getBoundsVertices(part.TransformMatrix);
+                verticesList = part.GetBoundsVerticesOfVisibleOnly(part.TransformMatrix);
                 if (verticesList != null)
                 {
                     for (int i = 0; i < 8; i++)

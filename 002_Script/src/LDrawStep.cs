@@ -28,7 +28,7 @@ public class LDrawStep
         {
             if (primitive is LDrawPart)
             {
-                addSubPrimitive(new LDrawPart(primitive as LDrawPart, makeANewModel), false);
+                addSubPrimitive(new LDrawPart(primitive as LDrawPart, makeANewModel, null, registerToLoadedFile), false);
             }
             else if (primitive is LDrawLine)
             {

@@ -35,7 +35,7 @@ public class UnityConfiguration : MonoBehaviour {
     string _currentDirectoryPath = null;
     string _patcherUpdateZipFilePath = null;
 
-    INetworkFileService _networkRepository = null;
+    INetworkRepository _networkRepository = null;
     IPartsUpdateService _newPartsUpdater = null;
     PartIdInfoManager _partIdInfoManager = null;
     List<IPhysicsDatabaseService> _physicsDatabaseServices = null;
@@ -92,7 +92,7 @@ public class UnityConfiguration : MonoBehaviour {
         BLBrickMetaInfoManager brickMetaInfoManager,
         IUnityAnalyticsPreferences unityAnalyticsPreferences,
         List<IPhysicsDatabaseService> physicsDatabaseServices,
-        INetworkFileService networkRepository,
+        INetworkRepository networkRepository,
         IReplaceInfoUpdateService replaceInfoUpdater,
         PartIdInfoManager partIdInfoManager,
         PatcherUpdateZipFile patcherUpdateZipFile,

@@ -6,5 +6,5 @@ public class VersionInfoForClient
     /// <summary>
     /// The version as the update server's version file writes it.
     /// </summary>
-    public string version;
+    public Version_Date version;
 }

@@ -16,6 +16,11 @@ public class Version_Date
         return VersionString;
     }
 
+    public string ToStringForDisplay()
+    {
+        return VersionString;
+    }
+
     public static implicit operator Version_Date(string versionString)
     {
         return versionString == null ? null : new Version_Date(versionString);

@@ -1258,7 +1258,7 @@ public class GlobalConnectivityManager {
         zoomScale = 2 / zoomScale;
         int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
         // Holding Shift narrows the search around the mouse from CoarseX15 to CoarseX3 units.
-        if((Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))) {
+        if(KeyboardShortCutManager.IsShift) {
             threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
         }
         threshold = (int)(threshold * zoomScale);
@@ -1397,7 +1397,7 @@ public class GlobalConnectivityManager {
         // the threshold is measured at the test position.
         Vector3 worldMousePos = SelectionManager.Instance.PointingPosInWorld + testPos - draggingPart.Position;
         int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
-        if((Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))) {
+        if(KeyboardShortCutManager.IsShift) {
             threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
         }
         for(int i = 0; i < selectingList.Count; i++) {

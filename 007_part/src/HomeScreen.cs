@@ -79,7 +79,7 @@ public class HomeScreen : MonoBehaviour
     void InitComponents()
     {
         var version = LocalRepository.Instance.getVersionInfo();
-        var versionString = "v" + (version != null ? version.version.ToString() : "null");
+        var versionString = "v" + (version != null ? version.version.ToStringForDisplay() : "null");
         m_VersionLabel.text = versionString;
 
         UpdateContentsForMode();

@@ -86,9 +86,10 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 
 	/// <summary>
 	/// Sub-models are duplicated only when asked to, and generated-mesh models always are, so edits
-	/// to the copy do not reach the original's other users.
+	/// to the copy do not reach the original's other users. registerToLoadedFile goes to the
+	/// duplicated model, as LDrawModel's copy takes it.
 	/// </summary>
-	public LDrawPart(LDrawPart original, bool makeANewModel = false, LDrawFile targetFile = null)
+	public LDrawPart(LDrawPart original, bool makeANewModel = false, LDrawFile targetFile = null, bool registerToLoadedFile = true)
 		: this()
 	{
 		colorCode = original.ColorCode;
@@ -97,7 +98,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		useLOD1 = original.useLOD1;
 		if (original.Model != null && ((original.Model.IsSavedAsSubModel && makeANewModel) || original.model.IsModelForGeneratedMesh))
 		{
-			Model = new LDrawModel(targetFile, original.model);
+			Model = new LDrawModel(targetFile, original.model, registerToLoadedFile: registerToLoadedFile);
 			model.SubscribeForSubModel(this);
 			// The duplicated model may take a different file name, so the part name follows it.
 			partName = model.FileName;
@@ -635,6 +636,28 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 			cachedBoundsVertices = getBoundsVertices(transform);
 		}
 		return cachedBoundsVertices;
+	}
+
+	/// <summary>
+	/// As getBoundsVertices, but a sub-model's box holds only its visible parts.
+	/// </summary>
+	public Vector3[] GetBoundsVerticesOfVisibleOnly(Matrix4x4 newTransform)
+	{
+		if (Model == null || !Model.IsFullyLoaded)
+		{
+			return null;
+		}
+		if (!Model.IsRenderedAsSubModel)
+		{
+			return getBoundsVertices(newTransform);
+		}
+		Vector3[] boundVertices = model.GetBoundVerticesOfVisibleOnly();
+		Vector3[] array = new Vector3[8];
+		for (int i = 0; i < boundVertices.Length; i++)
+		{
+			array[i] = newTransform.MultiplyPoint(boundVertices[i]);
+		}
+		return array;
 	}
 
 	public Vector3 getCenter()

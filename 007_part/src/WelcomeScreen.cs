@@ -28,7 +28,7 @@ public class WelcomeScreen : MonoBehaviour
     {
         // vesion label
         VersionInfoForClient info = LocalRepository.Instance.getVersionInfo();
-        string s_version = "v" + ((info == null) ? "null" : info.version.ToString() );
+        string s_version = "v" + ((info == null) ? "null" : info.version.ToStringForDisplay() );
         m_VersionLabel.text = s_version;
 
         // recent creation texture

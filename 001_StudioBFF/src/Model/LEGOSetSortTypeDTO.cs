@@ -11,12 +11,12 @@ namespace Studio.BFF.Model
     public enum LEGOSetSortTypeDTO
     {
         [EnumMember(Value = "SET")]
-        SET,
+        SET_NAME,
 
         [EnumMember(Value = "RELEASE")]
-        RELEASE,
+        RELEASE_YEAR,
 
         [EnumMember(Value = "PART")]
-        PART
+        PART_COUNT
     }
 }

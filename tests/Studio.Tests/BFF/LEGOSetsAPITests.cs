@@ -24,8 +24,8 @@ namespace Studio.Tests.BFF
             using var backend = BackendStandIn.Start();
             var api = HostScene.LoadFirstScene(out _).Resolve<ILEGOSetsAPI>();
 
-            var all = Run(api.GetLEGOSetsAsync(1, 100, "Town", LEGOSetSortTypeDTO.PART, SortOrderDTO.DESCENDING, 0, null)).Data;
-            var page = Run(api.GetLEGOSetsAsync(2, 2, "Town", LEGOSetSortTypeDTO.PART, SortOrderDTO.DESCENDING, 0, null)).Data;
+            var all = Run(api.GetLEGOSetsAsync(1, 100, "Town", LEGOSetSortTypeDTO.PART_COUNT, SortOrderDTO.DESCENDING, 0, null)).Data;
+            var page = Run(api.GetLEGOSetsAsync(2, 2, "Town", LEGOSetSortTypeDTO.PART_COUNT, SortOrderDTO.DESCENDING, 0, null)).Data;
 
             Assert.True(all.TotalCount > 3);
             Assert.All(all.Sets, s => Assert.StartsWith("Town/", s.CategoryName));
@@ -40,7 +40,7 @@ namespace Studio.Tests.BFF
             using var backend = BackendStandIn.Start();
             var api = HostScene.LoadFirstScene(out _).Resolve<ILEGOSetsAPI>();
 
-            var call = api.GetCollectionLEGOSetsAsync(1, 10, null, LEGOSetSortTypeDTO.SET, SortOrderDTO.ASCENDING, 0, null);
+            var call = api.GetCollectionLEGOSetsAsync(1, 10, null, LEGOSetSortTypeDTO.SET_NAME, SortOrderDTO.ASCENDING, 0, null);
 
             Assert.Equal(401, Assert.Throws<APIException>(() => HostScene.RunFramesUntilDone(call)).ErrorCode);
         }

@@ -25,7 +25,7 @@ namespace Studio.Tests.Services
             EditorScene.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<NPSSurveyInvitationWindow>() != null);
             UnityEngine.Object.FindObjectOfType<NPSSurveyInvitationWindow>().Submit(true);
 
-            var version = container.Resolve<IStudioVersionInfoService>().ClientVersionInfo.version;
+            var version = container.Resolve<IStudioVersionInfoService>().ClientVersionInfo.version.VersionString;
             // The login or logout survey, by the sign-in state earlier tests leave, with the version added.
             Assert.Matches(@"^http://127\.0\.0\.1/nps/log(in|out)\?&hv1=appVersionNo~" + System.Text.RegularExpressions.Regex.Escape(version) + "$", Assert.Single(opened));
             Assert.False(survey.IsShowInvitationDialog);

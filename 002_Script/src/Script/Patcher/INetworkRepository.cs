@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Studio.DataModel.Version;
 
 namespace Script.Patcher
 {

@@ -44,7 +44,7 @@ namespace Script.Services
         {
             return new JObject
             {
-                ["version"] = studioFileInfo.Version?.version,
+                ["version"] = studioFileInfo.Version?.version?.VersionString,
                 ["total_parts"] = studioFileInfo.PartCount
             }.ToString(Newtonsoft.Json.Formatting.None);
         }

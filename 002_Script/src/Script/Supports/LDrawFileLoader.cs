@@ -152,7 +152,7 @@ namespace Script.Supports
 						// Parts saved by older non-editor versions use parse mode 0, everything
 						// else mode 1. This needs .info to be present, since StudioFileInfo is
 						// read here.
-						var isCustomPartsInWorld = loadedLDrawFile.StudioFileInfo.Version.version != "Editor" &&
+						var isCustomPartsInWorld = loadedLDrawFile.StudioFileInfo.Version.version.VersionString != "Editor" &&
 						                       VersionChecker.Compare(loadedLDrawFile.StudioFileInfo.Version.version, "2.24.2_1") < 0;
 						foreach (ZipEntry customPartZipEntry in customPartZipEntries)
 						{

@@ -31,24 +31,24 @@ namespace Studio.DataModel.Version
         /// <summary>
         /// The listed versions after <paramref name="myVersion"/>; all of them when it is not listed.
         /// </summary>
-        public List<string> getNewVersionDates(string myVersion)
+        public List<string> getNewVersionDates(Version_Date myVersion)
         {
-            var index = patchVersionList.IndexOf(myVersion?.Trim());
+            var index = patchVersionList.IndexOf(myVersion?.VersionString.Trim());
             return patchVersionList.GetRange(index + 1, patchVersionList.Count - index - 1);
         }
 
         /// <summary>
         /// A version the server no longer lists is not supported.
         /// </summary>
-        public bool isMyVersionIsValid(string myVersion)
+        public bool isMyVersionIsValid(Version_Date myVersion)
         {
-            return patchVersionList.Contains(myVersion?.Trim());
+            return patchVersionList.Contains(myVersion?.VersionString.Trim());
         }
 
         /// <summary>
         /// The version file marks no update as mandatory; an unlisted version is what forces one.
         /// </summary>
-        public bool isHaveMandatory(string myVersion)
+        public bool isHaveMandatory(Version_Date myVersion)
         {
             return false;
         }

@@ -598,9 +598,9 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
         /// </summary>
         public static string SortTypeValueToDisplayName(LEGOSetSortTypeDTO value) => value switch
         {
-            LEGOSetSortTypeDTO.SET => SortTypeSetNameDisplayName,
-            LEGOSetSortTypeDTO.PART => SortTypePartCountDisplayName,
-            LEGOSetSortTypeDTO.RELEASE => SortTypeReleaseYearDisplayName,
+            LEGOSetSortTypeDTO.SET_NAME => SortTypeSetNameDisplayName,
+            LEGOSetSortTypeDTO.PART_COUNT => SortTypePartCountDisplayName,
+            LEGOSetSortTypeDTO.RELEASE_YEAR => SortTypeReleaseYearDisplayName,
             _ => string.Empty
         };
 
@@ -617,7 +617,7 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
         /// <summary>
         /// These arrays define which values the sort menu offers and in what order.
         /// </summary>
-        public static readonly LEGOSetSortTypeDTO[] SortTypeOrder = { LEGOSetSortTypeDTO.SET, LEGOSetSortTypeDTO.RELEASE, LEGOSetSortTypeDTO.PART };
+        public static readonly LEGOSetSortTypeDTO[] SortTypeOrder = { LEGOSetSortTypeDTO.SET_NAME, LEGOSetSortTypeDTO.RELEASE_YEAR, LEGOSetSortTypeDTO.PART_COUNT };
         public static readonly SortOrderDTO[] SortOrderOrder = { SortOrderDTO.ASCENDING, SortOrderDTO.DESCENDING };
     }
 }
