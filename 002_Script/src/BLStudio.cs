@@ -102,6 +102,14 @@ public class BLStudio : IModelLoaderService
     }
 
     /// <summary>
+    /// Saves the loaded file as BLStudioWrapper does.
+    /// </summary>
+    public void saveModelToLocalFileSystem(string filePath = null)
+    {
+        BLStudioWrapper.Instance.saveModelToLocalFileSystem(filePath);
+    }
+
+    /// <summary>
     /// Reads an .ldr, .mpd, .io or .lxf/.lxfml file and makes it the loaded file; GameWorld then adds its parts over
     /// the next frames. A file that cannot be read is logged and nothing changes.
     /// </summary>

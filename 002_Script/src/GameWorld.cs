@@ -1723,7 +1723,7 @@ public class GameWorld : MonoBehaviour
         IColliderDatabaseService colliderDatabaseService, IConnectivityDatabaseService connectivityDatabaseService, IStudioAnalyticsService studioAnalyticsService,
         TabbarManager tabbarManager, LocalRepository localRepository, IColorLibrary colorLibrary, StudioPathInfoManager studioPathInfoManager, AppPath appDirectoryPath,
         AppDataPath cachedApplicationDataDirectory, IBffAccessTokenService bffAccessTokenService, IReferenceImageService referenceImageService, IMyCollectionPartsPaletteService myCollectionPartsPaletteService,
-        RecentWidget_Factory recentWidgetFactory, ILoadedFileService loadedFileService, [InjectOptional] ILEGOSetImportService setImportService, ILEGOSetInfoService setInfoService, SignalBus signalBus,
+        RecentWidget_Factory recentWidgetFactory, ILoadedFileService loadedFileService, ILEGOSetImportService setImportService, ILEGOSetInfoService setInfoService, SignalBus signalBus,
         IURLOpener urlOpener, IExternalLinksService externalLinksService, INPSService npsService)
     {
         // Current is set here as well, so it is available before Awake runs.

@@ -336,8 +336,7 @@ public class LDrawPathLibrary
     }
 
     /// <summary>
-    /// Adds entries to the LOD1 map without clearing it first. Paths are always combined with the
-    /// LDraw home directory, even when rootPath is the new-parts folder. A line without a tab
+    /// Adds entries to the LOD1 map without clearing it first. A line without a tab
     /// throws, the catch returns false, and entries read before that line remain.
     /// </summary>
     public bool LoadIndexForLOD1(string rootPath)

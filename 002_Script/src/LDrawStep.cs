@@ -161,7 +161,7 @@ public class LDrawStep
         return true;
     }
 
-    public void addSubPrimitive(LDrawPrimitive primitive, bool notifyModified)
+    public void addSubPrimitive(LDrawPrimitive primitive, bool notifyModified = false)
     {
         primitive.ParentStep = this;
         subPrimitives.Add(primitive);

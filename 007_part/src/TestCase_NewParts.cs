@@ -1,5 +1,6 @@
 using System.Collections;
 using Script.Physics;
+using Studio.DataModel.Info;
 
 /// <summary>
 /// Checks every new part marked "7. In TestServer" in the review sheet against the mapping, the
@@ -39,7 +40,7 @@ public class TestCase_NewParts : TestCase
 			}
 
 			// PartInfo
-			var partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(blItemNo);
+			PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(blItemNo);
 			if (partInfo == null)
 			{
 				tempResult = TestResult.Fail;

@@ -30,7 +30,7 @@ public class TestCase_SaveModel : TestCase
 		// Reset before the second open so the wait below tracks the reopened file, not the first
 		// one.
 		isPassProcess = false;
-		BLStudioWrapper.Instance.saveModelToLocalFileSystem(StudioPathInfoManager.AppTestFolderPath + "SaveTestModel.io");
+		BLStudio.Instance.saveModelToLocalFileSystem(StudioPathInfoManager.AppTestFolderPath + "SaveTestModel.io");
 		BLStudio.Instance.openModelByPath(StudioPathInfoManager.AppTestFolderPath + "SaveTestModel.io");
 		while (!isPassProcess)
 		{

@@ -55,7 +55,7 @@ namespace Studio.BFF.API
         private static string Query(int page, int pageSize, string categoryName, LEGOSetSortTypeDTO sortType, SortOrderDTO sortOrder,
             float partNotMissingRatio, string textFilter)
         {
-            return $"?page={page}&pageSize={pageSize}&category={Uri.EscapeDataString(categoryName ?? "")}&sortType={sortType}&sortOrder={sortOrder}" +
+            return $"?page={page}&pageSize={pageSize}&category={Uri.EscapeDataString(categoryName ?? "")}&sortType={Newtonsoft.Json.JsonConvert.SerializeObject(sortType).Trim('"')}&sortOrder={sortOrder}" +
                    $"&partNotMissingRatio={partNotMissingRatio.ToString(CultureInfo.InvariantCulture)}&textFilter={Uri.EscapeDataString(textFilter ?? "")}";
         }
     }

@@ -112,6 +112,27 @@ namespace Studio.Tests.LDraw
             Assert.Equal(new[] { 11, 17 }, written.OrderBy(n => n));
         }
 
+        [Fact]
+        public void AHiddenPartInsideASubModelStaysOutOfTheVisibleBounds()
+        {
+            var container = LDrawScene.Load(out _);
+            var library = container.Resolve<ModelLibrary>();
+            container.Resolve<LDrawPathLibrary>().LibraryMode = 2;
+            var inner = new LDrawModel();
+            inner.initWithLines(new[] { "0 Inner", "0 Name: inner.ldr",
+                "1 16 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat", "1 16 100 0 0 1 0 0 0 1 0 0 0 1 box4.dat" });
+            inner.FileName = "inner.ldr";
+            library.AddSubModel(inner);
+            var outer = new LDrawModel();
+            outer.initWithLines(new[] { "0 Outer", "1 16 0 0 0 1 0 0 0 1 0 0 0 1 inner.ldr" });
+            WaitUntil(() => Loaded(outer) && library.IsModelOptimized(library.GetModelForFileName("box4.dat")));
+
+            inner.SubLDrawPartsList[1].IsHided = true;
+
+            // The outer model's visible box holds the sub-model's visible box only.
+            Assert.Equal(new Vector3(20, 24, 20), outer.GetBoundsOfVisibleOnly().size);
+        }
+
         internal static bool Loaded(LDrawModel model)
         {
             return model.IsFullyLoaded && model.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>()

@@ -49,7 +49,7 @@ namespace PartnerTool.LxfmlSupport
             foreach (var lxfmlGroup in lxfmlDoc.ModelOutlinerRootGroups)
             {
                 var group = CreateGroup(lxfmlGroup, subModels, uniqueBricks);
-                activeModel.addSubPrimitive(@group, false);
+                activeModel.addSubPrimitive(@group);
             }
 
             foreach (var lxfmlBrick in lxfmlDoc.Bricks)
@@ -65,7 +65,7 @@ namespace PartnerTool.LxfmlSupport
                     continue;
                 }
 
-                activeModel.addSubPrimitive(part, false);
+                activeModel.addSubPrimitive(part);
             }
 
             var ldrawModel = new LDrawModel
@@ -113,7 +113,7 @@ namespace PartnerTool.LxfmlSupport
                 foreach (var childGroup in lxfmlGroup.Children)
                 {
                     var childPart = CreateGroup(childGroup, subModels, uniqueBricks);
-                    subModelStep.addSubPrimitive(childPart, false);
+                    subModelStep.addSubPrimitive(childPart);
                 }
             }
 
@@ -135,7 +135,7 @@ namespace PartnerTool.LxfmlSupport
                     continue;
                 }
 
-                subModelStep.addSubPrimitive(lDrawPart, false);
+                subModelStep.addSubPrimitive(lDrawPart);
             }
             
             _modelLibrary.AddSubModel(subModel, false);

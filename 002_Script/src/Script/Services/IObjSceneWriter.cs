@@ -1,15 +1,18 @@
-using System;
 using Cysharp.Threading.Tasks;
 using Studio.DataModel.Info;
+using System;
 using UnityEngine;
 
 namespace Script.Services
 {
     /// <summary>
-    /// Writes the loaded model as a Wavefront .obj with its .mtl beside it.
+    /// Exports the scene as an OBJ file.
     /// </summary>
     public interface IObjSceneWriter
     {
+        /// <summary>
+        /// The matrix is applied to the exported scene. Progress reporting is optional.
+        /// </summary>
         UniTask WriteSceneAsObjAsync(string objPath, Matrix4x4 transform, IProgress<BasicProgressData> progress = null);
     }
 }
