@@ -125,6 +125,11 @@ public class BLStudio : IModelLoaderService
             return;
         }
 
+        if (addToRecentlyOpenedModels)
+        {
+            Preferences.Instance.RecentlyOpenedModels.AddModel(path);
+        }
+
         if (defaultFilePath != null)
         {
             file.FilePath = defaultFilePath;

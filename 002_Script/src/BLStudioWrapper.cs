@@ -14,12 +14,14 @@ public class BLStudioWrapper
 
     private readonly BLStudio _blStudio;
     private readonly SignalBus _signalBus;
+    private readonly Script.Services.IStudioFileInfoService _studioFileInfoService;
 
-    public BLStudioWrapper(BLStudio blStudio, SignalBus signalBus)
+    public BLStudioWrapper(BLStudio blStudio, SignalBus signalBus, Script.Services.IStudioFileInfoService studioFileInfoService)
     {
         Instance = this;
         _blStudio = blStudio;
         _signalBus = signalBus;
+        _studioFileInfoService = studioFileInfoService;
     }
 
     public void openModelByPath(string path, bool setToModified)
@@ -332,12 +334,13 @@ public class BLStudioWrapper
     }
 
     /// <summary>
-    /// Writes the loaded file as LDraw text (zipped for an .io path) to its path, or to the given one, which it then
-    /// takes.
+    /// Writes the loaded file as LDraw text (for an .io path, a zip with everything LDrawFileLoader reads) to its path,
+    /// or to the given one, which it then takes.
     /// </summary>
     public void saveModelToLocalFileSystem(string filePath = null)
     {
         var file = _blStudio.LoadedFile;
+        var sourcePath = file.FilePath;
         if (filePath != null)
         {
             file.FilePath = filePath;
@@ -345,13 +348,48 @@ public class BLStudioWrapper
 
         if (file.FilePath.ToLower().EndsWith(".io"))
         {
-            // An .io file is a zip holding the model's text and its instruction, as LDrawFileLoader reads them.
+            // An .io file is a zip holding the model's text (with hidden flags), its info, thumbnail, instruction with
+            // its images, reference images and custom parts, as LDrawFileLoader reads them.
             using (var zip = new Ionic.Zip.ZipFile())
             {
-                zip.AddEntry("modelv2.ldr", file.Write());
+                zip.AddEntry("modelv2.ldr", file.Write(false));
+                zip.AddEntry(".info", _studioFileInfoService.WriteFileInfoToString(file.StudioFileInfo));
+                if (file.ThumbnailBytes != null)
+                {
+                    zip.AddEntry("thumbnail.png", file.ThumbnailBytes);
+                }
                 if (file.InsData != null)
                 {
+                    file.InsData.ReBuildImageResources();
                     zip.AddEntry("model.ins", file.InsData.write());
+                    foreach (var (imageId, imageData) in file.InsData.ImageResources.ImageIdToDataDic)
+                    {
+                        zip.AddEntry(imageId, imageData);
+                    }
+                }
+                if (file.ReferenceImages.Count > 0)
+                {
+                    // The engine's vectors and rotations are written by their fields, as they are serialized.
+                    zip.AddEntry("referenceImages.json", Newtonsoft.Json.JsonConvert.SerializeObject(file.ReferenceImages,
+                        new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver { IgnoreSerializableAttribute = false } }));
+                    foreach (var image in file.ReferenceImages)
+                    {
+                        zip.UpdateEntry("ReferenceImages/" + image.ImageName, image.TextureData);
+                    }
+                }
+                // The program has no writer for custom parts' connectivity and colliders: they are taken from the
+                // .io file the model was read from.
+                if (sourcePath != null && sourcePath.ToLower().EndsWith(".io") && System.IO.File.Exists(sourcePath))
+                {
+                    using (var source = Ionic.Zip.ZipFile.Read(sourcePath))
+                    {
+                        foreach (var entry in source.Entries.Where(e => e.FileName.StartsWith("CustomParts") && !e.IsDirectory))
+                        {
+                            var stream = new System.IO.MemoryStream();
+                            entry.Extract(stream);
+                            zip.AddEntry(entry.FileName, stream.ToArray());
+                        }
+                    }
                 }
                 zip.Save(file.FilePath);
             }

@@ -100,7 +100,8 @@ public class Ins_MenuHandler : MonoBehaviour
         {
             return;
         }
-        if (string.IsNullOrEmpty(file.FilePath))
+        // Saved in place only as an existing .io file, as a tab closes; otherwise the user picks a path.
+        if (string.IsNullOrEmpty(file.FilePath) || !file.FilePath.ToLower().EndsWith(".io") || !System.IO.File.Exists(file.FilePath))
         {
             HandleSaveAsModel();
             return;

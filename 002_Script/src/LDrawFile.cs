@@ -210,17 +210,17 @@ public class LDrawFile
 
     /// <summary>
     /// The file's text: the main model, then each sub-model, each as a "0 FILE" ... "0 NOFILE"
-    /// block.
+    /// block. Without oldVersion, parts are written as type 10 lines, which keep their hidden flag.
     /// </summary>
-    public string Write()
+    public string Write(bool oldVersion = true)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        MainModel?.writeToBuilder(false, stringBuilder);
+        MainModel?.writeToBuilder(false, stringBuilder, oldVersion);
         foreach (LDrawModel subModel in SubModels)
         {
             if (subModel != MainModel)
             {
-                subModel.writeToBuilder(false, stringBuilder);
+                subModel.writeToBuilder(false, stringBuilder, oldVersion);
             }
         }
         return stringBuilder.ToString();

@@ -11,6 +11,16 @@ public class RecentlyOpenedModels
 
     public List<string> RecentlyOpenedModelPathList { get; set; } = new List<string>();
 
+    /// <summary>
+    /// Puts the path last, as the newest; a path already listed moves there.
+    /// </summary>
+    public void AddModel(string path)
+    {
+        RecentlyOpenedModelPathList.Remove(path);
+        RecentlyOpenedModelPathList.Add(path);
+        onChanged?.Invoke();
+    }
+
     public void RemoveModel(string path)
     {
         if (RecentlyOpenedModelPathList.Remove(path))

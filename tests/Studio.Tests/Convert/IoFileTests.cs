@@ -69,6 +69,82 @@ namespace Studio.Tests.Convert
             Assert.Equal(new[] { "box4.dat", "9999.dat" }, parts.Select(p => p.PartName));
         }
 
+        [Fact]
+        public void SavingAnIoKeepsItsImagesAndAReopenedIoSavesAgain()
+        {
+            var container = EditorScene.Load(out var root);
+            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 box4.dat\n"),
+                ("model.ins", "<Instruction><Pages><Page BgImageId=\"ImageResource/3.png\"><Slot /></Page></Pages></Instruction>"),
+                ("ImageResource/3.png", "page"),
+                ("referenceImages.json", "[{\"ImageName\":\"front.png\",\"Position\":{\"x\":1,\"y\":2,\"z\":3}},{\"ImageName\":\"side.png\"}]"),
+                ("ReferenceImages/front.png", "front"), ("ReferenceImages/side.png", "side"),
+                (".info", "{\"version\":\"2.2.0\",\"total_parts\":2}"), ("CustomParts/parts/mypart.dat", "0 My part\n0 Name: mypart.dat\n"));
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(path);
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+            BLStudioWrapper.Instance.removeBrick(studio.getAllBricks()[0], true);
+
+            MenuHandler.Current.HandleSaveModel();
+            studio.openModelByPath(path);
+            MenuHandler.Current.HandleSaveModel();
+
+            var file = studio.LoadedFile;
+            Assert.Single(studio.getAllBricks());
+            Assert.True(file.CustomModelDic["mypart.dat"].IsCustomModelInIO);
+            Assert.Equal(new[] { ("front.png", "front", 2f), ("side.png", "side", 0f) },
+                file.ReferenceImages.Select(i => (i.ImageName, System.Text.Encoding.ASCII.GetString(i.TextureData), i.Position.y)));
+            Assert.Equal("ImageResource/1.png", file.InsData.PageDataList[0].PageBgImageId);
+            Assert.Equal("page", System.Text.Encoding.ASCII.GetString(file.InsData.PageDataList[0].PageBgImageData));
+            using var zip = ZipFile.OpenRead(path);
+            Assert.Contains("BgImageId=\"ImageResource/1.png\"", new StreamReader(zip.GetEntry("model.ins").Open()).ReadToEnd());
+        }
+
+        [Fact]
+        public void AHiddenPartStaysHiddenWhenItsIoIsSavedAndReopened()
+        {
+            var container = EditorScene.Load(out var root);
+            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 box4.dat\n"));
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(path);
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+            container.Resolve<SelectionManager>().addToSelection(new[] { studio.getAllBricks()[1] });
+            MenuHandler.Current.HandleHideOrShow();
+
+            MenuHandler.Current.HandleSaveModel();
+            studio.openModelByPath(path);
+
+            Assert.Equal(new[] { false, true }, studio.getAllBricks().Select(p => p.IsHided));
+        }
+
+        [Fact]
+        public void SavingAnOpenedLddFileAsksWhereAndLeavesItAsItWas()
+        {
+            var container = EditorScene.Load(out var root);
+            var lxfml = Path.Combine(root, "models", "house.lxfml");
+            File.Copy(Data("house.lxfml"), lxfml, true);
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(lxfml);
+            var saved = Path.Combine(root, "models", "house.io");
+            SFB.StandaloneFileBrowser.Enqueue(saved);
+
+            MenuHandler.Current.HandleSaveModel();
+
+            Assert.Equal(File.ReadAllText(Data("house.lxfml")), File.ReadAllText(lxfml));
+            Assert.Equal(saved, studio.LoadedFile.FilePath);
+            Assert.True(File.Exists(saved));
+        }
+
+        [Fact]
+        public void AnOpenedFileIsTheNewestOfTheRecentlyOpenedModels()
+        {
+            var container = EditorScene.Load(out var root);
+            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n"));
+
+            container.Resolve<BLStudio>().openModelByPath(path);
+
+            Assert.Equal(path, container.Resolve<global::Preferences>().RecentlyOpenedModels.RecentlyOpenedModelPathList.Last());
+        }
+
         private static string Data(string name, [CallerFilePath] string thisFile = null)
         {
             return Path.Combine(Path.GetDirectoryName(thisFile), "Data", name);

@@ -253,6 +253,7 @@ namespace Script.Supports
 					}
 
 					outputStream.Close();
+					loadedLDrawFile.FilePath = _path;
 
 					// thumbnail
 					if (thumbnailZipEntry != null)
@@ -260,7 +261,6 @@ namespace Script.Supports
 						outputStream = new MemoryStream();
 						thumbnailZipEntry.Extract(outputStream);
 						loadedLDrawFile.ThumbnailBytes = outputStream.ToArray();
-						loadedLDrawFile.FilePath = _path;
 						outputStream.Close();
 					}
 
