@@ -98,24 +98,30 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs frames (about frameMilliseconds apart) until Application.Quit is called and not cancelled from
-        /// OnApplicationQuit, or maxFrames have run, or (idleFrames > 0) the loop was idle for idleFrames frames in a row; then calls OnApplicationQuit (if not yet called), saves PlayerPrefs,
-        /// and destroys every object (OnDisable, OnDestroy).
+        /// OnApplicationQuit, or maxFrames have run, or (idleFrames > 0) the loop was idle for idleFrames frames in a row. In the
+        /// last two cases it asks to quit as the engine does when the window closes: it calls OnApplicationQuit, and if that
+        /// cancels the quit, it keeps running frames (up to quitFrames) until the program calls Application.Quit and lets it
+        /// through. Then it saves PlayerPrefs and destroys every object (OnDisable, OnDestroy).
         /// </summary>
-        public static void Run(int maxFrames = int.MaxValue, int frameMilliseconds = 16, int idleFrames = 0)
+        public static void Run(int maxFrames = int.MaxValue, int frameMilliseconds = 16, int idleFrames = 0, int quitFrames = 600)
         {
             EnsureInstalled();
-            bool quitCalled;
             s_InRun = true;
             try
             {
-                quitCalled = RunFrames(maxFrames, frameMilliseconds, idleFrames);
+                if (!RunFrames(maxFrames, frameMilliseconds, idleFrames))
+                {
+                    Lifecycle.CallApplicationQuit();
+                    if (Application.TakeQuitCancelledStandIn() && !RunFrames(quitFrames, frameMilliseconds, 0))
+                        Debug.LogWarning("The program did not quit within " + quitFrames + " frames of being asked to.");
+                }
             }
             finally
             {
                 s_InRun = false;
                 Interlocked.Exchange(ref s_LastFrameTicks, 0);
             }
-            Shutdown(quitCalled);
+            Shutdown();
         }
 
         // Returns whether OnApplicationQuit has been called (for a quit that was not cancelled).
@@ -140,9 +146,8 @@ namespace UnityEngine
             return false;
         }
 
-        static void Shutdown(bool quitCalled)
+        static void Shutdown()
         {
-            if (!quitCalled) Lifecycle.CallApplicationQuit();
             try { PlayerPrefs.Save(); }
             catch (Exception e) { Debug.LogException(e); }
             Lifecycle.DestroySceneObjects(true);

@@ -115,5 +115,20 @@ namespace Studio.Tests.Editor
 
             Assert.Empty(Directory.GetFiles(autoSave, "*.ldr"));
         }
+
+        [Fact]
+        public void ClosingTheWindowRunsTheExitRoutineSoTheNextStartFindsACleanQuitAndTheSettingKept()
+        {
+            var container = EditorScene.Load(out _);
+            var preferences = container.Resolve<global::Preferences>();
+            preferences.BLStudioConfig.SelectionMode = SelectionModeType.Rotate;
+
+            // The frames run out as the user closes the window; the engine then asks the program to quit.
+            UnityEngine.PlayerLoopStandIn.Run(maxFrames: 1);
+
+            preferences.LoadAll();
+            Assert.False(preferences.BLStudioConfig.IsCrashed);
+            Assert.Equal(SelectionModeType.Rotate, preferences.BLStudioConfig.SelectionMode);
+        }
     }
 }
