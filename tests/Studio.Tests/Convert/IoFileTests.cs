@@ -89,6 +89,7 @@ namespace Studio.Tests.Convert
             MenuHandler.Current.HandleSaveModel();
 
             var file = studio.LoadedFile;
+            Assert.Equal(path, file.FilePath);
             Assert.Single(studio.getAllBricks());
             Assert.True(file.CustomModelDic["mypart.dat"].IsCustomModelInIO);
             Assert.Equal(new[] { ("front.png", "front", 2f), ("side.png", "side", 0f) },
