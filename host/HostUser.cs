@@ -1,7 +1,11 @@
-// Stands in for the user answering the program's dialogs (host option --click): about once a second it clicks
-// the first button of an open view, or of an open window on the older widget kit, whose name is one of the given
-// names, in the order given.
+// Stands in for the user clicking (host options --click and --click-in-order): about once a second it clicks the next
+// of the names given in order (each once, as soon as a button of that name can be clicked), else the first button of
+// one of the names given to answer dialogs whenever they show. A user can click only what is shown (no hidden
+// ancestor) and enabled: a view's element, or a widget-kit object that takes clicks (button, the preferences window's
+// SBButton, tab, menu item, event listener) and that no open popup blocks.
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Studio.UI.Services;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -12,6 +16,7 @@ namespace Studio.Host
     public class HostUser : MonoBehaviour
     {
         public List<string> ButtonNames = new List<string>();
+        public List<string> ButtonsInOrder = new List<string>();
 
         private int _frames;
 
@@ -22,39 +27,95 @@ namespace Studio.Host
                 return;
             }
 
+            if (ButtonsInOrder.Count > 0 && Click(ButtonsInOrder[0]))
+            {
+                ButtonsInOrder.RemoveAt(0);
+                return;
+            }
+
             foreach (var name in ButtonNames)
             {
-                foreach (var widgetButton in FindObjectsOfType<UIButton>())
+                if (Click(name))
                 {
-                    if (widgetButton.name == name && widgetButton.gameObject.activeInHierarchy)
-                    {
-                        Debug.Log("The user clicks " + name);
-                        UICamera.Notify(widgetButton.gameObject, "OnClick", null);
-                        return;
-                    }
+                    return;
+                }
+            }
+        }
+
+        private static bool Click(string name)
+        {
+            foreach (var widget in FindObjectsOfType<Transform>())
+            {
+                if (widget.name == name && TakesClick(widget.gameObject))
+                {
+                    Debug.Log("The user clicks " + name);
+                    UICamera.Notify(widget.gameObject, "OnClick", null);
+                    return true;
                 }
             }
 
             var context = FindObjectOfType<SceneContext>();
             if (context == null || context.Container.TryResolve<IViewRootFactory>() is not ViewRootFactory factory)
             {
-                return;
+                return false;
             }
 
-            foreach (var name in ButtonNames)
+            var button = factory.Panel.Query<VisualElement>(name).ToList().FirstOrDefault(IsShown);
+            if (button == null)
             {
-                if (factory.Panel.Q<VisualElement>(name) is { } button)
-                {
-                    Debug.Log("The user clicks " + name);
-                    using (var evt = ClickEvent.GetPooled())
-                    {
-                        evt.target = button;
-                        button.SendEvent(evt);
-                    }
+                return false;
+            }
 
-                    return;
+            Debug.Log("The user clicks " + name);
+            using (var evt = ClickEvent.GetPooled())
+            {
+                evt.target = button;
+                button.SendEvent(evt);
+            }
+
+            return true;
+        }
+
+        private static bool IsShown(VisualElement element)
+        {
+            if (!element.enabledInHierarchy)
+            {
+                return false;
+            }
+
+            for (var e = element; e != null; e = e.parent)
+            {
+                if (!e.visible || e.resolvedStyle.display == DisplayStyle.None)
+                {
+                    return false;
                 }
             }
+
+            return true;
+        }
+
+        private static bool TakesClick(GameObject widget)
+        {
+            if (!widget.activeInHierarchy || UICamera.IsFilteredOut(widget))
+            {
+                return false;
+            }
+
+            var takes = false;
+            foreach (var component in widget.GetComponents<MonoBehaviour>())
+            {
+                if (component is UIButtonColor { isEnabled: false } || component is SBButtonColor { CurrentState: SBButtonColor.State.Disabled })
+                {
+                    return false;
+                }
+
+                for (var type = component.GetType(); component.enabled && !takes && type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    takes = type.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null) != null;
+                }
+            }
+
+            return takes;
         }
     }
 }

@@ -1,9 +1,11 @@
-// The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--automated-test] [--keys KEY,...] [--files FILE...]]`
-// from host/ keeps the program's folders under host/run/ (or DIR); the program itself opens the files named.
+// The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--click-in-order NAME,...]
+// [--pick PATH,...] [--automated-test] [--keys KEY,...] [--files FILE...]]` from host/ keeps the program's folders under
+// host/run/ (or DIR); the program itself opens the files named.
 // It runs until the program quits or nothing is left to do; --quit-after stands in for the user closing the window
 // after that many seconds of frames, --click for the user answering the dialogs with the buttons of those names,
-// --automated-test switches on the program's own automated tests, --keys for the user pressing those keys (e.g.
-// ctrl+c) about once a second once a model is open.
+// --click-in-order for the user clicking those names once each in that order, --pick for the user choosing those
+// paths in the file dialogs (one a dialog, in order), --automated-test switches on the program's own automated tests,
+// --keys for the user pressing those keys (e.g. ctrl+c) about once a second once a model is open.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -32,6 +34,24 @@ namespace Studio.Host
                 rest.RemoveRange(click, 2);
             }
 
+            var inOrder = new List<string>();
+            var clickInOrder = rest.IndexOf("--click-in-order");
+            if (clickInOrder >= 0)
+            {
+                inOrder.AddRange(rest[clickInOrder + 1].Split(','));
+                rest.RemoveRange(clickInOrder, 2);
+            }
+
+            var pick = rest.IndexOf("--pick");
+            if (pick >= 0)
+            {
+                foreach (var path in rest[pick + 1].Split(','))
+                {
+                    SFB.StandaloneFileBrowser.Enqueue(path);
+                }
+                rest.RemoveRange(pick, 2);
+            }
+
             StudioHost.AutomatedTestOn = rest.Remove("--automated-test");
             var keys = new List<string>();
             var keysAt = rest.IndexOf("--keys");
@@ -44,10 +64,11 @@ namespace Studio.Host
             var root = rest.IndexOf("--root");
             StudioHost.Prepare(root >= 0 ? rest[root + 1] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
-            if (clicks.Count > 0)
+            if (clicks.Count > 0 || inOrder.Count > 0)
             {
                 var user = new GameObject("HostUser").AddComponent<HostUser>();
                 user.ButtonNames = clicks;
+                user.ButtonsInOrder = inOrder;
                 Object.DontDestroyOnLoad(user.gameObject);
             }
             if (keys.Count > 0)
