@@ -144,14 +144,24 @@ public class BLStudio : IModelLoaderService
     }
 
     /// <summary>
-    /// Opens a new file holding one empty model.
+    /// Opens a new file holding one empty model; done once the scene has loaded it (its progress box closed).
     /// </summary>
-    public UniTask newEmptyModel()
+    public async UniTask newEmptyModel()
     {
         var file = new LDrawFile();
         file.initWithLines(new[] { "0 Untitled Model", "0 Name: " + _tabbarManager.NewUntitledFileName() });
-        openModelByLDrawFile(file);
-        return UniTask.CompletedTask;
+        var loaded = new UniTaskCompletionSource();
+        void HandleLoaded() => loaded.TrySetResult();
+        _signalBus.Subscribe<FileFullyLoadedSignal>(HandleLoaded);
+        try
+        {
+            openModelByLDrawFile(file);
+            await loaded.Task;
+        }
+        finally
+        {
+            _signalBus.TryUnsubscribe<FileFullyLoadedSignal>(HandleLoaded);
+        }
     }
 
     /// <summary>

@@ -60,9 +60,10 @@ namespace Studio.Tests.Editor
             var loaded = 0;
             container.Resolve<SignalBus>().Subscribe<FileFullyLoadedSignal>(() => loaded++);
 
-            container.Resolve<BLStudio>().newEmptyModel();
-            EditorScene.RunFramesUntil(() => loaded > 0);
+            // Done once the scene has loaded it, so what follows (a set import) finds it in place.
+            HostScene.RunFramesUntilDone(container.Resolve<BLStudio>().newEmptyModel());
 
+            Assert.Equal(1, loaded);
             Assert.Empty(GameWorld.Current.LDrawPartToDrawableElementDic);
             Assert.Single(container.Resolve<TabbarManager>().OpenedLDrawFileList);
         }
