@@ -1,7 +1,8 @@
 // Stand-in for the sign-in service (OpenID Connect provider, account pages, avatar and display-name services) that
 // the integration SDK uses. Listens on 127.0.0.1 only: HTTPS for the configuration documents (the SDK accepts them over
 // HTTPS only; the certificate is made at start) and HTTP for the rest. Accounts come from data/accounts.json; tokens are
-// RS256 JWTs signed with a key made at start.
+// RS256 JWTs signed with a key made at the first start; given a state file, the key and the refresh tokens issued are
+// kept in it, so tokens saved by a signed-in user still hold at the next start.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,6 +30,7 @@ namespace Studio.Stubs.SignIn
         readonly int _httpsPort, _httpPort;
         readonly RSA _key = RSA.Create(2048);
         readonly string _kid = Guid.NewGuid().ToString("N");
+        readonly string _stateFile;
         readonly JObject _application;
         readonly List<Account> _accounts;
         readonly ConcurrentDictionary<string, Grant> _codes = new ConcurrentDictionary<string, Grant>();
@@ -38,13 +40,25 @@ namespace Studio.Stubs.SignIn
         readonly ConcurrentDictionary<string, DeviceGrant> _deviceCodes = new ConcurrentDictionary<string, DeviceGrant>();
         WebApplication _app;
 
-        public SignInServer(int httpsPort, int httpPort, string dataFolder)
+        public SignInServer(int httpsPort, int httpPort, string dataFolder, string stateFile = null)
         {
             _httpsPort = httpsPort;
             _httpPort = httpPort;
             _application = JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "application.json")));
             _accounts = JsonConvert.DeserializeObject<List<Account>>(File.ReadAllText(Path.Combine(dataFolder, "accounts.json")));
             Certificate = MakeCertificate();
+            _stateFile = stateFile;
+            if (_stateFile != null && File.Exists(_stateFile))
+            {
+                var state = JObject.Parse(File.ReadAllText(_stateFile));
+                _key.ImportFromPem((string)state["key"]);
+                _kid = (string)state["kid"];
+                foreach (var token in (JObject)state["refresh_tokens"])
+                {
+                    var account = _accounts.FirstOrDefault(a => a.Sub == (string)token.Value);
+                    if (account != null) _refreshTokens[token.Key] = account;
+                }
+            }
         }
 
         /// <summary>Seconds an access token lives (the SDK refreshes it once expired).</summary>
@@ -406,11 +420,27 @@ namespace Studio.Stubs.SignIn
             };
             var refresh = RandomToken();
             _refreshTokens[refresh] = account;
+            SaveState();
             return new JObject
             {
                 ["id_token"] = Jwt(id), ["access_token"] = Jwt(access), ["refresh_token"] = refresh,
                 ["expires_in"] = accessSeconds, ["token_type"] = "Bearer", ["scope"] = (string)_application["Scopes"]
             };
+        }
+
+        // Keeps the signing key and the refresh tokens (by account) in the state file, if one was given.
+        void SaveState()
+        {
+            if (_stateFile == null) return;
+            lock (_refreshTokens)
+            {
+                var state = new JObject
+                {
+                    ["kid"] = _kid, ["key"] = _key.ExportRSAPrivateKeyPem(),
+                    ["refresh_tokens"] = new JObject(_refreshTokens.Select(t => new JProperty(t.Key, t.Value.Sub)))
+                };
+                File.WriteAllText(_stateFile, state.ToString());
+            }
         }
 
         string Jwt(JObject payload)
