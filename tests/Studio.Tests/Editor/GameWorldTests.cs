@@ -60,9 +60,10 @@ namespace Studio.Tests.Editor
             var loaded = 0;
             container.Resolve<SignalBus>().Subscribe<FileFullyLoadedSignal>(() => loaded++);
 
-            container.Resolve<BLStudio>().newEmptyModel();
-            EditorScene.RunFramesUntil(() => loaded > 0);
+            // Done once the scene has loaded it, so what follows (a set import) finds it in place.
+            HostScene.RunFramesUntilDone(container.Resolve<BLStudio>().newEmptyModel());
 
+            Assert.Equal(1, loaded);
             Assert.Empty(GameWorld.Current.LDrawPartToDrawableElementDic);
             Assert.Single(container.Resolve<TabbarManager>().OpenedLDrawFileList);
         }
@@ -114,6 +115,21 @@ namespace Studio.Tests.Editor
             UnityEngine.PlayerLoopStandIn.Run(maxFrames: 50);
 
             Assert.Empty(Directory.GetFiles(autoSave, "*.ldr"));
+        }
+
+        [Fact]
+        public void ClosingTheWindowRunsTheExitRoutineSoTheNextStartFindsACleanQuitAndTheSettingKept()
+        {
+            var container = EditorScene.Load(out _);
+            var preferences = container.Resolve<global::Preferences>();
+            preferences.BLStudioConfig.SelectionMode = SelectionModeType.Rotate;
+
+            // The frames run out as the user closes the window; the engine then asks the program to quit.
+            UnityEngine.PlayerLoopStandIn.Run(maxFrames: 1);
+
+            preferences.LoadAll();
+            Assert.False(preferences.BLStudioConfig.IsCrashed);
+            Assert.Equal(SelectionModeType.Rotate, preferences.BLStudioConfig.SelectionMode);
         }
     }
 }
