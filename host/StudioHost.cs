@@ -297,6 +297,10 @@ namespace Studio.Host
                 new GameObject("Tabbar").AddComponent(tabbar);
             }
 
+            // The step list and the building palette (which Escape collapses before it deselects).
+            new GameObject("StepList").AddComponent<StepList>();
+            new GameObject("BuildingPalettePanel").AddComponent<BuildingPalettePanel>();
+
             // The off-screen world that draws the recent-parts window's thumbnails.
             new GameObject("RenderTextureWorld").AddComponent<RenderTextureWorld>();
 

@@ -171,9 +171,12 @@ public class BLStudio : IModelLoaderService
         _loadedFileServiceSetter.ClearLoadedFile();
     }
 
+    /// <summary>
+    /// Puts the part into the active model's current step (LastStep), at its end.
+    /// </summary>
     public void addBrick(LDrawPart part)
     {
-        var step = LoadedFile.ActiveModel.Steps[LoadedFile.ActiveModel.Steps.Count - 1];
+        var step = LoadedFile.ActiveModel.LastStep;
         BLStudioWrapper.Instance.insertBrick(step, part, step.SubPrimitives.Count, true, true);
     }
 

@@ -8,7 +8,7 @@ public class Ins_StepEditor : MonoBehaviour
     public static Ins_StepEditor Current { get; private set; }
 
     /// <summary>
-    /// The step shown and edited.
+    /// The step shown and edited: the open model's first step when the editor opens.
     /// </summary>
     public LDrawStep CurrentStep { get; set; }
 
@@ -26,6 +26,7 @@ public class Ins_StepEditor : MonoBehaviour
     private void Awake()
     {
         Current = this;
+        CurrentStep = BLStudio.Instance.LoadedFile.MainModel.Steps[0];
     }
 
     private void OnDestroy()

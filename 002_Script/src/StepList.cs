@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -7,12 +8,35 @@ public class StepList : MonoBehaviour
 {
     public static StepList current { get; private set; }
 
+    /// <summary>
+    /// The steps selected in the list: the step the current step last moved to.
+    /// </summary>
+    public List<LDrawStep> SelectingStepList { get; } = new List<LDrawStep>();
+
     public void clearSelctingStepList()
     {
+        SelectingStepList.Clear();
     }
 
+    /// <summary>
+    /// Moves the open model's current step, the one new parts go into (its LastStep), by offset steps and selects
+    /// it in the list; not before the first step or past the last.
+    /// </summary>
     public void MoveCurrentStep(int offset)
     {
+        var model = BLStudio.Instance.LoadedFile?.ActiveModel;
+        if (model == null)
+        {
+            return;
+        }
+        var index = model.Steps.IndexOf(model.LastStep) + offset;
+        if (index < 0 || index >= model.Steps.Count)
+        {
+            return;
+        }
+        model.LastStep = model.Steps[index];
+        SelectingStepList.Clear();
+        SelectingStepList.Add(model.LastStep);
     }
 
     private void Awake()

@@ -55,6 +55,71 @@ namespace Studio.Tests.Instructions
             Assert.Same(file.InsData.PageDataList, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList);
         }
 
+        private static void Press(KeyCode key)
+        {
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+            PlayerLoopStandIn.RunFrame();
+        }
+
+        [Fact]
+        public void TheStepEditorOpensAtTheModelsFirstStepAndDGoesToTheNext()
+        {
+            InstructionScene.Load(out var file, false);
+            MenuHandler.Current.HandleInstMaker();
+            PlayerLoopStandIn.RunFrame();
+            Assert.Same(file.MainModel.Steps[0], Ins_StepEditor.Current.CurrentStep);
+
+            Press(KeyCode.D);
+
+            Assert.Same(file.MainModel.Steps[1], Ins_StepEditor.Current.CurrentStep);
+        }
+
+        [Fact]
+        public void MoveStepToFirstPutsTheShownStepFirstAndNothingGoesBeforeTheFirst()
+        {
+            StepEditor(out var file, out _);
+            var steps = file.MainModel.Steps;
+            var wheels = steps[1];
+            var shortcuts = Ins_KeyboardShortCutManager.current;
+            shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["f"] = KeyboardShortcutItemT.stepEditor_MoveToFirstStep });
+            file.IsModified = false;
+
+            Press(KeyCode.F);
+            Assert.Equal(new[] { wheels, steps[1], steps[2] }, steps.ToArray());
+            Assert.True(file.IsModified);
+            Assert.StartsWith("1 16 -40.000000 24.000000", file.Write().Split("\r\n").First(l => l.StartsWith("1 ")));
+
+            // Ctrl+A moves the shown step one up: it is first already.
+            var order = steps.ToArray();
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Press(KeyCode.A);
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+            Assert.Equal(order, steps.ToArray());
+        }
+
+        [Fact]
+        public void TheSelectedPartMovesToThePreviousStepAndUndoPutsItBack()
+        {
+            StepEditor(out var file, out _);
+            var steps = file.MainModel.Steps;
+            var wheel = steps[1].SubParts.First();
+            SelectionManager.Instance.addToSelection(new[] { wheel });
+
+            Ins_StepEditor_Viewport_UI.MoveSelectingBrickToPrevStep(false);
+            Assert.Same(steps[0], wheel.ParentStep);
+            Assert.True(file.IsModified);
+
+            UndoRedoManager.Instance.Undo();
+            Assert.Same(steps[1], wheel.ParentStep);
+            Assert.Equal(2, steps[1].SubParts.Count());
+        }
+
         [Fact]
         public void TheOpenedModelHasItsInstructionWithOnePageAStep()
         {

@@ -150,5 +150,42 @@ namespace Studio.Tests.Shortcuts
             studio.addBrick(part);
             Assert.Same(studio.LoadedFile.ActiveModel.Steps.Last(), part.ParentStep);
         }
+
+        [Fact]
+        public void TheStepKeysChooseTheStepNewPartsGoInto()
+        {
+            OpenHouse(out var studio);
+            var steps = studio.LoadedFile.ActiveModel.Steps;
+            var shortcuts = KeyboardShortCutManager.current;
+            shortcuts.UpdateShortcut(new System.Collections.Generic.Dictionary<string, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic)
+            {
+                ["shift+ctrl+u"] = Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.GotoPreviousStep
+            });
+
+            Input.SetKey(KeyCode.LeftShift, true);
+            try
+            {
+                PressCtrl(KeyCode.U);
+                PressCtrl(KeyCode.U);
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftShift, false);
+            }
+            var part = new LDrawPart(studio.getAllBricks()[0]);
+            studio.addBrick(part);
+
+            Assert.Same(steps[0], part.ParentStep);
+            Assert.Equal(new[] { steps[0] }, StepList.current.SelectingStepList);
+            // Escape collapses the building palette, then deselects the parts and the step list.
+            SelectionManager.Instance.addToSelection(new[] { part });
+            for (var i = 0; i < 2; i++)
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Escape });
+                PlayerLoopStandIn.RunFrame();
+            }
+            Assert.Empty(SelectionManager.Instance.SelectingList);
+            Assert.Empty(StepList.current.SelectingStepList);
+        }
     }
 }
