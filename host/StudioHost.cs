@@ -266,6 +266,19 @@ namespace Studio.Host
             viewport.ViewportCamera_go = new GameObject("ViewportCamera");
             viewport.ViewportCamera_go.AddComponent<Camera>();
             viewport.ViewportCamera_go.transform.SetParent(viewport.transform, false);
+            // Its camera rig: the orbit control moves the view's camera, from which rays are cast.
+            viewport.ViewportCameraRig = viewport.gameObject.AddComponent<ViewportCameraRig>();
+            viewport.ViewportCameraRig.OrbitControl = viewport.ViewportCamera_go.AddComponent<OrbitControl>();
+            viewport.ViewportCameraRig.RaycastCamera = viewport.ViewportCamera_go.GetComponent<Camera>();
+            viewport.ViewportBrickControl = viewport.gameObject.AddComponent<ViewportBrickControl>();
+            // The user's pointer rests on the 3D view.
+            ViewportsManager.Instance.HoverViewport = viewport;
+            // The building palette with its search box.
+            var palette = new GameObject("BuildingPalettePanel").AddComponent<BuildingPalettePanel>();
+            var searchBox = new GameObject("SearchBox");
+            searchBox.transform.SetParent(palette.transform, false);
+            searchBox.AddComponent<UIInput>();
+            searchBox.AddComponent<SearchBox>();
             // The widget kit's UI root with the overlay panels the dialogs open on.
             NguiPrefabs.ComposeUIRoot();
 

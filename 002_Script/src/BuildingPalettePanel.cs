@@ -1,13 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// The building palette panel of the build-mode scene; Current is set while it is open. Its parts list is in no file of the first commit, so only its collapsed state is kept.
+/// The building palette panel of the build-mode scene; Current is set while it is open. Its parts list is in no file of the first commit, so only its collapsed state (collapsed at the start) and its mode are kept.
 /// </summary>
 public class BuildingPalettePanel : MonoBehaviour
 {
     public static BuildingPalettePanel Current { get; private set; }
 
-    public bool IsCollapsed { get; private set; }
+    public bool IsCollapsed { get; private set; } = true;
+
+    /// <summary>
+    /// True while a part picked replaces the selected parts; false while it is added to the model.
+    /// </summary>
+    public bool IsReplaceMode { get; private set; }
 
     public void collapse()
     {
@@ -21,6 +26,7 @@ public class BuildingPalettePanel : MonoBehaviour
 
     public void SwitchBuildingPaletteMode()
     {
+        IsReplaceMode = !IsReplaceMode;
     }
 
     /// <summary>
@@ -28,6 +34,7 @@ public class BuildingPalettePanel : MonoBehaviour
     /// </summary>
     public void ShowReplaceMode()
     {
+        IsReplaceMode = true;
     }
 
     private void Awake()

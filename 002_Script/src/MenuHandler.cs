@@ -480,6 +480,7 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleSetAsOrigin(OrbitControl orbitControl, Vector3 origin)
     {
+        orbitControl.setOrigin(origin);
     }
 
     public void HandleEnterFullScreen()

@@ -1,14 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// The parts search box of the building palette; Current is set while it is shown.
+/// The parts search box of the building palette, on the text field it reads; Current is set while it is shown.
 /// </summary>
 public class SearchBox : MonoBehaviour
 {
     public static SearchBox Current { get; private set; }
 
+    /// <summary>
+    /// Gives the text field the keyboard focus, or takes it away.
+    /// </summary>
     public void setFocus(bool isFocused)
     {
+        GetComponent<UIInput>().isSelected = isFocused;
     }
 
     /// <summary>

@@ -23,11 +23,7 @@ namespace Studio.Tests.Shortcuts
             var part = studio.getAllBricks()[0];
             container.Resolve<SelectionManager>().addToSelection(new[] { part });
             // The camera turned a quarter about the vertical: its right is world back (-z), its left world forward.
-            var rig = ViewportsManager.Instance.CurrentViewport.ViewportCameraRig =
-                new GameObject("CameraRig").AddComponent<ViewportCameraRig>();
-            rig.OrbitControl = rig.gameObject.AddComponent<OrbitControl>();
-            rig.RaycastCamera = new GameObject("RaycastCamera").AddComponent<Camera>();
-            rig.RaycastCamera.transform.rotation = Quaternion.Euler(0, 90, 0);
+            ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.RaycastCamera.transform.rotation = Quaternion.Euler(0, 90, 0);
             var unit = container.Resolve<global::Preferences>().BLStudioConfig.GridType.UnitValueXZ();
 
             // The left arrow moves the part one grid step to the camera's left, not along world x.

@@ -21,6 +21,19 @@ namespace Studio.Tests.Startup
         }
 
         [Fact]
+        public void TheInstallMapsColoursAndTheLibrarysPartAndGivesItsConnectivity()
+        {
+            var container = HostScene.LoadFirstScene(out _);
+
+            // LDD's bright red is LDraw red; box4.dat is catalogue item bx4 and has its studs.
+            Assert.Equal(4, container.Resolve<Studio.Application.Services.IColorLibrary>().GetLDrawColorCodeFromLDDId(21));
+            Assert.Equal("bx4", container.Resolve<Studio.Application.Services.IPartInfoService>().GetFirstMappingInfoFromLDraw("box4.dat").BLItemNo);
+            var connectivity = container.Resolve<Script.Physics.ConnectivityDatabaseService>();
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => connectivity.IsPhysicsForModelLoaded("box4.dat"));
+            Assert.Equal(2, connectivity.GetPhysicsListForModel("box4.dat").Count);
+        }
+
+        [Fact]
         public void InjectingSequenceResolvesItsStepsInASubContainer()
         {
             var container = HostScene.LoadFirstScene(out _);

@@ -1,0 +1,53 @@
+using System.IO;
+using Script.Preference;
+using Studio.Tests.Editor;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests.Shortcuts
+{
+    public class SceneKeysTests
+    {
+        private static void Press(KeyCode key, KeyCode modifier)
+        {
+            Input.SetKey(modifier, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(modifier, false);
+            }
+        }
+
+        [Fact]
+        public void TheSceneKeysSetTheOriginDeselectSwitchThePaletteAndFocusTheSearch()
+        {
+            // A user who does not open the home screen on start, with the second part selected.
+            LDraw.LDrawScene.Load(out var root);
+            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
+            var container = EditorScene.LoadBuildMode();
+            var studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            PlayerLoopStandIn.RunFrame();
+            var selection = container.Resolve<SelectionManager>();
+            var part = studio.getAllBricks()[1];
+            selection.addToSelection(new[] { part });
+
+            // Shift+F: the camera turns about the selected part.
+            Press(KeyCode.F, KeyCode.LeftShift);
+            Assert.Equal(part.Position, ViewportsManager.Instance.HoverViewport.OrbitControl.Origin);
+            // Escape, with the palette collapsed, deselects.
+            Press(KeyCode.Escape, KeyCode.None);
+            Assert.Equal(0, selection.SelectingCount);
+            // Ctrl+R switches the palette to replacing parts; Ctrl+F puts the keyboard in its search box.
+            Press(KeyCode.R, KeyCode.LeftControl);
+            Assert.True(BuildingPalettePanel.Current.IsReplaceMode);
+            Press(KeyCode.F, KeyCode.LeftControl);
+            Assert.True(KeyboardShortCutManager.IsFocusInTextBox());
+        }
+    }
+}
