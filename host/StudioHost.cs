@@ -224,6 +224,34 @@ namespace Studio.Host
         }
 
         /// <summary>
+        /// The instruction maker's shipped keyboard shortcuts as its asset lists them: Escape, delete, its edit commands on
+        /// both platforms' keys, and its file commands' Windows keys.
+        /// </summary>
+        private static Script.Services.StaticKeyboardShortcutsScriptableObject InsStaticKeyboardShortcutsAsset()
+        {
+            var asset = ScriptableObject.CreateInstance<Script.Services.StaticKeyboardShortcutsScriptableObject>();
+            void Add(string keyString, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item) =>
+                asset.KeyboardShortcutsList.Add(new Script.Services.StaticKeyboardShortcutsScriptableObject.KeyboardShortcutPair { KeyString = keyString, KeyboardShortcutItem = item });
+
+            Add("Escape", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.etc_Esc);
+            Add("Delete", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.object_Delete);
+            Add("Backspace", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.object_Delete);
+            foreach (var modifier in new[] { "Ctrl+", "Cmd+" })
+            {
+                Add(modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Undo);
+                Add("Shift+" + modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Redo);
+                Add(modifier + "X", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Cut);
+                Add(modifier + "C", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Copy);
+                Add(modifier + "V", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Paste);
+            }
+            Add("Ctrl+Y", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Redo);
+            Add("Ctrl+O", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Open);
+            Add("Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Save);
+            Add("Shift+Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_SaveAs);
+            return asset;
+        }
+
+        /// <summary>
         /// A preferences asset with its flag assets, each kept under the asset's and the field's name.
         /// </summary>
         private static T PreferencesAsset<T>(params string[] fields) where T : ScriptableObject
@@ -336,11 +364,15 @@ namespace Studio.Host
         }
 
         /// <summary>
-        /// The instruction maker's screen, as its scene holds it: the step editor and the page design, the main
-        /// menu, the menu handler and the keyboard shortcuts. It works on the file the build mode has open.
+        /// The instruction maker's screen, as its scene holds it: its own context (the instruction maker's mode and
+        /// fixed keys), the step editor and the page design, the main menu, the menu handler and the keyboard
+        /// shortcuts. It works on the file the build mode has open.
         /// </summary>
         public static void ComposeInstructionMaker(GameObject maker)
         {
+            var installer = maker.AddComponent<InstructionMakerMonoInstaller>();
+            SetField(installer, "_staticKeyboardShortcuts", InsStaticKeyboardShortcutsAsset());
+            maker.AddComponent<GameObjectContext>().Installers.Add(installer);
             maker.AddComponent<InstructionModeUIManager>();
             maker.AddComponent<Ins_StepEditor>();
             maker.AddComponent<Ins_StepEditor_Viewport>();

@@ -1,4 +1,5 @@
-// Stand-in for Zenject: DiContainer.InstantiatePrefabResource, a prefab from Resources made with its components injected.
+// Stand-in for Zenject: DiContainer.InstantiatePrefabResource, a prefab from Resources made with its components injected
+// (from its own GameObjectContext's container when it has one).
 using UnityEngine;
 
 namespace Zenject
@@ -17,9 +18,20 @@ namespace Zenject
             prefab.SetActive(false);
             var instance = (GameObject)Object.Instantiate(prefab);
             prefab.SetActive(wasActive);
+            var context = instance.GetComponent<GameObjectContext>();
+            var container = this;
+            if (context != null)
+            {
+                context.Install(this);
+                container = context.Container;
+            }
             foreach (var behaviour in instance.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                Inject(behaviour);
+                container.Inject(behaviour);
+            }
+            if (context != null)
+            {
+                context.Run();
             }
             instance.SetActive(wasActive);
             return instance;

@@ -141,6 +141,30 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
+        public void CtrlSInTheInstructionMakerWritesTheIoWithItsInstruction()
+        {
+            // The wagon, saved as an .io once, open in the instruction maker.
+            var container = StepEditor(out var file, out _);
+            var io = System.IO.Path.ChangeExtension(file.FilePath, ".io");
+            container.Resolve<BLStudioWrapper>().saveModelToLocalFileSystem(io);
+            System.IO.File.Delete(io);
+
+            Input.SetKey(KeyCode.LeftControl, true);
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.S });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.LeftControl, false);
+            }
+
+            using var zip = Ionic.Zip.ZipFile.Read(io);
+            Assert.True(zip.ContainsEntry("model.ins"));
+        }
+
+        [Fact]
         public void APartsPreviewOnThePageGrowsWithItsScale()
         {
             StepEditor(out var file, out _);
