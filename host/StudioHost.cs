@@ -338,9 +338,8 @@ namespace Studio.Host
                 new GameObject("Tabbar").AddComponent(tabbar);
             }
 
-            // The step list and the building palette (which Escape collapses before it deselects).
+            // The step list.
             new GameObject("StepList").AddComponent<StepList>();
-            new GameObject("BuildingPalettePanel").AddComponent<BuildingPalettePanel>();
 
             // The off-screen world that draws the recent-parts window's thumbnails.
             new GameObject("RenderTextureWorld").AddComponent<RenderTextureWorld>();

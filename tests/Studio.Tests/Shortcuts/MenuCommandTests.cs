@@ -177,13 +177,10 @@ namespace Studio.Tests.Shortcuts
 
             Assert.Same(steps[0], part.ParentStep);
             Assert.Equal(new[] { steps[0] }, StepList.current.SelectingStepList);
-            // Escape collapses the building palette, then deselects the parts and the step list.
+            // Escape deselects the parts and the step list.
             SelectionManager.Instance.addToSelection(new[] { part });
-            for (var i = 0; i < 2; i++)
-            {
-                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Escape });
-                PlayerLoopStandIn.RunFrame();
-            }
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Escape });
+            PlayerLoopStandIn.RunFrame();
             Assert.Empty(SelectionManager.Instance.SelectingList);
             Assert.Empty(StepList.current.SelectingStepList);
         }
