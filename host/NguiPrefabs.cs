@@ -72,6 +72,32 @@ namespace Studio.Host
                 Button(panel, "No", "No");
                 root.AddComponent<YesNoWindow>();
             });
+            Resources.RegisterPrefab("UI Elements/SaveNoCancelMessageDialog", root =>
+            {
+                var panel = Window(root, "PopUpMessage");
+                Child(panel, "Msg").AddComponent<UILabel>();
+                Button(panel, "Save", "Save");
+                Button(panel, "Don't Save", "Don't Save");
+                Button(panel, "Cancel", "Cancel");
+                root.AddComponent<SaveNoCancelMessageDialog>();
+            });
+            Resources.RegisterPrefab("UI Elements/NPSSurveyInvitationWindow", root =>
+            {
+                var panel = Window(root, "PopUpMessage");
+                Child(panel, "Msg").AddComponent<UILabel>().text = "Would you take a short survey about the program?";
+                Button(panel, "Yes", "Yes");
+                Button(panel, "No", "No");
+                root.AddComponent<NPSSurveyInvitationWindow>();
+            });
+            // The colour picker: the colour as text (#RRGGBB or a colour name), Okay and Cancel.
+            Resources.RegisterPrefab("UI Elements/ColorPickerDialog", root =>
+            {
+                var panel = Window(root, "PopUpMessage");
+                Child(panel, "ColorInput").AddComponent<UIInput>();
+                Button(panel, "Okay", "Okay");
+                Button(panel, "Cancel", "Cancel");
+                root.AddComponent<ColorPickerDialog>();
+            });
             Resources.RegisterPrefab("UI Elements/PopUpList/MenuItem_Style1", root =>
             {
                 root.AddComponent<UIWidget>().height = 24;

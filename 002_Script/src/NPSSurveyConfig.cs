@@ -1,7 +1,11 @@
 using System;
+using Newtonsoft.Json;
+using Script.Services;
+using Zenject;
 
 /// <summary>
-/// The satisfaction survey: its links for signed-in and signed-out users and when it was last offered.
+/// The satisfaction survey: its links for signed-in and signed-out users (the external links under the
+/// survey's keys) and when it was last offered.
 /// </summary>
 public class NPSSurveyConfig
 {
@@ -10,9 +14,19 @@ public class NPSSurveyConfig
     /// </summary>
     private const int k_SurveyIntervalDays = 90;
 
-    public string URL_LogIn { get; set; } = "http://127.0.0.1/nps/login?";
+    private IExternalLinksService _externalLinksService;
 
-    public string URL_LogOut { get; set; } = "http://127.0.0.1/nps/logout?";
+    [Inject]
+    public void Construct(IExternalLinksService externalLinksService)
+    {
+        _externalLinksService = externalLinksService;
+    }
+
+    [JsonIgnore]
+    public string URL_LogIn => _externalLinksService.TryGetExternalLink(ExternalLinkKeyEnum.NPSSurvey_VisitorID, out var url) ? url : null;
+
+    [JsonIgnore]
+    public string URL_LogOut => _externalLinksService.TryGetExternalLink(ExternalLinkKeyEnum.NPSSurvey, out var url) ? url : null;
 
     /// <summary>
     /// Until one is stored, this start: no invitation on a first run.

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Invites the user to the satisfaction survey as the program quits: Okay (true) opens it, No
+/// Invites the user to the satisfaction survey as the program quits: Yes (true) opens it, No
 /// (false) or close declines.
 /// </summary>
 public class NPSSurveyInvitationWindow : MonoBehaviour
@@ -15,14 +15,19 @@ public class NPSSurveyInvitationWindow : MonoBehaviour
     /// </summary>
     public static NPSSurveyInvitationWindow Instantiate(int overlayIndex)
     {
-        var window = new GameObject("NPSSurveyInvitationWindow").AddComponent<NPSSurveyInvitationWindow>();
+        var newGameObject = (GameObject)Instantiate(Resources.Load("UI Elements/NPSSurveyInvitationWindow"));
         var overlay = GameObject.Find(overlayIndex != 0 ? "PanelForOverlayDepth1" : "PanelForOverlay");
         if (overlay != null)
         {
-            window.transform.SetParent(overlay.transform);
+            newGameObject.transform.SetParent(overlay.transform);
         }
-        return window;
+
+        newGameObject.transform.localScale = Vector3.one;
+        newGameObject.transform.localPosition = Vector3.zero;
+        return newGameObject.GetComponent<NPSSurveyInvitationWindow>();
     }
+
+    private Transform Find(string name) => transform.Find("Panel").Find(name);
 
     public void Submit(bool isOkay)
     {
@@ -34,5 +39,20 @@ public class NPSSurveyInvitationWindow : MonoBehaviour
     {
         onCancel?.Invoke();
         Destroy(gameObject);
+    }
+
+    private void OnDestroy()
+    {
+        UICamera.filterEventNotifyByTag.Remove("PopUpMessage");
+        PanelForOverlay.HideShadow();
+    }
+
+    private void Start()
+    {
+        UICamera.filterEventNotifyByTag.Add("PopUpMessage");
+        EventDelegate.Add(Find("Yes").GetComponent<UIButton>().onClick, () => Submit(true));
+        EventDelegate.Add(Find("No").GetComponent<UIButton>().onClick, () => Submit(false));
+        Find("Title").Find("Close").GetComponent<UIEventListener>().onClick += (obj) => Cancel();
+        PanelForOverlay.ShowShadow();
     }
 }

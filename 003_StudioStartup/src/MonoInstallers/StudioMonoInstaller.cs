@@ -65,6 +65,8 @@ namespace Studio.Startup.MonoInstallers
             var preferences = new Preferences();
             Container.Bind<Preferences>().FromInstance(preferences).AsSingle();
             Container.Bind<Script.Preference.IAppearancePreferences>().FromInstance(preferences.Appearance).AsSingle();
+            // The survey's settings, given the external links that hold its addresses.
+            Container.Bind<NPSSurveyConfig>().FromInstance(preferences.NPSConfig).AsSingle();
             Container.Bind<Studio.Connectivity.IConnectivityPreferences>().To<Script.Physics.ConnectivityPreferencesService>().AsSingle();
             // Keyboard shortcuts: the shipped fixed ones merged with the user's build-mode map.
             Container.Bind<Studio.Application.RuntimeInfo.DataTypes.StudioMode>().FromInstance(Studio.Application.RuntimeInfo.DataTypes.StudioMode.BuildMode).AsSingle();

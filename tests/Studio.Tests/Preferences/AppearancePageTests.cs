@@ -50,14 +50,18 @@ namespace Studio.Tests.Preferences
             var outline = appearance.OutlineEdge.Value;
 
             UICamera.Notify(page.Find("BackgroundColor").gameObject, "OnClick", null);
-            var picker = Object.FindObjectOfType<ColorPickerDialog>();
-            picker.onColorChange(Color.red);
-            picker.onOkay(Color.red);
+            PlayerLoopStandIn.RunFrame();
+            var picker = Object.FindObjectOfType<ColorPickerDialog>().transform.Find("Panel");
+            picker.Find("ColorInput").GetComponent<UIInput>().value = "#FF0000";
             Assert.Equal(Color.red, appearance.BackGroundColor.Value);
+            UICamera.Notify(picker.Find("Okay").gameObject, "OnClick", null);
+            Assert.Equal(Color.red, page.Find("BackgroundColor").GetComponent<UISprite>().color);
+            PlayerLoopStandIn.RunFrame();
             UICamera.Notify(page.Find("outlineEdgeCheckBox").gameObject, "OnClick", null);
 
             window.OnHandleClose();
-            Object.FindObjectOfType<SaveNoCancelMessageDialog>().Submit(false);
+            PlayerLoopStandIn.RunFrame();
+            UICamera.Notify(Object.FindObjectOfType<SaveNoCancelMessageDialog>().transform.Find("Panel/Don't Save").gameObject, "OnClick", null);
 
             Assert.Equal(background, appearance.BackGroundColor.Value);
             Assert.Equal(outline, appearance.OutlineEdge.Value);

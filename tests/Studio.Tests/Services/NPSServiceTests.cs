@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Script.Patcher;
+using Studio.Tests.BFF;
 using Studio.Tests.Editor;
 using UnityEngine;
 using Xunit;
@@ -13,21 +14,24 @@ namespace Studio.Tests.Services
     public class NPSServiceTests
     {
         [Fact]
-        public void WhenDueTheInvitationOpensTheSurveyOnOkayAndThenQuits()
+        public void WhenDueTheInvitationOpensTheBackendsSurveyLinkOnYesAndThenQuits()
         {
+            using var backend = BackendStandIn.Start();
             var container = EditorScene.Load(out _);
             var survey = container.Resolve<global::Preferences>().NPSConfig;
             survey.LastSurveyingDateTime = DateTime.UtcNow.AddDays(-91);
+            EditorScene.RunFramesUntil(() => survey.URL_LogOut.Contains("/survey/"));
             var opened = new List<string>();
             UnityEngine.Application.OpenURLHandler = opened.Add;
 
             GameWorld.Current.ExitStudio();
             EditorScene.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<NPSSurveyInvitationWindow>() != null);
-            UnityEngine.Object.FindObjectOfType<NPSSurveyInvitationWindow>().Submit(true);
+            PlayerLoopStandIn.RunFrame();
+            UICamera.Notify(UnityEngine.Object.FindObjectOfType<NPSSurveyInvitationWindow>().transform.Find("Panel/Yes").gameObject, "OnClick", null);
 
             var version = container.Resolve<IStudioVersionInfoService>().ClientVersionInfo.version;
-            // The login or logout survey, by the sign-in state earlier tests leave, with the version added.
-            Assert.Matches(@"^http://127\.0\.0\.1/nps/log(in|out)\?&hv1=appVersionNo~" + System.Text.RegularExpressions.Regex.Escape(version) + "$", Assert.Single(opened));
+            // The signed-in or signed-out survey, by the sign-in state earlier tests leave, with the version added.
+            Assert.Matches(@"^https://www\.maker\.example/survey/studio\.page\?signedIn=(true|false)&hv1=appVersionNo~" + System.Text.RegularExpressions.Regex.Escape(version) + "$", Assert.Single(opened));
             Assert.False(survey.IsShowInvitationDialog);
             Assert.False(PlayerLoopStandIn.RunFrame(), "the program did not quit");
             PlayerLoopStandIn.Run(maxFrames: 1);

@@ -9,11 +9,14 @@ namespace Studio.Tests.Shortcuts
     public class ShortcutEditorPageTests
     {
         /// <summary>
-        /// The build-mode scene with the preferences window opened by its menu command, on the shortcut page.
+        /// The build-mode scene with the preferences window opened by its menu command, on the shortcut page (the home
+        /// screen, which keeps keys from the editor, not shown).
         /// </summary>
         private static Preferences_Input OpenPage(out PreferencesWindow window)
         {
-            EditorScene.Load(out _);
+            LDraw.LDrawScene.Load(out _);
+            Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = false;
+            EditorScene.LoadBuildMode();
             MenuHandler.Current.HandlePreferences();
             PlayerLoopStandIn.RunFrame();
             window = PreferencesWindow.Current;
@@ -40,6 +43,27 @@ namespace Studio.Tests.Shortcuts
             window.OnHandleOkay();
             Assert.Equal(KeyboardShortcutItemT.RulerTool, KeyboardShortCutManager.current.KeyStringToShortcutItemDic["alt+q"]);
             Assert.Equal("alt+q", KeyOf(KeyboardShortcutItemT.RulerTool));
+        }
+
+        [Fact]
+        public void AClickedRowTakesTheNextKeyPressedAndBackspaceRemovesIt()
+        {
+            OpenPage(out var window);
+            var row = Row(KeyboardShortcutItemT.Preferences);
+
+            UICamera.Notify(row.gameObject, "OnClick", null);
+            Input.SetKey(KeyCode.LeftAlt, true);
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.P });
+            PlayerLoopStandIn.RunFrame();
+            Input.SetKey(KeyCode.LeftAlt, false);
+            Assert.Equal("alt+p", row.KeyString);
+            UICamera.Notify(Row(KeyboardShortcutItemT.MoveTool).gameObject, "OnClick", null);
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Backspace });
+            PlayerLoopStandIn.RunFrame();
+
+            window.OnHandleOkay();
+            Assert.Equal(KeyboardShortcutItemT.Preferences, KeyboardShortCutManager.current.KeyStringToShortcutItemDic["alt+p"]);
+            Assert.Equal("", KeyOf(KeyboardShortcutItemT.MoveTool));
         }
 
         [Fact]
