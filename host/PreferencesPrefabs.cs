@@ -1,5 +1,5 @@
 // The preferences window's prefab as the editor saved it: title bar (drag handle, close), OK, the tab bar and
-// the appearance and shortcut pages with their serialized fields; and the shortcut page's row prefabs (a row is a button).
+// the appearance and shortcut pages with their serialized fields; and the shortcut page's row prefabs.
 using System.Reflection;
 using UnityEngine;
 
@@ -46,7 +46,6 @@ namespace Studio.Host
             Resources.RegisterPrefab("UI Elements/KeyboardShortcut/KeyboardShortcutItem", root =>
             {
                 root.AddComponent<UIWidget>().height = 24;
-                root.AddComponent<UIButton>();
                 var row = root.AddComponent<KeyboardShortcutItem>();
                 row.m_commandLabel = Child(root.transform, "Command").AddComponent<UILabel>();
                 row.m_keyStringLabel = Child(root.transform, "KeyString").AddComponent<UILabel>();
