@@ -5,8 +5,9 @@ using Zenject;
 
 /// <summary>
 /// Edits of the open model that keep the scene in step: each change to a step's parts fires the
-/// signal GameWorld turns into added or removed objects. Some files call it BelleMexWrapper. The
-/// callers that record undo actions do so themselves; the flags they pass are kept for them.
+/// signal GameWorld turns into added or removed objects. Some files call it BelleMexWrapper. Removing
+/// parts, adding steps and releasing sub-models record their undo action when isAddUndoAction asks;
+/// the other flags are kept for their callers.
 /// </summary>
 public class BLStudioWrapper
 {
@@ -39,31 +40,124 @@ public class BLStudioWrapper
         }
 
         step.SubPrimitives.Insert(index, part);
+        AddSubModelBack(part);
         Changed(step);
         _signalBus.TryFire(new PrimitivesAddedSignal(step, new LDrawPrimitive[] { part }));
     }
 
     public void removeBrick(LDrawPart part, bool isAddUndoAction)
     {
-        var step = part.ParentStep;
-        if (step == null || !step.SubPrimitives.Remove(part))
-            return;
-
-        Changed(step);
-        _signalBus.TryFire(new PrimitivesRemovedSignal(step, new LDrawPrimitive[] { part }));
+        removeBricks(new List<LDrawPart> { part }, isAddUndoAction);
     }
 
+    /// <summary>
+    /// Takes the parts out of their steps and drops each sub-model no part shows any more; with
+    /// isAddUndoAction one undo action (the swap of each part for none) puts them back in their places.
+    /// </summary>
     public void removeBricks(List<LDrawPart> parts, bool isAddUndoAction, bool isNotify = true, bool isForced = false)
     {
-        foreach (var part in parts.ToArray())
+        var action = Placed(parts);
+        TakeOut(action.fromParts);
+        foreach (var name in action.fromParts.Select(p => p.PartName).Distinct().ToList())
         {
-            removeBrick(part, isAddUndoAction);
+            DropUnusedSubModel(name);
+        }
+        if (isAddUndoAction && action.fromParts.Count > 0)
+        {
+            UndoRedoManager.Instance.addAction(action);
         }
     }
 
     public void addBrick(LDrawPart part)
     {
         _blStudio.addBrick(part);
+    }
+
+    /// <summary>
+    /// Adds the parts to the open model's last step; with isAddUndoAction as one undo action.
+    /// </summary>
+    public void addBricks(List<LDrawPart> parts, bool isAddUndoAction)
+    {
+        foreach (var part in parts)
+        {
+            _blStudio.addBrick(part);
+        }
+        if (isAddUndoAction && parts.Count > 0)
+        {
+            UndoRedoManager.Instance.addAction(new AddBricksAction(parts));
+        }
+    }
+
+    /// <summary>
+    /// The swap of each part that is in a step for none, each with its place in its step, taken in
+    /// step order so that putting them back in that order restores every place.
+    /// </summary>
+    public static PriviNex.PartUtils.OneToManyPartSwapUndo Placed(IEnumerable<LDrawPart> parts)
+    {
+        var action = new PriviNex.PartUtils.OneToManyPartSwapUndo();
+        var set = new HashSet<LDrawPart>(parts);
+        foreach (var step in set.Select(p => p.ParentStep).Where(s => s != null).Distinct().OrderBy(s => s.ParentModel?.Steps.IndexOf(s)).ToList())
+        {
+            for (var i = 0; i < step.SubPrimitives.Count; i++)
+            {
+                if (step.SubPrimitives[i] is LDrawPart part && part.ParentStep == step && set.Contains(part))
+                {
+                    part.Index = i;
+                    action.AddSwapedPart(part, new List<LDrawPart>());
+                }
+            }
+        }
+        return action;
+    }
+
+    private void TakeOut(List<LDrawPart> parts)
+    {
+        foreach (var group in parts.GroupBy(p => p.ParentStep).ToList())
+        {
+            var set = new HashSet<LDrawPart>(group);
+            group.Key.SubPrimitives.RemoveAll(p => p is LDrawPart part && set.Contains(part));
+            Changed(group.Key);
+            _signalBus.TryFire(new PrimitivesRemovedSignal(group.Key, group.ToArray<LDrawPrimitive>()));
+        }
+    }
+
+    /// <summary>
+    /// Drops the loaded file's sub-model of that name when no part of the file's other models shows it.
+    /// </summary>
+    private void DropUnusedSubModel(string fileName)
+    {
+        var file = _blStudio.LoadedFile;
+        var model = file?.SubModels.Find(m => m != file.MainModel && string.Equals(m.FileName, fileName, System.StringComparison.OrdinalIgnoreCase));
+        if (model == null || file.SubModels.Any(m => m != model && m.Steps.Any(s => s.SubParts.Any(p => string.Equals(p.PartName, fileName, System.StringComparison.OrdinalIgnoreCase)))))
+            return;
+
+        file.SubModels.Remove(model);
+        ModelLibrary.Instance.removeSubModel(model.FileName);
+        foreach (var name in model.Steps.SelectMany(s => s.SubParts).Select(p => p.PartName).Distinct().ToList())
+        {
+            DropUnusedSubModel(name);
+        }
+    }
+
+    /// <summary>
+    /// A part put back that shows a sub-model the file dropped brings it back, with its parts in its steps.
+    /// </summary>
+    private void AddSubModelBack(LDrawPart part)
+    {
+        var file = _blStudio.LoadedFile;
+        var model = part.Model;
+        if (file == null || model == null || !model.IsUserLevelSubModel || file.SubModels.Contains(model))
+            return;
+
+        file.AddSubModel(model);
+        foreach (var modelStep in model.Steps)
+        {
+            foreach (var modelPart in modelStep.SubParts)
+            {
+                modelPart.ParentStep = modelStep;
+                AddSubModelBack(modelPart);
+            }
+        }
     }
 
     public void changeBrickColor(LDrawPart part, int colorCode)
@@ -97,6 +191,10 @@ public class BLStudioWrapper
     /// </summary>
     public void linkAPartToSubModel(LDrawPart part, LDrawModel model, bool isAddUndoAction)
     {
+        if (isAddUndoAction)
+        {
+            UndoRedoManager.Instance.addAction(new UnlinkSubmodelAction(part, part.Model, model));
+        }
         var step = part.ParentStep;
         _signalBus.TryFire(new PrimitivesRemovedSignal(step, new LDrawPrimitive[] { part }));
         part.PartName = model.FileName;
@@ -107,44 +205,59 @@ public class BLStudioWrapper
     }
 
     /// <summary>
-    /// Makes a new sub-model of the loaded file from the parts, which keep their places: one part
-    /// showing the new sub-model takes the place of the first of them.
+    /// Makes a new sub-model of the loaded file from the parts, which keep their places, the parts of
+    /// each step in a step of their own: one part showing the new sub-model takes the place of the
+    /// first of them. The swap of the parts for that part is recorded as one undo action.
     /// </summary>
     public LDrawPart createSubmodel(List<LDrawPart> parts)
     {
         if (parts.Count == 0)
             return null;
 
+        var placed = Placed(parts).fromParts;
+        var ordered = placed.Concat(parts.Except(placed)).ToList();
+
         var file = _blStudio.LoadedFile;
         var model = new LDrawModel();
         model.FileName = file.NewSubModelName("Submodel.ldr");
         model.Description = model.FileName;
         model.IsParsed = true;
-        var modelStep = new LDrawStep();
-        model.addStep(modelStep);
         file.AddSubModel(model, true);
 
-        var first = parts[0];
+        var first = ordered[0];
         var step = first.ParentStep;
-        var index = step.SubPrimitives.IndexOf(first);
+        var index = placed.Count > 0 ? first.Index : step.SubPrimitives.Count;
         var subModelPart = new LDrawPart(model.FileName);
         subModelPart.ColorCode = 16;
         subModelPart.TransformMatrix = UnityEngine.Matrix4x4.identity;
-        foreach (var part in parts.ToArray())
+        var swap = new PriviNex.PartUtils.OneToManyPartSwapUndo();
+        swap.AddSwapedPart(placed, subModelPart);
+        TakeOut(placed);
+        foreach (var group in ordered.GroupBy(p => p.ParentStep).ToList())
         {
-            removeBrick(part, false);
-            part.ParentStep = modelStep;
-            modelStep.SubPrimitives.Add(part);
+            var modelStep = new LDrawStep();
+            model.addStep(modelStep);
+            foreach (var part in group)
+            {
+                part.ParentStep = modelStep;
+                modelStep.SubPrimitives.Add(part);
+            }
         }
 
         model.notifyModified();
         insertBrick(step, subModelPart, index, false, true);
+        if (placed.Count > 0)
+        {
+            UndoRedoManager.Instance.addAction(swap);
+        }
         return subModelPart;
     }
 
     /// <summary>
-    /// Puts the parts of the sub-model the part shows in the part's place, each moved by the
-    /// part's transform; with keepSubModelPart the sub-model part stays as well.
+    /// Puts the parts of the sub-model the part shows back in the model, each moved by the part's
+    /// transform: those of the sub-model's first step after the part in its step, those of each next
+    /// step at the end of the model's next step (the model's last step takes the rest). Without
+    /// keepSubModelPart the sub-model part goes, and the sub-model with it when no part shows it.
     /// </summary>
     public void partsOutSubmodel(LDrawPart subModelPart, bool isAddUndoAction, bool keepSubModelPart, bool isNotify)
     {
@@ -153,9 +266,14 @@ public class BLStudioWrapper
         if (step == null || model == null)
             return;
 
+        var removal = Placed(keepSubModelPart ? new LDrawPart[0] : new[] { subModelPart });
+        var steps = step.ParentModel.Steps;
+        var stepIndex = steps.IndexOf(step);
         var index = step.SubPrimitives.IndexOf(subModelPart);
+        var copies = new List<LDrawPart>();
         foreach (var modelStep in model.Steps)
         {
+            var target = steps[System.Math.Min(stepIndex++, steps.Count - 1)];
             foreach (var part in modelStep.SubParts.ToList())
             {
                 var copy = new LDrawPart(part);
@@ -164,13 +282,18 @@ public class BLStudioWrapper
                 {
                     copy.ColorCode = subModelPart.ColorCode;
                 }
-                insertBrick(step, copy, ++index, false, isNotify);
+                insertBrick(target, copy, target == step ? ++index : target.SubPrimitives.Count, false, isNotify);
+                copies.Add(copy);
             }
         }
 
         if (!keepSubModelPart)
         {
             removeBrick(subModelPart, false);
+        }
+        if (isAddUndoAction)
+        {
+            UndoRedoManager.Instance.addAction(new AddBricksAction(copies, removal));
         }
     }
 
@@ -191,12 +314,15 @@ public class BLStudioWrapper
         if (parts.Count < 2)
             return;
 
-        foreach (var part in parts.Skip(1))
+        var linked = parts.Skip(1).Where(p => p.Model != parts[0].Model).ToList();
+        var oldModels = linked.Select(p => p.Model).ToList();
+        foreach (var part in linked)
         {
-            if (part.Model != parts[0].Model)
-            {
-                linkAPartToSubModel(part, parts[0].Model, isAddUndoAction);
-            }
+            linkAPartToSubModel(part, parts[0].Model, false);
+        }
+        if (isAddUndoAction && linked.Count > 0)
+        {
+            UndoRedoManager.Instance.addAction(new UnlinkSubmodelsAction(linked, oldModels, linked.Select(p => parts[0].Model).ToList()));
         }
     }
 
@@ -287,7 +413,7 @@ public class BLStudioWrapper
         {
             if (part.ParentStep != step)
             {
-                removeBrick(part, false);
+                TakeOut(new List<LDrawPart> { part });
                 insertBrick(step, part, step.SubPrimitives.Count, false, true);
             }
         }
@@ -328,6 +454,10 @@ public class BLStudioWrapper
         if (step.SubPrimitives.Count > 0)
         {
             _signalBus.TryFire(new PrimitivesAddedSignal(step, step.SubPrimitives.ToArray()));
+        }
+        if (isAddUndoAction)
+        {
+            UndoRedoManager.Instance.addAction(new InsertStepAction(model, index, step));
         }
     }
 

@@ -24,7 +24,8 @@ public class CopyNPasteManager
     }
 
     /// <summary>
-    /// Adds a new copy of each copied part to the last step of the open model and returns them.
+    /// Adds a new copy of each copied part to the last step of the open model, as one undo action,
+    /// and returns them.
     /// </summary>
     public List<LDrawPart> paste()
     {
@@ -38,9 +39,9 @@ public class CopyNPasteManager
         {
             var copy = new LDrawPart(part);
             copy.IsRemoved = false;
-            BLStudio.Instance.addBrick(copy);
             pasted.Add(copy);
         }
+        BLStudioWrapper.Instance.addBricks(pasted, true);
         return pasted;
     }
 

@@ -438,7 +438,7 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the parts' hidden state and tells the editor's listeners, as the connectivity manager expects.
+    /// Sets the parts' hidden state as one undo action.
     /// </summary>
     private static void SetHided(List<LDrawPart> parts, bool isHided)
     {
@@ -446,16 +446,9 @@ public class MenuHandler : MonoBehaviour
         {
             return;
         }
-        foreach (LDrawPart part in parts)
-        {
-            part.IsHided = isHided;
-        }
-        BLStudio.Instance.onChangeHidePrimitives?.Invoke(parts);
-        BLStudio.Instance.onPostChangeHide?.Invoke();
-        if (BLStudio.Instance.LoadedFile != null)
-        {
-            BLStudio.Instance.LoadedFile.IsModified = true;
-        }
+        ChangePartsHiddenAction action = new ChangePartsHiddenAction(parts, isHided);
+        action.redo();
+        UndoRedoManager.Instance.addAction(action);
     }
 
     public void HandleModelInfo()

@@ -62,6 +62,82 @@ namespace Studio.Tests.Shortcuts
             Assert.Equal(original.ColorCode, copy.ColorCode);
         }
 
+        private static void Press(KeyCode key)
+        {
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+            PlayerLoopStandIn.RunFrame();
+        }
+
+        [Fact]
+        public void CtrlZBringsBackTheDeletedPartsInTheirPlacesAndCtrlYDeletesThemAgain()
+        {
+            OpenHouse(out var studio);
+            var steps = studio.LoadedFile.ActiveModel.Steps;
+            var before = steps.Select(s => s.SubParts.ToList()).ToList();
+
+            PressCtrl(KeyCode.A);
+            Press(KeyCode.Delete);
+            Assert.Empty(studio.getAllBricks());
+            PressCtrl(KeyCode.Z);
+            Assert.Equal(before, steps.Select(s => s.SubParts.ToList()));
+            PressCtrl(KeyCode.Y);
+            Assert.Empty(studio.getAllBricks());
+        }
+
+        [Fact]
+        public void CtrlZTakesBackOnlyTheLastPaste()
+        {
+            var container = OpenHouse(out var studio);
+            container.Resolve<SelectionManager>().addToSelection(studio.getAllBricks());
+            PressCtrl(KeyCode.C);
+
+            PressCtrl(KeyCode.V);
+            PressCtrl(KeyCode.V);
+            PressCtrl(KeyCode.Z);
+
+            Assert.Equal(6, studio.getAllBricks().Count);
+        }
+
+        [Fact]
+        public void AddStepAndHideAreTakenBackByCtrlZ()
+        {
+            var container = OpenHouse(out var studio);
+            var part = studio.getAllBricks()[0];
+            container.Resolve<SelectionManager>().addToSelection(new[] { part });
+
+            PressCtrl(KeyCode.L);
+            PressCtrl(KeyCode.T);
+            PressCtrl(KeyCode.Z);
+            Assert.Equal(2, studio.LoadedFile.ActiveModel.Steps.Count);
+            PressCtrl(KeyCode.Z);
+            Assert.False(part.IsHided);
+        }
+
+        [Fact]
+        public void ASubModelMadeAndReleasedGivesThePartsBackInTheirStepsAndGoes()
+        {
+            var container = OpenHouse(out var studio);
+            var file = studio.LoadedFile;
+            string Steps() => string.Join(" STEP ", file.MainModel.Steps.Select(s => string.Join(",", s.SubParts.Select(p => p.ColorCode + "@" + p.Position))));
+            var before = Steps();
+            container.Resolve<SelectionManager>().addToSelection(studio.getAllBricks());
+
+            PressCtrl(KeyCode.G);
+            Assert.Single(file.MainModel.Steps[0].SubParts);
+            Assert.Empty(file.MainModel.Steps[1].SubParts);
+            PressCtrl(KeyCode.U);
+
+            Assert.Equal(before, Steps());
+            Assert.DoesNotContain("Submodel.ldr", file.Write());
+            PressCtrl(KeyCode.Z);
+            Assert.Contains("0 FILE Submodel.ldr", file.Write());
+            PressCtrl(KeyCode.Z);
+            Assert.Equal(before, Steps());
+            Assert.Same(file.MainModel, Assert.Single(file.SubModels));
+            PressCtrl(KeyCode.Y);
+            Assert.Equal(3, Assert.Single(file.MainModel.Steps[0].SubParts).Model.Steps.Sum(s => s.SubParts.Count()));
+        }
+
         [Fact]
         public void HideOrShowHidesTheSelectionAndShowAllBringsItBack()
         {
