@@ -3,6 +3,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using Script.Preference;
 using Script.Services;
+using Script.Services.WantedLists;
 using Script.UI_Script.Toolkit.Handlers;
 using Studio.Application.Services;
 using UnityEngine;
@@ -26,6 +27,9 @@ public class MenuHandler : MonoBehaviour
     private IURLOpener _urlOpener;
     private Script.Services.ColladaExport.IColladaExportService _colladaExportService;
     private Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory _homeScreenFactory;
+    private IPartOutService _partOutService;
+    private IWantedListConverter _wantedListConverter;
+    private IWantedListUploadService _wantedListUploadService;
     [Inject] private DiContainer _container;
 
     [Inject]
@@ -33,7 +37,9 @@ public class MenuHandler : MonoBehaviour
         IPriviNexLoginDialogService loginDialogService, IBffAccessTokenService tokenService,
         UploadToMyModelsDialog_Factory uploadToMyModelsDialogFactory, IExternalLinksService externalLinksService,
         IURLOpener urlOpener, Script.Services.ColladaExport.IColladaExportService colladaExportService,
-        Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory homeScreenFactory)
+        Script.UI_Script.Toolkit.Controllers.HomeScreen.IHomeScreenController.Factory homeScreenFactory,
+        IPartOutService partOutService, IWantedListConverter wantedListConverter,
+        IWantedListUploadService wantedListUploadService)
     {
         _recentWidgetPreferences = recentWidgetPreferences;
         _basePlatePreferences = basePlatePreferences;
@@ -44,6 +50,9 @@ public class MenuHandler : MonoBehaviour
         _urlOpener = urlOpener;
         _colladaExportService = colladaExportService;
         _homeScreenFactory = homeScreenFactory;
+        _partOutService = partOutService;
+        _wantedListConverter = wantedListConverter;
+        _wantedListUploadService = wantedListUploadService;
     }
 
     private void Awake()
@@ -579,9 +588,20 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Parts out the open model into a wanted list named after it and uploads that once the user is
+    /// signed in; the backend's page that completes the list opens in the browser.
+    /// </summary>
     public UniTask HandleAddToWantedList()
     {
-        return UniTask.CompletedTask;
+        LDrawFile file = BLStudio.Instance.LoadedFile;
+        if (file == null)
+        {
+            return UniTask.CompletedTask;
+        }
+        _partOutService.FlattenToListAndDictionary(file.MainModel, out _, out var quantities);
+        var wantedList = _wantedListConverter.ConvertToWantedList(quantities, file.MainModel.Description);
+        return _wantedListUploadService.UploadInteractivelyAsync(wantedList, Script.PriviNex.Analytics.AddToWantedListMode.Model);
     }
 
     public void HandleRenderImage_Eyesight()

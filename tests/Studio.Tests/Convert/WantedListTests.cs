@@ -52,6 +52,32 @@ namespace Studio.Tests.Convert
         }
 
         [Fact]
+        public void AddToWantedListUploadsTheOpenModelForTheSignedInUser()
+        {
+            using var backend = BackendStandIn.Start();
+            LDrawScene.Load(out _);
+            var container = Editor.EditorScene.LoadBuildMode();
+            var opened = new List<string>();
+            UnityEngine.Application.OpenURLHandler = opened.Add;
+            try
+            {
+                BffAccessTokenServiceTests.SignIn(container, "testbuilder");
+                container.Resolve<BLStudio>().openModelByPath(Data("wanted.ldr"));
+
+                var upload = MenuHandler.Current.HandleAddToWantedList();
+                Click(WaitForOkayButton(container));
+                HostScene.RunFramesUntilDone(upload);
+
+                Assert.Equal(("Wanted parts", 2), (Assert.Single(backend.WantedLists).Name, backend.WantedLists[0].Items.Count));
+                Assert.Single(opened);
+            }
+            finally
+            {
+                UnityEngine.Application.OpenURLHandler = null;
+            }
+        }
+
+        [Fact]
         public void AFailedUploadOffersARetryAndDecliningCancels()
         {
             using var backend = BackendStandIn.Start();
