@@ -382,8 +382,15 @@ public class BLStudioWrapper
         FlexibleBrickManager.Instance.ActivateFlexibleBrick(part);
     }
 
+    /// <summary>
+    /// Edits the assembly part in place: the scene then selects and edits its sub-parts (GameWorld
+    /// enables only them) until return to upper model.
+    /// </summary>
     public void EditAssemblyBrick(LDrawPart part)
     {
+        SelectionManager.Instance.clearSelection();
+        AssemblyManager.Instance.EditingPart = part;
+        SubModelEditingManager.Instance.onEditingSubModelChanged?.Invoke();
     }
 
     public void snapInSelectedBricks(bool isAddUndoAction, bool isNotify)

@@ -61,12 +61,32 @@ public class FlexibleBrickManager
         return new Script.FlexiblePartManipulator.Mass(1f, segment.Position, IsEndNode(segment));
     }
 
+    /// <summary>
+    /// Locks the selected control points (segments) of the part being bent, or unlocks them when all
+    /// are locked; its model keeps them by index, as the file's FlexibleBrickLockedControlPoint line.
+    /// </summary>
     public void LockOrUnlockFlexiblePartControlPoints()
     {
+        var segments = ActiveSegments();
+        var selected = Enumerable.Range(0, segments.Count).Where(i => segments[i].IsSelected).ToList();
+        if (selected.Count == 0)
+        {
+            return;
+        }
+        var locked = ActiveFlexibleBrick.Model.LockedControlPointIndexSet;
+        if (selected.All(locked.Contains))
+        {
+            locked.ExceptWith(selected);
+        }
+        else
+        {
+            locked.UnionWith(selected);
+        }
     }
 
     public void UnlockAllFlexiblePartControlPoints()
     {
+        ActiveFlexibleBrick?.Model?.LockedControlPointIndexSet.Clear();
     }
 
     private System.Collections.Generic.List<LDrawPart> ActiveSegments()

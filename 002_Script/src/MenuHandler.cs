@@ -384,7 +384,7 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Leaves the sub-model edited in place, or else goes back to the model viewed before.
+    /// Leaves the assembly or sub-model edited in place, or else goes back to the model viewed before.
     /// </summary>
     public void HandleReturnToUpperModel()
     {
@@ -393,7 +393,13 @@ public class MenuHandler : MonoBehaviour
             return;
         }
         SubModelEditingManager manager = SubModelEditingManager.Instance;
-        if (manager.IsEditingPart)
+        if (AssemblyManager.Instance.EditingPart != null)
+        {
+            SelectionManager.Instance.clearSelection();
+            AssemblyManager.Instance.EditingPart = null;
+            manager.onEditingSubModelChanged?.Invoke();
+        }
+        else if (manager.IsEditingPart)
         {
             SelectionManager.Instance.clearSelection();
             manager.onEditingSubModelChanged?.Invoke();

@@ -139,6 +139,39 @@ namespace Studio.Tests.Shortcuts
         }
 
         [Fact]
+        public void TheSelectedControlPointsOfTheBentPartAreLockedAndUnlocked()
+        {
+            var container = Open("castle.mpd", out var studio);
+            var flexible = container.Resolve<FlexibleBrickManager>();
+            var part = studio.getAllBricks().First(p => p.PartName == "tower.ldr");
+            EditorScene.RunFramesUntil(() => part.Model != null);
+            flexible.ActivateFlexibleBrick(part);
+            part.Model.Steps[0].SubParts.Last().IsSelected = true;
+
+            flexible.LockOrUnlockFlexiblePartControlPoints();
+            Assert.Equal(new[] { 1 }, part.Model.LockedControlPointIndexSet);
+            flexible.LockOrUnlockFlexiblePartControlPoints();
+            Assert.Empty(part.Model.LockedControlPointIndexSet);
+            flexible.DeactivateFlexibleBrick();
+        }
+
+        [Fact]
+        public void AnAssemblyEditedInPlaceKeepsSelectAllToItsPartsUntilReturnToUpperModel()
+        {
+            var container = Open("castle.mpd", out var studio);
+            var selection = container.Resolve<SelectionManager>();
+            var part = studio.getAllBricks().First(p => p.PartName == "tower.ldr");
+            EditorScene.RunFramesUntil(() => part.Model != null);
+
+            container.Resolve<BLStudioWrapper>().EditAssemblyBrick(part);
+            PressCtrl(KeyCode.A);
+            Assert.Equal(2, selection.SelectingList.Intersect(part.AllSubBricks).Count());
+
+            MenuHandler.Current.HandleReturnToUpperModel();
+            Assert.Null(AssemblyManager.Instance.EditingPart);
+        }
+
+        [Fact]
         public void HideOrShowHidesTheSelectionAndShowAllBringsItBack()
         {
             var container = OpenHouse(out var studio);
