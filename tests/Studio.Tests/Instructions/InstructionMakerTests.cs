@@ -212,7 +212,8 @@ namespace Studio.Tests.Instructions
             var container = StepEditor(out var file, out _);
             var io = System.IO.Path.ChangeExtension(file.FilePath, ".io");
             container.Resolve<BLStudioWrapper>().saveModelToLocalFileSystem(io);
-            System.IO.File.Delete(io);
+            var before = System.DateTime.UtcNow.AddHours(-1);
+            System.IO.File.SetLastWriteTimeUtc(io, before);
 
             Input.SetKey(KeyCode.LeftControl, true);
             try
@@ -225,6 +226,7 @@ namespace Studio.Tests.Instructions
                 Input.SetKey(KeyCode.LeftControl, false);
             }
 
+            Assert.True(System.IO.File.GetLastWriteTimeUtc(io) > before, "Ctrl+S did not save in place");
             using var zip = Ionic.Zip.ZipFile.Read(io);
             Assert.True(zip.ContainsEntry("model.ins"));
         }
