@@ -731,6 +731,8 @@ public class UnityConfiguration : MonoBehaviour {
             
             _signalBus.Fire<NewPartsDownloadedSignal>();
             await _newPartsUpdater.RebuildIndexAsync();
+            LDrawPathLibrary.Instance.GenerateIndexForNewPartsFolder();
+            LDrawPathLibrary.Instance.GenerateIndexForNewPartsFolder_LOD1();
         }
 
         if (_featureFlags.GetFlag(OptionalFeature.OfficialBricksPalette)) {
@@ -819,6 +821,9 @@ public class UnityConfiguration : MonoBehaviour {
             await _newPartsUpdater.RebuildIndexAsync();
             cancellationToken.ThrowIfCancellationRequested();
         }
+
+        LDrawPathLibrary.Instance.GenerateIndexForNewPartsFolder();
+        LDrawPathLibrary.Instance.GenerateIndexForNewPartsFolder_LOD1();
     }
 
     async UniTask LoadAvailableBricksInfoAsync()

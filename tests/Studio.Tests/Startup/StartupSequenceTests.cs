@@ -112,6 +112,23 @@ namespace Studio.Tests.Startup
         }
 
         [Fact]
+        public void DownloadedNewPartsAreFoundInTheBuildSceneAndOutdatedOnesAreDroppedAtTheNextStart()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var first = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
+            first.ConfirmNotificationsUntilBuildScene();
+            Assert.EndsWith(Path.Combine("2001", "parts", "992001.dat"), LDrawPathLibrary.Instance.getPartPath("992001.dat"));
+
+            File.WriteAllText(Path.Combine(first.Root, "app", "ldraw", "version.txt"), "2001");
+            var later = new StartupScene(first.Root);
+            later.ConfirmNotificationsUntilBuildScene();
+
+            Assert.Null(LDrawPathLibrary.Instance.getPartPath("992001.dat"));
+            Assert.EndsWith(Path.Combine("2002", "parts", "992002.dat"), LDrawPathLibrary.Instance.getPartPath("992002.dat"));
+        }
+
+        [Fact]
         public void PatcherZipIsAppliedAtStartAndEntriesOutsideTheInstallFolderAreSkipped()
         {
             using var backend = BackendStandIn.Start();
