@@ -87,7 +87,8 @@ public class Bucket
 
     /// <summary>
     /// Reads a palette file into this bucket. With keepName the bucket keeps the name it was given
-    /// rather than the one in the file. A missing file leaves the bucket empty and not loaded.
+    /// rather than the one in the file. A missing file leaves the bucket empty and not loaded; a file
+    /// with a line it cannot read leaves it empty and marked not loaded, so it is not written back.
     /// </summary>
     public void loadFromLocal(string path, bool keepName)
     {
@@ -97,8 +98,7 @@ public class Bucket
             return;
         }
 
-        ReadFile(path, keepName, true);
-        IsLoaded = true;
+        IsLoaded = ReadFile(path, keepName, true);
         IsChanged = false;
     }
 

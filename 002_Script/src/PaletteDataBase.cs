@@ -370,7 +370,7 @@ public class PaletteDataBase : IPaletteDatabase, IDisposable
 
         try
         {
-            if (Recent != null)
+            if (Recent != null && Recent.RootBucket.IsLoaded)
             {
                 FileSystemUtility.SanitizeFileName(Recent.RootBucket.BucketName, out string safePaletteName);
                 _fileSystemService.WriteAllText(_studioPathInfoManager.BucketFolderDirectory + safePaletteName, Recent.WriteToString());
@@ -384,7 +384,8 @@ public class PaletteDataBase : IPaletteDatabase, IDisposable
         try
         {
             FileSystemUtility.SanitizeFileName(HiddenParts.RootBucket.BucketName, out string safePaletteName);
-            _fileSystemService.WriteAllText(_studioPathInfoManager.BucketFolderDirectory + safePaletteName, HiddenParts.WriteToString());
+            if (HiddenParts.RootBucket.IsLoaded)
+                _fileSystemService.WriteAllText(_studioPathInfoManager.BucketFolderDirectory + safePaletteName, HiddenParts.WriteToString());
         }
         catch (Exception e)
         {

@@ -74,6 +74,19 @@ namespace Studio.Tests.Palettes
         }
 
         [Fact]
+        public void PaletteFileWithAnUnreadableLineIsNotWrittenBack()
+        {
+            const string recent = "box4.dat\t4\nbox4v.dat\tred\n";
+            var database = PaletteScene.Load(out var root, r => PaletteScene.Write(r, "data/Palettes/Recent", recent)).Resolve<PaletteDataBase>();
+            database.Recent.AddItem(new BucketItem { ModelFileName = "3003.dat", ColorCode = 1 });
+
+            database.writeFolderToLocal();
+
+            Assert.False(database.Recent.RootBucket.IsLoaded);
+            Assert.Equal(recent, File.ReadAllText(Path.Combine(root, "data", "Palettes", "Recent")));
+        }
+
+        [Fact]
         public void PaletteNameThatIsTakenIsRefused()
         {
             var database = PaletteScene.Load(out _).Resolve<PaletteDataBase>();
