@@ -39,12 +39,12 @@ namespace Zenject
             }
             Container.FlushBindings();
 
-            // Zenject injects what is in the scene now; components added later are not.
+            // As Zenject does: the NonLazy bindings first, then what is in the scene now (components added later are not).
+            Container.ResolveRoots();
             foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
             {
                 if (behaviour != null && !ReferenceEquals(behaviour, this)) Container.InjectOnce(behaviour);
             }
-            Container.ResolveRoots();
 
             _kernel = new ContextKernel(Container);
             s_live.Add(this);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Ionic.Zip;
 using Script.Preference;
 using Studio.Tests.BFF;
@@ -126,6 +127,19 @@ namespace Studio.Tests.Startup
 
             Assert.Null(LDrawPathLibrary.Instance.getPartPath("992001.dat"));
             Assert.EndsWith(Path.Combine("2002", "parts", "992002.dat"), LDrawPathLibrary.Instance.getPartPath("992002.dat"));
+        }
+
+        [Fact]
+        public void TheNewestUpdatesNewPartsListLoadsAsThePaletteOfTheBuildScene()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
+            scene.ConfirmNotificationsUntilBuildScene();
+
+            var database = UnityEngine.Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<PaletteDataBase>();
+            Assert.Contains(database.NewParts, database.Palettes);
+            Assert.Equal(new[] { "992002.dat", "992001.dat" }, database.NewParts.AllBucketItemList.Select(i => i.ModelFileName));
         }
 
         [Fact]
