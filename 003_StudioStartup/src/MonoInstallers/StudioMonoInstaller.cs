@@ -59,7 +59,22 @@ namespace Studio.Startup.MonoInstallers
             // Reference images of the loaded file; their changes can be recorded for undo.
             Container.Bind<Script.Services.IReferenceImageService>().To<Script.Services.ReferenceImageService>().AsSingle();
             Container.BindInterfacesAndSelfTo<ModelLibrary>().AsSingle().NonLazy();
-            Container.BindInterfacesAndSelfTo<BLBrickMetaInfoManager>().AsSingle().NonLazy();
+            // Part meta info: the start's scene (the one holding UnityConfiguration) makes it and starts loading into it, and does
+            // not dispose it; the next scene (build mode) binds that same one and disposes it. A new one ends the one before.
+            var metaInfo = FindObjectOfType<UnityConfiguration>() == null ? BLBrickMetaInfoManager.Instance : null;
+            if (metaInfo == null)
+            {
+                BLBrickMetaInfoManager.Instance?.Dispose();
+                Container.Bind<BLBrickMetaInfoManager>().AsSingle().NonLazy();
+                Container.Bind<IBrickMetaInfoService>().To<BLBrickMetaInfoManager>().AsSingle();
+                Container.Bind<IInitializable>().To<BLBrickMetaInfoManager>().AsSingle();
+            }
+            else
+            {
+                Container.Bind<BLBrickMetaInfoManager>().FromInstance(metaInfo);
+                Container.Bind<IBrickMetaInfoService>().FromInstance(metaInfo);
+                Container.Bind<System.IDisposable>().FromInstance(metaInfo);
+            }
             Container.BindInterfacesAndSelfTo<StudioBFFAPIConfigurationWithToken>().AsSingle();
             // Preferences: read back from the player prefs as the program starts.
             var preferences = new Preferences();

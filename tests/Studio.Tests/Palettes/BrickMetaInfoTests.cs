@@ -62,6 +62,21 @@ namespace Studio.Tests.Palettes
         }
 
         [Fact]
+        public void MetaInfoTheFirstSceneLoadsIsTheBuildScenes()
+        {
+            var manager = LoadWithCachedPart().Resolve<BLBrickMetaInfoManager>();
+            HostScene.RunFramesUntilDone(manager.LoadAllMetaInfoAsync());
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+
+            var buildScene = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            Assert.Same(manager, buildScene.Resolve<Studio.Application.Services.IBrickMetaInfoService>());
+            Assert.Same(manager, BLBrickMetaInfoManager.Instance);
+            Assert.Equal(0.5, manager.GetWeight("973pb001"));
+        }
+
+        [Fact]
         public void PriceInAnotherCurrencyCountsAsMissing()
         {
             var container = LoadWithCachedPart();

@@ -26,13 +26,13 @@ namespace Studio.Tests.Palettes
                 new BrickColorInfo { ColorId = 7 }
             };
             var meta = new BrickMetaInfo { Weight = 1, AvailableColors = colors, LastUpdatedTime = DateTime.Now };
-            PaletteScene.Load(out root, r => PaletteScene.Write(r, "cache/AppData/BLBrickMetaInfoV2/BLBrickMetaInfo.dat",
+            // The start loads the meta info in the first scene; the build-mode scene uses it.
+            var first = PaletteScene.Load(out root, r => PaletteScene.Write(r, "cache/AppData/BLBrickMetaInfoV2/BLBrickMetaInfo.dat",
                 JsonConvert.SerializeObject(new Dictionary<string, BrickMetaInfo> { ["bx4"] = meta })));
+            HostScene.RunFramesUntilDone(first.Resolve<BLBrickMetaInfoManager>().LoadAllMetaInfoAsync());
             SceneManager.LoadScene(1);
             UnityEngine.PlayerLoopStandIn.RunFrame();
-            var container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            HostScene.RunFramesUntilDone(container.Resolve<BLBrickMetaInfoManager>().LoadAllMetaInfoAsync());
-            return container;
+            return UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
         }
 
         private static List<LDrawPart> OpenHouse(DiContainer container, string root)
