@@ -39,7 +39,7 @@ namespace Studio.Startup.MonoInstallers
         public override void InstallBindings()
         {
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
-            // LDraw core: feature flags (parts updates, contests and the instruction maker on), part folders, the part path index and the colour table.
+            // LDraw core: feature flags (parts updates, contests, the instruction maker and the new-parts palette on; README says which stay off), part folders, the part path index and the colour table.
             Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new[] { Studio.DataModel.Info.OptionalFeature.CheckForBrickUpdates, Studio.DataModel.Info.OptionalFeature.CommunityContests, Studio.DataModel.Info.OptionalFeature.InstructionMaker, Studio.DataModel.Info.OptionalFeature.NewPartsPalette })).AsSingle();
             Container.BindInterfacesAndSelfTo<CustomPartsManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<Script.Supports.NewPartsUpdatePathList>().AsSingle().NonLazy();
