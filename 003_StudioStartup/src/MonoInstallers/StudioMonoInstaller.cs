@@ -39,8 +39,8 @@ namespace Studio.Startup.MonoInstallers
         public override void InstallBindings()
         {
             Container.Bind<IFileSystemService>().FromInstance(FileSystemService.Instance).AsSingle();
-            // LDraw core: feature flags (parts updates, contests and the instruction maker on), part folders, the part path index and the colour table.
-            Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new[] { Studio.DataModel.Info.OptionalFeature.CheckForBrickUpdates, Studio.DataModel.Info.OptionalFeature.CommunityContests, Studio.DataModel.Info.OptionalFeature.InstructionMaker })).AsSingle();
+            // LDraw core: feature flags (parts updates, contests, the instruction maker and the new-parts palette on; README says which stay off), part folders, the part path index and the colour table.
+            Container.Bind<Script.FeatureManagement.IFeatureFlags>().FromInstance(new Script.FeatureManagement.FeatureFlags(new[] { Studio.DataModel.Info.OptionalFeature.CheckForBrickUpdates, Studio.DataModel.Info.OptionalFeature.CommunityContests, Studio.DataModel.Info.OptionalFeature.InstructionMaker, Studio.DataModel.Info.OptionalFeature.NewPartsPalette })).AsSingle();
             Container.BindInterfacesAndSelfTo<CustomPartsManager>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<Script.Supports.NewPartsUpdatePathList>().AsSingle().NonLazy();
             Container.Bind<LDrawPathLibrary>().AsSingle().NonLazy();
@@ -59,7 +59,22 @@ namespace Studio.Startup.MonoInstallers
             // Reference images of the loaded file; their changes can be recorded for undo.
             Container.Bind<Script.Services.IReferenceImageService>().To<Script.Services.ReferenceImageService>().AsSingle();
             Container.BindInterfacesAndSelfTo<ModelLibrary>().AsSingle().NonLazy();
-            Container.BindInterfacesAndSelfTo<BLBrickMetaInfoManager>().AsSingle().NonLazy();
+            // Part meta info: the start's scene (the one holding UnityConfiguration) makes it and starts loading into it, and does
+            // not dispose it; the next scene (build mode) binds that same one and disposes it. A new one ends the one before.
+            var metaInfo = FindObjectOfType<UnityConfiguration>() == null ? BLBrickMetaInfoManager.Instance : null;
+            if (metaInfo == null)
+            {
+                BLBrickMetaInfoManager.Instance?.Dispose();
+                Container.Bind<BLBrickMetaInfoManager>().AsSingle().NonLazy();
+                Container.Bind<IBrickMetaInfoService>().To<BLBrickMetaInfoManager>().AsSingle();
+                Container.Bind<IInitializable>().To<BLBrickMetaInfoManager>().AsSingle();
+            }
+            else
+            {
+                Container.Bind<BLBrickMetaInfoManager>().FromInstance(metaInfo);
+                Container.Bind<IBrickMetaInfoService>().FromInstance(metaInfo);
+                Container.Bind<System.IDisposable>().FromInstance(metaInfo);
+            }
             Container.BindInterfacesAndSelfTo<StudioBFFAPIConfigurationWithToken>().AsSingle();
             // Preferences: read back from the player prefs as the program starts.
             var preferences = new Preferences();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Ionic.Zip;
 using Script.Preference;
 using Studio.Tests.BFF;
@@ -109,6 +110,36 @@ namespace Studio.Tests.Startup
             Assert.True(File.Exists(Path.Combine(newPartsUpdates, "2002", "parts", "992002.dat")));
             Assert.True(File.Exists(Path.Combine(contestPalettes, "ContestInfo.txt")));
             Assert.True(File.Exists(Path.Combine(replaceInfo, "version.txt")));
+        }
+
+        [Fact]
+        public void DownloadedNewPartsAreFoundInTheBuildSceneAndOutdatedOnesAreDroppedAtTheNextStart()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var first = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
+            first.ConfirmNotificationsUntilBuildScene();
+            Assert.EndsWith(Path.Combine("2001", "parts", "992001.dat"), LDrawPathLibrary.Instance.getPartPath("992001.dat"));
+
+            File.WriteAllText(Path.Combine(first.Root, "app", "ldraw", "version.txt"), "2001");
+            var later = new StartupScene(first.Root);
+            later.ConfirmNotificationsUntilBuildScene();
+
+            Assert.Null(LDrawPathLibrary.Instance.getPartPath("992001.dat"));
+            Assert.EndsWith(Path.Combine("2002", "parts", "992002.dat"), LDrawPathLibrary.Instance.getPartPath("992002.dat"));
+        }
+
+        [Fact]
+        public void TheNewestUpdatesNewPartsListLoadsAsThePaletteOfTheBuildScene()
+        {
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start();
+            var scene = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
+            scene.ConfirmNotificationsUntilBuildScene();
+
+            var database = UnityEngine.Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<PaletteDataBase>();
+            Assert.Contains(database.NewParts, database.Palettes);
+            Assert.Equal(new[] { "992002.dat", "992001.dat" }, database.NewParts.AllBucketItemList.Select(i => i.ModelFileName));
         }
 
         [Fact]
