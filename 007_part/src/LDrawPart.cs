@@ -80,6 +80,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 
 	public LDrawPart(string partName)
 	{
+		transform = Matrix4x4.identity;
 		this.partName = partName;
 		Model = ModelLibrary.Instance.GetModelForFileName(partName, false);
 	}

@@ -42,6 +42,8 @@ namespace Studio.Tests.SetImport
             Assert.Equal("unknown", Assert.Single(import.AsTask().Result).BLItemNumber);
             Assert.Equal(before + 2, lastStep.SubParts.Count());
             Assert.All(lastStep.SubParts.Skip(before), p => Assert.Equal(4, p.ColorCode));
+            // Placed upright: a part made from its name starts from the unit transform, not an empty matrix.
+            Assert.All(lastStep.SubParts.Skip(before).Cast<LDrawPart>(), p => Assert.Equal(UnityEngine.Vector3.up, (UnityEngine.Vector3)p.TransformMatrix.GetColumn(1)));
         }
 
         /// <summary>
