@@ -6,8 +6,9 @@ using Zenject;
 /// <summary>
 /// Edits of the open model that keep the scene in step: each change to a step's parts fires the
 /// signal GameWorld turns into added or removed objects. Some files call it BelleMexWrapper. Removing
-/// parts, adding steps and releasing sub-models record their undo action when isAddUndoAction asks;
-/// the other flags are kept for their callers.
+/// parts, adding several (addBricks), adding steps, linking and releasing sub-models record their undo
+/// action when isAddUndoAction asks (making a sub-model always does); the other flags are kept for their
+/// callers.
 /// </summary>
 public class BLStudioWrapper
 {
@@ -76,7 +77,7 @@ public class BLStudioWrapper
     }
 
     /// <summary>
-    /// Adds the parts to the open model's last step; with isAddUndoAction as one undo action.
+    /// Adds the parts to the open model's current step (its LastStep); with isAddUndoAction as one undo action.
     /// </summary>
     public void addBricks(List<LDrawPart> parts, bool isAddUndoAction)
     {

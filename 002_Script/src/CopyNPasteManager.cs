@@ -24,8 +24,8 @@ public class CopyNPasteManager
     }
 
     /// <summary>
-    /// Adds a new copy of each copied part to the last step of the open model, as one undo action,
-    /// and returns them.
+    /// Adds a new copy of each copied part to the open model's current step (its LastStep), as one undo
+    /// action, and returns them.
     /// </summary>
     public List<LDrawPart> paste()
     {
