@@ -378,7 +378,14 @@ namespace Studio.Host
             maker.AddComponent<GameObjectContext>().Installers.Add(installer);
             maker.AddComponent<InstructionModeUIManager>();
             maker.AddComponent<Ins_StepEditor>();
-            maker.AddComponent<Ins_StepEditor_Viewport>();
+            var stepView = maker.AddComponent<Ins_StepEditor_Viewport>();
+            // Its 3D view's camera rig, as the build mode's: the orbit control on the view's camera.
+            var stepCamera = new GameObject("StepEditorCamera");
+            stepCamera.transform.SetParent(maker.transform, false);
+            stepView.ViewportCameraRig = stepCamera.AddComponent<ViewportCameraRig>();
+            stepView.ViewportCameraRig.OrbitControl = stepCamera.AddComponent<OrbitControl>();
+            stepView.ViewportCameraRig.RaycastCamera = stepCamera.AddComponent<Camera>();
+            stepView.ViewportBrickControl = stepCamera.AddComponent<ViewportBrickControl>();
             maker.AddComponent<Ins_PageDesign_PageCardList>();
             maker.AddComponent<Ins_PageDesign_PageView>();
             maker.AddComponent<Ins_PageDesign_Navigator>();

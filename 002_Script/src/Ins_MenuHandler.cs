@@ -199,6 +199,7 @@ public class Ins_MenuHandler : MonoBehaviour
 
     public void HandleSetAsOrigin(OrbitControl orbitControl, Vector3 origin)
     {
+        orbitControl.setOrigin(origin);
     }
 
     public void HandleEnterFullScreen()

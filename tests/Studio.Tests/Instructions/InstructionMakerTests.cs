@@ -75,6 +75,19 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
+        public void SetAsOriginInTheStepEditorTurnsItsViewAboutThePointLastHit()
+        {
+            StepEditor(out _, out _);
+            var shortcuts = Ins_KeyboardShortCutManager.current;
+            shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["o"] = KeyboardShortcutItemT.etc_SetAsOrigin });
+            Ins_StepEditor_Viewport.Current.ViewportBrickControl.LastHittedPos = new Vector3(20, -24, 40);
+
+            Press(KeyCode.O);
+
+            Assert.Equal(new Vector3(20, -24, 40), Ins_StepEditor_Viewport.Current.ViewportCameraRig.OrbitControl.Origin);
+        }
+
+        [Fact]
         public void MoveStepToFirstPutsTheShownStepFirstAndNothingGoesBeforeTheFirst()
         {
             StepEditor(out var file, out _);
