@@ -11,6 +11,7 @@ using Studio.Startup.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
+using Item = Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT;
 
 namespace Studio.Host
 {
@@ -198,56 +199,42 @@ namespace Studio.Host
         /// The shipped keyboard shortcuts as the asset lists them: Escape, delete, the edit commands on both
         /// platforms' keys, and the file commands' Windows keys.
         /// </summary>
-        private static Script.Services.StaticKeyboardShortcutsScriptableObject StaticKeyboardShortcutsAsset()
-        {
-            var asset = ScriptableObject.CreateInstance<Script.Services.StaticKeyboardShortcutsScriptableObject>();
-            void Add(string keyString, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item) =>
-                asset.KeyboardShortcutsList.Add(new Script.Services.StaticKeyboardShortcutsScriptableObject.KeyboardShortcutPair { KeyString = keyString, KeyboardShortcutItem = item });
-
-            Add("Escape", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Escape);
-            Add("Delete", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Delete);
-            Add("Backspace", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Delete_Alternative);
-            foreach (var modifier in new[] { "Ctrl+", "Cmd+" })
-            {
-                Add(modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Undo);
-                Add("Shift+" + modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Redo);
-                Add(modifier + "X", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Cut);
-                Add(modifier + "C", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Copy);
-                Add(modifier + "V", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Paste);
-            }
-            Add("Ctrl+Y", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Redo);
-            Add("Ctrl+N", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.New);
-            Add("Ctrl+O", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Open);
-            Add("Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.Save);
-            Add("Shift+Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.SaveAs);
-            return asset;
-        }
+        private static Script.Services.StaticKeyboardShortcutsScriptableObject StaticKeyboardShortcutsAsset() =>
+            ShortcutsAsset(Item.Escape, Item.Delete, Item.Delete_Alternative, Item.Undo, Item.Redo, Item.Cut, Item.Copy, Item.Paste,
+                Item.New, Item.Open, Item.Save, Item.SaveAs);
 
         /// <summary>
-        /// The instruction maker's shipped keyboard shortcuts as its asset lists them: Escape, delete, its edit commands on
-        /// both platforms' keys, and its file commands' Windows keys.
+        /// The instruction maker's shipped keyboard shortcuts as its asset lists them: the same keys for its own
+        /// commands (no New).
         /// </summary>
-        private static Script.Services.StaticKeyboardShortcutsScriptableObject InsStaticKeyboardShortcutsAsset()
+        private static Script.Services.StaticKeyboardShortcutsScriptableObject InsStaticKeyboardShortcutsAsset() =>
+            ShortcutsAsset(Item.etc_Esc, Item.object_Delete, Item.object_Delete, Item.edit_Undo, Item.edit_Redo, Item.edit_Cut,
+                Item.edit_Copy, Item.file_Paste, Item.None, Item.file_Open, Item.file_Save, Item.file_SaveAs);
+
+        private static Script.Services.StaticKeyboardShortcutsScriptableObject ShortcutsAsset(Item escape, Item delete, Item backspace,
+            Item undo, Item redo, Item cut, Item copy, Item paste, Item newFile, Item open, Item save, Item saveAs)
         {
             var asset = ScriptableObject.CreateInstance<Script.Services.StaticKeyboardShortcutsScriptableObject>();
-            void Add(string keyString, Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT item) =>
+            void Add(string keyString, Item item) =>
                 asset.KeyboardShortcutsList.Add(new Script.Services.StaticKeyboardShortcutsScriptableObject.KeyboardShortcutPair { KeyString = keyString, KeyboardShortcutItem = item });
 
-            Add("Escape", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.etc_Esc);
-            Add("Delete", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.object_Delete);
-            Add("Backspace", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.object_Delete);
+            Add("Escape", escape);
+            Add("Delete", delete);
+            Add("Backspace", backspace);
             foreach (var modifier in new[] { "Ctrl+", "Cmd+" })
             {
-                Add(modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Undo);
-                Add("Shift+" + modifier + "Z", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Redo);
-                Add(modifier + "X", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Cut);
-                Add(modifier + "C", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Copy);
-                Add(modifier + "V", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Paste);
+                Add(modifier + "Z", undo);
+                Add("Shift+" + modifier + "Z", redo);
+                Add(modifier + "X", cut);
+                Add(modifier + "C", copy);
+                Add(modifier + "V", paste);
             }
-            Add("Ctrl+Y", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.edit_Redo);
-            Add("Ctrl+O", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Open);
-            Add("Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_Save);
-            Add("Shift+Ctrl+S", Studio.DataModel.Preferences.DataTypes.KeyboardShortcutItemT.file_SaveAs);
+            Add("Ctrl+Y", redo);
+            if (newFile != Item.None)
+                Add("Ctrl+N", newFile);
+            Add("Ctrl+O", open);
+            Add("Ctrl+S", save);
+            Add("Shift+Ctrl+S", saveAs);
             return asset;
         }
 
