@@ -36,6 +36,21 @@ namespace Studio.Tests.Editor
         }
 
         /// <summary>
+        /// The build-mode scene for a user who does not open the home screen on start, with a model of the test
+        /// library open; the open ends in the next frame, which starts with an empty selection.
+        /// </summary>
+        public static DiContainer Open(string model, out BLStudio studio)
+        {
+            LDrawScene.Load(out var root);
+            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = false;
+            var container = LoadBuildMode();
+            studio = container.Resolve<BLStudio>();
+            studio.openModelByPath(System.IO.Path.Combine(root, "models", model));
+            UnityEngine.PlayerLoopStandIn.RunFrame();
+            return container;
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds, as the player loop does while the program works.
         /// </summary>
         public static void RunFramesUntil(Func<bool> condition, int timeoutSeconds = 20)

@@ -1,7 +1,5 @@
-using System.IO;
 using System.Linq;
 using Script.FeatureManagement;
-using Script.Preference;
 using Script.Services;
 using Script.UI_Script.ActionPalette;
 using Studio.Application.Services;
@@ -31,11 +29,7 @@ namespace Studio.Tests.Shortcuts
         private static Vector3[] AlignedHouse(out KeyboardShortCutManager manager, out LDrawPart[] parts)
         {
             // A user who does not open the home screen on start.
-            LDraw.LDrawScene.Load(out var root);
-            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = EditorScene.LoadBuildMode();
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var container = EditorScene.Open("house.ldr", out var studio);
             parts = studio.getAllBricks().ToArray();
             var before = parts.Select(p => p.Position).ToArray();
             var selection = container.Resolve<SelectionManager>();

@@ -12,18 +12,7 @@ namespace Studio.Tests.Shortcuts
     {
         private static DiContainer OpenHouse(out BLStudio studio) => Open("house.ldr", out studio);
 
-        private static DiContainer Open(string model, out BLStudio studio)
-        {
-            // A user who does not open the home screen on start.
-            LDraw.LDrawScene.Load(out var root);
-            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = EditorScene.LoadBuildMode();
-            studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", model));
-            // The open ends in the next frame, which starts with an empty selection.
-            PlayerLoopStandIn.RunFrame();
-            return container;
-        }
+        private static DiContainer Open(string model, out BLStudio studio) => EditorScene.Open(model, out studio);
 
         private static void PressCtrl(KeyCode key)
         {

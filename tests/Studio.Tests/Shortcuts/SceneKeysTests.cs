@@ -1,9 +1,6 @@
-using System.IO;
-using Script.Preference;
 using Studio.Tests.Editor;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests.Shortcuts
 {
@@ -27,12 +24,7 @@ namespace Studio.Tests.Shortcuts
         public void TheSceneKeysSetTheOriginDeselectSwitchThePaletteAndFocusTheSearch()
         {
             // A user who does not open the home screen on start, with the second part selected.
-            LDraw.LDrawScene.Load(out var root);
-            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = EditorScene.LoadBuildMode();
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
-            PlayerLoopStandIn.RunFrame();
+            var container = EditorScene.Open("house.ldr", out var studio);
             var selection = container.Resolve<SelectionManager>();
             var part = studio.getAllBricks()[1];
             selection.addToSelection(new[] { part });

@@ -1,10 +1,7 @@
-using System.IO;
-using Script.Preference;
 using Studio.Connectivity;
 using Studio.Tests.Editor;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests.Shortcuts
 {
@@ -14,12 +11,7 @@ namespace Studio.Tests.Shortcuts
         public void MoveAndRotateKeysFollowATurnedCamera()
         {
             // A user who does not open the home screen on start.
-            LDraw.LDrawScene.Load(out var root);
-            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = EditorScene.LoadBuildMode();
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
-            PlayerLoopStandIn.RunFrame();
+            var container = EditorScene.Open("house.ldr", out var studio);
             var part = studio.getAllBricks()[0];
             container.Resolve<SelectionManager>().addToSelection(new[] { part });
             // The camera turned a quarter about the vertical: its right is world back (-z), its left world forward.

@@ -1,10 +1,7 @@
-using System.IO;
 using System.Linq;
-using Script.Preference;
 using Studio.Tests.Editor;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests.Shortcuts
 {
@@ -14,11 +11,7 @@ namespace Studio.Tests.Shortcuts
         public void CtrlZPressedInTheBuildModeSceneUndoesTheLastEdit()
         {
             // A user who does not open the home screen on start.
-            LDraw.LDrawScene.Load(out var root);
-            Object.FindObjectOfType<SceneContext>().Container.Resolve<IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = EditorScene.LoadBuildMode();
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var container = EditorScene.Open("house.ldr", out var studio);
             var parts = studio.getAllBricks().ToArray();
             var before = parts.Select(p => p.Position).ToArray();
             container.Resolve<SelectionManager>().addToSelection(parts);
