@@ -62,7 +62,9 @@ namespace Studio.Tests.Convert
             try
             {
                 BffAccessTokenServiceTests.SignIn(container, "testbuilder");
-                container.Resolve<BLStudio>().openModelByPath(Data("wanted.ldr"));
+                var studio = container.Resolve<BLStudio>();
+                studio.openModelByPath(Data("wanted.ldr"));
+                Editor.EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
 
                 var upload = MenuHandler.Current.HandleAddToWantedList();
                 Click(WaitForOkayButton(container));
