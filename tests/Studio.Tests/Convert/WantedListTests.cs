@@ -22,41 +22,10 @@ namespace Studio.Tests.Convert
     public class WantedListTests
     {
         [Fact]
-        public void AModelBecomesAWantedListUploadedWithANoticeOfItsUnknownParts()
+        public void AddToWantedListUploadsTheOpenModelWithANoticeOfItsUnknownParts()
         {
             using var backend = BackendStandIn.Start();
-            var container = LDrawScene.Load(out _);
-            var opened = new List<string>();
-            UnityEngine.Application.OpenURLHandler = opened.Add;
-            try
-            {
-                BffAccessTokenServiceTests.SignIn(container, "testbuilder");
-                var list = MakeWantedList(container);
-
-                Assert.Equal(1, list.NumberOfUnknownItems);
-                Assert.Equal(new[] { ("bx4", 5, 2), ("bx4", 7, 1) }, list.Items.Select(i => (i.ItemNumber, i.ColorId, i.Quantity)));
-                var upload = container.Resolve<IWantedListUploadService>().UploadInteractivelyAsync(list, AddToWantedListMode.Model);
-                var notice = WaitForOkayButton(container);
-                Assert.Empty(opened);
-                Click(notice);
-                HostScene.RunFramesUntilDone(upload);
-
-                var uploaded = Assert.Single(backend.WantedLists);
-                Assert.Equal(("1001", "Wanted parts", 2), (uploaded.UserId, uploaded.Name, uploaded.Items.Count));
-                Assert.Equal(new[] { $"http://127.0.0.1:{BackendStandIn.Port}/api/wanted-lists/1" }, opened);
-            }
-            finally
-            {
-                UnityEngine.Application.OpenURLHandler = null;
-            }
-        }
-
-        [Fact]
-        public void AddToWantedListUploadsTheOpenModelForTheSignedInUser()
-        {
-            using var backend = BackendStandIn.Start();
-            LDrawScene.Load(out _);
-            var container = Editor.EditorScene.LoadBuildMode();
+            var container = Editor.EditorScene.Load(out _);
             var opened = new List<string>();
             UnityEngine.Application.OpenURLHandler = opened.Add;
             try
@@ -67,11 +36,15 @@ namespace Studio.Tests.Convert
                 Editor.EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
 
                 var upload = MenuHandler.Current.HandleAddToWantedList();
-                Click(WaitForOkayButton(container));
+                var notice = WaitForOkayButton(container);
+                Assert.Empty(opened);
+                Click(notice);
                 HostScene.RunFramesUntilDone(upload);
 
-                Assert.Equal(("Wanted parts", 2), (Assert.Single(backend.WantedLists).Name, backend.WantedLists[0].Items.Count));
-                Assert.Single(opened);
+                var uploaded = Assert.Single(backend.WantedLists);
+                Assert.Equal(("1001", "Wanted parts"), (uploaded.UserId, uploaded.Name));
+                Assert.Equal(new[] { ("bx4", 5, 2), ("bx4", 7, 1) }, uploaded.Items.Select(i => ((string)i["itemNumber"], (int)i["colorId"], (int)i["quantity"])));
+                Assert.Equal(new[] { $"http://127.0.0.1:{BackendStandIn.Port}/api/wanted-lists/1" }, opened);
             }
             finally
             {
@@ -123,13 +96,6 @@ namespace Studio.Tests.Convert
             var list = container.Resolve<IWantedListConverter>().ConvertToWantedList(lacking, "Lacking");
             Assert.Equal(new[] { ("bx4", 5, 1) }, list.Items.Select(i => (i.ItemNumber, i.ColorId, i.Quantity)));
             Assert.Equal(1, list.NumberOfUnknownItems);
-        }
-
-        private static WantedList MakeWantedList(Zenject.DiContainer container)
-        {
-            var file = ExportTests.LoadFile(container, Data("wanted.ldr"));
-            container.Resolve<IPartOutService>().FlattenToListAndDictionary(file.ActiveModel, out _, out var quantities);
-            return container.Resolve<IWantedListConverter>().ConvertToWantedList(quantities, file.ActiveModel.Description);
         }
 
         private static Button WaitForOkayButton(Zenject.DiContainer container)
