@@ -70,7 +70,7 @@ namespace Studio.Tests.Convert
         }
 
         [Fact]
-        public void SavingAnIoKeepsItsImagesAndAReopenedIoSavesAgain()
+        public void SavingAnIoKeepsItsImagesAndHiddenPartsAndAReopenedIoSavesAgain()
         {
             var container = EditorScene.Load(out var root);
             var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 box4.dat\n"),
@@ -83,6 +83,8 @@ namespace Studio.Tests.Convert
             studio.openModelByPath(path);
             UnityEngine.PlayerLoopStandIn.RunFrame();
             BLStudioWrapper.Instance.removeBrick(studio.getAllBricks()[0], true);
+            container.Resolve<SelectionManager>().addToSelection(studio.getAllBricks());
+            MenuHandler.Current.HandleHideOrShow();
 
             MenuHandler.Current.HandleSaveModel();
             studio.openModelByPath(path);
@@ -90,7 +92,7 @@ namespace Studio.Tests.Convert
 
             var file = studio.LoadedFile;
             Assert.Equal(path, file.FilePath);
-            Assert.Single(studio.getAllBricks());
+            Assert.True(Assert.Single(studio.getAllBricks()).IsHided);
             Assert.True(file.CustomModelDic["mypart.dat"].IsCustomModelInIO);
             Assert.Equal(new[] { ("front.png", "front", 2f), ("side.png", "side", 0f) },
                 file.ReferenceImages.Select(i => (i.ImageName, System.Text.Encoding.ASCII.GetString(i.TextureData), i.Position.y)));
@@ -98,23 +100,6 @@ namespace Studio.Tests.Convert
             Assert.Equal("page", System.Text.Encoding.ASCII.GetString(file.InsData.PageDataList[0].PageBgImageData));
             using var zip = ZipFile.OpenRead(path);
             Assert.Contains("BgImageId=\"ImageResource/1.png\"", new StreamReader(zip.GetEntry("model.ins").Open()).ReadToEnd());
-        }
-
-        [Fact]
-        public void AHiddenPartStaysHiddenWhenItsIoIsSavedAndReopened()
-        {
-            var container = EditorScene.Load(out var root);
-            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 box4.dat\n"));
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(path);
-            UnityEngine.PlayerLoopStandIn.RunFrame();
-            container.Resolve<SelectionManager>().addToSelection(new[] { studio.getAllBricks()[1] });
-            MenuHandler.Current.HandleHideOrShow();
-
-            MenuHandler.Current.HandleSaveModel();
-            studio.openModelByPath(path);
-
-            Assert.Equal(new[] { false, true }, studio.getAllBricks().Select(p => p.IsHided));
         }
 
         [Fact]
