@@ -12,9 +12,10 @@ namespace Studio.Tests.Editor
     /// </summary>
     public static class EditorScene
     {
-        public static DiContainer Load(out string root)
+        public static DiContainer Load(out string root, bool showHomeScreen = true)
         {
             LDrawScene.Load(out root);
+            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = showHomeScreen;
             return LoadBuildMode();
         }
 
@@ -41,9 +42,7 @@ namespace Studio.Tests.Editor
         /// </summary>
         public static DiContainer Open(string model, out BLStudio studio)
         {
-            LDrawScene.Load(out var root);
-            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = false;
-            var container = LoadBuildMode();
+            var container = Load(out var root, false);
             studio = container.Resolve<BLStudio>();
             studio.openModelByPath(System.IO.Path.Combine(root, "models", model));
             UnityEngine.PlayerLoopStandIn.RunFrame();

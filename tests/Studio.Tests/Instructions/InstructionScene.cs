@@ -14,9 +14,7 @@ namespace Studio.Tests.Instructions
     {
         public static DiContainer Load(out LDrawFile file, bool showHomeScreen = true)
         {
-            LDraw.LDrawScene.Load(out var root);
-            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = showHomeScreen;
-            var container = EditorScene.LoadBuildMode();
+            var container = EditorScene.Load(out var root, showHomeScreen);
             var path = Path.Combine(root, "models", "wagon.mpd");
             File.Copy(ModelPath(), path);
             var loaded = 0;

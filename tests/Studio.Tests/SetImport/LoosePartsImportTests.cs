@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
@@ -16,9 +15,7 @@ namespace Studio.Tests.SetImport
         /// </summary>
         private static LEGOSetImportMethodLooseParts OpenHouse(out LDrawStep lastStep)
         {
-            var container = EditorScene.Load(out var root);
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", "house.ldr"));
+            var container = EditorScene.Open("house.ldr", out var studio);
             HostScene.RunFramesUntilDone(UniTask.WaitUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo));
             lastStep = studio.LoadedFile.ActiveModel.Steps.Last();
             return container.Resolve<List<ILEGOSetImportMethod>>().OfType<LEGOSetImportMethodLooseParts>().Single();

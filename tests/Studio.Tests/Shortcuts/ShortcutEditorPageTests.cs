@@ -14,9 +14,7 @@ namespace Studio.Tests.Shortcuts
         /// </summary>
         private static Preferences_Input OpenPage(out PreferencesWindow window)
         {
-            LDraw.LDrawScene.Load(out _);
-            Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<Script.Preference.IHomeScreenPreferences>().ShowOnStart.Value = false;
-            EditorScene.LoadBuildMode();
+            EditorScene.Load(out _, false);
             MenuHandler.Current.HandlePreferences();
             PlayerLoopStandIn.RunFrame();
             window = PreferencesWindow.Current;

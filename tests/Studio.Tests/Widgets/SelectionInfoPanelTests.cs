@@ -74,9 +74,7 @@ namespace Studio.Tests.Widgets
         // The file's parts, fully loaded, selected as the given indices; the panel's widgets are made by the caller.
         private static BLStudio OpenAndSelect(string model, out Zenject.DiContainer container, params int[] indices)
         {
-            container = EditorScene.Load(out var root);
-            var studio = container.Resolve<BLStudio>();
-            studio.openModelByPath(Path.Combine(root, "models", model));
+            container = EditorScene.Open(model, out var studio);
             EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo);
             var parts = studio.getAllBricks();
             SelectionManager.Instance.clearSelection();
