@@ -35,18 +35,7 @@ namespace Studio.Tests.Instructions
             Assert.Contains(KeyboardShortcutItemT.InstMaker, shortcuts.FamilyNameToCustomShortcutItemListDic["Toolbar"]);
             shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["shift+ctrl+i"] = KeyboardShortcutItemT.InstMaker });
 
-            Input.SetKey(KeyCode.LeftShift, true);
-            Input.SetKey(KeyCode.LeftControl, true);
-            try
-            {
-                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.I });
-                PlayerLoopStandIn.RunFrame();
-            }
-            finally
-            {
-                Input.SetKey(KeyCode.LeftShift, false);
-                Input.SetKey(KeyCode.LeftControl, false);
-            }
+            Press(KeyCode.I, KeyCode.LeftShift, KeyCode.LeftControl);
 
             Assert.Equal(InstructionModeUIManager.ModeT.StepEditor, InstructionModeUIManager.Current.Mode);
             Assert.NotNull(Ins_MenuHandler.Current);
@@ -55,10 +44,24 @@ namespace Studio.Tests.Instructions
             Assert.Same(file.InsData.PageDataList, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList);
         }
 
-        private static void Press(KeyCode key)
+        private static void Press(KeyCode key, params KeyCode[] held)
         {
-            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
-            PlayerLoopStandIn.RunFrame();
+            foreach (var modifier in held)
+            {
+                Input.SetKey(modifier, true);
+            }
+            try
+            {
+                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = key });
+                PlayerLoopStandIn.RunFrame();
+            }
+            finally
+            {
+                foreach (var modifier in held)
+                {
+                    Input.SetKey(modifier, false);
+                }
+            }
         }
 
         [Fact]
@@ -104,15 +107,7 @@ namespace Studio.Tests.Instructions
 
             // Ctrl+A moves the shown step one up: it is first already.
             var order = steps.ToArray();
-            Input.SetKey(KeyCode.LeftControl, true);
-            try
-            {
-                Press(KeyCode.A);
-            }
-            finally
-            {
-                Input.SetKey(KeyCode.LeftControl, false);
-            }
+            Press(KeyCode.A, KeyCode.LeftControl);
             Assert.Equal(order, steps.ToArray());
         }
 
@@ -202,18 +197,7 @@ namespace Studio.Tests.Instructions
             var wheels = file.SubModels[0].Steps[1].SubParts.ToList();
             SelectionManager.Instance.addToSelection(new[] { wheels[1] });
 
-            Input.SetKey(KeyCode.LeftShift, true);
-            Input.SetKey(KeyCode.LeftControl, true);
-            try
-            {
-                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.V });
-                PlayerLoopStandIn.RunFrame();
-            }
-            finally
-            {
-                Input.SetKey(KeyCode.LeftShift, false);
-                Input.SetKey(KeyCode.LeftControl, false);
-            }
+            Press(KeyCode.V, KeyCode.LeftShift, KeyCode.LeftControl);
 
             Assert.Equal(new[] { wheels[0] }, SelectionManager.Instance.SelectingList);
         }
@@ -228,16 +212,7 @@ namespace Studio.Tests.Instructions
             var before = System.DateTime.UtcNow.AddHours(-1);
             System.IO.File.SetLastWriteTimeUtc(io, before);
 
-            Input.SetKey(KeyCode.LeftControl, true);
-            try
-            {
-                Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.S });
-                PlayerLoopStandIn.RunFrame();
-            }
-            finally
-            {
-                Input.SetKey(KeyCode.LeftControl, false);
-            }
+            Press(KeyCode.S, KeyCode.LeftControl);
 
             Assert.True(System.IO.File.GetLastWriteTimeUtc(io) > before, "Ctrl+S did not save in place");
             using var zip = Ionic.Zip.ZipFile.Read(io);

@@ -277,8 +277,7 @@ namespace Studio.Tests.Shortcuts
             Assert.Equal(new[] { steps[0] }, StepList.current.SelectingStepList);
             // Escape deselects the parts and the step list.
             SelectionManager.Instance.addToSelection(new[] { part });
-            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.Escape });
-            PlayerLoopStandIn.RunFrame();
+            Press(KeyCode.Escape);
             Assert.Empty(SelectionManager.Instance.SelectingList);
             Assert.Empty(StepList.current.SelectingStepList);
         }
