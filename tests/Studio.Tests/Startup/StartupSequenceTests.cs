@@ -113,13 +113,17 @@ namespace Studio.Tests.Startup
         }
 
         [Fact]
-        public void DownloadedNewPartsAreFoundInTheBuildSceneAndOutdatedOnesAreDroppedAtTheNextStart()
+        public void DownloadedNewPartsAreFoundAndListedInTheBuildSceneAndOutdatedOnesAreDroppedAtTheNextStart()
         {
             using var backend = BackendStandIn.Start();
             using var updates = UpdateStandIn.Start();
             var first = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
             first.ConfirmNotificationsUntilBuildScene();
             Assert.EndsWith(Path.Combine("2001", "parts", "992001.dat"), LDrawPathLibrary.Instance.getPartPath("992001.dat"));
+            // The newest update's new-parts list is the build scene's new-parts palette.
+            var database = UnityEngine.Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<PaletteDataBase>();
+            Assert.Contains(database.NewParts, database.Palettes);
+            Assert.Equal(new[] { "992002.dat", "992001.dat" }, database.NewParts.AllBucketItemList.Select(i => i.ModelFileName));
 
             File.WriteAllText(Path.Combine(first.Root, "app", "ldraw", "version.txt"), "2001");
             var later = new StartupScene(first.Root);
@@ -127,19 +131,6 @@ namespace Studio.Tests.Startup
 
             Assert.Null(LDrawPathLibrary.Instance.getPartPath("992001.dat"));
             Assert.EndsWith(Path.Combine("2002", "parts", "992002.dat"), LDrawPathLibrary.Instance.getPartPath("992002.dat"));
-        }
-
-        [Fact]
-        public void TheNewestUpdatesNewPartsListLoadsAsThePaletteOfTheBuildScene()
-        {
-            using var backend = BackendStandIn.Start();
-            using var updates = UpdateStandIn.Start();
-            var scene = new StartupScene(beforeLoad: root => File.WriteAllText(Path.Combine(root, "app", "ldraw", "version.txt"), "2000"));
-            scene.ConfirmNotificationsUntilBuildScene();
-
-            var database = UnityEngine.Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<PaletteDataBase>();
-            Assert.Contains(database.NewParts, database.Palettes);
-            Assert.Equal(new[] { "992002.dat", "992001.dat" }, database.NewParts.AllBucketItemList.Select(i => i.ModelFileName));
         }
 
         [Fact]
