@@ -1,9 +1,7 @@
-using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Studio.Tests.LDraw.ModelFileTests;
 
 namespace Studio.Tests.LDraw
 {
@@ -95,13 +93,8 @@ namespace Studio.Tests.LDraw
 
             // A model with an atlas is queued for the optimizer's main-thread loop.
             Assert.False(library.IsModelOptimized(printed));
-            var watch = Stopwatch.StartNew();
-            while (!printed.IsOptimized && watch.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                UnityEngine.PlayerLoopStandIn.RunFrame();
-            }
+            Editor.EditorScene.RunFramesUntil(() => printed.IsOptimized);
 
-            Assert.True(printed.IsOptimized);
             Assert.Equal(2, printed.Atlas.AtlasTexture.width);
             Assert.Equal(Color.blue, printed.Atlas.AtlasTexture.GetPixel(1, 0));
             var mesh = printed.MeshForFace;
@@ -137,16 +130,6 @@ namespace Studio.Tests.LDraw
         {
             return model.IsFullyLoaded && model.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>()
                 .All(p => p.Model != null && Loaded(p.Model));
-        }
-
-        internal static void WaitUntil(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                Thread.Sleep(10);
-            }
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Studio.Tests.LDraw
             Assert.Equal(8, box.m_indexArray_edge.Length);
         }
 
-        private static void WaitUntil(Func<bool> condition)
+        internal static void WaitUntil(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())

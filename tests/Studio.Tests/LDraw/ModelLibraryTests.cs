@@ -1,5 +1,6 @@
 using Xunit;
 using static Studio.Tests.LDraw.GeometryTests;
+using static Studio.Tests.LDraw.ModelFileTests;
 
 namespace Studio.Tests.LDraw
 {

@@ -1,8 +1,5 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Studio.Application.Services;
 using Studio.Tests.Editor;
 using UnityEngine;
@@ -38,12 +35,7 @@ namespace Studio.Tests.Widgets
             var container = Studio.Tests.LDraw.LDrawScene.Load(out var root);
             container.Resolve<ModelLibrary>();
             var file = new LDrawFile(Path.Combine(root, "models", "castle.mpd"));
-            var watch = Stopwatch.StartNew();
-            while (!file.ActiveModel.IsFullyLoaded)
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                Thread.Sleep(10);
-            }
+            Studio.Tests.LDraw.ModelFileTests.WaitUntil(() => file.ActiveModel.IsFullyLoaded);
             var towers = file.ActiveModel.Steps.Single().SubPrimitives.Cast<LDrawPart>().Take(2).ToList();
             SelectionManager.Instance.clearSelection();
             SelectionManager.Instance.addToSelection(towers);
