@@ -27,7 +27,7 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
-        public void TheInstMakerShortcutOpensTheInstructionMakerOnTheOpenModel()
+        public void TheInstMakerShortcutOpensTheInstructionMakerOnTheOpenModelsFirstStepAndDGoesToTheNext()
         {
             InstructionScene.Load(out var file, false);
             // The user binds Shift+Ctrl+I to the command, which the shortcut editor lists.
@@ -42,6 +42,10 @@ namespace Studio.Tests.Instructions
             Assert.Null(MenuHandler.Current);
             Assert.Equal(5, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count);
             Assert.Same(file.InsData.PageDataList, Ins_PageDesign_PageCardList.Current.m_pageCardMetaList);
+            // The step editor opens at the model's first step; D goes to the next.
+            Assert.Same(file.MainModel.Steps[0], Ins_StepEditor.Current.CurrentStep);
+            Press(KeyCode.D);
+            Assert.Same(file.MainModel.Steps[1], Ins_StepEditor.Current.CurrentStep);
         }
 
         private static void Press(KeyCode key, params KeyCode[] held)
@@ -62,19 +66,6 @@ namespace Studio.Tests.Instructions
                     Input.SetKey(modifier, false);
                 }
             }
-        }
-
-        [Fact]
-        public void TheStepEditorOpensAtTheModelsFirstStepAndDGoesToTheNext()
-        {
-            InstructionScene.Load(out var file, false);
-            MenuHandler.Current.HandleInstMaker();
-            PlayerLoopStandIn.RunFrame();
-            Assert.Same(file.MainModel.Steps[0], Ins_StepEditor.Current.CurrentStep);
-
-            Press(KeyCode.D);
-
-            Assert.Same(file.MainModel.Steps[1], Ins_StepEditor.Current.CurrentStep);
         }
 
         [Fact]
