@@ -29,7 +29,7 @@ namespace Studio.Tests.Shortcuts
         }
 
         [Fact]
-        public void CtrlCThenCtrlVAddsASelectedCopyOfThePart()
+        public void CtrlCThenCtrlVAddsASelectedCopyOfThePartAndCtrlZTakesBackOnlyTheLastPaste()
         {
             var container = OpenHouse(out var studio);
             var selection = container.Resolve<SelectionManager>();
@@ -49,6 +49,10 @@ namespace Studio.Tests.Shortcuts
             Assert.Equal(original.PartName, copy.PartName);
             Assert.Equal(original.Position, copy.Position);
             Assert.Equal(original.ColorCode, copy.ColorCode);
+            // Ctrl+Z takes back only the last paste.
+            PressCtrl(KeyCode.V);
+            PressCtrl(KeyCode.Z);
+            Assert.Equal(count + 1, studio.getAllBricks().Count);
         }
 
         private static void Press(KeyCode key)
@@ -71,20 +75,6 @@ namespace Studio.Tests.Shortcuts
             Assert.Equal(before, steps.Select(s => s.SubParts.ToList()));
             PressCtrl(KeyCode.Y);
             Assert.Empty(studio.getAllBricks());
-        }
-
-        [Fact]
-        public void CtrlZTakesBackOnlyTheLastPaste()
-        {
-            var container = OpenHouse(out var studio);
-            container.Resolve<SelectionManager>().addToSelection(studio.getAllBricks());
-            PressCtrl(KeyCode.C);
-
-            PressCtrl(KeyCode.V);
-            PressCtrl(KeyCode.V);
-            PressCtrl(KeyCode.Z);
-
-            Assert.Equal(6, studio.getAllBricks().Count);
         }
 
         [Fact]
