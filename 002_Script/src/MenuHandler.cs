@@ -617,15 +617,15 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Renders a still with the photo-real renderer from the camera given, at the size of the render
-    /// preferences, to filePath; onCompleted is called once the image is written.
+    /// Renders a still with the photo-real renderer at the size of the render preferences to filePath (the
+    /// renderer takes neither config nor camera); onCompleted is called once the image is written.
     /// </summary>
     public void OnHandleRenderByEyesight(string filePath, KOGRendererConfig config, RenderQueueItem.VoidDelegate onCompleted, KOGCameraInfo cameraInfo)
     {
         RenderPref pref = RenderPref.Instance;
         int width = pref.IsCustomSize ? pref.CustomWidth : pref.ImageWidth;
         int height = pref.IsCustomSize ? pref.CustomHeight : pref.ImageHeight;
-        RenderManager.Instance.RenderByEyesight(filePath, width, height, cameraInfo, config ?? new KOGRendererConfig(), onCompleted).Forget();
+        RenderManager.Instance.RenderByEyesight(filePath, width, height, onCompleted).Forget();
     }
 
     /// <summary>

@@ -67,11 +67,10 @@ public class RenderManager
     }
 
     /// <summary>
-    /// Renders a still with the photo-real renderer on the next frame, from the camera given, in the format of
-    /// the path's extension; onCompleted is called once the image is written.
+    /// Renders a still with the photo-real renderer on the next frame, in the format of the path's extension;
+    /// onCompleted is called once the image is written.
     /// </summary>
-    public async Cysharp.Threading.Tasks.UniTaskVoid RenderByEyesight(string filePath, int width, int height, KOGCameraInfo cameraInfo,
-        KOGRendererConfig config, RenderQueueItem.VoidDelegate onCompleted)
+    public async Cysharp.Threading.Tasks.UniTaskVoid RenderByEyesight(string filePath, int width, int height, RenderQueueItem.VoidDelegate onCompleted)
     {
         if (!TargetFileNames.Contains(filePath))
         {

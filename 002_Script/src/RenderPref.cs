@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The render window's preferences: the renderer, the image's format and size, the floor colour and the camera
-/// preset in use, each kept in the player prefs.
+/// preset in use, all but the renderer read from the player prefs.
 /// </summary>
 public class RenderPref
 {
@@ -44,17 +44,12 @@ public class RenderPref
         set => PlayerPrefs.SetString(k_CameraPresetKey, value);
     }
 
-    public RendererT RendererType
-    {
-        get => (RendererT)PlayerPrefs.GetInt(k_KeyPrefix + nameof(RendererType), (int)RendererT.Eyesight);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(RendererType), (int)value);
-    }
+    /// <summary>
+    /// The renderer last asked for.
+    /// </summary>
+    public RendererT RendererType { get; set; }
 
-    public ImageFormatT ImageFormat
-    {
-        get => (ImageFormatT)PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageFormat), (int)ImageFormatT.PNG);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(ImageFormat), (int)value);
-    }
+    public ImageFormatT ImageFormat => (ImageFormatT)PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageFormat), (int)ImageFormatT.PNG);
 
     /// <summary>
     /// The file extension of a format, without the dot: "png", "bmp".
@@ -67,49 +62,19 @@ public class RenderPref
     /// <summary>
     /// True when the custom width and height are used instead of ImageWidth and ImageHeight.
     /// </summary>
-    public bool IsCustomSize
-    {
-        get => PlayerPrefs.GetInt(k_KeyPrefix + nameof(IsCustomSize), 0) != 0;
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(IsCustomSize), value ? 1 : 0);
-    }
+    public bool IsCustomSize => PlayerPrefs.GetInt(k_KeyPrefix + nameof(IsCustomSize), 0) != 0;
 
-    public int CustomWidth
-    {
-        get => PlayerPrefs.GetInt(k_KeyPrefix + nameof(CustomWidth), 800);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(CustomWidth), value);
-    }
+    public int CustomWidth => PlayerPrefs.GetInt(k_KeyPrefix + nameof(CustomWidth), 800);
 
-    public int CustomHeight
-    {
-        get => PlayerPrefs.GetInt(k_KeyPrefix + nameof(CustomHeight), 600);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(CustomHeight), value);
-    }
+    public int CustomHeight => PlayerPrefs.GetInt(k_KeyPrefix + nameof(CustomHeight), 600);
 
-    public int ImageWidth
-    {
-        get => PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageWidth), 1024);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(ImageWidth), value);
-    }
+    public int ImageWidth => PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageWidth), 1024);
 
-    public int ImageHeight
-    {
-        get => PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageHeight), 768);
-        set => PlayerPrefs.SetInt(k_KeyPrefix + nameof(ImageHeight), value);
-    }
+    public int ImageHeight => PlayerPrefs.GetInt(k_KeyPrefix + nameof(ImageHeight), 768);
 
     /// <summary>
-    /// The colour of the floor under the model; white until one is chosen.
+    /// The colour of the floor under the model; white unless the player prefs hold one.
     /// </summary>
-    public Color Eyesight_FloorColor
-    {
-        get => new Color(PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.r", 1f), PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.g", 1f),
-            PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.b", 1f), PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.a", 1f));
-        set
-        {
-            PlayerPrefs.SetFloat(k_KeyPrefix + "Eyesight_FloorColor.r", value.r);
-            PlayerPrefs.SetFloat(k_KeyPrefix + "Eyesight_FloorColor.g", value.g);
-            PlayerPrefs.SetFloat(k_KeyPrefix + "Eyesight_FloorColor.b", value.b);
-            PlayerPrefs.SetFloat(k_KeyPrefix + "Eyesight_FloorColor.a", value.a);
-        }
-    }
+    public Color Eyesight_FloorColor => new Color(PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.r", 1f), PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.g", 1f),
+        PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.b", 1f), PlayerPrefs.GetFloat(k_KeyPrefix + "Eyesight_FloorColor.a", 1f));
 }
