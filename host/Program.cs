@@ -26,40 +26,15 @@ namespace Studio.Host
                 rest.RemoveRange(quitAfter, 2);
             }
 
-            var clicks = new List<string>();
-            var click = rest.IndexOf("--click");
-            if (click >= 0)
+            var clicks = Values("--click");
+            var inOrder = Values("--click-in-order");
+            foreach (var path in Values("--pick"))
             {
-                clicks.AddRange(rest[click + 1].Split(','));
-                rest.RemoveRange(click, 2);
-            }
-
-            var inOrder = new List<string>();
-            var clickInOrder = rest.IndexOf("--click-in-order");
-            if (clickInOrder >= 0)
-            {
-                inOrder.AddRange(rest[clickInOrder + 1].Split(','));
-                rest.RemoveRange(clickInOrder, 2);
-            }
-
-            var pick = rest.IndexOf("--pick");
-            if (pick >= 0)
-            {
-                foreach (var path in rest[pick + 1].Split(','))
-                {
-                    SFB.StandaloneFileBrowser.Enqueue(path);
-                }
-                rest.RemoveRange(pick, 2);
+                SFB.StandaloneFileBrowser.Enqueue(path);
             }
 
             StudioHost.AutomatedTestOn = rest.Remove("--automated-test");
-            var keys = new List<string>();
-            var keysAt = rest.IndexOf("--keys");
-            if (keysAt >= 0)
-            {
-                keys.AddRange(rest[keysAt + 1].Split(','));
-                rest.RemoveRange(keysAt, 2);
-            }
+            var keys = Values("--keys");
 
             var root = rest.IndexOf("--root");
             StudioHost.Prepare(root >= 0 ? rest[root + 1] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
@@ -79,6 +54,20 @@ namespace Studio.Host
             }
             PlayerLoopStandIn.Run(maxFrames, idleFrames: 60);
             return 0;
+
+            // The comma-separated values of an option (none when it is not given), taken out of the arguments.
+            List<string> Values(string option)
+            {
+                var at = rest.IndexOf(option);
+                if (at < 0)
+                {
+                    return new List<string>();
+                }
+
+                var values = new List<string>(rest[at + 1].Split(','));
+                rest.RemoveRange(at, 2);
+                return values;
+            }
         }
     }
 }
