@@ -50,45 +50,13 @@ namespace Studio.Host
                 root.AddComponent<UploadToMyModelsMessage>();
             });
             Resources.RegisterPrefab("UI Elements/UpdateCancelWindow", root =>
-            {
-                var panel = Window(root, "PopUpMessage");
-                Child(panel, "Msg").AddComponent<UILabel>().overflowMethod = UILabel.Overflow.ClampContent;
-                Button(panel, "Not now", "Not now");
-                Button(panel, "Update now", "Update now");
-                root.AddComponent<UpdateCancelWindow>();
-            });
-            Resources.RegisterPrefab("UI Elements/OkayWindow", root =>
-            {
-                var panel = Window(root, "PopUpMessage");
-                Child(panel, "Msg").AddComponent<UILabel>();
-                Button(panel, "Okay", "Okay");
-                root.AddComponent<OkayWindow>();
-            });
-            Resources.RegisterPrefab("UI Elements/YesNoWindow", root =>
-            {
-                var panel = Window(root, "PopUpMessage");
-                Child(panel, "Msg").AddComponent<UILabel>();
-                Button(panel, "Yes", "Yes");
-                Button(panel, "No", "No");
-                root.AddComponent<YesNoWindow>();
-            });
+                MessageWindow<UpdateCancelWindow>(root, "Not now", "Update now").overflowMethod = UILabel.Overflow.ClampContent);
+            Resources.RegisterPrefab("UI Elements/OkayWindow", root => MessageWindow<OkayWindow>(root, "Okay"));
+            Resources.RegisterPrefab("UI Elements/YesNoWindow", root => MessageWindow<YesNoWindow>(root, "Yes", "No"));
             Resources.RegisterPrefab("UI Elements/SaveNoCancelMessageDialog", root =>
-            {
-                var panel = Window(root, "PopUpMessage");
-                Child(panel, "Msg").AddComponent<UILabel>();
-                Button(panel, "Save", "Save");
-                Button(panel, "Don't Save", "Don't Save");
-                Button(panel, "Cancel", "Cancel");
-                root.AddComponent<SaveNoCancelMessageDialog>();
-            });
+                MessageWindow<SaveNoCancelMessageDialog>(root, "Save", "Don't Save", "Cancel"));
             Resources.RegisterPrefab("UI Elements/NPSSurveyInvitationWindow", root =>
-            {
-                var panel = Window(root, "PopUpMessage");
-                Child(panel, "Msg").AddComponent<UILabel>().text = "Would you take a short survey about the program?";
-                Button(panel, "Yes", "Yes");
-                Button(panel, "No", "No");
-                root.AddComponent<NPSSurveyInvitationWindow>();
-            });
+                MessageWindow<NPSSurveyInvitationWindow>(root, "Yes", "No").text = "Would you take a short survey about the program?");
             // The colour picker: the colour as text (#RRGGBB or a colour name), Okay and Cancel.
             Resources.RegisterPrefab("UI Elements/ColorPickerDialog", root =>
             {
@@ -224,6 +192,20 @@ namespace Studio.Host
             Child(title, "Label").AddComponent<UILabel>();
             Child(title, "Close").AddComponent<UIEventListener>();
             return panel;
+        }
+
+        // A message window: the window, its message label ("Msg"), a button a name (labelled with its name) and its behaviour.
+        private static UILabel MessageWindow<T>(GameObject root, params string[] buttons) where T : Component
+        {
+            var panel = Window(root, "PopUpMessage");
+            var message = Child(panel, "Msg").AddComponent<UILabel>();
+            foreach (var name in buttons)
+            {
+                Button(panel, name, name);
+            }
+
+            root.AddComponent<T>();
+            return message;
         }
 
         private static UIDragResize Resizer(Transform parent, string name)
