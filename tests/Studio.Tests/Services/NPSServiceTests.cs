@@ -11,8 +11,11 @@ namespace Studio.Tests.Services
     /// <summary>
     /// The satisfaction survey invitation the build-mode scene offers as the program quits.
     /// </summary>
-    public class NPSServiceTests
+    public class NPSServiceTests : System.IDisposable
     {
+        // The links these tests catch go back to the browser stand-in for the tests after them.
+        public void Dispose() => UnityEngine.Application.OpenURLHandler = null;
+
         [Fact]
         public void WhenDueTheInvitationOpensTheBackendsSurveyLinkOnYesAndThenQuits()
         {

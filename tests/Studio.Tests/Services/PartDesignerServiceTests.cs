@@ -10,8 +10,11 @@ namespace Studio.Tests.Services
     /// <summary>
     /// Part Designer as the set import's replace dialog opens it ("create custom part").
     /// </summary>
-    public class PartDesignerServiceTests
+    public class PartDesignerServiceTests : System.IDisposable
     {
+        // The links these tests catch go back to the browser stand-in for the tests after them.
+        public void Dispose() => UnityEngine.Application.OpenURLHandler = null;
+
         private const string DownloadPage = "https://www.maker.example/v3/studio/partdesigner.page";
 
         [Fact]
