@@ -309,22 +309,20 @@ namespace LEGO.IntegrationSDK.LEGOID
         /// <param name="timeoutInSeconds">Time in seconds until the browser should time out</param>
         protected override async Task<HttpResponse> PerformBrowserAction(string url, string returnurl, bool useTimeout = true, int timeoutInSeconds = 100)
         {
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
-            Application.OpenURL(url);
-
             var httpResp = new HttpResponse();
 
             LEGODebugLogger.LegoDebug(LogCategory.Info, "before thread" + returnurl);
+            var server = new HttpListener();
+            server.Prefixes.Add(returnurl + "/");
+            LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
+            if (!StartListener(server, httpResp)) return httpResp;
+            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
+            Application.OpenURL(url);
             _thread = new Thread(() =>
             {
                 LEGODebugLogger.LegoDebug(LogCategory.Info, "thread start");
                 try
                 {
-                    var server = new HttpListener();
-                    server.Prefixes.Add(returnurl + "/");
-                    LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
-                    server.Start();
-
                     var context = server.GetContext();
                     var request = context.Request;
                     LEGODebugLogger.LegoDebug(LogCategory.Info, "Got request: " + request);
@@ -371,16 +369,15 @@ namespace LEGO.IntegrationSDK.LEGOID
         protected async Task<HttpResponse> PerformBrowserActionForLogin(string url, string returnurl,
             bool useTimeout = true, int timeoutInSeconds = 100)
         {
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
-            Application.OpenURL(url);
-
             var httpResp = new HttpResponse();
 
             LEGODebugLogger.LegoDebug(LogCategory.Info, "before thread" + returnurl);
             var server = new HttpListener();
             server.Prefixes.Add(returnurl + "/");
             LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
-            server.Start();
+            if (!StartListener(server, httpResp)) return httpResp;
+            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
+            Application.OpenURL(url);
             HttpListenerContext context = null;
             _thread = new Thread(() =>
             {
@@ -555,6 +552,26 @@ namespace LEGO.IntegrationSDK.LEGOID
             }
             catch (Exception)
             {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Starts the redirect listener before the browser is sent to it; a listener that can't start fails the
+        /// browser action with its own error.
+        /// </summary>
+        static bool StartListener(HttpListener server, HttpResponse response)
+        {
+            try
+            {
+                server.Start();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LEGODebugLogger.LegoDebug(LogCategory.Error, "Redirect listener failed to start: " + ex.Message);
+                response.StatusCode = 417;
+                response.Exception = ex;
                 return false;
             }
         }

@@ -23,7 +23,7 @@ namespace Studio.Tests.Services
             var container = EditorScene.Load(out _);
             var survey = container.Resolve<global::Preferences>().NPSConfig;
             survey.LastSurveyingDateTime = DateTime.UtcNow.AddDays(-91);
-            EditorScene.RunFramesUntil(() => survey.URL_LogOut.Contains("/survey/"));
+            EditorScene.RunFramesUntil(() => survey.URL_LogOut.StartsWith("https://www.maker.example/survey/"));
             var opened = new List<string>();
             UnityEngine.Application.OpenURLHandler = opened.Add;
 

@@ -102,8 +102,9 @@ namespace Studio.Tests.Shortcuts
             container.Resolve<SelectionManager>().addToSelection(studio.getAllBricks());
 
             PressCtrl(KeyCode.G);
-            Assert.Single(file.MainModel.Steps[0].SubParts);
+            var subModelPart = Assert.Single(file.MainModel.Steps[0].SubParts);
             Assert.Empty(file.MainModel.Steps[1].SubParts);
+            EditorScene.RunFramesUntil(() => subModelPart.Model != null);
             PressCtrl(KeyCode.U);
 
             Assert.Equal(before, Steps());
