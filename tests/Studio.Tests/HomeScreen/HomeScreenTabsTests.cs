@@ -159,14 +159,10 @@ namespace Studio.Tests.HomeScreen
             var (view, controller, _) = MyStudioTab(container);
 
             controller.Activate();
-            for (var i = 0; i < 10; i++)
-            {
-                PlayerLoopStandIn.RunFrame();
-            }
+            WaitFor(() => view.NotLoggedInDisplay.style.display.value == DisplayStyle.Flex);
 
             Assert.False(view.IsLoggedIn);
             Assert.Equal(0, view.MyStudioTab.MyStudioItems.ItemCount);
-            Assert.Equal(DisplayStyle.Flex, view.NotLoggedInDisplay.style.display.value);
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace Studio.Tests.UI
             HostScene.LoadFirstScene(out _);
             var tooltips = new TooltipRecorder();
             var button = new Button();
-            var manipulator = new Script.UI_Script.Toolkit.StudioTooltipManipulator(tooltips, "Export", timeDelay: 0.05f);
+            var manipulator = new Script.UI_Script.Toolkit.StudioTooltipManipulator(tooltips, "Export", timeDelay: 1f);
             button.AddManipulator(manipulator);
 
             using (var enter = PointerEnterEvent.GetPooled(Vector2.zero))
@@ -128,8 +128,7 @@ namespace Studio.Tests.UI
             }
             PlayerLoopStandIn.RunFrame();
             Assert.Null(tooltips.Shown);
-            HostScene.RunFramesUntilDone(Cysharp.Threading.Tasks.UniTask.Delay(100));
-            Assert.Equal("Export", tooltips.Shown);
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => tooltips.Shown == "Export");
 
             using (var leave = PointerLeaveEvent.GetPooled(Vector2.zero))
             {
@@ -153,9 +152,8 @@ namespace Studio.Tests.UI
                 enter.target = button;
                 button.SendEvent(enter);
             }
-            HostScene.RunFramesUntilDone(Cysharp.Threading.Tasks.UniTask.Delay(100));
+            Studio.Tests.Editor.EditorScene.RunFramesUntil(() => tooltips.IsTooltipVisible);
 
-            Assert.True(tooltips.IsTooltipVisible);
             Assert.Equal("Undo (Ctrl+Z)", tooltips.TooltipText);
         }
 
