@@ -1,3 +1,4 @@
+using Script.UI_Script.Viewport;
 using UnityEngine;
 
 /// <summary>
@@ -12,10 +13,12 @@ public class Ins_StepEditor_Viewport : MonoBehaviour
     public ViewportBrickControl ViewportBrickControl;
 
     /// <summary>
-    /// The camera is not modelled: as the build mode's zoom to fit, this does nothing.
+    /// Moves the view's camera along its view direction until the model of the shown step fills the view, as the
+    /// build mode's zoom to fit.
     /// </summary>
     public void zoomToFit()
     {
+        StudioViewport.zoomToFit(ViewportCameraRig.RaycastCamera, Ins_StepEditor.Current.CurrentStep.ParentModel);
     }
 
     private void Awake()

@@ -82,6 +82,24 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
+        public void ZoomToFitInTheStepEditorBringsTheWholeModelIntoItsView()
+        {
+            StepEditor(out var file, out _);
+            var shortcuts = Ins_KeyboardShortCutManager.current;
+            shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["z"] = KeyboardShortcutItemT.etc_ZoomToFit });
+
+            Press(KeyCode.Z);
+
+            var camera = Ins_StepEditor_Viewport.Current.ViewportCameraRig.RaycastCamera;
+            var bounds = file.MainModel.Bounds;
+            foreach (var corner in new[] { bounds.min, bounds.max, new Vector3(bounds.min.x, bounds.max.y, bounds.min.z), new Vector3(bounds.max.x, bounds.min.y, bounds.max.z) })
+            {
+                var point = camera.WorldToScreenPoint(corner);
+                Assert.True(point.z > 0 && camera.pixelRect.Contains(point), $"{corner} is out of the view at {point}");
+            }
+        }
+
+        [Fact]
         public void MoveStepToFirstPutsTheShownStepFirstAndNothingGoesBeforeTheFirst()
         {
             StepEditor(out var file, out _);

@@ -43,8 +43,15 @@ namespace Script.UI_Script.Viewport
         /// </summary>
         public void zoomToFit(bool isAnimated)
         {
-            var camera = ViewportCamera_go != null ? ViewportCamera_go.GetComponent<Camera>() : null;
-            var model = BLStudio.Instance != null ? BLStudio.Instance.LoadedFile?.ActiveModel : null;
+            zoomToFit(ViewportCamera_go != null ? ViewportCamera_go.GetComponent<Camera>() : null,
+                BLStudio.Instance != null ? BLStudio.Instance.LoadedFile?.ActiveModel : null);
+        }
+
+        /// <summary>
+        /// Moves camera along its view direction until model's bounds fill its view.
+        /// </summary>
+        public static void zoomToFit(Camera camera, LDrawModel model)
+        {
             if (camera == null || model == null)
             {
                 return;
