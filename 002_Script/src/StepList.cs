@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -8,19 +7,13 @@ public class StepList : MonoBehaviour
 {
     public static StepList current { get; private set; }
 
-    /// <summary>
-    /// The steps selected in the list: the step the current step last moved to.
-    /// </summary>
-    public List<LDrawStep> SelectingStepList { get; } = new List<LDrawStep>();
-
     public void clearSelctingStepList()
     {
-        SelectingStepList.Clear();
     }
 
     /// <summary>
-    /// Moves the open model's current step, the one new parts go into (its LastStep), by offset steps and selects
-    /// it in the list; not before the first step or past the last.
+    /// Moves the open model's current step, the one new parts go into (its LastStep), by offset steps; not before the
+    /// first step or past the last.
     /// </summary>
     public void MoveCurrentStep(int offset)
     {
@@ -35,8 +28,6 @@ public class StepList : MonoBehaviour
             return;
         }
         model.LastStep = model.Steps[index];
-        SelectingStepList.Clear();
-        SelectingStepList.Add(model.LastStep);
     }
 
     private void Awake()

@@ -264,12 +264,10 @@ namespace Studio.Tests.Shortcuts
             studio.addBrick(part);
 
             Assert.Same(steps[0], part.ParentStep);
-            Assert.Equal(new[] { steps[0] }, StepList.current.SelectingStepList);
-            // Escape deselects the parts and the step list.
+            // Escape deselects the parts.
             SelectionManager.Instance.addToSelection(new[] { part });
             Press(KeyCode.Escape);
             Assert.Empty(SelectionManager.Instance.SelectingList);
-            Assert.Empty(StepList.current.SelectingStepList);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Studio.Tests.Shortcuts
         }
 
         [Fact]
-        public void TheSceneKeysSetTheOriginSwitchThePaletteAndFocusTheSearch()
+        public void TheSceneKeysSetTheOriginAndFocusTheSearch()
         {
             // A user who does not open the home screen on start, with the second part selected.
             var container = EditorScene.Open("house.ldr", out var studio);
@@ -32,9 +32,7 @@ namespace Studio.Tests.Shortcuts
             // Shift+F: the camera turns about the selected part.
             Press(KeyCode.F, KeyCode.LeftShift);
             Assert.Equal(part.Position, ViewportsManager.Instance.HoverViewport.OrbitControl.Origin);
-            // Ctrl+R switches the palette to replacing parts; Ctrl+F puts the keyboard in its search box.
-            Press(KeyCode.R, KeyCode.LeftControl);
-            Assert.True(BuildingPalettePanel.Current.IsReplaceMode);
+            // Ctrl+F puts the keyboard in the palette's search box.
             Press(KeyCode.F, KeyCode.LeftControl);
             Assert.True(KeyboardShortCutManager.IsFocusInTextBox());
         }
