@@ -4,6 +4,8 @@ using Script.PartnerTool.UI.ColorFinderOfficialColors;
 using Script.Services;
 using Script.UI_Script.Toolkit;
 using Studio.DataModel.Preferences.DataTypes;
+using Studio.Tests.Editor;
+using Studio.Tests.Startup;
 using Studio.UI.Services;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -46,6 +48,22 @@ namespace Studio.Tests.Palettes
 
             Assert.Equal(47, picked);
             Assert.True(finder.IsHide);
+        }
+
+        [Fact]
+        public void ThePaletteColourKeyOpensTheFinderWhosePickBecomesThePaletteColour()
+        {
+            var container = EditorScene.Open("house.ldr", out _);
+            var shortcuts = KeyboardShortCutManager.current;
+            shortcuts.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(shortcuts.KeyStringToShortcutItemDic) { ["k"] = KeyboardShortcutItemT.ColorPickerForBuildingPalette });
+
+            Event.QueueStandIn(new Event { rawType = EventType.KeyDown, keyCode = KeyCode.K });
+            PlayerLoopStandIn.RunFrame();
+            Assert.False(container.Resolve<IColorFinder>().IsHide);
+            var view = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel;
+            StartupScene.Click(view.Query<ColorFinderColorTile>().ToList().First(t => t.Q<Label>("ColorName").text == "Black"));
+
+            Assert.Equal(0, container.Resolve<global::Preferences>().BLStudioConfig.PaletteColorCode);
         }
 
         [Fact]
