@@ -35,11 +35,12 @@ public class PartIdInfoManager : IPartInfoService
     }
 
     /// <summary>
-    /// Reloads the turns the gallery renders parts with. The render rotation data is in no file of
-    /// the first commit.
+    /// Reloads the turns the gallery renders parts with, then calls onLoaded. The render rotation data is in no
+    /// file of the first commit, so there is nothing to reload.
     /// </summary>
     public void loadRenderRotationInfo(System.Action onLoaded, bool isForced)
     {
+        onLoaded?.Invoke();
     }
 
     private readonly Dictionary<string, PartInfo> _customPreviewAngles = new Dictionary<string, PartInfo>();
