@@ -28,7 +28,7 @@ namespace Studio.Tests.LDraw
             return Path.Combine(Path.GetDirectoryName(thisFile), "Data");
         }
 
-        private static void CopyDirectory(string source, string target)
+        public static void CopyDirectory(string source, string target)
         {
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {

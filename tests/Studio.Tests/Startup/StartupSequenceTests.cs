@@ -3,6 +3,7 @@ using System.Linq;
 using Ionic.Zip;
 using Script.Preference;
 using Studio.Tests.BFF;
+using Studio.Tests.LDraw;
 using Studio.Tests.Updates;
 using UnityEngine.UIElements;
 using Xunit;
@@ -93,6 +94,24 @@ namespace Studio.Tests.Startup
             Assert.StartsWith("Studio 2.1.0 has been released.", window.transform.Find("Panel/Msg").GetComponent<UILabel>().text);
             UICamera.Notify(window.transform.Find("Panel/Not now").gameObject, "OnClick", null);
             scene.RunUntil(() => scene.InBuildScene);
+        }
+
+        [Fact]
+        public void NewerRequiredVersionOnTheServerMustBeInstalled()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName());
+            LDrawScene.CopyDirectory(Path.Combine(System.AppContext.BaseDirectory, "UpdatesData"), data);
+            File.WriteAllText(Path.Combine(data, "Studio2.0", "version_Patch_OpenBeta.txt"), "2.1.0\n2.2.0 required\n");
+            using var backend = BackendStandIn.Start();
+            using var updates = UpdateStandIn.Start(data);
+            var scene = new StartupScene();
+            scene.Click("ConfirmButton");
+            scene.Click("ConfirmButton");
+            UpdateCancelWindow window = null;
+            scene.RunUntil(() => (window = UnityEngine.Object.FindObjectOfType<UpdateCancelWindow>()) != null);
+
+            Assert.StartsWith("Studio 2.2.0 has been released and is required to run.", window.transform.Find("Panel/Msg").GetComponent<UILabel>().text);
+            Assert.Equal("Exit", window.transform.Find("Panel/Not now/Label").GetComponent<UILabel>().text);
         }
 
         [Fact]

@@ -1,14 +1,17 @@
+using System;
 using System.Collections.Generic;
 
 namespace Studio.DataModel.Version
 {
     /// <summary>
-    /// The update server's version file: one released version a line, oldest first; lines starting
-    /// with "//" are comments.
+    /// The update server's version file: one released version a line, oldest first, followed by
+    /// "required" when every older version must update to it; lines starting with "//" are comments.
     /// </summary>
     public class VersionInfoForServer
     {
         public List<string> patchVersionList { get; } = new List<string>();
+
+        private readonly List<string> _requiredVersionList = new List<string>();
 
         /// <summary>
         /// False when the text holds no version.
@@ -16,12 +19,17 @@ namespace Studio.DataModel.Version
         public bool parseString(string text)
         {
             patchVersionList.Clear();
+            _requiredVersionList.Clear();
             foreach (var line in text.Split('\n'))
             {
-                var version = line.Trim();
-                if (version.Length != 0 && !version.StartsWith("//"))
+                var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length != 0 && !words[0].StartsWith("//"))
                 {
-                    patchVersionList.Add(version);
+                    patchVersionList.Add(words[0]);
+                    if (words.Length > 1 && words[1] == "required")
+                    {
+                        _requiredVersionList.Add(words[0]);
+                    }
                 }
             }
 
@@ -46,11 +54,11 @@ namespace Studio.DataModel.Version
         }
 
         /// <summary>
-        /// The version file marks no update as mandatory; an unlisted version is what forces one.
+        /// Whether a listed version after <paramref name="myVersion"/> is marked required.
         /// </summary>
         public bool isHaveMandatory(Version_Date myVersion)
         {
-            return false;
+            return getNewVersionDates(myVersion).Exists(_requiredVersionList.Contains);
         }
     }
 }
