@@ -491,6 +491,7 @@ public class BLStudioWrapper
             using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.AddEntry("modelv2.ldr", file.Write(false));
+                file.StudioFileInfo.PartCount = file.MainModel.TotalBricks;
                 zip.AddEntry(".info", _studioFileInfoService.WriteFileInfoToString(file.StudioFileInfo));
                 if (file.ThumbnailBytes != null)
                 {

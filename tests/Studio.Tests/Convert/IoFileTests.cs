@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Studio.Tests.Editor;
+using Studio.Tests.HomeScreen;
 using Xunit;
 
 namespace Studio.Tests.Convert
@@ -103,13 +104,14 @@ namespace Studio.Tests.Convert
         }
 
         [Fact]
-        public void SavingAnOpenedLddFileAsksWhereAndLeavesItAsItWas()
+        public void SavingAnOpenedLddFileAsksWhereAndLeavesItAsItWasAndTheIoHoldsItsPartCount()
         {
             var container = EditorScene.Load(out var root);
             var lxfml = Path.Combine(root, "models", "house.lxfml");
             File.Copy(Data("house.lxfml"), lxfml, true);
             var studio = container.Resolve<BLStudio>();
             studio.openModelByPath(lxfml);
+            EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
             var saved = Path.Combine(root, "models", "house.io");
             SFB.StandaloneFileBrowser.Enqueue(saved);
 
@@ -117,7 +119,15 @@ namespace Studio.Tests.Convert
 
             Assert.Equal(File.ReadAllText(Data("house.lxfml")), File.ReadAllText(lxfml));
             Assert.Equal(saved, studio.LoadedFile.FilePath);
-            Assert.True(File.Exists(saved));
+            using (var zip = ZipFile.OpenRead(saved))
+            {
+                Assert.Equal("{\"version\":null,\"total_parts\":2}", new StreamReader(zip.GetEntry(".info").Open()).ReadToEnd());
+            }
+            // Opened again, it is the newest recent file, whose tile shows that count.
+            studio.openModelByPath(saved);
+            var (view, controller, _) = HomeScreenHomeAndDetailsTabsTests.HomeTab(container);
+            controller.Activate();
+            EditorScene.RunFramesUntil(() => view.RecentFileItems.Items[0].Data.PartCount == 2);
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Studio.Tests.HomeScreen
             HostScene.RunFramesUntilDone(UniTask.WaitUntil(condition));
         }
 
-        private static (HomeScreenHomeTabViewComponent, ITabListener, HomeScreenTabsTests.Navigation) HomeTab(DiContainer container)
+        internal static (HomeScreenHomeTabViewComponent, ITabListener, HomeScreenTabsTests.Navigation) HomeTab(DiContainer container)
         {
             var navigation = new HomeScreenTabsTests.Navigation();
             var view = container.Resolve<HomeScreenHomeTabViewComponent.Factory>().Create(HomeScreenTabsTests.TabElement("HomeScreen_HomeTab"));

@@ -4,14 +4,15 @@ using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Ionic.Zip;
+using Script.Services;
 using Script.UI_Script.Toolkit.Views;
 using UnityEngine;
 
 namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 {
     /// <summary>
-    /// A recent file's tile: its part count (the part lines of its LDraw text) and, for a Studio
-    /// file, the thumbnail it holds; a click opens the file.
+    /// A recent file's tile: its part count (for a Studio file the one its .info holds, else the part
+    /// lines of its LDraw text) and, for a Studio file, the thumbnail it holds; a click opens the file.
     /// </summary>
     public class RecentFileItemController : IRecentFileItemController
     {
@@ -19,12 +20,14 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 
         private readonly IRecentFileItemViewComponent _viewComponent;
         private readonly IFileOpener _fileOpener;
+        private readonly IStudioFileInfoService _studioFileInfoService;
         private readonly string _filePath;
 
-        public RecentFileItemController(IRecentFileItemViewComponent viewComponent, IRecentFileItemController.InitializationData data, IFileOpener fileOpener)
+        public RecentFileItemController(IRecentFileItemViewComponent viewComponent, IRecentFileItemController.InitializationData data, IFileOpener fileOpener, IStudioFileInfoService studioFileInfoService)
         {
             _viewComponent = viewComponent;
             _fileOpener = fileOpener;
+            _studioFileInfoService = studioFileInfoService;
             _filePath = data.FilePath;
             _viewComponent.ImageButtonPressed += HandleImageButtonPressed;
         }
@@ -32,7 +35,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         public async UniTask UpdateFileInfoAsync(CancellationToken cancellationToken)
         {
             await UniTask.Yield();
-            var (partCount, thumbnailBytes) = ReadFileInfo();
+            var (partCount, thumbnailBytes) = await ReadFileInfoAsync();
             cancellationToken.ThrowIfCancellationRequested();
 
             var data = _viewComponent.Data;
@@ -48,7 +51,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             _viewComponent.Data = data;
         }
 
-        private (int, byte[]) ReadFileInfo()
+        private async UniTask<(int, byte[])> ReadFileInfoAsync()
         {
             if (!File.Exists(_filePath))
             {
@@ -60,8 +63,6 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             if (ZipFile.IsZipFile(_filePath))
             {
                 using var zip = ZipFile.Read(_filePath);
-                var model = zip.Entries.FirstOrDefault(e => e.FileName.EndsWith(".ldr", StringComparison.OrdinalIgnoreCase));
-                text = model == null ? "" : new StreamReader(model.OpenReader()).ReadToEnd();
                 var thumbnailEntry = zip.Entries.FirstOrDefault(e => e.FileName == k_ThumbnailEntryName);
                 if (thumbnailEntry != null)
                 {
@@ -69,6 +70,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
                     thumbnailEntry.Extract(stream);
                     thumbnail = stream.ToArray();
                 }
+                return ((await _studioFileInfoService.LoadFileInfo(_filePath)).PartCount, thumbnail);
             }
             else
             {
