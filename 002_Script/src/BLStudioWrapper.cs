@@ -1,5 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Ionic.Zip;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using PriviNex.PartUtils;
+using Script.Services;
 using Script.StudioZenject.Signals.Model;
 using Zenject;
 
@@ -16,9 +23,9 @@ public class BLStudioWrapper
 
     private readonly BLStudio _blStudio;
     private readonly SignalBus _signalBus;
-    private readonly Script.Services.IStudioFileInfoService _studioFileInfoService;
+    private readonly IStudioFileInfoService _studioFileInfoService;
 
-    public BLStudioWrapper(BLStudio blStudio, SignalBus signalBus, Script.Services.IStudioFileInfoService studioFileInfoService)
+    public BLStudioWrapper(BLStudio blStudio, SignalBus signalBus, IStudioFileInfoService studioFileInfoService)
     {
         Instance = this;
         _blStudio = blStudio;
@@ -95,9 +102,9 @@ public class BLStudioWrapper
     /// The swap of each part that is in a step for none, each with its place in its step, taken in
     /// step order so that putting them back in that order restores every place.
     /// </summary>
-    public static PriviNex.PartUtils.OneToManyPartSwapUndo Placed(IEnumerable<LDrawPart> parts)
+    public static OneToManyPartSwapUndo Placed(IEnumerable<LDrawPart> parts)
     {
-        var action = new PriviNex.PartUtils.OneToManyPartSwapUndo();
+        var action = new OneToManyPartSwapUndo();
         var set = new HashSet<LDrawPart>(parts);
         foreach (var step in set.Select(p => p.ParentStep).Where(s => s != null).Distinct().OrderBy(s => s.ParentModel?.Steps.IndexOf(s)).ToList())
         {
@@ -130,8 +137,8 @@ public class BLStudioWrapper
     private void DropUnusedSubModel(string fileName)
     {
         var file = _blStudio.LoadedFile;
-        var model = file?.SubModels.Find(m => m != file.MainModel && string.Equals(m.FileName, fileName, System.StringComparison.OrdinalIgnoreCase));
-        if (model == null || file.SubModels.Any(m => m != model && m.Steps.Any(s => s.SubParts.Any(p => string.Equals(p.PartName, fileName, System.StringComparison.OrdinalIgnoreCase)))))
+        var model = file?.SubModels.Find(m => m != file.MainModel && string.Equals(m.FileName, fileName, StringComparison.OrdinalIgnoreCase));
+        if (model == null || file.SubModels.Any(m => m != model && m.Steps.Any(s => s.SubParts.Any(p => string.Equals(p.PartName, fileName, StringComparison.OrdinalIgnoreCase)))))
             return;
 
         file.SubModels.Remove(model);
@@ -233,7 +240,7 @@ public class BLStudioWrapper
         var subModelPart = new LDrawPart(model.FileName);
         subModelPart.ColorCode = 16;
         subModelPart.TransformMatrix = UnityEngine.Matrix4x4.identity;
-        var swap = new PriviNex.PartUtils.OneToManyPartSwapUndo();
+        var swap = new OneToManyPartSwapUndo();
         swap.AddSwapedPart(placed, subModelPart);
         TakeOut(placed);
         foreach (var group in ordered.GroupBy(p => p.ParentStep).ToList())
@@ -276,7 +283,7 @@ public class BLStudioWrapper
         var copies = new List<LDrawPart>();
         foreach (var modelStep in model.Steps)
         {
-            var target = steps[System.Math.Min(stepIndex++, steps.Count - 1)];
+            var target = steps[Math.Min(stepIndex++, steps.Count - 1)];
             foreach (var part in modelStep.SubParts.ToList())
             {
                 var copy = new LDrawPart(part);
@@ -488,7 +495,7 @@ public class BLStudioWrapper
         {
             // An .io file is a zip holding the model's text (with hidden flags), its info, thumbnail, instruction with
             // its images, reference images and custom parts, as LDrawFileLoader reads them.
-            using (var zip = new Ionic.Zip.ZipFile())
+            using (var zip = new ZipFile())
             {
                 zip.AddEntry("modelv2.ldr", file.Write(false));
                 file.StudioFileInfo.PartCount = file.MainModel.TotalBricks;
@@ -509,8 +516,8 @@ public class BLStudioWrapper
                 if (file.ReferenceImages.Count > 0)
                 {
                     // The engine's vectors and rotations are written by their fields, as they are serialized.
-                    zip.AddEntry("referenceImages.json", Newtonsoft.Json.JsonConvert.SerializeObject(file.ReferenceImages,
-                        new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver { IgnoreSerializableAttribute = false } }));
+                    zip.AddEntry("referenceImages.json", JsonConvert.SerializeObject(file.ReferenceImages,
+                        new JsonSerializerSettings { ContractResolver = new DefaultContractResolver { IgnoreSerializableAttribute = false } }));
                     foreach (var image in file.ReferenceImages)
                     {
                         zip.UpdateEntry("ReferenceImages/" + image.ImageName, image.TextureData);
@@ -518,13 +525,13 @@ public class BLStudioWrapper
                 }
                 // The program has no writer for custom parts' connectivity and colliders: they are taken from the
                 // .io file the model was read from.
-                if (sourcePath != null && sourcePath.ToLower().EndsWith(".io") && System.IO.File.Exists(sourcePath))
+                if (sourcePath != null && sourcePath.ToLower().EndsWith(".io") && File.Exists(sourcePath))
                 {
-                    using (var source = Ionic.Zip.ZipFile.Read(sourcePath))
+                    using (var source = ZipFile.Read(sourcePath))
                     {
                         foreach (var entry in source.Entries.Where(e => e.FileName.StartsWith("CustomParts") && !e.IsDirectory))
                         {
-                            var stream = new System.IO.MemoryStream();
+                            var stream = new MemoryStream();
                             entry.Extract(stream);
                             zip.AddEntry(entry.FileName, stream.ToArray());
                         }
@@ -535,7 +542,7 @@ public class BLStudioWrapper
         }
         else
         {
-            System.IO.File.WriteAllText(file.FilePath, file.Write());
+            File.WriteAllText(file.FilePath, file.Write());
         }
         file.IsModified = false;
     }

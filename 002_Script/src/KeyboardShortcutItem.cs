@@ -1,7 +1,6 @@
 using Script.Services;
 using Studio.DataModel.Preferences.DataTypes;
 using UnityEngine;
-using Zenject;
 
 /// <summary>
 /// One row of the shortcut editor page: a command and the key bound to it. A click on the row makes it take the
@@ -66,7 +65,7 @@ public class KeyboardShortcutItem : MonoBehaviour
             return;
         }
 
-        var keyString = FindObjectOfType<SceneContext>().Container.Resolve<IKeyboardShortcutsMapService>().GetShortcutString(key,
+        var keyString = KeyboardShortcutsMapService.Instance.GetShortcutString(key,
             KeyboardShortCutManager.IsCommand, KeyboardShortCutManager.IsShift, KeyboardShortCutManager.IsAlt, KeyboardShortCutManager.IsCtrl);
         if (page.UpdateShortcut(row.Command, row.KeyString, keyString))
         {
