@@ -1,8 +1,9 @@
-// Stands in for the user clicking (host options --click and --click-in-order): about once a second it clicks the next
-// of the names given in order (each once, as soon as a button of that name can be clicked), else the first button of
-// one of the names given to answer dialogs whenever they show. A user can click only what is shown (no hidden
-// ancestor) and enabled: a view's element, or a widget-kit object that takes clicks (button, the preferences window's
-// SBButton, tab, menu item, event listener) and that no open popup blocks.
+// Stands in for the user clicking and typing (host options --click, --click-in-order and --type): about once a second it
+// types the next of the texts given into its field (NAME=TEXT, as soon as that field can be clicked), else clicks the
+// next of the names given in order (each once, as soon as a button of that name can be clicked), else the first button
+// of one of the names given to answer dialogs whenever they show. A user can click only what is shown (no hidden
+// ancestor) and enabled: a view's element (by its name or the text it shows), or a widget-kit object that takes clicks
+// (button, the preferences window's SBButton, tab, menu item, event listener, input) and that no open popup blocks.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -17,6 +18,7 @@ namespace Studio.Host
     {
         public List<string> ButtonNames = new List<string>();
         public List<string> ButtonsInOrder = new List<string>();
+        public List<string> Typing = new List<string>();
 
         private int _frames;
 
@@ -24,6 +26,12 @@ namespace Studio.Host
         {
             if (++_frames % 60 != 0)
             {
+                return;
+            }
+
+            if (Typing.Count > 0 && Type(Typing[0]))
+            {
+                Typing.RemoveAt(0);
                 return;
             }
 
@@ -54,13 +62,10 @@ namespace Studio.Host
                 }
             }
 
-            var context = FindObjectOfType<SceneContext>();
-            if (context == null || context.Container.TryResolve<IViewRootFactory>() is not ViewRootFactory factory)
-            {
-                return false;
-            }
-
-            var button = factory.Panel.Query<VisualElement>(name).ToList().FirstOrDefault(IsShown);
+            // The user sees them placed top to bottom, left to right.
+            var shown = (Panel()?.Query<VisualElement>().ToList() ?? new List<VisualElement>()).Where(IsShown)
+                .OrderBy(e => e.worldBound.y).ThenBy(e => e.worldBound.x).ToList();
+            var button = shown.FirstOrDefault(e => e.name == name) ?? shown.FirstOrDefault(e => ShownText(e) == name);
             if (button == null)
             {
                 return false;
@@ -75,6 +80,63 @@ namespace Studio.Host
 
             return true;
         }
+
+        /// <summary>
+        /// Types the text into the field of the name (NAME=TEXT) once it can be clicked: the field takes the focus, its
+        /// value becomes the text (its change event) and Enter submits it.
+        /// </summary>
+        private static bool Type(string entry)
+        {
+            var name = entry[..entry.IndexOf('=')];
+            var text = entry[(name.Length + 1)..];
+            foreach (var input in FindObjectsOfType<UIInput>())
+            {
+                if (input.name == name && TakesClick(input.gameObject))
+                {
+                    Debug.Log("The user types " + text + " into " + name);
+                    input.isSelected = true;
+                    input.value = text;
+                    input.Submit();
+                    return true;
+                }
+            }
+
+            var field = Panel()?.Query<TextField>(name).ToList().FirstOrDefault(IsShown);
+            if (field == null)
+            {
+                return false;
+            }
+
+            Debug.Log("The user types " + text + " into " + name);
+            field.Focus();
+            field.value = text;
+            using (var enter = KeyDownEvent.GetPooled('\n', KeyCode.Return, EventModifiers.None))
+            {
+                enter.target = field;
+                field.SendEvent(enter);
+            }
+
+            using (var submit = NavigationSubmitEvent.GetPooled())
+            {
+                submit.target = field;
+                field.SendEvent(submit);
+            }
+
+            return true;
+        }
+
+        private static VisualElement Panel()
+        {
+            var context = FindObjectOfType<SceneContext>();
+            return context != null && context.Container.TryResolve<IViewRootFactory>() is ViewRootFactory factory ? factory.Panel : null;
+        }
+
+        private static string ShownText(VisualElement element) => element switch
+        {
+            TextElement textElement => textElement.text,
+            RadioButton radioButton => radioButton.text,
+            _ => null
+        };
 
         private static bool IsShown(VisualElement element)
         {
@@ -99,6 +161,11 @@ namespace Studio.Host
             if (!widget.activeInHierarchy || UICamera.IsFilteredOut(widget))
             {
                 return false;
+            }
+
+            if (widget.GetComponent<UIInput>() is { enabled: true })
+            {
+                return true;
             }
 
             var takes = false;

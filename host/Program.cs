@@ -1,11 +1,12 @@
 // The start's entry point: `dotnet run [-- [--root DIR] [--quit-after SECONDS] [--click NAME,...] [--click-in-order NAME,...]
-// [--pick PATH,...] [--automated-test] [--keys KEY,...] [--files FILE...]]` from host/ keeps the program's folders under
-// host/run/ (or DIR); the program itself opens the files named.
+// [--type NAME=TEXT,...] [--pick PATH,...] [--automated-test] [--keys KEY,...] [--files FILE...]]` from host/ keeps the
+// program's folders under host/run/ (or DIR); the program itself opens the files named.
 // It runs until the program quits or nothing is left to do; --quit-after stands in for the user closing the window
 // after that many seconds of frames, --click for the user answering the dialogs with the buttons of those names,
-// --click-in-order for the user clicking those names once each in that order, --pick for the user choosing those
-// paths in the file dialogs (one a dialog, in order), --automated-test switches on the program's own automated tests,
-// --keys for the user pressing those keys (e.g. ctrl+c) about once a second once a model is open.
+// --click-in-order for the user clicking those names once each in that order, --type for the user typing those texts
+// into the fields of those names in that order, --pick for the user choosing those paths in the file dialogs (one a
+// dialog, in order), --automated-test switches on the program's own automated tests, --keys for the user pressing
+// those keys (e.g. ctrl+c) about once a second once a model is open.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -28,6 +29,7 @@ namespace Studio.Host
 
             var clicks = Values("--click");
             var inOrder = Values("--click-in-order");
+            var typing = Values("--type");
             foreach (var path in Values("--pick"))
             {
                 SFB.StandaloneFileBrowser.Enqueue(path);
@@ -39,11 +41,12 @@ namespace Studio.Host
             var root = rest.IndexOf("--root");
             StudioHost.Prepare(root >= 0 ? rest[root + 1] : Path.Combine(Directory.GetCurrentDirectory(), "run"));
             SceneManager.LoadScene(0);
-            if (clicks.Count > 0 || inOrder.Count > 0)
+            if (clicks.Count > 0 || inOrder.Count > 0 || typing.Count > 0)
             {
                 var user = new GameObject("HostUser").AddComponent<HostUser>();
                 user.ButtonNames = clicks;
                 user.ButtonsInOrder = inOrder;
+                user.Typing = typing;
                 Object.DontDestroyOnLoad(user.gameObject);
             }
             if (keys.Count > 0)
