@@ -312,12 +312,8 @@ namespace LEGO.IntegrationSDK.LEGOID
             var httpResp = new HttpResponse();
 
             LEGODebugLogger.LegoDebug(LogCategory.Info, "before thread" + returnurl);
-            var server = new HttpListener();
-            server.Prefixes.Add(returnurl + "/");
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
-            if (!StartListener(server, httpResp)) return httpResp;
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
-            Application.OpenURL(url);
+            var server = StartListenerAndOpenURL(url, returnurl, httpResp);
+            if (server == null) return httpResp;
             _thread = new Thread(() =>
             {
                 LEGODebugLogger.LegoDebug(LogCategory.Info, "thread start");
@@ -372,12 +368,8 @@ namespace LEGO.IntegrationSDK.LEGOID
             var httpResp = new HttpResponse();
 
             LEGODebugLogger.LegoDebug(LogCategory.Info, "before thread" + returnurl);
-            var server = new HttpListener();
-            server.Prefixes.Add(returnurl + "/");
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
-            if (!StartListener(server, httpResp)) return httpResp;
-            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
-            Application.OpenURL(url);
+            var server = StartListenerAndOpenURL(url, returnurl, httpResp);
+            if (server == null) return httpResp;
             HttpListenerContext context = null;
             _thread = new Thread(() =>
             {
@@ -557,23 +549,28 @@ namespace LEGO.IntegrationSDK.LEGOID
         }
 
         /// <summary>
-        /// Starts the redirect listener before the browser is sent to it; a listener that can't start fails the
-        /// browser action with its own error.
+        /// Starts the redirect listener, then sends the browser to url; a listener that can't start fails the
+        /// browser action with its own error (and null).
         /// </summary>
-        static bool StartListener(HttpListener server, HttpResponse response)
+        static HttpListener StartListenerAndOpenURL(string url, string returnurl, HttpResponse response)
         {
+            var server = new HttpListener();
+            server.Prefixes.Add(returnurl + "/");
+            LEGODebugLogger.LegoDebug(LogCategory.Info, "Starting server");
             try
             {
                 server.Start();
-                return true;
             }
             catch (Exception ex)
             {
                 LEGODebugLogger.LegoDebug(LogCategory.Error, "Redirect listener failed to start: " + ex.Message);
                 response.StatusCode = 417;
                 response.Exception = ex;
-                return false;
+                return null;
             }
+            LEGODebugLogger.LegoDebug(LogCategory.Info, "Opening url:" + url);
+            Application.OpenURL(url);
+            return server;
         }
 
         public async Task<HttpResponse> WaitAndExecute(Func<bool> condition, int frequency = 100,
