@@ -5,6 +5,7 @@ using Script.Preference;
 using Script.Services;
 using Script.Services.WantedLists;
 using Script.UI_Script.Toolkit.Handlers;
+using Script.UI_Script.Viewport;
 using Studio.Application.Services;
 using UnityEngine;
 using Zenject;
@@ -479,11 +480,23 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Fits the open model, or with isSelectionOnly the selected parts, in the current view.
+    /// </summary>
     public void HandleZoomToFit(OrbitControl orbitControl = null, bool isSelectionOnly = false)
     {
-        if (ViewportsManager.Instance.CurrentViewport != null)
+        var viewport = ViewportsManager.Instance.CurrentViewport;
+        if (viewport == null)
         {
-            ViewportsManager.Instance.CurrentViewport.zoomToFit(false);
+            return;
+        }
+        if (isSelectionOnly && SelectionManager.Instance.SelectingCount > 0)
+        {
+            StudioViewport.zoomToFit(viewport.ViewportCamera_go.GetComponent<Camera>(), SelectionManager.Instance.getBoundsOfSelectingBricks());
+        }
+        else
+        {
+            viewport.zoomToFit(false);
         }
     }
 

@@ -14,11 +14,6 @@ public class OrbitControl : MonoBehaviour
     public bool m_isInverted;
 
     /// <summary>
-    /// The point the camera turns about.
-    /// </summary>
-    public Vector3 Origin { get; private set; }
-
-    /// <summary>
     /// Slides the camera across the view, by delta in screen pixels at zoom scale 1: the model
     /// moves with delta.
     /// </summary>
@@ -28,11 +23,10 @@ public class OrbitControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes origin the point the camera turns about, sliding the camera across the view until it looks at it.
+    /// Makes origin the point the camera looks at, sliding the camera across the view.
     /// </summary>
     public void setOrigin(Vector3 origin)
     {
-        Origin = origin;
         transform.position = origin - transform.forward * Vector3.Dot(origin - transform.position, transform.forward);
     }
 }

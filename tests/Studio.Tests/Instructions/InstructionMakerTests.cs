@@ -69,7 +69,7 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
-        public void SetAsOriginInTheStepEditorTurnsItsViewAboutThePointLastHit()
+        public void SetAsOriginInTheStepEditorPointsItsViewAtThePointLastHit()
         {
             StepEditor(out _, out _);
             var shortcuts = Ins_KeyboardShortCutManager.current;
@@ -78,7 +78,8 @@ namespace Studio.Tests.Instructions
 
             Press(KeyCode.O);
 
-            Assert.Equal(new Vector3(20, -24, 40), Ins_StepEditor_Viewport.Current.ViewportCameraRig.OrbitControl.Origin);
+            var camera = Ins_StepEditor_Viewport.Current.ViewportCameraRig.OrbitControl.transform;
+            Assert.True(Vector3.Cross(new Vector3(20, -24, 40) - camera.position, camera.forward).magnitude < 0.001f);
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Studio.Tests.Shortcuts
         }
 
         [Fact]
-        public void TheSceneKeysSetTheOriginAndFocusTheSearch()
+        public void TheSceneKeysFitTheSelectionAndFocusTheSearch()
         {
             // A user who does not open the home screen on start, with the second part selected.
             var container = EditorScene.Open("house.ldr", out var studio);
@@ -29,9 +29,10 @@ namespace Studio.Tests.Shortcuts
             var part = studio.getAllBricks()[1];
             selection.addToSelection(new[] { part });
 
-            // Shift+F: the camera turns about the selected part.
+            // Shift+F: the view fits the selected part, looking at its centre.
             Press(KeyCode.F, KeyCode.LeftShift);
-            Assert.Equal(part.Position, ViewportsManager.Instance.HoverViewport.OrbitControl.Origin);
+            var camera = ViewportsManager.Instance.HoverViewport.OrbitControl.transform;
+            Assert.True(Vector3.Cross(selection.getBoundsOfSelectingBricks().center - camera.position, camera.forward).magnitude < 0.001f);
             // Ctrl+F puts the keyboard in the palette's search box.
             Press(KeyCode.F, KeyCode.LeftControl);
             Assert.True(KeyboardShortCutManager.IsFocusInTextBox());

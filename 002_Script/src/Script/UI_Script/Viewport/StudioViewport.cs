@@ -57,7 +57,14 @@ namespace Script.UI_Script.Viewport
                 return;
             }
 
-            var bounds = model.Bounds;
+            zoomToFit(camera, model.Bounds);
+        }
+
+        /// <summary>
+        /// Moves camera to look at the bounds' centre, along its view direction, from where the bounds fill its view.
+        /// </summary>
+        public static void zoomToFit(Camera camera, Bounds bounds)
+        {
             var distance = bounds.extents.magnitude / (float)System.Math.Sin(camera.fieldOfView * System.Math.PI / 360.0);
             camera.transform.position = bounds.center - camera.transform.forward * distance;
         }
