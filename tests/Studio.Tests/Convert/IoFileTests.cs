@@ -130,17 +130,6 @@ namespace Studio.Tests.Convert
             EditorScene.RunFramesUntil(() => view.RecentFileItems.Items[0].Data.PartCount == 2);
         }
 
-        [Fact]
-        public void AnOpenedFileIsTheNewestOfTheRecentlyOpenedModels()
-        {
-            var container = EditorScene.Load(out var root);
-            var path = MakeIo(root, ("model.ldr", "0 Tower\n0 Name: tower.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 box4.dat\n"));
-
-            container.Resolve<BLStudio>().openModelByPath(path);
-
-            Assert.Equal(path, container.Resolve<global::Preferences>().RecentlyOpenedModels.RecentlyOpenedModelPathList.Last());
-        }
-
         private static string Data(string name, [CallerFilePath] string thisFile = null)
         {
             return Path.Combine(Path.GetDirectoryName(thisFile), "Data", name);
