@@ -288,13 +288,14 @@ namespace Studio.Host
             viewport.ViewportBrickControl = viewport.gameObject.AddComponent<ViewportBrickControl>();
             // The user's pointer rests on the 3D view.
             ViewportsManager.Instance.HoverViewport = viewport;
-            // The building palette with its search box and its colour tile.
+            // The building palette with its search box, its colour tile and its parts gallery.
             var palette = new GameObject("BuildingPalettePanel").AddComponent<BuildingPalettePanel>();
             var searchBox = new GameObject("SearchBox");
             searchBox.transform.SetParent(palette.transform, false);
             searchBox.AddComponent<UIInput>();
             searchBox.AddComponent<SearchBox>();
             new GameObject("ColorTile").AddComponent<ColorTileForBuildingPalette>().transform.SetParent(palette.transform, false);
+            new GameObject("GalleryPanel").AddComponent<GalleryPanel>().transform.SetParent(palette.transform, false);
             // The widget kit's UI root with the overlay panels the dialogs open on.
             NguiPrefabs.ComposeUIRoot();
 
