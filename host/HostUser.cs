@@ -62,17 +62,18 @@ namespace Studio.Host
                 }
             }
 
-            // The user sees them placed top to bottom, left to right.
-            var shown = (Panel()?.Query<VisualElement>().ToList() ?? new List<VisualElement>()).Where(IsShown)
-                .OrderBy(e => e.worldBound.y).ThenBy(e => e.worldBound.x).ToList();
-            var button = shown.FirstOrDefault(e => e.name == name) ?? shown.FirstOrDefault(e => ShownText(e) == name);
+            // Of several, the user clicks the one placed first, top to bottom, left to right.
+            var elements = Panel()?.Query<VisualElement>().ToList() ?? new List<VisualElement>();
+            var button = FirstPlaced(elements.Where(e => e.name == name)) ?? FirstPlaced(elements.Where(e => ShownText(e) == name));
             if (button == null)
             {
                 return false;
             }
 
             Debug.Log("The user clicks " + name);
-            using (var evt = ClickEvent.GetPooled())
+            // The click lands on the element's centre.
+            var bound = button.worldBound;
+            using (var evt = ClickEvent.GetPooled(new Vector2(bound.x + bound.width / 2, bound.y + bound.height / 2)))
             {
                 evt.target = button;
                 button.SendEvent(evt);
@@ -130,6 +131,9 @@ namespace Studio.Host
             var context = FindObjectOfType<SceneContext>();
             return context != null && context.Container.TryResolve<IViewRootFactory>() is ViewRootFactory factory ? factory.Panel : null;
         }
+
+        private static VisualElement FirstPlaced(IEnumerable<VisualElement> elements) =>
+            elements.Where(IsShown).OrderBy(e => e.worldBound.y).ThenBy(e => e.worldBound.x).FirstOrDefault();
 
         private static string ShownText(VisualElement element) => element switch
         {

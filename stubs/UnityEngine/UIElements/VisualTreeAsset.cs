@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UIElements.VisualTreeAsset: a tree read from a .uxml file and cloned into new elements.
 // An element's XML name is its type (UIElements types by name; others by "namespace.Name" or the XML namespace);
-// attributes set the name, classes and public properties of the same name (kebab-case; "style" is ignored).
+// attributes set the name, classes and public properties of the same name (kebab-case); "style" sets the lengths it
+// gives in pixels ("left: 30px; width: 24px"), where the view file places an element.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -113,6 +114,23 @@ namespace UnityEngine.UIElements
             return null;
         }
 
+        static string CamelCase(string kebab) =>
+            string.Concat(kebab.Split('-').Select((part, i) => i == 0 ? part : char.ToUpperInvariant(part[0]) + part.Substring(1)));
+
+        static void SetStyle(IStyle style, string value)
+        {
+            foreach (var declaration in value.Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = declaration.Split(':');
+                var property = typeof(IStyle).GetProperty(CamelCase(parts[0].Trim()));
+                if (parts.Length == 2 && property?.PropertyType == typeof(StyleLength)
+                    && float.TryParse(parts[1].Trim().Replace("px", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out var pixels))
+                {
+                    property.SetValue(style, new StyleLength(pixels));
+                }
+            }
+        }
+
         static void SetAttribute(VisualElement element, string attribute, string value)
         {
             switch (attribute)
@@ -127,12 +145,14 @@ namespace UnityEngine.UIElements
                     }
                     return;
                 case "style":
+                    SetStyle(element.style, value);
+                    return;
                 case "template":
                 case "src":
                     return;
             }
 
-            var propertyName = string.Concat(attribute.Split('-').Select((part, i) => i == 0 ? part : char.ToUpperInvariant(part[0]) + part.Substring(1)));
+            var propertyName = CamelCase(attribute);
             var property = element.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
                 .FirstOrDefault(p => string.Equals(p.Name, propertyName, StringComparison.OrdinalIgnoreCase) && p.CanWrite);
             if (property == null)

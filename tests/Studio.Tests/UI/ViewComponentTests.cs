@@ -18,14 +18,12 @@ namespace Studio.Tests.UI
             var container = HostScene.LoadFirstScene(out _);
             var root = Resources.Load<VisualTreeAsset>("Views/StarRatingViewComponent").CloneTree();
             var rating = new StarRatingViewComponent(root, container.Resolve<ITweenRunner>());
-            for (int i = 0; i < rating.StarElements.Count; i++)
-            {
-                rating.StarElements[i].style.left = i * 20;
-            }
             int changed = 0;
             rating.RatingValue.ValueChanged += (_, _) => changed++;
 
-            using (var evt = ClickEvent.GetPooled(new Vector2(45, 5)))
+            // The view file places the stars side by side; the click lands inside the third.
+            var third = rating.StarElements[2].worldBound;
+            using (var evt = ClickEvent.GetPooled(new Vector2(third.x + third.width / 2, third.y + third.height / 2)))
             {
                 evt.target = rating.StarElements[2];
                 root.SendEvent(evt);
