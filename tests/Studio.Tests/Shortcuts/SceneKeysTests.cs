@@ -25,6 +25,7 @@ namespace Studio.Tests.Shortcuts
         {
             // A user who does not open the home screen on start, with the second part selected.
             var container = EditorScene.Open("house.ldr", out var studio);
+            EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoadedWithPhysicalInfo);
             var selection = container.Resolve<SelectionManager>();
             var part = studio.getAllBricks()[1];
             selection.addToSelection(new[] { part });
