@@ -57,7 +57,7 @@ namespace Studio.Tests.BFF
             var configuration = HostScene.LoadFirstScene(out _).Resolve<StudioBFFAPIConfigurationWithToken>();
             var first = WaitForToken(configuration);
             backend.Dispose();
-            using var restarted = BackendStandIn.Start(TimeSpan.FromSeconds(30));
+            using var restarted = BackendStandIn.Start(TimeSpan.FromSeconds(30), BackendStandIn.Port);
 
             WaitForTokenOtherThan(configuration, first);
 

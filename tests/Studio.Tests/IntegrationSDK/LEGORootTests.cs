@@ -19,6 +19,7 @@ namespace Studio.Tests.IntegrationSDK
             Assert.Same(LEGORoot.profileService, container.Resolve<IProfileService>());
             Assert.Equal(SignInStandIn.Server.HttpBase, LEGORoot.configurationManager.openIDConfiguration.Issuer.ToString());
             var cached = ApplicationPaths.GetApplicationConfigurationPath();
+            SignInStandIn.WaitFor(() => File.Exists(cached));
             Assert.Contains("studio-desktop", File.ReadAllText(cached));
 
             SignInStandIn.Run(LEGORoot.Cleanup());

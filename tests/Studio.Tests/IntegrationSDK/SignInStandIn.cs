@@ -31,12 +31,19 @@ namespace Studio.Tests.IntegrationSDK
             return server;
         });
 
-        static int FreePort()
+        static readonly System.Collections.Generic.HashSet<int> s_GivenPorts = new System.Collections.Generic.HashSet<int>();
+
+        /// <summary>A free port that no stand-in of this run has had before.</summary>
+        internal static int FreePort()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port;
+            do
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            } while (!s_GivenPorts.Add(port));
             return port;
         }
 

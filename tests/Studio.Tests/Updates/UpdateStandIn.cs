@@ -1,31 +1,28 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Studio.Stubs.Updates;
 using Zenject;
 
 namespace Studio.Tests.Updates
 {
     /// <summary>
-    /// The stand-in update server on a port of this test run: the shipped TestServer2.txt in the test output,
-    /// which the start copies into the install folder, is pointed at it once.
+    /// The stand-in update server. Each start takes a port of its own and points the shipped TestServer2.txt in the
+    /// test output, which the start copies into the install folder, at it, so earlier tests' programs never reach it.
     /// </summary>
     public static class UpdateStandIn
     {
-        private static readonly Lazy<int> s_Port = new Lazy<int>(() =>
+        private static int s_Port;
+
+        private static int PointServerFileAtNewPort()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "TestServer2.txt"), $"http://127.0.0.1:{port}/Studio2.0");
-            return port;
-        });
+            s_Port = IntegrationSDK.SignInStandIn.FreePort();
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "TestServer2.txt"), $"http://127.0.0.1:{s_Port}/Studio2.0");
+            return s_Port;
+        }
 
         public static UpdateServer Start(string dataDirectory = null)
         {
-            var server = new UpdateServer(s_Port.Value, dataDirectory ?? Path.Combine(AppContext.BaseDirectory, "UpdatesData"));
+            var server = new UpdateServer(PointServerFileAtNewPort(), dataDirectory ?? Path.Combine(AppContext.BaseDirectory, "UpdatesData"));
             server.Start();
             return server;
         }
@@ -35,7 +32,8 @@ namespace Studio.Tests.Updates
         /// </summary>
         public static DiContainer LoadFirstScene(out string root)
         {
-            _ = s_Port.Value;
+            if (s_Port == 0)
+                PointServerFileAtNewPort();
             return HostScene.LoadFirstScene(out root, folder =>
                 File.WriteAllText(Path.Combine(folder, "app", "ldraw", "version.txt"), "2000"));
         }
