@@ -150,7 +150,16 @@ public class BucketItem
         }
     }
 
-    public bool IsGroupRepresentative { get; set; }
+    bool isGroupRepresentative;
+    public bool IsGroupRepresentative
+    {
+        get { return isGroupRepresentative; }
+        set
+        {
+            isGroupRepresentative = value;
+            updateHashCode();
+        }
+    }
     public bool IsASubmodelItem { get; set; }
     public bool IsPin { get; set; }
 
@@ -184,6 +193,7 @@ public class BucketItem
         set
         {
             colorCode = value;
+            m_StudoiColor = null;
             updateHashCode();
         }
     }
@@ -198,8 +208,8 @@ public class BucketItem
             }
             else
             {
-                // The colour is looked up once and then cached. Setting ColorCode afterwards does
-                // not clear this cache, so the cached colour can stay from the earlier code.
+                // The colour is looked up once and then cached. Setting ColorCode clears this
+                // cache, so the colour is looked up again for the new code.
                 if (m_StudoiColor == null)
                 {
                     m_StudoiColor = IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode);
@@ -219,9 +229,9 @@ public class BucketItem
         int symNumb;
         foreach (string num in numCountMap.Keys)
         {
-            // This reads the backing field directly. It is always filled after construction,
-            // because the Description setter and the NumberCountMap getter both build it.
-            if (numberCountMap.TryGetValue(num, out symNumb))
+            // This reads through the NumberCountMap getter, which builds the map when it is
+            // not yet filled.
+            if (NumberCountMap.TryGetValue(num, out symNumb))
             {
                 if (numCountMap[num] > symNumb)
                 {
@@ -283,9 +293,7 @@ public class BucketItem
 
     void updateHashCode()
     {
-        // The hash is recomputed when the file name or colour changes, but not when
-        // IsGroupRepresentative is set. If that flag is set after the item goes into a hashed set,
-        // the stored hash no longer matches.
+        // The hash is recomputed when the file name, colour or IsGroupRepresentative changes.
         hashCode = (modelFileName + "_" + colorCode + "_" + IsGroupRepresentative).GetHashCode();
     }
 
