@@ -489,7 +489,7 @@ public class Ins_InsData {
 				// Empty slots on that earlier page are filled first, but only if it already holds
 				// at least one non-empty slot.
 				if(lastPageData.GetNumSlotsNonEmpty !=0 && newSerializedStepList.Count !=0) {
-					for (int j =0; j < numSlot; ++j) {
+					for (int j =0; j < numSlot && newSerializedStepList.Count != 0; ++j) {
 						if(lastPageData.SlotDataList[j].IsEmptySlot) {
 							Ins_StepItemData stepItemData = null;
 							var newSerializedStep = newSerializedStepList[0];

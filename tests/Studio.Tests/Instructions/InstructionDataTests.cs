@@ -83,6 +83,24 @@ namespace Studio.Tests.Instructions
         }
 
         [Fact]
+        public void AStepWithoutAPageGoesIntoTheFirstFreeSlotOfTheEarlierPageThatHasMoreFreeSlots()
+        {
+            InstructionScene.Load(out var file);
+            var pages = file.InsData.PageDataList;
+            // The first page laid out two by two: its step and three empty slots.
+            pages[0].Template = Ins_PageDesign_TemplateT.TwoByTwo;
+            pages[0].UpdateSlotLayout(false);
+            var second = pages[1].SlotDataList[0].StepItemData;
+            pages.RemoveAt(1);
+
+            file.InsData.UpdateFromLDrawStep(file);
+
+            Assert.Same(second, file.InsData.PageDataList[0].SlotDataList[1].StepItemData);
+            Assert.True(file.InsData.PageDataList[0].SlotDataList[2].IsEmptySlot);
+            Assert.Equal(4, file.InsData.PageDataList.Count);
+        }
+
+        [Fact]
         public void TheV2FormMovesSlotTextsUnderTheirStepOrElseTheirPage()
         {
             var doc = new XmlDocument();
