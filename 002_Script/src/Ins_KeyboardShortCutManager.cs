@@ -447,20 +447,20 @@ public class Ins_KeyboardShortCutManager : MonoBehaviour
         {
             case KeyboardShortcutItemT.file_Save:
                 {
-                    if (MenuHandler.Current != null)
-                        MenuHandler.Current.HandleSaveModel();
+                    if (Ins_MenuHandler.Current != null)
+                        Ins_MenuHandler.Current.HandleSaveModel();
                     break;
                 }
             case KeyboardShortcutItemT.file_SaveAs:
                 {
-                    if (MenuHandler.Current != null)
-                        MenuHandler.Current.HandleSaveAsModel();
+                    if (Ins_MenuHandler.Current != null)
+                        Ins_MenuHandler.Current.HandleSaveAsModel();
                     break;
                 }
             case KeyboardShortcutItemT.file_Open:
                 {
-                    if (MenuHandler.Current != null)
-                        MenuHandler.Current.HandleOpen();
+                    if (Ins_MenuHandler.Current != null)
+                        Ins_MenuHandler.Current.HandleOpen();
                     break;
                 }
         }

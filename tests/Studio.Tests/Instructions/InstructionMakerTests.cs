@@ -215,18 +215,43 @@ namespace Studio.Tests.Instructions
         [Fact]
         public void CtrlSInTheInstructionMakerWritesTheIoWithItsInstruction()
         {
-            // The wagon, saved as an .io once, open in the instruction maker.
-            var container = StepEditor(out var file, out _);
-            var io = System.IO.Path.ChangeExtension(file.FilePath, ".io");
-            container.Resolve<BLStudioWrapper>().saveModelToLocalFileSystem(io);
-            var before = System.DateTime.UtcNow.AddHours(-1);
-            System.IO.File.SetLastWriteTimeUtc(io, before);
+            var io = SavedAsIo(out var before);
 
             Press(KeyCode.S, KeyCode.LeftControl);
 
             Assert.True(System.IO.File.GetLastWriteTimeUtc(io) > before, "Ctrl+S did not save in place");
             using var zip = Ionic.Zip.ZipFile.Read(io);
             Assert.True(zip.ContainsEntry("model.ins"));
+        }
+
+        [Fact]
+        public void CtrlSInATextBoxOfTheInstructionMakerStillWritesTheIo()
+        {
+            var io = SavedAsIo(out var before);
+            UICamera.selectedObject = new GameObject("Name").AddComponent<UIInput>().gameObject;
+            try
+            {
+                Press(KeyCode.S, KeyCode.LeftControl);
+            }
+            finally
+            {
+                UICamera.selectedObject = null;
+            }
+
+            Assert.True(System.IO.File.GetLastWriteTimeUtc(io) > before, "Ctrl+S in a text box did not save in place");
+        }
+
+        /// <summary>
+        /// The wagon, saved as an .io once (its time set an hour back), open in the instruction maker.
+        /// </summary>
+        private static string SavedAsIo(out System.DateTime before)
+        {
+            var container = StepEditor(out var file, out _);
+            var io = System.IO.Path.ChangeExtension(file.FilePath, ".io");
+            container.Resolve<BLStudioWrapper>().saveModelToLocalFileSystem(io);
+            before = System.DateTime.UtcNow.AddHours(-1);
+            System.IO.File.SetLastWriteTimeUtc(io, before);
+            return io;
         }
 
         [Fact]
