@@ -19,13 +19,13 @@ namespace Ins_StyleHelper
         {
             // Clamps the scale to the range 0.125..8 first, so the slider value stays within 0..1.
             scale = Mathf.Max(ITEM_SCALE_MIN, Mathf.Min(scale, ITEM_SCALE_MAX));
-            return Mathf.Log(scale, 2f) / 4f + 0.5f;
+            return Mathf.Log(scale, 2f) / (ITEM_SCALE_EXPONENT_MAX - ITEM_SCALE_EXPONENT_MIN) + 0.5f;
         }
 
         public static float CalculateScaleFromSliderValue(float sliderValue)
         {
-            float num = (sliderValue - 0.5f) * 4f;
-            // Rounded to 2 decimals, so 0.125 becomes 0.13 and the round trip is not exact.
+            float num = (sliderValue - 0.5f) * (ITEM_SCALE_EXPONENT_MAX - ITEM_SCALE_EXPONENT_MIN);
+            // Rounded to 2 decimals, so 0.125 becomes 0.12 and the round trip is not exact.
             return (float)Math.Round(Mathf.Pow(2f, num), 2);
         }
     }
