@@ -611,8 +611,8 @@ public class KeyboardShortCutManager : MonoBehaviour
         keyStringToShortcutItemDic.Add(("Ctrl+" + KeyCode.Minus).ToLower(), KeyboardShortcutItemT.ZoomOut);
         keyStringToShortcutItemDic.Add(("Ctrl+" + KeyCode.Alpha0).ToLower(), KeyboardShortcutItemT.ZoomToFitModel);
         keyStringToShortcutItemDic.Add(KeyCode.Tab.ToString().ToLower(), KeyboardShortcutItemT.ExpandOrCollapse);
-        keyStringToShortcutItemDic.Add(("Shift+Cmd+" + KeyCode.Equals).ToLower(), KeyboardShortcutItemT.ExpandAllBuckets);
-        keyStringToShortcutItemDic.Add(("Shift+Cmd+" + KeyCode.Minus).ToLower(), KeyboardShortcutItemT.CollapseAllBuckets);
+        keyStringToShortcutItemDic.Add(("Shift+Ctrl+" + KeyCode.Equals).ToLower(), KeyboardShortcutItemT.ExpandAllBuckets);
+        keyStringToShortcutItemDic.Add(("Shift+Ctrl+" + KeyCode.Minus).ToLower(), KeyboardShortcutItemT.CollapseAllBuckets);
         // for move tool
         if (_preferences.BLStudioConfig.KeysetForArrow == KeySetT.Move)
         {
@@ -868,6 +868,7 @@ public class KeyboardShortCutManager : MonoBehaviour
     private void HandleSelectionStateChanged()
     {
         transformBricksAction = null;
+        _transformSelectablesAction = null;
     }
 
     /// <summary>
@@ -2030,6 +2031,7 @@ public class KeyboardShortCutManager : MonoBehaviour
                     selected[selectable] = Matrix4x4.TRS(selectable.Position, selectable.Rotation, selectable.Scale);
                 }
                 _transformSelectablesAction = new TransformSelectablesAction(selected, new Dictionary<ISelectable, Matrix4x4>(selected));
+                UndoRedoManager.Instance.addAction(_transformSelectablesAction);
             }
 
             Vector3 axis = getRelativeAxisForRotation(keyCode);
@@ -2137,6 +2139,7 @@ public class KeyboardShortCutManager : MonoBehaviour
                 selected[selectable] = Matrix4x4.TRS(selectable.Position, selectable.Rotation, selectable.Scale);
             }
             _transformSelectablesAction = new TransformSelectablesAction(selected, new Dictionary<ISelectable, Matrix4x4>(selected));
+            UndoRedoManager.Instance.addAction(_transformSelectablesAction);
         }
 
         float gridScale;
