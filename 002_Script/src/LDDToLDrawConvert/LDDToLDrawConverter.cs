@@ -5,6 +5,7 @@ namespace LDDToLDrawConvert
     using Studio.DataModel.Info;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Threading;
     using System.Xml;
@@ -111,7 +112,10 @@ namespace LDDToLDrawConvert
                 {
                     try
                     {
-                        xmlDoc.Load(new FileStream(filePath, FileMode.Open));
+                        using (var fileStream = new FileStream(filePath, FileMode.Open))
+                        {
+                            xmlDoc.Load(fileStream);
+                        }
                     }
                     catch (Exception e)
                     {
@@ -123,7 +127,10 @@ namespace LDDToLDrawConvert
             {
                 try
                 {
-                    xmlDoc.Load(new FileStream(filePath, FileMode.Open));
+                    using (var fileStream = new FileStream(filePath, FileMode.Open))
+                    {
+                        xmlDoc.Load(fileStream);
+                    }
                 }
                 catch
                 {
@@ -260,7 +267,7 @@ namespace LDDToLDrawConvert
 
                     // LDraw line: type 1, colour, x y z, then the 3x3 rotation row by row, then
                     // the part file, with six decimals.
-                    var item = $"1 {colorID} {string.Format("{0:f6}", convertedPos.x)} {string.Format("{0:f6}", convertedPos.y)} {string.Format("{0:f6}", convertedPos.z)} {string.Format("{0:f6}", finalMat.m00)} {string.Format("{0:f6}", finalMat.m01)} {string.Format("{0:f6}", finalMat.m02)} {string.Format("{0:f6}", finalMat.m10)} {string.Format("{0:f6}", finalMat.m11)} {string.Format("{0:f6}", finalMat.m12)} {string.Format("{0:f6}", finalMat.m20)} {string.Format("{0:f6}", finalMat.m21)} {string.Format("{0:f6}", finalMat.m22)} {partID}";
+                    var item = $"1 {colorID} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", convertedPos.x)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", convertedPos.y)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", convertedPos.z)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m00)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m01)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m02)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m10)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m11)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m12)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m20)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m21)} {string.Format(CultureInfo.InvariantCulture, "{0:f6}", finalMat.m22)} {partID}";
 
                     xmlString += item + "\r\n";
                     
@@ -438,11 +445,11 @@ namespace LDDToLDrawConvert
                         var az = node.Attributes.GetNamedItem("az").InnerText;
                         var angle = node.Attributes.GetNamedItem("angle").InnerText;
 
-                        var pos = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
+                        var pos = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
                         // The angle is stored in radians and AngleAxis takes degrees, hence the
                         // conversion.
-                        var rot = Quaternion.AngleAxis(float.Parse(angle) * Mathf.Rad2Deg,
-                            new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                        var rot = Quaternion.AngleAxis(float.Parse(angle, CultureInfo.InvariantCulture) * Mathf.Rad2Deg,
+                            new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
                         var mat = Matrix4x4.TRS(pos, rot, Vector3.one);
 
                         // An empty type works both ways: pair transform, per-part transform, brick
@@ -516,9 +523,9 @@ namespace LDDToLDrawConvert
                         var az = node.Attributes.GetNamedItem("az").InnerText;
                         var angle = node.Attributes.GetNamedItem("angle").InnerText;
 
-                        var pos = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
-                        var rot = Quaternion.AngleAxis(float.Parse(angle) * Mathf.Rad2Deg,
-                            new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                        var pos = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
+                        var rot = Quaternion.AngleAxis(float.Parse(angle, CultureInfo.InvariantCulture) * Mathf.Rad2Deg,
+                            new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
                         var mat = Matrix4x4.TRS(pos, rot, Vector3.one);
 
                         // Unlike Transformation nodes, "to_lego" here also fills the pair and

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -30,6 +31,24 @@ namespace Studio.Tests.Convert
             Assert.StartsWith("1 4 20.000000 -24.000000 ", lines[0]);
             Assert.EndsWith(" box4.dat", lines[0]);
             Assert.EndsWith(" 9999.dat", lines[1]);
+        }
+
+        [Fact]
+        public void AnLddFileOpensAsLDrawLinesWithDecimalPointsUnderADecimalCommaLocale()
+        {
+            var container = LDrawScene.Load(out _);
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                var text = container.Resolve<ILDDToLDrawConverter>().ConvertLxfToLdr(Data("house.lxfml"), CancellationToken.None);
+
+                Assert.StartsWith("1 4 20.000000 -24.000000 ", text.Split("\r\n").First(l => l.StartsWith("1 ")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         [Fact]
