@@ -751,13 +751,13 @@ public class LDrawTextureMeshInfo
                 this.edgeList.Add(edge_);
             }
             // A colored child's plain faces move into this node's colored set, and each of their
-            // vertices takes this node's ColorCode.
+            // vertices takes the child's ColorCode.
             if (child.IsColoredMesh)
             {
                 int vertexIndexOffset = this.coloredVertexList.Count;
                 foreach (var v in child.vertexList)
                 {
-                    v.colorCode = this.ColorCode;
+                    v.colorCode = child.ColorCode;
                     v.v = child.matrix.MultiplyPoint3x4(v.v);
                     this.coloredVertexList.Add(v);
                 }
