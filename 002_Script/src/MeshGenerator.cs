@@ -17,7 +17,7 @@ public class MeshGenerator : MonoBehaviour
     {
         lock (_lockRoot)
         {
-            // The lock covers only the enqueue; Update dequeues without taking it. Add before
+            // The lock covers the enqueue; Update dequeues under the same lock. Add before
             // Start has run meets a null queue.
             waitingQueue.Enqueue(model);
         }
@@ -33,10 +33,18 @@ public class MeshGenerator : MonoBehaviour
     {
         int num = 0;
         // Handles at most 100 models per frame, which limits the time spent in each frame.
-        while (waitingQueue.Count != 0 && num < 100)
+        while (num < 100)
         {
+            LDrawModel lDrawModel;
+            lock (_lockRoot)
+            {
+                if (waitingQueue.Count == 0)
+                {
+                    break;
+                }
+                lDrawModel = waitingQueue.Dequeue();
+            }
             num++;
-            LDrawModel lDrawModel = waitingQueue.Dequeue();
             // These reads are kept for the property getters they invoke. The null checks below use
             // the fields, so arrays are freed only for meshes that already exist.
             var meshForFace = lDrawModel.MeshForFace;
