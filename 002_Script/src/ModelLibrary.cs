@@ -77,6 +77,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
     /// </summary>
     public void addModelToLOD1Library(string modelFileName, LDrawModel model)
     {
+        lock (syncRoot)
         loadedLDrawModelsDic_LOD1.Add(modelFileName, model);
     }
 
@@ -158,6 +159,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
             }
 
             using (s_GetModelForFileNameDictLookupMarker.Auto())
+            lock (syncRoot)
             {
                 if (!loadedSubModelsDic.TryGetValue(key, out var model))
                 {
@@ -197,8 +199,11 @@ public class ModelLibrary : IModelLibrary, IDisposable
     /// </summary>
     public void clearModelLibrary()
     {
-        ClearModelDictionary(loadedLDrawModelsDic);
-        ClearModelDictionary(loadedLDrawModelsDic_LOD1);
+        lock (syncRoot)
+        {
+            ClearModelDictionary(loadedLDrawModelsDic);
+            ClearModelDictionary(loadedLDrawModelsDic_LOD1);
+        }
 
         // A model shared by both caches is disposed once per cache by the calls above.
         foreach (var kvp in loadedCustomLDrawModelsDic)
@@ -239,6 +244,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
     {
         subModel.IsSubModel = true;
 
+        lock (syncRoot)
         if (!replace && !loadedSubModelsDic.ContainsKey(subModel.FileName.ToLower()))
         {
             loadedSubModelsDic.Add(subModel.FileName.ToLower(), subModel);
@@ -401,6 +407,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
             }
             var ret = false;
             using (s_IsModelLoadedDictLookupMarker.Auto())
+            lock (syncRoot)
             {
                 if (loadedSubModelsDic.ContainsKey(key))
                 {
@@ -552,6 +559,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
                     emptyModel.addStep(new LDrawStep());
 
                     using (s_IsModelLoadedDictLookupMarker.Auto())
+                    lock (syncRoot)
                     {
                         if (!loadedLDrawModelsDic.ContainsKey(key))
                         {
@@ -622,11 +630,10 @@ public class ModelLibrary : IModelLibrary, IDisposable
             {
                 // TryAdd keeps an entry already stored for this key, so a failed read never
                 // replaces a loaded model.
-                loadedLDrawModelsDic.TryAdd(key, model);
-                loadedLDrawModelsDic_LOD1.TryAdd(key, model);
-
                 lock (syncRoot)
                 {
+                    loadedLDrawModelsDic.TryAdd(key, model);
+                    loadedLDrawModelsDic_LOD1.TryAdd(key, model);
                     waitToLoadedLDrawModelsDic.Remove(key);
                 }
             }
@@ -682,11 +689,12 @@ public class ModelLibrary : IModelLibrary, IDisposable
 
             // With no simplified file, the same instance serves both levels and is stored in both
             // caches; otherwise only the requested level is stored, so the other level still
-            // triggers its own read. Files from the current directory are not cached here: .ldr
-            // files were added as submodels above, and other files stay uncached.
+            // triggers its own read. Files from the current directory are cached here only when
+            // they are not .ldr files; .ldr files were added as submodels above.
+            lock (syncRoot)
             if (pathLOD1 == null)
             {
-                if (!isModelInCurrentFolderPath)
+                if (!isModelInCurrentFolderPath || !path.EndsWith(".ldr"))
                 {
                     if (useLOD1)
                     {
@@ -730,11 +738,13 @@ public class ModelLibrary : IModelLibrary, IDisposable
             model.ModelNameWOExt = ExcludeExtension(key);
             model.addStep(new LDrawStep());
 
+            lock (syncRoot)
             if (!loadedLDrawModelsDic.ContainsKey(key))
             {
                 loadedLDrawModelsDic.Add(key, model);
             }
 
+            lock (syncRoot)
             if (!loadedLDrawModelsDic_LOD1.ContainsKey(key))
             {
                 loadedLDrawModelsDic_LOD1.Add(key, model);
@@ -764,7 +774,8 @@ public class ModelLibrary : IModelLibrary, IDisposable
     }
 
     /// <summary>
-    /// Shared by all instances because it is static; it guards only waitToLoadedLDrawModelsDic.
+    /// Shared by all instances because it is static; it guards waitToLoadedLDrawModelsDic and the
+    /// model caches written by the loader thread.
     /// </summary>
     static object syncRoot = new object();
     static readonly ProfilerMarker s_IsModelOptimizedMarker = new ProfilerMarker("ModelLibrary.IsModelOptimized");
