@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
@@ -147,13 +148,13 @@ namespace PartnerTool.LxfmlSupport
             var az = node.Attributes["az"].Value;
             var angle = node.Attributes["angle"].Value;
             
-            // float.Parse uses the current culture, so on a locale with decimal commas, values
-            // written with a dot parse incorrectly or throw.
-            var pos = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
+            // float.Parse uses the invariant culture, so values written with a dot parse the same
+            // on every locale.
+            var pos = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
             // The file gives the angle in radians, and AngleAxis expects degrees. For example,
             // 1.5708 becomes roughly 90 degrees.
-            var quat = Quaternion.AngleAxis(float.Parse(angle) * Mathf.Rad2Deg,
-                new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+            var quat = Quaternion.AngleAxis(float.Parse(angle, CultureInfo.InvariantCulture) * Mathf.Rad2Deg,
+                new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
             var transformationMatrix = Matrix4x4.TRS(pos, quat, Vector3.one);
             _lxfmlIdToTransformation.Add(lxfmlId, transformationMatrix);
         }
