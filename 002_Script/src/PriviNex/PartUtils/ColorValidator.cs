@@ -144,7 +144,7 @@ namespace PriviNex.PartUtils
                 {
                     // Each part goes back to its own manipulator when it already has one.
                     // Otherwise it gets a new one carrying the group's suggested colour.
-                    if (_partToIssueDic.TryGetValue(item, out var dstItem))
+                    if (_partToIssueDic.TryGetValue(item, out var dstItem) && dstItem != manipulator)
                     {
                         dstItem.Add(item);
                     }
