@@ -109,9 +109,13 @@ namespace  PriviNex.PartUtils
                 DrawableElement.meshCollider.enabled = true;
             }
 
-            if (DrawableElement.FaceMeshRenderer != null)
+            if (_mat == null && DrawableElement.FaceMeshRenderer != null)
             {
                 _mat = DrawableElement.FaceMeshRenderer.material;
+            }
+            else if (_mat == null && DrawableElement.FaceLowMeshRenderer != null)
+            {
+                _mat = DrawableElement.FaceLowMeshRenderer.material;
             }
 
             // The child materials are captured only once, so a repeated Start after Push keeps the
@@ -158,9 +162,8 @@ namespace  PriviNex.PartUtils
                 DrawableElement.FaceLowMeshRenderer.material = _mat;
             }
 
-            // index advances only for non-null renderers, while Start stored entries for every
-            // renderer including null ones. The two orders line up only when no child renderer is
-            // null.
+            // index advances for every renderer, including null ones, matching the entries Start
+            // stored for every renderer.
             if (_childRendMatList.Count > 0)
             {
                 int index = 0;
@@ -172,9 +175,9 @@ namespace  PriviNex.PartUtils
                         {
                             trans.material = _childRendMatList[index];
                         }
-
-                        index++;
                     }
+
+                    index++;
                 }
             }
         }
