@@ -138,7 +138,7 @@ namespace Script.ActivityTracking.Services
                         estimatedPrice += estimatedPriceForThisBrick;
                         // If the part already has its cheapest colour, the same 0.30 goes to the
                         // cheapest total. Otherwise the cheapest total gets that colour's price
-                        // times the same quantity.
+                        // times the same quantity, or the same 0.30 when that colour has no price info.
                         if (brick.ColorCode == cheapestColorPartId)
                         {
                             numberOfCheapestBricks += numberOfBricks;
@@ -148,7 +148,14 @@ namespace Script.ActivityTracking.Services
                         {
                             var blColorPartId = _colorLibrary.GetBLColorIdFromLDrawId(cheapestColorPartId);
                             var cheapestBrickPriceInfo = _metaInfoManager.GetBLBrickPriceInfo(brick.Model.PartInfo.BLItemNo, blColorPartId);
-                            estimatedCheapestPrice += cheapestBrickPriceInfo.GetPriceWithConfig(_preferences.BLStudioConfig) * numberOfBricks;
+                            if (cheapestBrickPriceInfo != null)
+                            {
+                                estimatedCheapestPrice += cheapestBrickPriceInfo.GetPriceWithConfig(_preferences.BLStudioConfig) * numberOfBricks;
+                            }
+                            else
+                            {
+                                estimatedCheapestPrice += estimatedPriceForThisBrick;
+                            }
                         }
                     }
                 }
