@@ -70,7 +70,7 @@ namespace Script.Physics
                     currentPartInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(currentPartInfo.BaseStudioItemNo);
                     if (currentPartInfo is not null)
                     {
-                        result = currentPartInfo.LDrawItemNo;
+                        result = currentPartInfo.LDrawItemNo.ToLower();
                     }
                 }
             }

@@ -57,7 +57,7 @@ namespace Studio.Application.Services.Physics
                     
                     if (itWorksPartInfo != null)
                     {
-                        realModelFileNameId = itWorksPartInfo.LDrawItemNo;
+                        realModelFileNameId = itWorksPartInfo.LDrawItemNo.ToLower();
                     }
                 }
             }
