@@ -86,6 +86,9 @@ namespace Script.Services
                         _yesNoDialogWithDontShowAgainCheckBox_Factory.Create(k_SelectionIncludesPartsInSubmodelsDialogData);
                     confirmDialog.OnSubmit += (isOkay) =>
                     {
+                        if (!isOkay)
+                            return;
+
                         // Keys and Values of the same unmodified dictionary enumerate in matching
                         // order, so the two lists line up part for colour.
                         _blStudioWrapper.changeBricksColor(new List<LDrawPart>(partToColorDic.Keys),
