@@ -49,5 +49,22 @@ namespace Studio.Tests.BFF
             Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
             Assert.Equal("https://cached.example/help", help);
         }
+
+        [Fact]
+        public void WithTheServiceDownAnEmptyCachedFileKeepsTheLinks()
+        {
+            _ = BackendStandIn.Port;
+            var container = HostScene.LoadFirstScene(out _, root =>
+            {
+                var cacheDirectory = Path.Combine(root, "cache", "AppData");
+                Directory.CreateDirectory(cacheDirectory);
+                File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "");
+            });
+
+            var links = container.Resolve<IExternalLinksService>();
+
+            Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
+            Assert.Equal("https://help.maker.example", help);
+        }
     }
 }

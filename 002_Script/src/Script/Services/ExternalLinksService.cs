@@ -187,7 +187,9 @@ namespace Script.Services
                     var json = _fileSystemService.ReadAllText(_cacheFilePath);
                     // Replaces the whole map rather than merging. Any default key missing from the
                     // saved file is no longer available until a download adds it back.
-                    _keyToURLMap = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+                    var loadedMap = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+                    if (loadedMap != null)
+                        _keyToURLMap = loadedMap;
                 }
             }
             catch (Exception exception)
