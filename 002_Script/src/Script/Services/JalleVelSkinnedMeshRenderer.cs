@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Script.Supports;
 using UnityEngine;
 using UnityEngine.Events;
@@ -86,9 +87,9 @@ namespace Script.Services
             return new RevisionInfo()
             {
                 Filename = parts[0],
-                Transform = Matrix4x4.TRS(new Vector3(float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3])),
-                    Quaternion.Euler(float.Parse(parts[4]), float.Parse(parts[5]), float.Parse(parts[6])), Vector3.one),
-                PartDBVersion = int.Parse(parts[7]),
+                Transform = Matrix4x4.TRS(new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture)),
+                    Quaternion.Euler(float.Parse(parts[4], CultureInfo.InvariantCulture), float.Parse(parts[5], CultureInfo.InvariantCulture), float.Parse(parts[6], CultureInfo.InvariantCulture)), Vector3.one),
+                PartDBVersion = int.Parse(parts[7], CultureInfo.InvariantCulture),
             };
         }
 
