@@ -30,7 +30,7 @@ namespace Script.Services.Mapping
             {
                 foreach (var subPart in subModel.SubLDrawPartsList)
                 {
-                    if (subPart.Model.IsBLItem)
+                    if (subPart.Model != null && subPart.Model.IsBLItem)
                     {
                         // Goes from the old file name to the marketplace number and then back to
                         // the current file name; parts with no marketplace number are skipped.
@@ -64,7 +64,7 @@ namespace Script.Services.Mapping
                     {
                         var part = (LDrawPart)partPrimitive;
 
-                        if (part.Model.IsBLItem && outdatedPartNameToUpToDatePartNameDic.TryGetValue(part.Model.OriginalFilenameIfExist, out var upToDatePartNumber))
+                        if (part.Model != null && part.Model.IsBLItem && outdatedPartNameToUpToDatePartNameDic.TryGetValue(part.Model.OriginalFilenameIfExist, out var upToDatePartNumber))
                         {
                             // Modified flexible or assembly bricks keep their model and get only a
                             // new file name. Other parts get a new part name, and their model is
