@@ -213,7 +213,7 @@ namespace Script.Services
 				// Kd is written in linear space, converted from the library's color.
 				var linear = unityColor.linear;
 				mtlWriter.WriteLine("newmtl " + subMesh.MaterialName);
-				mtlWriter.WriteLine($"Kd {linear.r} {linear.g} {linear.b}");
+				mtlWriter.WriteLine(FormattableString.Invariant($"Kd {linear.r} {linear.g} {linear.b}"));
 			}
 
 			objWriter.WriteLine($"mtllib {modelName}.mtl");
@@ -229,7 +229,7 @@ namespace Script.Services
 			var maxProcessedPerFrame = k_MaxLinesWrittenPerFrame;
 			foreach (var vertex in objData.Vertices)
 			{
-				objWriter.WriteLine($"v {vertex.x} {vertex.y} {vertex.z}");
+				objWriter.WriteLine(FormattableString.Invariant($"v {vertex.x} {vertex.y} {vertex.z}"));
 				++completed;
 				if (--maxProcessedPerFrame > 0)
 					continue;
@@ -240,7 +240,7 @@ namespace Script.Services
 
 			foreach (var normal in objData.Normals)
 			{
-				objWriter.WriteLine($"vn {normal.x} {normal.y} {normal.z}");
+				objWriter.WriteLine(FormattableString.Invariant($"vn {normal.x} {normal.y} {normal.z}"));
 				++completed;
 				if (--maxProcessedPerFrame > 0)
 					continue;
@@ -251,7 +251,7 @@ namespace Script.Services
 
 			foreach (var uv in objData.UVs)
 			{
-				objWriter.WriteLine($"vt {uv.x} {uv.y}");
+				objWriter.WriteLine(FormattableString.Invariant($"vt {uv.x} {uv.y}"));
 				++completed;
 				if (--maxProcessedPerFrame > 0)
 					continue;
