@@ -52,5 +52,27 @@ namespace Studio.Tests.Services
 
             Assert.Equal(new[] { DownloadPage }, opened);
         }
+
+        [Fact]
+        public void ARecordedFolderThatNoLongerExistsAlsoOpensTheDownloadPage()
+        {
+            _ = BackendStandIn.Port;
+            var partDesigner = HostScene.LoadFirstScene(out var root).Resolve<IPartDesignerService>();
+            var folder = Path.Combine(root, "PartDesigner") + Path.DirectorySeparatorChar;
+            File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "PartDesignerPath.txt"), folder);
+            var opened = new List<string>();
+            UnityEngine.Application.OpenURLHandler = opened.Add;
+            UnityEngine.Application.SetPlatform(RuntimePlatform.OSXEditor);
+            try
+            {
+                partDesigner.OpenPartDesigner();
+            }
+            finally
+            {
+                UnityEngine.Application.SetPlatform(RuntimePlatform.LinuxPlayer);
+            }
+
+            Assert.Equal(new[] { DownloadPage }, opened);
+        }
     }
 }

@@ -63,6 +63,9 @@ namespace Script.Services
 
 		private bool LauchPartDesigner(string partDesignerPath)
 		{
+			if (!System.IO.Directory.Exists(partDesignerPath))
+				return false;
+
 			if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer)
 			{
 				// In player builds the working directory is moved to the tool's folder before
