@@ -56,5 +56,23 @@ namespace Studio.Tests.BFF
 
             Assert.False(container.Resolve<IBffAccessTokenService>().IsLoggedIn);
         }
+
+        [Fact]
+        public void CancellingTheSignInFailureReportsTheCancel()
+        {
+            BackendStandIn.Start().Dispose();
+            var container = SignInStandIn.StartProgram();
+            var panel = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel;
+            container.Resolve<YesNoDialogDontShowAgainPreferences>().DontShowFirstTimeSignInMessage.Value = true;
+            var succeeded = false;
+            var cancelled = false;
+
+            container.Resolve<IPriviNexLoginDialogService>().ShowLogin(() => succeeded = true, () => cancelled = true);
+            SignInStandIn.WaitFor(() => panel.Q<Label>("TitleLabel")?.text == "Sign in failed");
+            StartupScene.Click(panel.Q("NoButton"));
+
+            Assert.True(cancelled);
+            Assert.False(succeeded);
+        }
     }
 }

@@ -211,6 +211,10 @@ namespace Script.Services
                         _yesNoDialogDontShowAgainPreferences.DontShowFirstTimeSignInMessage.Value = data.IsChecked;
                         SignInWithLEGOAccountAsync().Forget();
                     }
+                    else
+                    {
+                        LoginDialog_Cancelled();
+                    }
                 };
             }
             else
@@ -270,6 +274,10 @@ namespace Script.Services
                     {
                         SignInWithLEGOAccountAsync().Forget();
                     }
+                    else
+                    {
+                        LoginDialog_Cancelled();
+                    }
                 };
             }
             // Login fail / Connection fail
@@ -292,7 +300,10 @@ namespace Script.Services
             var signInSucessDialog = _okayDialogWithCheckboxFactory.Create(SignInSuccessMessageData);
             signInSucessDialog.Submitted += (data) =>
             {
-                _loginSuccessCallback?.Invoke();
+                var successCallback = _loginSuccessCallback;
+                _loginSuccessCallback = null;
+                _loginCancelCallback = null;
+                successCallback?.Invoke();
 
                 if (data.IsChecked && data.IsOkay)
                 {
@@ -315,6 +326,10 @@ namespace Script.Services
                     _urlOpener.OpenURL(_accountMergeFlowURL);
                     ShowConfirmAccountMergeProcessMessage();
                 }
+                else
+                {
+                    LoginDialog_Cancelled();
+                }
             };
         }
 
@@ -326,6 +341,10 @@ namespace Script.Services
                 if (isYes)
                 {
                     TrySignIntoPriviNexAndHandleResponseAsync().Forget();
+                }
+                else
+                {
+                    LoginDialog_Cancelled();
                 }
             };
         }
@@ -357,6 +376,10 @@ namespace Script.Services
                 {
                     SignInWithLEGOAccountAsync().Forget();
                 }
+                else
+                {
+                    LoginDialog_Cancelled();
+                }
             };
         }
 
@@ -378,7 +401,10 @@ namespace Script.Services
 
         private void LoginDialog_Cancelled()
         {
-            _loginCancelCallback?.Invoke();
+            var cancelCallback = _loginCancelCallback;
+            _loginSuccessCallback = null;
+            _loginCancelCallback = null;
+            cancelCallback?.Invoke();
         }
     }
 }
