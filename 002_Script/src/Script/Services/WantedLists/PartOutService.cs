@@ -89,7 +89,7 @@ namespace Script.Services.WantedLists
                     // so parts that share an item number and color are counted together.
                     if (string.IsNullOrEmpty(part.Model.OriginalFilename))
                         partFileName = part.Model.ModelName;
-                    else if (!string.IsNullOrEmpty(part.Model.PartInfo.BLItemNo)) 
+                    else if (!string.IsNullOrEmpty(part.Model.PartInfo?.BLItemNo)) 
                         partFileName = part.Model.PartInfo.BLItemNo;
                 }
                 var key = (partFileName, blColorId);
@@ -119,6 +119,8 @@ namespace Script.Services.WantedLists
                 // -1 marks an item with no count limit, and such parts are left out of the results
                 // entirely.
                 var qty = palette.IsUsingBrickCounting ? item.qty : -1;
+                if (paletteItemAndQtyDic.TryGetValue(key, out var existingQty))
+                    qty = (existingQty == -1 || qty == -1) ? -1 : existingQty + qty;
                 paletteItemAndQtyDic[key] = qty;
             }
 
