@@ -88,15 +88,27 @@ namespace Script.Services
                 // Process the downloaded file (cache hit if successful)
                 Texture2D texture = await ProcessDownloadResult(url, success, filePath, cancellationToken);
                 
+                RemovePending(url, tcs);
                 tcs.TrySetResult(texture);
             }
             catch (OperationCanceledException)
             {
+                RemovePending(url, tcs);
                 tcs.TrySetCanceled(default);
             }
             catch (Exception ex)
             {
+                RemovePending(url, tcs);
                 tcs.TrySetException(ex);
+            }
+        }
+
+        private void RemovePending(string url, UniTaskCompletionSource<Texture2D> tcs)
+        {
+            lock (_sync)
+            {
+                if (_downloadingTextures.TryGetValue(url, out var pending) && pending == tcs)
+                    _downloadingTextures.Remove(url);
             }
         }
 
@@ -175,6 +187,8 @@ namespace Script.Services
                     {
                         // Only the first frame is kept, so GIFs are cached as still images.
                         tex = gifTextureList[0].m_texture2d;
+                        for (var i = 1; i < gifTextureList.Count; i++)
+                            Object.DestroyImmediate(gifTextureList[i].m_texture2d);
                     }, FilterMode.Bilinear, TextureWrapMode.Clamp, false);
 
                 if (!tex)
