@@ -166,6 +166,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         /// </summary>
         private void HandleSelectedSearchTextChanged(string _, string value)
         {
+            // Before the category list is built, the pending first load picks up the text.
+            if (_categoriesByName == null)
+                return;
+
             Refresh(loadSavedPosition: false);
         }
 
