@@ -581,6 +581,12 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             }
             
             var result = await _setSuggestionService.GetSuggestedLEGOSetsAsync(cancellationTokenSource.Token);
+
+            if (cancellationTokenSource.IsCancellationRequested)
+            {
+                throw new TaskCanceledException();
+            }
+
             // A null result returns without removing the placeholders, so the pre-created empty
             // slots stay visible.
             if (result == null)
