@@ -89,6 +89,9 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             // it.
             InventoryItem inventory = await _inventoryService.GetInventoryAsync(setInfo.SetNumber, ItemType.Set);
 
+            if (cts.IsCancellationRequested)
+                return;
+
             LoadSetContents(inventory);
             
             // These run without being awaited. Each one reads the current Data, sets only its own
