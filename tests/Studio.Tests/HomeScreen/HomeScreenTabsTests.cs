@@ -122,6 +122,22 @@ namespace Studio.Tests.HomeScreen
             Assert.Equal(DisplayStyle.Flex, view.NoResultsDisplay.style.display.value);
         }
 
+        [Fact]
+        public void ASearchTypedBeforeTheCategoriesLoadIsTheFirstQuery()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = Scene();
+            var (view, controller, _) = GalleryTab(container);
+
+            controller.Activate();
+            view.SearchText.Value = "Red";
+            WaitFor(() => view.TotalModelCount.HasValue);
+            var tiles = view.RootElement.Q<ScrollView>("GalleryScrollView").Query<Label>("NameLabel").ToList();
+
+            Assert.Equal(1, view.TotalModelCount);
+            Assert.Equal(new[] { "Red Racer" }, tiles.Select(l => l.text));
+        }
+
         private static (HomeScreenMyStudioAndMyLikesTabViewComponent, ITabListener, Navigation) MyStudioTab(DiContainer container)
         {
             var navigation = new Navigation();
@@ -234,6 +250,21 @@ namespace Studio.Tests.HomeScreen
             Assert.Equal(30, view.TotalResultCount);
             Assert.Equal(30, view.LEGOSetItems.ItemCount);
             Assert.Single(navigation.Calls, c => c.StartsWith("set "));
+        }
+
+        [Fact]
+        public void ASignInChangeBeforeTheSetCategoriesLoadLeavesTheFirstQuery()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = Scene();
+            var (view, controller, _) = SetsTab(container);
+
+            controller.Activate();
+            container.Resolve<SignalBus>().Fire(new Studio.Application.Signals.LoginStateChangedSignal());
+            WaitFor(() => view.TotalResultCount.HasValue);
+
+            Assert.Equal(30, view.TotalResultCount);
+            Assert.Equal(30, view.LEGOSetItems.ItemCount);
         }
     }
 }

@@ -363,6 +363,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 
         private void HandleLoginStateChangedSignal(LoginStateChangedSignal signal)
         {
+            // Ignored until the first Refresh, because categories may not be loaded yet.
+            if (!_hasLoaded)
+                return;
+
             Refresh(false);
         }
     }
