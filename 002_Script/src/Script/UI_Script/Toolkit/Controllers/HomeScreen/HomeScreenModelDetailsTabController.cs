@@ -273,7 +273,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         {
             // Clears the override directly without the setter, because the view is rewritten right
             // below from server state.
-            _overrideDisplayAsLiked = false;
+            _overrideDisplayAsLiked = null;
 
             var model = _viewComponent.Data;
             model.LikeCount = ModelInfo.LikeCount;
