@@ -55,6 +55,8 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         
         private IReplacePartsDropdown.InitializationData _initializationData;
 
+        private bool _isMenuInitialized;
+
         public ReplacePartsDropdown(
             VisualElement rootElement,
             PartItemViewComponent.Factory partItemViewFactory,
@@ -239,7 +241,11 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
 
         public override void DropDown(Rect position)
         {
-            InitializeReplacementOptionsMenu();
+            if (!_isMenuInitialized)
+            {
+                InitializeReplacementOptionsMenu();
+                _isMenuInitialized = true;
+            }
             // Image loads started by an earlier opening use the old token, so cancelling it here
             // stops them before a fresh source is made for this opening.
             _cancellationTokenSource?.Cancel();
