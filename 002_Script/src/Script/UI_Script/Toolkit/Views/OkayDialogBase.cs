@@ -48,7 +48,8 @@ namespace Script.UI_Script.Toolkit.Views
          {
              base.HandleViewReloaded();
              
-             // After a reload the elements are new, so text and click handlers are set again.
+             // After a reload the elements are new, so references, text and click handlers are set again.
+             VisualElementUtility.GetVisualElementReferences(this, VisualElement);
              SetupUI();
          }
 
