@@ -374,10 +374,11 @@ public class Tabbar_TabItem : MonoBehaviour
         {
             lastlySavedFilePath = StudioPathInfoManager.Instance.AutoSaveModelDirectory + loadedFile.ActiveModel.ModelName +
                                     "_" + lastlySavedTime.ToString("hh_mm_ss") + ".ldr";
+            var random = new System.Random();
             while (System.IO.File.Exists(lastlySavedFilePath))
             {
                 lastlySavedFilePath = StudioPathInfoManager.Instance.AutoSaveModelDirectory + loadedFile.ActiveModel.ModelName +
-                                    "_" + lastlySavedTime.ToString("hh_mm_ss") + "_" + UnityEngine.Random.Range(0, 10000).ToString() + ".ldr";
+                                    "_" + lastlySavedTime.ToString("hh_mm_ss") + "_" + random.Next(0, 10000).ToString() + ".ldr";
             }
         }
         else
