@@ -81,10 +81,11 @@ public class UploadToMyModelsDialog : MonoBehaviour
 
         // Any earlier upload from a repeated click or Enter is cancelled before a new one starts,
         // so only one request is live.
-        _uploadCancellationTokenSource?.Cancel();
-        _uploadCancellationTokenSource?.Dispose();
-
+        var previousTokenSource = _uploadCancellationTokenSource;
         _uploadCancellationTokenSource = new CancellationTokenSource();
+        var tokenSource = _uploadCancellationTokenSource;
+        previousTokenSource?.Cancel();
+        previousTokenSource?.Dispose();
 
         try
         {
@@ -102,7 +103,13 @@ public class UploadToMyModelsDialog : MonoBehaviour
         }
         catch (Exception ex)
         {
-            // Any failure, including cancellation, fires the failed signal and closes the dialog
+            // An upload replaced by a newer one ends quietly.
+            if (ex is OperationCanceledException && tokenSource != _uploadCancellationTokenSource)
+            {
+                return;
+            }
+
+            // Any other failure, including cancellation, fires the failed signal and closes the dialog
             // before the specific message is shown.
             _signalBus.TryFire<UploadToMyModelsFailedSignal>();
             Destroy(gameObject);

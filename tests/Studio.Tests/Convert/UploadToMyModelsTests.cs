@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
+using Studio.DataModel.BackendData;
 using Studio.Application.Signals;
 using Studio.Tests.BFF;
 using Studio.Tests.Editor;
@@ -41,6 +43,65 @@ namespace Studio.Tests.Convert
             // The tracking reports the upload, then how the model's bricks compare with their cheapest colours.
             var reports = container.Resolve<Script.PriviNex.Analytics.StudioAnalyticsService>().Reports;
             Assert.Contains("UploadMoc: succeeded", reports);
+            Assert.Contains(reports, r => r.StartsWith("CheapestColor: "));
+        }
+
+        [Fact]
+        public void PressingUploadTwiceUploadsOnceWithoutAFailure()
+        {
+            using var backend = BackendStandIn.Start();
+            var container = EditorScene.Load(out var root);
+            BffAccessTokenServiceTests.SignIn(container, "testbuilder");
+            Open(container, Path.Combine(root, "models", "castle.mpd"));
+            var failures = new List<object>();
+            container.Resolve<SignalBus>().Subscribe<UploadToMyModelsFailedSignal>(failures.Add);
+            var uploaded = false;
+
+            // The second press replaces the first upload, which ends quietly.
+            var dialog = OpenDialog(container);
+            dialog.OnSuccessUpload += (_, _) => uploaded = true;
+            Click(dialog.transform, "Panel/Upload");
+            Click(dialog.transform, "Panel/Upload");
+            EditorScene.RunFramesUntil(() => uploaded || failures.Count > 0);
+
+            Assert.Empty(failures);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<OkayWindow>());
+            Assert.Single(backend.Models);
+        }
+
+        [Fact]
+        public void AnUploadSucceedsWhenTheCheapestColourHasNoFreshPrice()
+        {
+            using var backend = BackendStandIn.Start();
+            // The house's red box (BL colour 5) is priced; its cheapest colour, black (11), has a price two days old.
+            var colors = new[]
+            {
+                new BrickColorInfo { ColorId = 5, PriceInfo = new BrickPriceInfo { Currency = "USD", Price = 0.3, LastUpdatedTime = DateTime.Now } },
+                new BrickColorInfo { ColorId = 11, PriceInfo = new BrickPriceInfo { Currency = "USD", Price = 0.1, LastUpdatedTime = DateTime.Now.AddDays(-2) } }
+            };
+            var meta = new BrickMetaInfo { Weight = 1, AvailableColors = colors, LastUpdatedTime = DateTime.Now };
+            var first = Palettes.PaletteScene.Load(out var root, r =>
+            {
+                Palettes.PaletteScene.Write(r, "cache/AppData/BLBrickMetaInfoV2/BLBrickMetaInfo.dat",
+                    JsonConvert.SerializeObject(new Dictionary<string, BrickMetaInfo> { ["bx4"] = meta }));
+                Palettes.PaletteScene.Write(r, "cache/AppData/BLBrickMetaInfoV2/bx4", JsonConvert.SerializeObject(meta));
+            });
+            HostScene.RunFramesUntilDone(first.Resolve<BLBrickMetaInfoManager>().LoadAllMetaInfoAsync());
+            var container = EditorScene.LoadBuildMode();
+            BffAccessTokenServiceTests.SignIn(container, "testbuilder");
+            Open(container, Path.Combine(root, "models", "house.ldr"));
+            var failures = new List<object>();
+            container.Resolve<SignalBus>().Subscribe<UploadToMyModelsFailedSignal>(failures.Add);
+            var uploaded = false;
+
+            var dialog = OpenDialog(container);
+            dialog.OnSuccessUpload += (_, _) => uploaded = true;
+            Click(dialog.transform, "Panel/Upload");
+            EditorScene.RunFramesUntil(() => uploaded || failures.Count > 0);
+
+            Assert.Empty(failures);
+            var reports = container.Resolve<Script.PriviNex.Analytics.StudioAnalyticsService>().Reports;
+            Assert.DoesNotContain("UploadMoc: failed", reports);
             Assert.Contains(reports, r => r.StartsWith("CheapestColor: "));
         }
 
