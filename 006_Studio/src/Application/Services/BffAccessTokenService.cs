@@ -151,8 +151,10 @@ namespace Studio.Application.Services
                 }
                 
                 completionSource.TrySetResult(response.Data.Token);
-                // Refreshing starts only once a guest token has been published.
-                RestartRefreshTokenCycle(response.Data.ExpirationTime);
+                // Refreshing starts only once a guest token has been published, and only while
+                // no user is signed in.
+                if (!IsLoggedIn)
+                    RestartRefreshTokenCycle(response.Data.ExpirationTime);
             }
             catch (OperationCanceledException)
             {
