@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -107,6 +108,51 @@ namespace Studio.Tests.Updates
         }
 
         [Fact]
+        public void AContestListThatIsNotJsonKeepsTheLocalPalettes()
+        {
+            var data = CopyOfServerData();
+            File.WriteAllText(Path.Combine(data, "Contest", "ContestInfo.json"), "oops");
+            using var server = UpdateStandIn.Start(data);
+            var container = UpdateStandIn.LoadFirstScene(out var root);
+            var folder = Path.Combine(root, "data", "ContestPalette");
+            var palette = Path.Combine(folder, "palettes", "CastleContest");
+            Directory.CreateDirectory(Path.GetDirectoryName(palette));
+            File.WriteAllText(palette, "3001.dat\t4\n");
+            var contestInfo = "[{ \"IsActive\": true, \"PaletteName\": \"CastleContest\", \"PaletteURL\": \"https://updates.example/Contest/palettes/CastleContest\", \"PalettePartsDataZipURL\": \"\" }]";
+            File.WriteAllText(Path.Combine(folder, "ContestInfo.txt"), contestInfo);
+
+            HostScene.RunFramesUntilDone(container.Resolve<IContestPaletteUpdateService>()
+                .UpdateContestPaletteAsync(CancellationToken.None));
+
+            Assert.True(File.Exists(palette));
+            Assert.Equal("3001.dat\t4\n", File.ReadAllText(palette));
+            Assert.Equal(contestInfo, File.ReadAllText(Path.Combine(folder, "ContestInfo.txt")));
+        }
+
+        [Fact]
+        public void AContestWhosePaletteFailsToDownloadIsDownloadedAtTheNextRun()
+        {
+            var data = CopyOfServerData();
+            var serverPalette = Path.Combine(data, "Contest", "palettes", "CastleContest");
+            File.Delete(serverPalette);
+            using var server = UpdateStandIn.Start(data);
+            var container = UpdateStandIn.LoadFirstScene(out var root);
+            var service = container.Resolve<IContestPaletteUpdateService>();
+            var folder = Path.Combine(root, "data", "ContestPalette");
+
+            HostScene.RunFramesUntilDone(service.UpdateContestPaletteAsync(CancellationToken.None));
+
+            Assert.DoesNotContain("CastleContest", File.ReadAllText(Path.Combine(folder, "ContestInfo.txt")));
+            // The server has the palette again.
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "UpdatesData", "Contest", "palettes", "CastleContest"), serverPalette);
+
+            HostScene.RunFramesUntilDone(service.UpdateContestPaletteAsync(CancellationToken.None));
+
+            Assert.Equal("3001.dat\t4\n3003.dat\t1\n", File.ReadAllText(Path.Combine(folder, "palettes", "CastleContest")));
+            Assert.Contains("CastleContest", File.ReadAllText(Path.Combine(folder, "ContestInfo.txt")));
+        }
+
+        [Fact]
         public void ServerDownKeepsTheLocalData()
         {
             var container = UpdateStandIn.LoadFirstScene(out var root);
@@ -163,6 +209,23 @@ namespace Studio.Tests.Updates
 
             Assert.False(File.Exists(Path.Combine(root, "data", "NewParts", "evil.dat")));
             Assert.True(File.Exists(Path.Combine(root, "data", "NewParts", "Updates", "2001", "parts", "good.dat")));
+        }
+
+        /// <summary>
+        /// A copy of the stand-in server's data folder, for a test that changes what the server holds.
+        /// </summary>
+        private static string CopyOfServerData()
+        {
+            var source = Path.Combine(AppContext.BaseDirectory, "UpdatesData");
+            var copy = Path.Combine(Path.GetTempPath(), "studio-tests", Path.GetRandomFileName());
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(copy, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+
+            return copy;
         }
     }
 }

@@ -84,7 +84,10 @@ namespace Studio.Application.Services.DataManagement
                 Directory.CreateDirectory(LocalContestPartsDataFolderPath);
             }
 
-            await DownLoadPaletteAsync(newContestInfoListFromServer, cancellationToken);
+            var failedContestInfoList = await DownLoadPaletteAsync(newContestInfoListFromServer, cancellationToken);
+
+            // A contest whose palette or parts data failed to download stays out of the local record, so it is fetched again.
+            contestInfoListFromServer.RemoveAll(failedContestInfoList.Contains);
 
             UpdateLocalContestInfo(contestInfoListFromServer);
         }
@@ -155,9 +158,10 @@ namespace Studio.Application.Services.DataManagement
             return res;
         }
 
-        private async UniTask DownLoadPaletteAsync(List<ContestInfo> newContestInfoListFromServer,
+        private async UniTask<List<ContestInfo>> DownLoadPaletteAsync(List<ContestInfo> newContestInfoListFromServer,
             CancellationToken cancellationToken)
         {
+            var failedContestInfoList = new List<ContestInfo>();
             foreach (var contestInfo in newContestInfoListFromServer)
             {
                 try
@@ -173,6 +177,7 @@ namespace Studio.Application.Services.DataManagement
                 }
                 catch (Exception ex)
                 {
+                    failedContestInfoList.Add(contestInfo);
                     Debug.LogError("Failed to download contest palette " + contestInfo.PaletteName +
                                    " from the server.");
                     Debug.LogException(ex);
@@ -189,6 +194,7 @@ namespace Studio.Application.Services.DataManagement
                                 cancellationToken);
                         if (!isDownloadFileSuccessful)
                         {
+                            failedContestInfoList.Add(contestInfo);
                             Debug.LogError("Failed to download contest parts data " + contestInfo.PaletteName +
                                            " from the server.");
                             continue;
@@ -203,6 +209,7 @@ namespace Studio.Application.Services.DataManagement
                     }
                     catch (Exception ex)
                     {
+                        failedContestInfoList.Add(contestInfo);
                         Debug.LogError("Failed to download or extract contest parts data " + contestInfo.PaletteName +
                                        " from the server.");
                         Debug.LogException(ex);
@@ -216,6 +223,8 @@ namespace Studio.Application.Services.DataManagement
                     }
                 }
             }
+
+            return failedContestInfoList;
         }
 
         private void UpdateLocalContestInfo(List<ContestInfo> newContestInfoListFromServer)
@@ -236,7 +245,13 @@ namespace Studio.Application.Services.DataManagement
         private async UniTask<List<ContestInfo>> GetContestInfoListFromServerAsync()
         {
             var str = await _networkFileService.GetStringFromURLAsync(ServerURL, CancellationToken.None, 3);
-            return GetContestInfoList(str);
+            var contestInfoArray = JsonConvert.DeserializeObject<ContestInfo[]>(str);
+            if (contestInfoArray == null)
+            {
+                throw new Exception("Failed to parse ContestInfo: " + str);
+            }
+
+            return contestInfoArray.ToList();
         }
 
         private List<ContestInfo> GetContestInfoListFromLocal()
