@@ -31,7 +31,7 @@ public class ContestConfig : KeyValuePreferences
 		foreach(var file in contestFiles)
 		{
 			string key = KeyFromFinishedContest(file);
-			if ( key.StartsWith("#") )
+			if ( key != null && key.StartsWith("#") )
 				m_FinishedContestCopied[key] = GetPlayerPrefBool(key, false);
 		}
 	}
