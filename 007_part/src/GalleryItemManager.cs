@@ -95,8 +95,10 @@ public class GalleryItemManager
         Texture2D texture;
         if (urlToTexture.TryGetValue(url, out texture) == false)
         {
+            byte[] bytes;
+            lock (syncRoot_image) { bytes = urlToImageDic[url]; }
             texture = new Texture2D(1, 1);
-            texture.LoadImage(urlToImageDic[url]);
+            texture.LoadImage(bytes);
             urlToTexture[url] = texture;
         }
 
@@ -119,10 +121,10 @@ public class GalleryItemManager
                 WriteImageToLocal(url, bytes);
             }
 
-            urlToImageDic[url] = bytes;
+            lock (syncRoot_image) { urlToImageDic[url] = bytes; }
 
             texture = new Texture2D(1, 1);
-            texture.LoadImage(urlToImageDic[url]);
+            texture.LoadImage(bytes);
             urlToTexture[url] = texture;
         }
 
@@ -140,8 +142,8 @@ public class GalleryItemManager
             {
                 myStudioModelList = null;
                 isWaitingMyStudioModelList = true;
+                strLastMyStudioPublishStatus = nCurPublishFilter;
             }
-            strLastMyStudioPublishStatus = nCurPublishFilter;
         }
 
         if (myStudioModelList != null)
@@ -181,6 +183,7 @@ public class GalleryItemManager
             {
                 pageNumToModelListDic.Clear();
                 requestWaitingPageNumSet.Clear();
+                isNeedToAbortPrevRequest = true;
             }
 
             nLastSortType = nSortType;
@@ -221,7 +224,9 @@ public class GalleryItemManager
 
     public bool IsReadyToImage(string url)
     {
-        if (urlToImageDic.ContainsKey(url) == true)
+        bool isContained;
+        lock (syncRoot_image) { isContained = urlToImageDic.ContainsKey(url); }
+        if (isContained == true)
         {
             return true;
         }
@@ -232,7 +237,7 @@ public class GalleryItemManager
             var bytes = LoadCachedImage(url);
             if (bytes != null)
             {
-                urlToImageDic[url] = bytes;
+                lock (syncRoot_image) { urlToImageDic[url] = bytes; }
                 return true;
             }
 
@@ -358,7 +363,9 @@ public class GalleryItemManager
                 {
                     if (PriviNexManager.Instance.IsLoggedIn)
                     {
-                        if (strLastMyStudioPublishStatus == string.Empty)
+                        var strPublishStatus = strLastMyStudioPublishStatus;
+                        BLMUserModelList newStudioModelList;
+                        if (strPublishStatus == string.Empty)
                         {
                             // 둘 다 호출하여 합치자!
 
@@ -399,29 +406,38 @@ public class GalleryItemManager
                                 mergedModelList.arrModels = lstModel.ToArray();
                             }
 
-                            myStudioModelList = mergedModelList;
+                            newStudioModelList = (myModelList != null && unpublishedModelList != null) ? mergedModelList : null;
                         }
                         else
                         {
-                            myStudioModelList = PriviNexAPIForGallery.Instance.GetMyModelList(1, 1, strLastMyStudioPublishStatus);
+                            newStudioModelList = PriviNexAPIForGallery.Instance.GetMyModelList(1, 1, strPublishStatus);
                         }
 
-                        if (myStudioModelList == null)
+                        lock (syncRoot_modelList)
                         {
-                            myStudioModelList = new BLMUserModelList();
-                            HasNetworkProblem = true;
-                        }
-                        else
-                            HasNetworkProblem = false;
+                            if (strPublishStatus == strLastMyStudioPublishStatus)
+                            {
+                                if (newStudioModelList == null)
+                                {
+                                    myStudioModelList = new BLMUserModelList();
+                                    HasNetworkProblem = true;
+                                }
+                                else
+                                {
+                                    myStudioModelList = newStudioModelList;
+                                    HasNetworkProblem = false;
+                                }
 
-                        isWaitingMyStudioModelList = false;
+                                isWaitingMyStudioModelList = false;
+                            }
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
                 Debug.LogError(ex);
-                break;
+                Thread.Sleep(1000);
             }
 
             try
@@ -505,8 +521,9 @@ public class GalleryItemManager
                     strURL = requestWaitingImageURLSet.Dequeue();
                 }
 
-                urlToImageDic[strURL] = PriviNexAPIForGallery.Instance.DownloadData(strURL);
-				WriteImageToLocal(strURL, urlToImageDic[strURL]);
+                var bytes = PriviNexAPIForGallery.Instance.DownloadData(strURL);
+                lock (syncRoot_image) { urlToImageDic[strURL] = bytes; }
+				WriteImageToLocal(strURL, bytes);
             }
             catch (Exception ex)
             {
