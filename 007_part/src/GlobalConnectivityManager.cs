@@ -105,10 +105,10 @@ public class GlobalConnectivityManager {
     private void OnChangeHidePrimitives(ICollection<LDrawPart> parts) {
         foreach(LDrawPart part in parts) {
             m_allPartToValidMap[part] = false;
-            // Any selected part ends the whole loop, so the parts after it in the collection are
-            // not processed.
+            // A selected part is only marked invalid and skipped; the parts after it in the
+            // collection are still processed.
             if(part.IsSelected) {
-                return;
+                continue;
             }
             isNeedToUpdateScreenPosToConnectivityMap = true;
             updateConnectivityPosMapNConnections(part);
@@ -206,11 +206,11 @@ public class GlobalConnectivityManager {
         #region REMOVE MATRIX ITEMS
         foreach(MatrixItem item in part.StudMatrixItemList) {
             m_allMatrixItemSet.Remove(item);
-            connectionMap.Remove(item);
+            updateConnection(item, true);
         }
         foreach(MatrixItem item in part.HoleMatrixItemList) {
             m_allMatrixItemSet.Remove(item);
-            connectionMap.Remove(item);
+            updateConnection(item, true);
         }
         #endregion
         #region REMOVE CONNS
@@ -1022,13 +1022,15 @@ public class GlobalConnectivityManager {
             for(int i = 0; i < connInfoList.Count; i++) {
                 ConnectivityInfo info = connInfoList[i];
                 bool isHollowStud = info.connectivity.ConnType == PhysicalT.Stud && ((MatrixItem)info.connectivity).Altitude == 20;
-                // j starts at i, so each entry is also tested against itself; the parent-part
-                // check keeps that from counting as a connection.
-                for(int j = i; j < connInfoList.Count; j++) {
+                // j starts at 0, so each pair is tested from both sides and each entry also
+                // against itself; the parent-part check keeps that from counting as a connection.
+                for(int j = 0; j < connInfoList.Count; j++) {
                     ConnectivityInfo connectInfo = connInfoList[j];
                     if(Vertex.FastApproximately(info.depth, connectInfo.depth, PRECISION_FLOAT_ZERO) && info.connectivity.isConnectableWithTransform(connectInfo.connectivity)
                         && info.connectivity.OriginalParentPart != connectInfo.connectivity.OriginalParentPart) {
-                        connectInfo.IsConnectingToOther = true;
+                        if(!(connectInfo.connectivity.ConnType == PhysicalT.Stud && ((MatrixItem)connectInfo.connectivity).Altitude == 20)) {
+                            connectInfo.IsConnectingToOther = true;
+                        }
                         // Altitude 20 marks the hollow stud case and Altitude 30 the bar case
                         // here; a hollow stud counts as occupied only once it connects to both a
                         // bar and a hole.
@@ -1210,7 +1212,10 @@ public class GlobalConnectivityManager {
             foreach(MatrixItem matrixItem in part.HoleMatrixItemList) {
                 matrixItem.updateConnectivityOrientationInfo();
             }
-            m_allPartToValidMap[part] = true;
+            // Selected parts stay invalid so their cells and links are refreshed later.
+            if(!part.IsSelected) {
+                m_allPartToValidMap[part] = true;
+            }
         }
     }
     #endregion

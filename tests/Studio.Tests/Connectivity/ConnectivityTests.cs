@@ -56,6 +56,23 @@ namespace Studio.Tests.Connectivity
         }
 
         [Fact]
+        public void HidingTwoSelectedPartsAtOnceUnlinksBoth()
+        {
+            var parts = OpenStack(out var manager, out var signalBus);
+            manager.initEventListenerForGameWorld(signalBus);
+            foreach (var part in parts)
+            {
+                signalBus.Fire(new PartAddedSignal(part));
+            }
+
+            // The selected, standing-apart box comes first; the box on top after it.
+            parts[2].IsSelected = true;
+            new ChangePartsHiddenAction(new[] { parts[2], parts[1] }, true).redo();
+
+            Assert.Equal(new[] { parts[0] }, manager.getConnectedParts(parts[0]));
+        }
+
+        [Fact]
         public void ADraggedPartSnapsWithItsHoleOntoTheNearestStud()
         {
             var parts = OpenStack(out var manager);
