@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Ionic.Zip;
 using HtmlAgilityPack;
 
@@ -321,11 +322,11 @@ public class HomeScreen_ModelDetail : MonoBehaviour
 
     string GenerateDateString(long udtTick)
     {
-        // The tick is taken as milliseconds, so the DateTime starts in year 1 and AddYears(1969)
-        // moves it onto a 1970 base. A value of 0 therefore prints as Jan 1, 1970, shifted by the
-        // offsets below.
+        // The tick is taken as milliseconds, so the DateTime starts in year 1 and adding the ticks
+        // of Jan 1, 1970 moves it onto a 1970 base. A value of 0 therefore prints as Jan 1, 1970,
+        // shifted by the offsets below.
         DateTime dt = new DateTime(udtTick * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
-        dt = dt.AddYears(1969);
+        dt = dt.AddTicks(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks);
         // The fixed -5 hour offset gives Eastern Standard Time. The DST check below adds the
         // summer hour back on top of it.
         dt = dt.AddHours(-5);
@@ -528,9 +529,8 @@ public class HomeScreen_ModelDetail : MonoBehaviour
                             if (tmpString.EndsWith("em"))
                             {
                                 // em and % are scaled from a 12 px base. For example, 150% gives
-                                // 18 and 2em gives 24. The em value must be a whole number for
-                                // int.Parse.
-                                fontSize = 12 * int.Parse(tmpString.Substring(0, tmpString.IndexOf("em")));
+                                // 18 and 2em gives 24. The em value may be fractional.
+                                fontSize = (int)(12 * float.Parse(tmpString.Substring(0, tmpString.IndexOf("em")), CultureInfo.InvariantCulture));
                             }
                             else if (tmpString.EndsWith("%"))
                             {
@@ -711,7 +711,10 @@ public class HomeScreen_ModelDetail : MonoBehaviour
             }
             else
             {
-                ColorUtility.TryParseHtmlString(tmpString, out c);
+                if (false == ColorUtility.TryParseHtmlString(tmpString, out c))
+                {
+                    c = label.color;
+                }
             }
             label.color = c;
         }
@@ -861,7 +864,7 @@ public class HomeScreen_ModelDetail : MonoBehaviour
         int xOffset_end, yOffset_end;
         GenerateContents(doc.DocumentNode, 0, 0, out xOffset_end, out yOffset_end, new List<HtmlNode>());
 
-        yOffset_end += AlineContents();
+        yOffset_end -= AlineContents();
 
         // yOffset_end is negative or zero, so its negation is the laid-out height.
         m_Widget_ModelDescriptionArea.height = -yOffset_end;
