@@ -86,10 +86,10 @@ public class HomeScreen_ModelTexture : MonoBehaviour {
         // is not awaited here.
         ModelInfo.IsLiked = !ModelInfo.IsLiked;
         m_TabControl_Liked.SetActiveTab( ModelInfo.IsLiked ? 1 : 0, true );
-        PriviNexAPIForGallery.Instance.ToggleLike( ModelInfo.ModelDetail.idModel );
+        PriviNexAPIForGallery.Instance.ToggleLike( ModelInfo.ModelBasic.idModel );
         // For example, 10 likes becomes 11 after a like and goes back to 10 after an unlike.
         ModelInfo.ModelBasic.nLikesCnt += ModelInfo.IsLiked ? 1 : -1;
-        if( ModelInfo.ModelDetail != null ) {
+        if( ModelInfo.IsReadyModelDetail ) {
             ModelInfo.ModelDetail.nLikesCnt += ModelInfo.IsLiked ? 1 : -1;
         }
         ApplyInfo();
