@@ -166,8 +166,10 @@ public class HomeScreen_RecentCreations : MonoBehaviour {
                 if( thumbnailTexture != null ) {
                     texture_RecentCreation.mainTexture = thumbnailTexture;
                     texture_RecentCreation.color = Color.white;
+                    m_GameObject_RecentCreationNoPreview[ numOfCorrectModels ].SetActive( false );
                 }
                 else {
+                    texture_RecentCreation.mainTexture = null;
                     m_GameObject_RecentCreationNoPreview[ numOfCorrectModels ].SetActive( true );
                 }
                 m_UILabel_RecentCreationFileName[ numOfCorrectModels ].text = modelName;
