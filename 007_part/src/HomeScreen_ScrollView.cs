@@ -263,9 +263,9 @@ public class HomeScreen_ScrollView : MonoBehaviour
         int numOfRow = Mathf.CeilToInt((this.m_Widget_scrollViewWidget.height * 1f) / ItemHeightWithPadding);
         int numOfVisibleRow = Mathf.FloorToInt((this.m_Widget_scrollViewWidget.height * 1f) / ItemHeightWithPadding);
         if (numOfColumn < 1) numOfColumn = 1;
-        // The height is fractional whenever the last row is partial. Example: 10 items in 4
-        // columns gives 2.5 * 136 = 340.
-        this.mTotalHeight = this.numOfItem * 1f / numOfColumn * ItemHeightWithPadding;
+        // A partial last row counts as a full row. Example: 10 items in 4 columns gives
+        // 3 * 136 = 408.
+        this.mTotalHeight = Mathf.CeilToInt(this.numOfItem * 1f / numOfColumn) * ItemHeightWithPadding;
 
         // The 0.05 floor keeps the scroll bar thumb grabbable for very long lists.
         this.verticalScrollBar.barSize = Mathf.Max(
