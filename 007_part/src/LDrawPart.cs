@@ -522,15 +522,15 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		// Z is negated in the position and in each matrix entry that pairs Z with another axis, so
 		// a Z value of 10 becomes -10. writeToBuilder undoes the same signs.
 		matrix4x.m23 = 0f - parseFloat(array[num++]);
-		matrix4x.m00 = float.Parse(array[num++]);
-		matrix4x.m01 = float.Parse(array[num++]);
-		matrix4x.m02 = 0f - float.Parse(array[num++]);
-		matrix4x.m10 = float.Parse(array[num++]);
-		matrix4x.m11 = float.Parse(array[num++]);
-		matrix4x.m12 = 0f - float.Parse(array[num++]);
-		matrix4x.m20 = 0f - float.Parse(array[num++]);
-		matrix4x.m21 = 0f - float.Parse(array[num++]);
-		matrix4x.m22 = float.Parse(array[num++]);
+		matrix4x.m00 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m01 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m02 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m10 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m11 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m12 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m20 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m21 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix4x.m22 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
 		matrix4x.m30 = 0f;
 		matrix4x.m31 = 0f;
 		matrix4x.m32 = 0f;

@@ -137,13 +137,13 @@ public abstract class LDrawPrimitive
 	{
 		try
 		{
-			return Mathf.Round(float.Parse(str) / precision) * precision;
+			return Mathf.Round(float.Parse(str, System.Globalization.CultureInfo.InvariantCulture) / precision) * precision;
 		}
 		catch
 		{
 			try
 			{
-				return Mathf.Round((float)double.Parse(str) / precision) * precision;
+				return Mathf.Round((float)double.Parse(str, System.Globalization.CultureInfo.InvariantCulture) / precision) * precision;
 			}
 			catch
 			{
