@@ -1479,7 +1479,7 @@ public partial class LDrawModel : System.IDisposable
                     }
                     else if (getHeaderInfoFor(line, FlexibleBrickControlPointUnitLengthHeader, out strValue))
                     {
-                        if (!float.TryParse(strValue, out this.ControlPointUnitLength))
+                        if (!float.TryParse(strValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.ControlPointUnitLength))
                         {
                             this.ControlPointUnitLength = -1;
                         }
@@ -3488,7 +3488,7 @@ public partial class LDrawModel : System.IDisposable
                 stringBuilder.AppendFormat("0 {0} {1}\r\n", "BL_Item_Key", PartInfo.BLItemKey);
                 stringBuilder.AppendFormat("0 {0} {1}\r\n", "FlexibleType", PartInfo.FlexiblePartType);
                 stringBuilder.AppendFormat("0 {0} {1}\r\n", "BL_CategoryIndex", PartInfo.BLCategoryIndex);
-                stringBuilder.AppendFormat("0 {0} {1}\r\n", "RenderAngleOffset", string.Format("{0} {1} {2}", PartInfo.RenderAngleOffset.x, PartInfo.RenderAngleOffset.y, PartInfo.RenderAngleOffset.z));
+                stringBuilder.AppendFormat("0 {0} {1}\r\n", "RenderAngleOffset", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", PartInfo.RenderAngleOffset.x, PartInfo.RenderAngleOffset.y, PartInfo.RenderAngleOffset.z));
                 stringBuilder.AppendFormat("0 {0} {1}\r\n", "IsAssembly", PartInfo.IsAssembly);
             }
         }
@@ -3499,7 +3499,7 @@ public partial class LDrawModel : System.IDisposable
 
         // The unit length, control points and locked set are always written, even with their
         // default values (-1 or empty), so that reading the file back restores the same values.
-        stringBuilder.AppendFormat("0 {0} {1}\r\n", FlexibleBrickControlPointUnitLengthHeader, this.ControlPointUnitLength);
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "0 {0} {1}\r\n", FlexibleBrickControlPointUnitLengthHeader, this.ControlPointUnitLength);
         if (this.ControlPointPositionForFlexiblePart != null)
         {
             for (int i = 0; i < this.ControlPointPositionForFlexiblePart.Count; i++)

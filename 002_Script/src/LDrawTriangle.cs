@@ -74,10 +74,10 @@ public class LDrawTriangle : LDrawPrimitive
         {
             text = "0x2" + IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
         }
-        stringBuilder.AppendFormat("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}", text, vertices[2].x, vertices[2].y, 0f - vertices[2].z, vertices[1].x, vertices[1].y, 0f - vertices[1].z, vertices[0].x, vertices[0].y, 0f - vertices[0].z);
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}", text, vertices[2].x, vertices[2].y, 0f - vertices[2].z, vertices[1].x, vertices[1].y, 0f - vertices[1].z, vertices[0].x, vertices[0].y, 0f - vertices[0].z);
         if (HasUV)
         {
-            stringBuilder.AppendFormat(" {0} {1} {2} {3} {4} {5}", UVs[2].x, UVs[2].y, UVs[1].x, UVs[1].y, UVs[0].x, UVs[0].y);
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " {0} {1} {2} {3} {4} {5}", UVs[2].x, UVs[2].y, UVs[1].x, UVs[1].y, UVs[0].x, UVs[0].y);
         }
     }
 }

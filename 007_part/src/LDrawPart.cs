@@ -816,11 +816,11 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		{
 			// Signs mirror initWithLine so a parse and write round trip gives the same matrix;
 			// only the position is rounded, to 0.00001.
-			stringBuilder.AppendFormat("1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}", text, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
+			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}", text, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
 		}
 		else
 		{
-			stringBuilder.AppendFormat("10 {0} {1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}", text, IsHided, 0, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
+			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "10 {0} {1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}", text, IsHided, 0, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
 		}
 	}
 

@@ -88,6 +88,6 @@ public class LDrawQuad : LDrawPrimitive
 		}
 		// Written in reverse storage order with Z negated, matching initWithLine, but with only
 		// three decimals, so a reload can shift the points slightly.
-		stringBuilder.AppendFormat("4 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}", text, vertices[3].x, vertices[3].y, 0f - vertices[3].z, vertices[2].x, vertices[2].y, 0f - vertices[2].z, vertices[1].x, vertices[1].y, 0f - vertices[1].z, vertices[0].x, vertices[0].y, 0f - vertices[0].z);
+		stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "4 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}", text, vertices[3].x, vertices[3].y, 0f - vertices[3].z, vertices[2].x, vertices[2].y, 0f - vertices[2].z, vertices[1].x, vertices[1].y, 0f - vertices[1].z, vertices[0].x, vertices[0].y, 0f - vertices[0].z);
 	}
 }

@@ -547,7 +547,7 @@ public class LDrawTextureAtlas
 				// same order as the corners.
 				if (uvA.x < 0 || uvA.y < 0 || uvB.x < 0 || uvB.y < 0 || uvC.x < 0 || uvC.y < 0)
 				{
-					stringBuilder.AppendFormat("{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3}\r\n",
+					stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3}\r\n",
 						"3", -1,
 						vertexC.x, vertexC.y, -vertexC.z,
 						vertexB.x, vertexB.y, -vertexB.z,
@@ -555,7 +555,7 @@ public class LDrawTextureAtlas
 				}
 				else
 				{
-					stringBuilder.AppendFormat("{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3} {16:f3}\r\n",
+					stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3} {16:f3}\r\n",
 						"3", -1,
 						vertexC.x, vertexC.y, -vertexC.z,
 						vertexB.x, vertexB.y, -vertexB.z,
@@ -576,7 +576,7 @@ public class LDrawTextureAtlas
 				Vector3 vertexA = vertices[a];
 				Vector3 vertexB = vertices[b];
 
-				stringBuilder.AppendFormat("{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3}\r\n",
+				stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3}\r\n",
 					"2", -1,
 					vertexA.x, vertexA.y, -vertexA.z,
 					vertexB.x, vertexB.y, -vertexB.z);

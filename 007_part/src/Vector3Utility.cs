@@ -13,11 +13,11 @@ public class Vector3Utility {
 		if(strs.Length != 3){
 			return Vector3.zero;
 		} else {
-			return new Vector3(float.Parse(strs[0]), float.Parse(strs[1]), float.Parse(strs[2]));	
+			return new Vector3(float.Parse(strs[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(strs[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(strs[2], System.Globalization.CultureInfo.InvariantCulture));	
 		}
 	}
 	
 	static public string getString(Vector3 pos){
-		return string.Format("{0} {1} {2}", pos.x, pos.y, pos.z);
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", pos.x, pos.y, pos.z);
 	}
 }

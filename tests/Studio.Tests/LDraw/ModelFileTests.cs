@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -71,6 +72,30 @@ namespace Studio.Tests.LDraw
             Assert.Equal("Castle", reread.ActiveModel.Description);
             Assert.Equal("Studio tests", reread.ActiveModel.Author);
             Assert.Equal(text, reread.Write());
+        }
+
+        [Fact]
+        public void AFileReadAndWrittenUnderADecimalCommaLocaleKeepsItsDecimalPoints()
+        {
+            LDrawScene.Load(out _);
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                var file = new LDrawFile();
+                file.initWithLines(new[] { "0 FILE plate.ldr", "1 4 10.5 0 0 0.5 0 0 0 1 0 0 0 1 box4.dat", "4 16 1.5 0 0 2.5 0 0 2.5 0 1 1.5 0 1" });
+                var part = (LDrawPart)file.ActiveModel.Steps[0].SubPrimitives[0];
+
+                Assert.Equal(10.5f, part.Position.x);
+                Assert.Equal(0.5f, part.TransformMatrix.m00);
+                var text = file.Write();
+                Assert.Contains("1 4 10.500000 0.000000 0.000000 0.500000 ", text);
+                Assert.Contains("4 16 1.500 0.000 0.000 2.500 ", text);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         [Fact]
