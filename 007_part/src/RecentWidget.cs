@@ -75,6 +75,7 @@ public class RecentWidget : MonoBehaviour {
 		int numOfItem = m_NumPerRow * m_NumPerColumn;
 		// Unchanged cell count skips rebuilding, so textures and cells are reused.
 		if (m_NumOfItem == numOfItem) {
+			m_Grid.Reposition();
 			return;
 		} else {
 			m_isNeedUpdateList = true;
