@@ -45,7 +45,7 @@ public class WelcomeScreen_Banner : MonoBehaviour
             // The odd container has five buttons and the even one has four. For three banners,
             // buttons 2 to 4 are used; for two banners, buttons 2 and 3. Any count above five
             // still gets five buttons.
-            if ( bannerList.Count % 2 == 1 ) // odd
+            if ( bannerList.Count % 2 == 1 || bannerList.Count > 5 ) // odd, or above five
 	        {
                 
                 navigationContainer_Odd.SetActive(true);
