@@ -167,6 +167,7 @@ public class WorldInfo
         WorldInfo worldInfo = new WorldInfo(state);
         worldInfo.normalVector = normalVector;
         worldInfo.color = color;
+        worldInfo.colorCombiningCount = colorCombiningCount;
         worldInfo.Depth = new bool[3, 3];
         for (int i = 0; i < 3; i++)
         {
