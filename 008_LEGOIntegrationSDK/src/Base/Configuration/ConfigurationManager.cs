@@ -332,9 +332,8 @@ namespace LEGO.IntegrationSDK.Base.Configuration
                         this._openIDConfiguration = CreateConfig<OpenIDConfiguration>(config._data);
                     }
 
-                    // The cache is written even when nothing was received, in which case
-                    // config._data is null.
-                    this.WriteAllText(config._data, _openIDConfiguration);
+                    // The cache is written only when data was received.
+                    if (config._data != null) this.WriteAllText(config._data, _openIDConfiguration);
 
                     #endregion
 
@@ -352,7 +351,7 @@ namespace LEGO.IntegrationSDK.Base.Configuration
                         this._urlConfiguration = CreateConfig<UrlConfiguration>(config._data);
                     }
 
-                    this.WriteAllText(config._data, _urlConfiguration);
+                    if (config._data != null) this.WriteAllText(config._data, _urlConfiguration);
 
                     #endregion
 
