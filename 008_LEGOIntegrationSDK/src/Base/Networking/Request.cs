@@ -91,8 +91,9 @@ namespace LEGO.IntegrationSDK.Base.Networking
                 AddQueryParams();
                 LogHttpRequest(_uri, method);
 
-                // Only GET, PUT and POST are handled; any other method, or a PUT or POST with
-                // neither body nor form, leaves _unityrequest unset and the send below fails.
+                // GET, PUT and POST are built here; any other method, or a PUT or POST with
+                // neither body nor form, gets a plain request with no upload below.
+                _unityrequest = null;
                 if (method == "GET")
                 {
                     _unityrequest = UnityWebRequest.Get(_uri);
@@ -125,6 +126,12 @@ namespace LEGO.IntegrationSDK.Base.Networking
                     {
                         _unityrequest = UnityWebRequest.Post(_uri, _form);
                     }
+                }
+
+                if (_unityrequest == null)
+                {
+                    _unityrequest = new UnityWebRequest(_uri, method);
+                    _unityrequest.downloadHandler = new DownloadHandlerBuffer();
                 }
 
                 // Passing null skips the HttpWebRequest branch so headers go only to
@@ -418,8 +425,8 @@ namespace LEGO.IntegrationSDK.Base.Networking
             // uploads.
             if (!bContentTypeChanged)
             {
-                if(_request!=null)
-                _request.ContentType = "application/json";
+                if(request!=null)
+                request.ContentType = "application/json";
                 if (_unityrequest != null)
                 {
                     _unityrequest.SetRequestHeader("Content-Type", "application/json");
