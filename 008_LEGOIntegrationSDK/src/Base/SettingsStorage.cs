@@ -33,7 +33,7 @@ namespace LEGO.IntegrationSDK.Base
 				string json = File.ReadAllText(_filePath);
 				try
 				{
-					_settingsContainer = JsonConvert.DeserializeObject<SettingsContainer>(File.ReadAllText(_filePath));
+					_settingsContainer = JsonConvert.DeserializeObject<SettingsContainer>(File.ReadAllText(_filePath)) ?? new SettingsContainer();
 				}
 				catch
 				{

@@ -28,6 +28,20 @@ namespace Studio.Tests.IntegrationSDK
         }
 
         [Fact]
+        public void AnEmptySettingsFileStillLetsTheSdkStart()
+        {
+            SignInStandIn.StartProgram();
+            SignInStandIn.Run(LEGORoot.Cleanup());
+            System.IO.File.WriteAllText(UnityEngine.Application.persistentDataPath + "/SettingsStorage.json", "");
+
+            LEGORoot.Initialize();
+            SignInStandIn.WaitFor(() => LEGORoot.legoIdService.isInitialized);
+            LEGORoot.settingsStorage.SetString("k", "v");
+
+            Assert.Equal("v", LEGORoot.settingsStorage.GetString("k"));
+        }
+
+        [Fact]
         public void LocaleComesFromTheSavedChoiceAndChangeLanguageSavesIt()
         {
             SignInStandIn.StartProgram();
