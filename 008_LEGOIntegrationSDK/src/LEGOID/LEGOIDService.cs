@@ -274,6 +274,12 @@ namespace LEGO.IntegrationSDK.LEGOID
         /// </summary>
         public virtual Task Logout()
         {
+            if (!_isAuthenticated)
+            {
+                _session.Clear();
+                _profileService.Clear();
+                _authenticationProvider.UpdateAuthentication(null);
+            }
             IsAuthenticated = false;
             return Task.CompletedTask;
         }
