@@ -14,8 +14,8 @@ public class NativeCodesHelper {
     public readonly Dictionary<SystemLanguage, DeviceLocaleCodes> LANGUAGE_CODES = new Dictionary<SystemLanguage, DeviceLocaleCodes>() {
         { SystemLanguage.Afrikaans, new DeviceLocaleCodes("af-ZA", "ZAF") },
         { SystemLanguage.Arabic, new DeviceLocaleCodes("ar-SA", "SAU") },
-        { SystemLanguage.Belarusian, new DeviceLocaleCodes("by-BY", "BLR") },
-        { SystemLanguage.Bulgarian, new DeviceLocaleCodes("bg-BJ", "BEN") },
+        { SystemLanguage.Belarusian, new DeviceLocaleCodes("be-BY", "BLR") },
+        { SystemLanguage.Bulgarian, new DeviceLocaleCodes("bg-BG", "BGR") },
         { SystemLanguage.Catalan, new DeviceLocaleCodes("ca-ES", "ESP") },
         { SystemLanguage.Chinese, new DeviceLocaleCodes("zh-CN", "CHN") },
         { SystemLanguage.Czech, new DeviceLocaleCodes("cs-cz", "CZE") },
