@@ -17,10 +17,10 @@ namespace LEGO.IntegrationSDK.Utils
             lock (_queue)
             {
                 // Actions run while the lock is held; one that calls RunOnMainThread adds to the
-                // list being iterated, and it is then cleared, and an exception leaves the queue
-                // uncleared so the same actions run again next frame.
+                // list being iterated, and it is then cleared; an exception from one action is
+                // logged and the remaining actions still run.
                 for (var i = 0; i < _queue.Count; i++)
-                    _queue[i]();
+                    try { _queue[i](); } catch (Exception e) { Debug.LogException(e); }
                 _queue.Clear();
             }
         }
