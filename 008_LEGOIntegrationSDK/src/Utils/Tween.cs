@@ -89,6 +89,8 @@ namespace LEGO.IntegrationSDK.Utils
 
         public void SetPositionTween(Vector2 start, Vector2 target, bool useLocalPosition = false)
         {
+            // A running tween is finished at its own target before its values are replaced.
+            StopTween();
             _useLocalPosition = useLocalPosition;
             _tweenPosition = true;
             _startPosition = start;
@@ -103,6 +105,7 @@ namespace LEGO.IntegrationSDK.Utils
                 return;
             }
 
+            StopTween();
             _tweenColor = true;
 
             _textStartColor = startColor;
@@ -145,8 +148,9 @@ namespace LEGO.IntegrationSDK.Utils
 
             if (_onComplete != null)
             {
-                _onComplete();
+                var onComplete = _onComplete;
                 _onComplete = null;
+                onComplete();
             }
         }
 
