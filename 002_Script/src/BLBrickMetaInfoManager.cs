@@ -456,7 +456,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoService, IInitializable, IDi
     /// Any exception from the status check counts as unavailable, so the update loop keeps polling
     /// instead of failing.
     /// </summary>
-    private async UniTask<bool> crp()
+    private async UniTask<bool> IsPriviNexServiceAvailableAsync()
     {
         try
         {
@@ -476,7 +476,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoService, IInitializable, IDi
             await UniTask.Delay(30, cancellationToken: cancellationToken);
             // While the service is down, the loop waits one second between checks and leaves the
             // queues as they are.
-            if (!await crp())
+            if (!await IsPriviNexServiceAvailableAsync())
             {
                 await UniTask.Delay(1000, cancellationToken: cancellationToken);
                 continue;
