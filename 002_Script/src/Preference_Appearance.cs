@@ -77,7 +77,7 @@ public class Preference_Appearance : MonoBehaviour {
 	/// <summary>
 	/// Backs the 60 fps cap option.
 	/// </summary>
-	private bool _use64FrameRate;
+	private bool _useMaxFrameRate60;
 
 	private bool _useDuplexGround;
 
@@ -93,7 +93,7 @@ public class Preference_Appearance : MonoBehaviour {
 		_preferences.Appearance.OutlineEdge.Value = _useOutlineEdge;
 		_preferences.Appearance.DuplexGround.Value = _useDuplexGround;
 		_preferences.LayoutInfo.IsUseVerticalBuildingPalette = _useVerticalBuildingPalette;
-		_preferences.Appearance.UseMaxFrameRate60.Value = _use64FrameRate;
+		_preferences.Appearance.UseMaxFrameRate60.Value = _useMaxFrameRate60;
 		// Analytics are reported only when the origin indicator value actually changes.
 		if (_showOriginIndicator != _preferences.Appearance.ShowOriginIndicator.Value) {
 			Script.PriviNex.Analytics.EventTrackingHelper.Instance.ReportAnalyticsEvent(
@@ -162,7 +162,7 @@ public class Preference_Appearance : MonoBehaviour {
 		_renderQualityLevel = _preferences.Appearance.RenderingQuality.Value;
 		_useVerticalBuildingPalette = _preferences.LayoutInfo.IsUseVerticalBuildingPalette;
 		_useDuplexGround = _preferences.Appearance.DuplexGround.Value;
-		_use64FrameRate = _preferences.Appearance.UseMaxFrameRate60.Value;
+		_useMaxFrameRate60 = _preferences.Appearance.UseMaxFrameRate60.Value;
 		_showOriginIndicator = _preferences.Appearance.ShowOriginIndicator.Value;
 		_useLargeGizmo = _preferences.Appearance.UseLargeGizmo.Value;
 
@@ -237,17 +237,17 @@ public class Preference_Appearance : MonoBehaviour {
 			}
 		});
 		EventDelegate.Add(_maxFrameRate30RadioButton.onClick, () => {
-			_use64FrameRate = false;
-			_maxFrameRate30RadioButton.IsChecked = !_use64FrameRate;
-			_maxFrameRate60RadioButton.IsChecked = _use64FrameRate;
+			_useMaxFrameRate60 = false;
+			_maxFrameRate30RadioButton.IsChecked = !_useMaxFrameRate60;
+			_maxFrameRate60RadioButton.IsChecked = _useMaxFrameRate60;
 			if (_preferencesWindow != null) {
 				_preferencesWindow.IsChanged = true;
 			}
 		});
 		EventDelegate.Add(_maxFrameRate60RadioButton.onClick, () => {
-			_use64FrameRate = true;
-			_maxFrameRate30RadioButton.IsChecked = !_use64FrameRate;
-			_maxFrameRate60RadioButton.IsChecked = _use64FrameRate;
+			_useMaxFrameRate60 = true;
+			_maxFrameRate30RadioButton.IsChecked = !_useMaxFrameRate60;
+			_maxFrameRate60RadioButton.IsChecked = _useMaxFrameRate60;
 
 			if (_preferencesWindow != null) {
 				_preferencesWindow.IsChanged = true;
