@@ -1375,7 +1375,7 @@ public class KeyboardShortCutManager : MonoBehaviour
                 if (MenuHandler.Current != null) MenuHandler.Current.HandleImportMosaic();
                 break;
             case KeyboardShortcutItemT.ExportAsMosaic:
-                if (MenuHandler.Current != null) MenuHandler.Current.HandleExportAsMosick();
+                if (MenuHandler.Current != null) MenuHandler.Current.HandleExportAsMosaic();
                 break;
             case KeyboardShortcutItemT.ExportAsLDrawModel:
                 if (MenuHandler.Current != null) MenuHandler.Current.HandleExportAsLDraw();

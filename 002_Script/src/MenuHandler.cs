@@ -247,7 +247,7 @@ public class MenuHandler : MonoBehaviour
     {
     }
 
-    public void HandleExportAsMosick()
+    public void HandleExportAsMosaic()
     {
     }
 
