@@ -133,8 +133,8 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         /// </summary>
         private void LoadSetContents(InventoryItem inventory)
         {
+            int setCount = 0;
             int partCount = 0;
-            int lotCount = 0;
             int minifigCount = 0;
             
             // An item type other than Set, Part or Minifig is only logged, and its quantity is
@@ -145,10 +145,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
                 switch (itemType)
                 {
                     case ItemType.Set:
-                        partCount += enumeration.TotalQuantity;
+                        setCount += enumeration.TotalQuantity;
                         break;
                     case ItemType.Part:
-                        lotCount += enumeration.TotalQuantity;
+                        partCount += enumeration.TotalQuantity;
                         break;
                     case ItemType.Minifig:
                         minifigCount += enumeration.TotalQuantity;
@@ -160,8 +160,8 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             }
 
             IHomeScreenLEGOSetDetailsTabViewComponent.InitializationData data = _viewComponent.Data;
-            data.SetCount = partCount;
-            data.PartCount = lotCount;
+            data.SetCount = setCount;
+            data.PartCount = partCount;
             data.MinifigureCount = minifigCount;
             _viewComponent.Data = data;
         }
