@@ -4,11 +4,8 @@ namespace Script.UndoRedo.Selectables
 {
     public class ChangeSelectableHiddenAction : ChangeValueUndoAction<ISelectable, bool>
     {
-        /// <summary>
-        /// The parameter is named locked, but it is the hidden value that gets set.
-        /// </summary>
-        public ChangeSelectableHiddenAction(IEnumerable<ISelectable> selectables, bool locked)
-            : base(selectables, locked)
+        public ChangeSelectableHiddenAction(IEnumerable<ISelectable> selectables, bool hidden)
+            : base(selectables, hidden)
         {
         }
 
