@@ -102,9 +102,9 @@ public class BottomPanel_Category_Tabbar : MonoBehaviour
             }
         };
 
-        // Tab 1 holds the BL menu, so its reset uses the BL mode despite the variable name.
-        var colorMenu = tabControl.m_tabButtonList[1].GetComponent<SBPopupListRoot>();
-        colorMenu.onSelectMenuItemWithHistory += delegate (List<SBMenuItem> itemHistory)
+        // Tab 1 holds the BL menu, so its reset uses the BL mode.
+        var blMenu = tabControl.m_tabButtonList[1].GetComponent<SBPopupListRoot>();
+        blMenu.onSelectMenuItemWithHistory += delegate (List<SBMenuItem> itemHistory)
         {
             if (itemHistory.Count == 0)
             {
