@@ -726,7 +726,7 @@ public class UnityConfiguration : MonoBehaviour {
           
             foreach (var updatePath in outdatedLocalUpdates)
             {
-                FileIOUtility.EmptyFolder(new DirectoryInfo(updatePath));
+                FileIOUtility.DeleteFolder(new DirectoryInfo(updatePath));
             }
             
             _signalBus.Fire<NewPartsDownloadedSignal>();
@@ -764,7 +764,7 @@ public class UnityConfiguration : MonoBehaviour {
         var outdatedLocalUpdates = _newPartsUpdater.GetOutdatedLocalUpdates();
         foreach (var updatePath in outdatedLocalUpdates)
         {
-            FileIOUtility.EmptyFolder(new DirectoryInfo(updatePath));
+            FileIOUtility.DeleteFolder(new DirectoryInfo(updatePath));
         }
 
         var updateFailed = false;

@@ -7,19 +7,18 @@ namespace Studio.Supports.Utils
     public class FileIOUtility
     {
         /// <summary>
-        /// Despite the name, this deletes the folder itself as well as its contents. A path that
-        /// does not exist is ignored.
+        /// Deletes the folder itself as well as its contents. A path that does not exist is ignored.
         /// </summary>
-        public static void EmptyFolder(string dirPath)
+        public static void DeleteFolder(string dirPath)
         {
-            EmptyFolder(new DirectoryInfo(dirPath));
+            DeleteFolder(new DirectoryInfo(dirPath));
         }
 
         /// <summary>
-        /// Files go first, then each subfolder is emptied recursively, so Directory.Delete is only
+        /// Files go first, then each subfolder is deleted recursively, so Directory.Delete is only
         /// reached once the folder has no entries left.
         /// </summary>
-        public static void EmptyFolder(DirectoryInfo directoryInfo)
+        public static void DeleteFolder(DirectoryInfo directoryInfo)
         {
             if (!Directory.Exists(directoryInfo.FullName))
             {
@@ -32,7 +31,7 @@ namespace Studio.Supports.Utils
             }
             foreach (DirectoryInfo subDir in directoryInfo.GetDirectories())
             {
-                EmptyFolder(subDir);
+                DeleteFolder(subDir);
             }
             Directory.Delete(directoryInfo.FullName);
         }
