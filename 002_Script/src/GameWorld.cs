@@ -590,17 +590,17 @@ public class GameWorld : MonoBehaviour
                         }
                         else
                         {
-                            ExitWONPS();
+                            ExitWithoutNPS();
                         }
                     };
                     win.onCancel += () =>
                     {
-                        ExitWONPS();
+                        ExitWithoutNPS();
                     };
                 }
                 else
                 {
-                    ExitWONPS();
+                    ExitWithoutNPS();
                 }
             };
         }
@@ -1487,7 +1487,7 @@ public class GameWorld : MonoBehaviour
         }
     }
 
-    private void ExitWONPS()
+    private void ExitWithoutNPS()
     {
         // This flag suppresses the NPS invitation in the exit routine.
         IsGoingToLaunchPather = true;
