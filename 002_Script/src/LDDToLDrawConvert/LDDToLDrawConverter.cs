@@ -67,7 +67,7 @@ namespace LDDToLDrawConvert
 
             if (filePath.EndsWith(".lxf"))
             {
-                var isLecadXml = false;
+                var isLxfmlLoaded = false;
 
                 try
                 {
@@ -87,7 +87,7 @@ namespace LDDToLDrawConvert
                             {
                                 xmlDoc.Load(new MemoryStream(xmlMemStream.ToArray()));
 
-                                isLecadXml = true;
+                                isLxfmlLoaded = true;
 
                                 break;
                             }
@@ -108,7 +108,7 @@ namespace LDDToLDrawConvert
                 }
 
                 // 지정된 파일명으로 xml 파싱 실패 시 텍스트 파일형태로 파싱
-                if (!isLecadXml)
+                if (!isLxfmlLoaded)
                 {
                     try
                     {
