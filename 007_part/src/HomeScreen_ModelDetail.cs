@@ -353,20 +353,20 @@ public class HomeScreen_ModelDetail : MonoBehaviour
         }
         else
         {
-            // Sundcnt is the day of the month of the Sunday that starts the week. For example, on
-            // Tuesday the 10th, dayOfWeek is 2 and Sundcnt is 8.
-            int Sundcnt = dt.Day - dayOfWeek;
+            // sundayOfWeekDay is the day of the month of the Sunday that starts the week. For example, on
+            // Tuesday the 10th, dayOfWeek is 2 and sundayOfWeekDay is 8.
+            int sundayOfWeekDay = dt.Day - dayOfWeek;
             if (3 == dt.Month)
             {
                 // In March, DST counts as started once the week's Sunday falls on the 8th or
                 // later, which is the second Sunday or after. The switch hour is not checked.
-                isDST = (8 <= Sundcnt);
+                isDST = (8 <= sundayOfWeekDay);
             }
             else
             {
                 // In November, DST holds only while the week's Sunday has not yet been reached
-                // this month (Sundcnt of 0 or less), that is, before the first Sunday.
-                isDST = (0 >= Sundcnt);
+                // this month (sundayOfWeekDay of 0 or less), that is, before the first Sunday.
+                isDST = (0 >= sundayOfWeekDay);
             }
         }
 
