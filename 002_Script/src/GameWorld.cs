@@ -215,7 +215,7 @@ public class GameWorld : MonoBehaviour
                 partPrefab = Resources.Load("Part") as GameObject;
             }
 
-            GameObject obj = (GameObject) Instantiate(partPrefab, transform);
+            GameObject obj = Instantiate(partPrefab, transform);
             obj.transform.name = part.PartName + "_" + part.ColorCode;
             obj.transform.localScale = part.Scale;
             obj.transform.SetLocalPositionAndRotation(part.Position, part.Rotation);

@@ -24,7 +24,7 @@ public class SBPopupListRoot : MonoBehaviour
             return;
         }
 
-        GameObject go = (GameObject)Instantiate(listPrefab);
+        GameObject go = Instantiate(listPrefab);
         GameObject overlay = GameObject.Find("PanelForOverlay");
         go.transform.SetParent(overlay != null ? overlay.transform : transform, false);
         _openList = go.GetComponent<SBPopUpList>();

@@ -44,7 +44,7 @@ namespace Studio.Startup.MonoInstallers
                 // Injected while inactive, so Awake finds its services, as a prefab made by the container is.
                 var prefab = (UnityEngine.GameObject)UnityEngine.Resources.Load("UI Elements/UploadToMyModelsDialog");
                 prefab.SetActive(false);
-                var dialog = ((UnityEngine.GameObject)UnityEngine.Object.Instantiate(prefab)).GetComponent<UploadToMyModelsDialog>();
+                var dialog = UnityEngine.Object.Instantiate(prefab).GetComponent<UploadToMyModelsDialog>();
                 prefab.SetActive(true);
                 c.Inject(dialog);
                 dialog.gameObject.SetActive(true);

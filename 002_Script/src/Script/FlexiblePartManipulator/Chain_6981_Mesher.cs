@@ -26,7 +26,7 @@ namespace Script.FlexiblePartManipulator
                     // Adding 0.5 places each link midway along its segment, while ChainMesher
                     // places links at segment ends. For example, with 4 links the coefficients are
                     // 0.125, 0.375, 0.625 and 0.875.
-                    var thisCoeff = (float)(i + 0.5f) / (_chainManipulator.MassesPos.Length - 3);
+                    var thisCoeff = (i + 0.5f) / (_chainManipulator.MassesPos.Length - 3);
                     // One fixed rotation for all links, with no alternation by index parity.
                     var quat = GetLinkQuat(thisCoeff, prevCoeff, out p, out center, _chainManipulator) * q;
                     prevCoeff = thisCoeff;

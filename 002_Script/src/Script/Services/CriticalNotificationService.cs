@@ -78,7 +78,7 @@ namespace Script.Services
                 await _contentAPI.GetCriticalNotificationsAsync(appType, appVersion, osType, osVersion, "en");
 
             // Any status other than 200, including other 2xx codes, is treated as a failure.
-            if ((int)response.StatusCode != 200)
+            if (response.StatusCode != 200)
             {
                 throw new StudioWebServiceException("Failed to load critical notifications.", response.StatusCode, response.ErrorText);
             }

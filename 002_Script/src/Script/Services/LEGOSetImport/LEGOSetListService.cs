@@ -106,7 +106,7 @@ namespace Script.Services.LEGOSetImport
         private async UniTask LoadThemesAsync(CancellationToken cancellationToken)
         {
             var response = await _setsAPI.GetLEGOSetCategoriesAsync(cancellationToken);
-            if ((int)response.StatusCode != 200)
+            if (response.StatusCode != 200)
             {
                 throw new StudioWebServiceException(
                     "Failed to get LEGO set categories.",

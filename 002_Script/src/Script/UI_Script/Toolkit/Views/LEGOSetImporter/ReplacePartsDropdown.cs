@@ -95,7 +95,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
             var loadingSpinner = SkipReplacement.Q<LoadingSpinner>();
             loadingSpinner.style.display = DisplayStyle.None;
             NoReplacement.style.display = hasSuggestedStandardParts ? DisplayStyle.None : DisplayStyle.Flex;
-            ((VisualElement)NoReplacement.Q<LoadingSpinner>()).style.display = DisplayStyle.None;
+            NoReplacement.Q<LoadingSpinner>().style.display = DisplayStyle.None;
             
             if (hasSuggestedStandardParts)
             {
