@@ -1225,8 +1225,7 @@ public class KeyboardShortCutManager : MonoBehaviour
         bool isCtrlKeyDown = IsCtrl;
         string addtional = _keyboardShortcutsMapService.GetShortcutString(keycode, isCmdKeyDown, isShiftKeyDown, isAltKeyDown, isCtrlKeyDown);
 
-        KeyboardShortcutItemT typeinfo = m_keyStringToShortcutItemDic.GetValueOrDefault(addtional);
-        return typeinfo;
+        return m_keyStringToShortcutItemDic.GetValueOrDefault(addtional);
     }
 
     public void HandleKey(KeyCode keycode)

@@ -1664,8 +1664,7 @@ public partial class LDrawModel : System.IDisposable
             }
         }
 
-        Range result = new Range(startline, endLine - startline + 1);
-        return result;
+        return new Range(startline, endLine - startline + 1);
     }
 
     static readonly ProfilerMarker s_ProfilerMarkerCollectFacesAndLines = new ProfilerMarker("LDrawModel.CollectFacesAndLines");

@@ -141,7 +141,6 @@ public class HomeScreenPref
 	{
 		// The last field is free text, so a ',' inside it would move the parsed fields out of line
 		// when the string is read back.
-		string contents = Filter_CategoryType + "," + m_Filter_SortType + "," + m_Filter_SortOrder + "," + m_Filter_Published + "," + m_Filter_Visibility + "," + m_IsExpandingGallery + "," + Filter_MyStudio_PublishStatus;
-		return contents;
+		return Filter_CategoryType + "," + m_Filter_SortType + "," + m_Filter_SortOrder + "," + m_Filter_Published + "," + m_Filter_Visibility + "," + m_IsExpandingGallery + "," + Filter_MyStudio_PublishStatus;
 	}
 }

@@ -27,14 +27,10 @@ public class LDrawQuad : LDrawPrimitive
 		// Fields 2 to 13 hold four points; they are stored in reverse order with Z negated.
 		string[] array = line.Split(' ');
 		colorCode = StudioColor.parseColorCodeFromString(array[1]);
-		Vector3 vector = new Vector3(parseFloat(array[11]), parseFloat(array[12]), 0f - parseFloat(array[13]));
-		vertices[0] = vector;
-		vector = new Vector3(parseFloat(array[8]), parseFloat(array[9]), 0f - parseFloat(array[10]));
-		vertices[1] = vector;
-		vector = new Vector3(parseFloat(array[5]), parseFloat(array[6]), 0f - parseFloat(array[7]));
-		vertices[2] = vector;
-		vector = new Vector3(parseFloat(array[2]), parseFloat(array[3]), 0f - parseFloat(array[4]));
-		vertices[3] = vector;
+		vertices[0] = new Vector3(parseFloat(array[11]), parseFloat(array[12]), 0f - parseFloat(array[13]));
+		vertices[1] = new Vector3(parseFloat(array[8]), parseFloat(array[9]), 0f - parseFloat(array[10]));
+		vertices[2] = new Vector3(parseFloat(array[5]), parseFloat(array[6]), 0f - parseFloat(array[7]));
+		vertices[3] = new Vector3(parseFloat(array[2]), parseFloat(array[3]), 0f - parseFloat(array[4]));
 		Vector3 rhs = vertices[1] - vertices[0];
 		Vector3 rhs2 = vertices[3] - vertices[0];
 		Vector3 rhs3 = vertices[3] - vertices[2];

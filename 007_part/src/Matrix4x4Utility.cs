@@ -286,11 +286,10 @@ public class Matrix4x4Utility {
 	/// </summary>
 	static public string ToStringMatrix4x4(Matrix4x4 matrix)
 	{
-		string result = string.Format("{0},{1},{2},{3}\n{4},{5},{6},{7}\n{8},{9},{10},{11}",
+		return string.Format("{0},{1},{2},{3}\n{4},{5},{6},{7}\n{8},{9},{10},{11}",
 		                                   matrix.m00, matrix.m01, matrix.m02, matrix.m03,
 		                                   matrix.m10, matrix.m11, matrix.m12, matrix.m13,
 		                                   matrix.m20, matrix.m21, matrix.m22, matrix.m23,
 		                                   matrix.m30, matrix.m31, matrix.m32, matrix.m33);
-		return result;
 	}
 }

@@ -7,8 +7,7 @@ public class MyColorUtil
 	}
 	
 	static public string ColorToString(Color color){
-		string s = color.r + ":" + color.g + ":" + color.b + ":" + color.a;
-		return s;
+		return color.r + ":" + color.g + ":" + color.b + ":" + color.a;
 	}
 	
 	/// <summary>

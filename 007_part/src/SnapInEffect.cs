@@ -32,8 +32,7 @@ internal class SnapInEffect
         // Alpha is left untouched when no blink is running.
         if (m_isBlinkForSpanInStarted)
         {
-            var tmp = m_Cnt;
-            color.a = 1 - tmp;
+            color.a = 1 - m_Cnt;
         }
     }
 
