@@ -472,7 +472,7 @@ public class LDrawTextureMeshInfo
                 // (cos 26.5° ≈ 0.895). Sharper creases keep separate vertices so shading stays
                 // hard across them. A vertex already emptied by an earlier merge is not merged
                 // again.
-                if(vertexList[k].refVertexIndexList.Count != 0 && Vector3.Dot(vertex.normal, vertexList[k].normal) > 0.895f)
+                if(vertexList[k].refVertexIndexList.Count != 0 && Vector3.Dot(vertex.normal, vertexList[k].normal) > LDrawModel.VECTOR_MERGE_DOT_VALUE)
                 {
                     avgNormal += vertexList[k].normal;
                     vertex.refIMeshList.AddRange(vertexList[k].refIMeshList);
@@ -550,7 +550,7 @@ public class LDrawTextureMeshInfo
                 }
                 // Colored vertices must also share a color code to merge, so a shared vertex never
                 // blends two colors.
-                if(this.coloredVertexList[k].refVertexIndexList.Count != 0 && vertex.colorCode == this.coloredVertexList[k].colorCode && Vector3.Dot(vertex.normal, this.coloredVertexList[k].normal) > 0.895f)
+                if(this.coloredVertexList[k].refVertexIndexList.Count != 0 && vertex.colorCode == this.coloredVertexList[k].colorCode && Vector3.Dot(vertex.normal, this.coloredVertexList[k].normal) > LDrawModel.VECTOR_MERGE_DOT_VALUE)
                 {
                     avgNormal += this.coloredVertexList[k].normal;
                     vertex.refIMeshList.AddRange(this.coloredVertexList[k].refIMeshList);
@@ -840,7 +840,7 @@ public class LDrawTextureMeshInfo
                 }
                 childFlatten.SortAndMergeVertices();
                 siblingList.Add(childFlatten);
-            }else if(result.vertexList.Count + childFlatten.vertexList.Count > 60000 || result.coloredVertexList.Count + childFlatten.coloredVertexList.Count > 60000 || result.vertexListForEdge.Count + childFlatten.vertexListForEdge.Count > 60000)
+            }else if(result.vertexList.Count + childFlatten.vertexList.Count > LDrawModel.MaxVertexCount || result.coloredVertexList.Count + childFlatten.coloredVertexList.Count > LDrawModel.MaxVertexCount || result.vertexListForEdge.Count + childFlatten.vertexListForEdge.Count > LDrawModel.MaxVertexCount)
             {
                 if (siblingList == null)
                 {

@@ -370,7 +370,7 @@ public class HomeScreen_ScrollView : MonoBehaviour
             }
 
             w.SetRect(xPos * ItemWidthWithPadding + panelStartX,
-                - yPos * ItemHeightWithPadding - ItemHeightWithPadding + panelStartY, 160, 128);
+                - yPos * ItemHeightWithPadding - ItemHeightWithPadding + panelStartY, ItemWidth, ItemHeight);
         }
 
         this.uiScrollView.InvalidateBounds();
@@ -418,9 +418,8 @@ public class HomeScreen_ScrollView : MonoBehaviour
                 // wait for the next frame too.
                 if (list == null) return;
 
-                // The slot within the page is the index modulo the page size, matching
-                // IMAGES_IN_PAGE.
-                BLMUserModelBasic modelBasic = list.arrModels[homeScreenModelTexture.Index % 50];
+                // The slot within the page is the index modulo the page size.
+                BLMUserModelBasic modelBasic = list.arrModels[homeScreenModelTexture.Index % IMAGES_IN_PAGE];
 
                 if (this.indexToStudioModelInfoDic.ContainsKey(homeScreenModelTexture.Index) == false)
                 {

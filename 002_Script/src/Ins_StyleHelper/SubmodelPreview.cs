@@ -12,21 +12,21 @@ namespace Ins_StyleHelper
         public const float ITEM_SCALE_BASE = 2f;
         public const float ITEM_SCALE_EXPONENT_MIN = -3f;
         public const float ITEM_SCALE_EXPONENT_MAX = 3f;
-        public static readonly float ITEM_SCALE_MIN = Mathf.Pow(2f, -3f);
-        public static readonly float ITEM_SCALE_MAX = Mathf.Pow(2f, 3f);
+        public static readonly float ITEM_SCALE_MIN = Mathf.Pow(ITEM_SCALE_BASE, ITEM_SCALE_EXPONENT_MIN);
+        public static readonly float ITEM_SCALE_MAX = Mathf.Pow(ITEM_SCALE_BASE, ITEM_SCALE_EXPONENT_MAX);
 
         public static float CalculateSliderValueFromScale(float scale)
         {
             // Clamps the scale to the range 0.125..8 first, so the slider value stays within 0..1.
             scale = Mathf.Max(ITEM_SCALE_MIN, Mathf.Min(scale, ITEM_SCALE_MAX));
-            return Mathf.Log(scale, 2f) / (ITEM_SCALE_EXPONENT_MAX - ITEM_SCALE_EXPONENT_MIN) + 0.5f;
+            return Mathf.Log(scale, ITEM_SCALE_BASE) / (ITEM_SCALE_EXPONENT_MAX - ITEM_SCALE_EXPONENT_MIN) + 0.5f;
         }
 
         public static float CalculateScaleFromSliderValue(float sliderValue)
         {
             float num = (sliderValue - 0.5f) * (ITEM_SCALE_EXPONENT_MAX - ITEM_SCALE_EXPONENT_MIN);
             // Rounded to 2 decimals, so 0.125 becomes 0.12 and the round trip is not exact.
-            return (float)Math.Round(Mathf.Pow(2f, num), 2);
+            return (float)Math.Round(Mathf.Pow(ITEM_SCALE_BASE, num), 2);
         }
     }
 }

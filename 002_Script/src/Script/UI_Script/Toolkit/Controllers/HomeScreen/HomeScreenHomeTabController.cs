@@ -402,10 +402,9 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
                 (models[i], models[j]) = (models[j], models[i]);
             }
 
-            // At most nine of the shuffled models are shown, which matches
-            // k_StaffPickDisplayCount. One extra model is fetched so the shuffle can draw from a
-            // slightly larger pool.
-            for (var i = 0; i < models.Length && i < 9; ++i)
+            // At most k_StaffPickDisplayCount of the shuffled models are shown. One extra model is
+            // fetched so the shuffle can draw from a slightly larger pool.
+            for (var i = 0; i < models.Length && i < k_StaffPickDisplayCount; ++i)
             {
                 var model = models[i];
                 var viewComponent = _viewComponent.StaffPickItems.CreateItem(default);
