@@ -32,8 +32,11 @@ namespace Studio.Tests.BFF
             Assert.Contains("https://help.maker.example/hc/en-us", File.ReadAllText(cacheFile));
         }
 
-        [Fact]
-        public void WithTheServiceDownTheCachedFileIsUsed()
+        [Theory]
+        [InlineData("{ \"/HelpPage\": \"https://cached.example/help\" }", "https://cached.example/help")]
+        // An empty cache file leaves the built-in links.
+        [InlineData("", "https://help.maker.example")]
+        public void WithTheServiceDownTheCachedFileIsUsed(string cached, string expected)
         {
             _ = BackendStandIn.Port;
             // Written before the start, which makes the service (the tooltip service asks for it).
@@ -41,30 +44,13 @@ namespace Studio.Tests.BFF
             {
                 var cacheDirectory = Path.Combine(root, "cache", "AppData");
                 Directory.CreateDirectory(cacheDirectory);
-                File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "{ \"/HelpPage\": \"https://cached.example/help\" }");
+                File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), cached);
             });
 
             var links = container.Resolve<IExternalLinksService>();
 
             Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
-            Assert.Equal("https://cached.example/help", help);
-        }
-
-        [Fact]
-        public void WithTheServiceDownAnEmptyCachedFileKeepsTheLinks()
-        {
-            _ = BackendStandIn.Port;
-            var container = HostScene.LoadFirstScene(out _, root =>
-            {
-                var cacheDirectory = Path.Combine(root, "cache", "AppData");
-                Directory.CreateDirectory(cacheDirectory);
-                File.WriteAllText(Path.Combine(cacheDirectory, "external_links_cache.json"), "");
-            });
-
-            var links = container.Resolve<IExternalLinksService>();
-
-            Assert.True(links.TryGetExternalLink(ExternalLinkKeyEnum.HelpPage, out var help));
-            Assert.Equal("https://help.maker.example", help);
+            Assert.Equal(expected, help);
         }
     }
 }

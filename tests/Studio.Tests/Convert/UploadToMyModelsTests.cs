@@ -53,16 +53,9 @@ namespace Studio.Tests.Convert
             var container = EditorScene.Load(out var root);
             BffAccessTokenServiceTests.SignIn(container, "testbuilder");
             Open(container, Path.Combine(root, "models", "castle.mpd"));
-            var failures = new List<object>();
-            container.Resolve<SignalBus>().Subscribe<UploadToMyModelsFailedSignal>(failures.Add);
-            var uploaded = false;
 
             // The second press replaces the first upload, which ends quietly.
-            var dialog = OpenDialog(container);
-            dialog.OnSuccessUpload += (_, _) => uploaded = true;
-            Click(dialog.transform, "Panel/Upload");
-            Click(dialog.transform, "Panel/Upload");
-            EditorScene.RunFramesUntil(() => uploaded || failures.Count > 0);
+            var failures = Upload(container, 2);
 
             Assert.Empty(failures);
             Assert.Null(UnityEngine.Object.FindObjectOfType<OkayWindow>());
@@ -90,14 +83,8 @@ namespace Studio.Tests.Convert
             var container = EditorScene.LoadBuildMode();
             BffAccessTokenServiceTests.SignIn(container, "testbuilder");
             Open(container, Path.Combine(root, "models", "house.ldr"));
-            var failures = new List<object>();
-            container.Resolve<SignalBus>().Subscribe<UploadToMyModelsFailedSignal>(failures.Add);
-            var uploaded = false;
 
-            var dialog = OpenDialog(container);
-            dialog.OnSuccessUpload += (_, _) => uploaded = true;
-            Click(dialog.transform, "Panel/Upload");
-            EditorScene.RunFramesUntil(() => uploaded || failures.Count > 0);
+            var failures = Upload(container, 1);
 
             Assert.Empty(failures);
             var reports = container.Resolve<Script.PriviNex.Analytics.StudioAnalyticsService>().Reports;
@@ -136,6 +123,22 @@ namespace Studio.Tests.Convert
             studio.openModelByPath(path);
             EditorScene.RunFramesUntil(() => studio.LoadedFile.ActiveModel.IsFullyLoaded);
             return studio.LoadedFile;
+        }
+
+        /// <summary>
+        /// Presses Upload the times given and waits until the upload succeeds or fails; returns the failures.
+        /// </summary>
+        private static List<object> Upload(DiContainer container, int presses)
+        {
+            var failures = new List<object>();
+            container.Resolve<SignalBus>().Subscribe<UploadToMyModelsFailedSignal>(failures.Add);
+            var uploaded = false;
+            var dialog = OpenDialog(container);
+            dialog.OnSuccessUpload += (_, _) => uploaded = true;
+            for (var i = 0; i < presses; i++)
+                Click(dialog.transform, "Panel/Upload");
+            EditorScene.RunFramesUntil(() => uploaded || failures.Count > 0);
+            return failures;
         }
 
         private static UploadToMyModelsDialog OpenDialog(DiContainer container)
