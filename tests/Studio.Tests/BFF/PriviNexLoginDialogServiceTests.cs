@@ -44,21 +44,7 @@ namespace Studio.Tests.BFF
         }
 
         [Fact]
-        public void WithTheBackendDownTheSignInFailureIsReported()
-        {
-            BackendStandIn.Start().Dispose();
-            var container = SignInStandIn.StartProgram();
-            var panel = ((ViewRootFactory)container.Resolve<IViewRootFactory>()).Panel;
-            container.Resolve<YesNoDialogDontShowAgainPreferences>().DontShowFirstTimeSignInMessage.Value = true;
-
-            container.Resolve<IPriviNexLoginDialogService>().ShowLogin();
-            SignInStandIn.WaitFor(() => panel.Q<Label>("TitleLabel")?.text == "Sign in failed");
-
-            Assert.False(container.Resolve<IBffAccessTokenService>().IsLoggedIn);
-        }
-
-        [Fact]
-        public void CancellingTheSignInFailureReportsTheCancel()
+        public void WithTheBackendDownTheSignInFailureIsReportedAndDismissingItCancels()
         {
             BackendStandIn.Start().Dispose();
             var container = SignInStandIn.StartProgram();
@@ -69,8 +55,9 @@ namespace Studio.Tests.BFF
 
             container.Resolve<IPriviNexLoginDialogService>().ShowLogin(() => succeeded = true, () => cancelled = true);
             SignInStandIn.WaitFor(() => panel.Q<Label>("TitleLabel")?.text == "Sign in failed");
-            StartupScene.Click(panel.Q("NoButton"));
 
+            Assert.False(container.Resolve<IBffAccessTokenService>().IsLoggedIn);
+            StartupScene.Click(panel.Q("NoButton"));
             Assert.True(cancelled);
             Assert.False(succeeded);
         }

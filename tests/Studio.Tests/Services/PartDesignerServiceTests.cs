@@ -30,39 +30,21 @@ namespace Studio.Tests.Services
             Assert.Equal(new[] { DownloadPage }, opened);
         }
 
-        [Fact]
-        public void ARecordedFolderWithoutThePartDesignerProgramAlsoOpensTheDownloadPage()
+        [Theory]
+        [InlineData(true, RuntimePlatform.WindowsEditor)]
+        // A recorded folder that no longer exists.
+        [InlineData(false, RuntimePlatform.OSXEditor)]
+        public void ARecordedFolderWithoutThePartDesignerProgramAlsoOpensTheDownloadPage(bool folderExists, RuntimePlatform platform)
         {
             _ = BackendStandIn.Port;
             var partDesigner = HostScene.LoadFirstScene(out var root).Resolve<IPartDesignerService>();
             var folder = Path.Combine(root, "PartDesigner") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(folder);
+            if (folderExists)
+                Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "PartDesignerPath.txt"), folder);
             var opened = new List<string>();
             UnityEngine.Application.OpenURLHandler = opened.Add;
-            UnityEngine.Application.SetPlatform(RuntimePlatform.WindowsEditor);
-            try
-            {
-                partDesigner.OpenPartDesigner();
-            }
-            finally
-            {
-                UnityEngine.Application.SetPlatform(RuntimePlatform.LinuxPlayer);
-            }
-
-            Assert.Equal(new[] { DownloadPage }, opened);
-        }
-
-        [Fact]
-        public void ARecordedFolderThatNoLongerExistsAlsoOpensTheDownloadPage()
-        {
-            _ = BackendStandIn.Port;
-            var partDesigner = HostScene.LoadFirstScene(out var root).Resolve<IPartDesignerService>();
-            var folder = Path.Combine(root, "PartDesigner") + Path.DirectorySeparatorChar;
-            File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "PartDesignerPath.txt"), folder);
-            var opened = new List<string>();
-            UnityEngine.Application.OpenURLHandler = opened.Add;
-            UnityEngine.Application.SetPlatform(RuntimePlatform.OSXEditor);
+            UnityEngine.Application.SetPlatform(platform);
             try
             {
                 partDesigner.OpenPartDesigner();
