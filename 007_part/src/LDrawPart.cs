@@ -506,49 +506,49 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		{
 			return false;
 		}
-		int num = 1;
-		string[] array = line.Split(' ');
+		int fieldIndex = 1;
+		string[] fields = line.Split(' ');
 		// Index 0 is the line type.
-		colorCode = StudioColor.parseColorCodeFromString(array[num++]);
+		colorCode = StudioColor.parseColorCodeFromString(fields[fieldIndex++]);
 		if (line.StartsWith("10"))
 		{
-			bool.TryParse(array[num++], out isHided);
+			bool.TryParse(fields[fieldIndex++], out isHided);
 			// Skips the field after the hidden flag; writeToBuilder always writes 0 there.
-			num++;
+			fieldIndex++;
 		}
-		Matrix4x4 matrix4x = default(Matrix4x4);
-		matrix4x.m03 = parseFloat(array[num++]);
-		matrix4x.m13 = parseFloat(array[num++]);
+		Matrix4x4 matrix = default(Matrix4x4);
+		matrix.m03 = parseFloat(fields[fieldIndex++]);
+		matrix.m13 = parseFloat(fields[fieldIndex++]);
 		// Z is negated in the position and in each matrix entry that pairs Z with another axis, so
 		// a Z value of 10 becomes -10. writeToBuilder undoes the same signs.
-		matrix4x.m23 = 0f - parseFloat(array[num++]);
-		matrix4x.m00 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m01 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m02 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m10 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m11 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m12 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m20 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m21 = 0f - float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m22 = float.Parse(array[num++], System.Globalization.CultureInfo.InvariantCulture);
-		matrix4x.m30 = 0f;
-		matrix4x.m31 = 0f;
-		matrix4x.m32 = 0f;
-		matrix4x.m33 = 1f;
-		transform = matrix4x;
+		matrix.m23 = 0f - parseFloat(fields[fieldIndex++]);
+		matrix.m00 = float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m01 = float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m02 = 0f - float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m10 = float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m11 = float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m12 = 0f - float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m20 = 0f - float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m21 = 0f - float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m22 = float.Parse(fields[fieldIndex++], System.Globalization.CultureInfo.InvariantCulture);
+		matrix.m30 = 0f;
+		matrix.m31 = 0f;
+		matrix.m32 = 0f;
+		matrix.m33 = 1f;
+		transform = matrix;
 		partName = string.Empty;
 		// A name with spaces is split across the remaining fields, so they are joined again with
 		// single spaces and backslashes turned into forward slashes.
-		for (int i = num; i < array.Length; i++)
+		for (int i = fieldIndex; i < fields.Length; i++)
 		{
-			partName = partName + array[i].Replace('\\', '/') + " ";
+			partName = partName + fields[i].Replace('\\', '/') + " ";
 		}
 		// Drops the trailing space; throws if the line has no name fields, since the name is then
 		// empty.
 		partName = partName.Substring(0, partName.Length - 1);
 		// Determinant of the 3x3 rotation-scale block; a negative value means a mirrored part, so
 		// winding is flipped to match.
-		Det = matrix4x.m00 * matrix4x.m11 * matrix4x.m22 + matrix4x.m01 * matrix4x.m12 * matrix4x.m20 + matrix4x.m02 * matrix4x.m10 * matrix4x.m21 - matrix4x.m02 * matrix4x.m11 * matrix4x.m20 - matrix4x.m01 * matrix4x.m10 * matrix4x.m22 - matrix4x.m00 * matrix4x.m12 * matrix4x.m21;
+		Det = matrix.m00 * matrix.m11 * matrix.m22 + matrix.m01 * matrix.m12 * matrix.m20 + matrix.m02 * matrix.m10 * matrix.m21 - matrix.m02 * matrix.m11 * matrix.m20 - matrix.m01 * matrix.m10 * matrix.m22 - matrix.m00 * matrix.m12 * matrix.m21;
 		if (Det < 0f)
 		{
 			isInverted = !isInverted;
@@ -785,26 +785,26 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 
 	public override void writeToBuilder(bool withBLId, System.Text.StringBuilder stringBuilder, bool oldVersion = true, Dictionary<string, string> nameConversionDic = null)
 	{
-		string text = string.Empty + colorCode;
-		string text2 = partName.ToLower();
+		string colorText = string.Empty + colorCode;
+		string fileName = partName.ToLower();
 		if (withBLId)
 		{
-			text = string.Empty + IColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
-			text2 = PartIdInfoManager.Instance.GetEmbeddingFileName(Model);
+			colorText = string.Empty + IColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
+			fileName = PartIdInfoManager.Instance.GetEmbeddingFileName(Model);
 		}
 		else
 		{
 			string value;
-			if (nameConversionDic != null && nameConversionDic.TryGetValue(text2, out value))
+			if (nameConversionDic != null && nameConversionDic.TryGetValue(fileName, out value))
 			{
-				text2 = value;
+				fileName = value;
 			}
 		}
 		// Negative codes are direct colours, written as "0x2" followed by the RGB hex value, in
 		// place of any PriviNex ID.
 		if (colorCode < 0)
 		{
-			text = "0x2" + IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
+			colorText = "0x2" + IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
 		}
 		// The invert line must come right before the part line it applies to.
 		if (IsInvertedByFlag)
@@ -816,11 +816,11 @@ public class LDrawPart : LDrawPrimitive, ICollapsable
 		{
 			// Signs mirror initWithLine so a parse and write round trip gives the same matrix;
 			// only the position is rounded, to 0.00001.
-			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}", text, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
+			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}", colorText, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, fileName);
 		}
 		else
 		{
-			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "10 {0} {1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}", text, IsHided, 0, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, text2);
+			stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "10 {0} {1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}", colorText, IsHided, 0, roundFloat(transformMatrix.m03), roundFloat(transformMatrix.m13), roundFloat(0f - transformMatrix.m23), transformMatrix.m00, transformMatrix.m01, 0f - transformMatrix.m02, transformMatrix.m10, transformMatrix.m11, 0f - transformMatrix.m12, 0f - transformMatrix.m20, 0f - transformMatrix.m21, transformMatrix.m22, fileName);
 		}
 	}
 
