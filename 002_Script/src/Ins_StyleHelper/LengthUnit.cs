@@ -65,18 +65,18 @@ namespace Ins_StyleHelper
         /// </summary>
         private static float GetMultiplier(LengthUnitT type)
         {
-            float num = 1f;
+            float multiplier = 1f;
             switch (type)
             {
                 case LengthUnitT.Inches:
-                    num = PaperSize_MmToInches;
+                    multiplier = PaperSize_MmToInches;
                     break;
                 case LengthUnitT.Pixels:
-                    num = PaperSize_MmToInches * PaperSize_PPI;
+                    multiplier = PaperSize_MmToInches * PaperSize_PPI;
                     break;
             }
 
-            return num;
+            return multiplier;
         }
 
         public static float GetMultiplier(LengthUnitT fromType, LengthUnitT toType)
@@ -94,7 +94,7 @@ namespace Ins_StyleHelper
         public static float ConvertUnits(float value, LengthUnitT fromType, LengthUnitT toType, int fractionalDigits = -1)
         {
             float multiplier = GetMultiplier(fromType, toType);
-            float num = value * multiplier;
+            float converted = value * multiplier;
             // Pixel output is always forced to whole numbers, overriding the caller's digits.
             if (toType == LengthUnitT.Pixels)
             {
@@ -104,10 +104,10 @@ namespace Ins_StyleHelper
             // A negative digit count means no rounding.
             if (fractionalDigits >= 0)
             {
-                num = (float)Math.Round(num, fractionalDigits);
+                converted = (float)Math.Round(converted, fractionalDigits);
             }
 
-            return num;
+            return converted;
         }
 
         public static float ConvertUnitsFromMiliToPixel(float value, int fractionalDigits = -1)
@@ -123,8 +123,8 @@ namespace Ins_StyleHelper
         public static Vector2 ConvertUnits(Vector2 value, LengthUnitT fromType, LengthUnitT toType, int fractionalDigits = -1)
         {
             float multiplier = GetMultiplier(fromType, toType);
-            float num = value.x * multiplier;
-            float num2 = value.y * multiplier;
+            float x = value.x * multiplier;
+            float y = value.y * multiplier;
             if (toType == LengthUnitT.Pixels)
             {
                 fractionalDigits = 0;
@@ -132,20 +132,20 @@ namespace Ins_StyleHelper
 
             if (fractionalDigits >= 0)
             {
-                num = (float)Math.Round(num, fractionalDigits);
-                num2 = (float)Math.Round(num2, fractionalDigits);
+                x = (float)Math.Round(x, fractionalDigits);
+                y = (float)Math.Round(y, fractionalDigits);
             }
 
-            return new Vector2(num, num2);
+            return new Vector2(x, y);
         }
 
         public static Vector4 ConvertUnits(Vector4 value, LengthUnitT fromType, LengthUnitT toType, int fractionalDigits = -1)
         {
             float multiplier = GetMultiplier(fromType, toType);
-            float num = value.x * multiplier;
-            float num2 = value.y * multiplier;
-            float num3 = value.z * multiplier;
-            float num4 = value.w * multiplier;
+            float x = value.x * multiplier;
+            float y = value.y * multiplier;
+            float z = value.z * multiplier;
+            float w = value.w * multiplier;
             if (toType == LengthUnitT.Pixels)
             {
                 fractionalDigits = 0;
@@ -153,13 +153,13 @@ namespace Ins_StyleHelper
 
             if (fractionalDigits >= 0)
             {
-                num = (float)Math.Round(num, fractionalDigits);
-                num2 = (float)Math.Round(num2, fractionalDigits);
-                num3 = (float)Math.Round(num3, fractionalDigits);
-                num4 = (float)Math.Round(num4, fractionalDigits);
+                x = (float)Math.Round(x, fractionalDigits);
+                y = (float)Math.Round(y, fractionalDigits);
+                z = (float)Math.Round(z, fractionalDigits);
+                w = (float)Math.Round(w, fractionalDigits);
             }
 
-            return new Vector4(num, num2, num3, num4);
+            return new Vector4(x, y, z, w);
         }
     }
 }
