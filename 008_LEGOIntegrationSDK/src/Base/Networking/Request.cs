@@ -87,7 +87,7 @@ namespace LEGO.IntegrationSDK.Base.Networking
             // and the method returns before the HttpWebRequest path.
             if (UnityEngine.Application.platform == RuntimePlatform.WebGLPlayer)
             {
-                var result2 = new HttpResponse();
+                var webGLResult = new HttpResponse();
                 AddQueryParams();
                 LogHttpRequest(_uri, method);
 
@@ -140,26 +140,26 @@ namespace LEGO.IntegrationSDK.Base.Networking
 
                 await _unityrequest.SendWebRequest();
 
-                result2.StatusCode = (int) _unityrequest.responseCode;
+                webGLResult.StatusCode = (int) _unityrequest.responseCode;
                 // Only network errors become exceptions; HTTP error statuses still fill Data or
                 // RawData with the response body.
                 if (_unityrequest.isNetworkError)
                 {
-                    result2.Exception = new CoreNetworkException(_unityrequest.error);
+                    webGLResult.Exception = new CoreNetworkException(_unityrequest.error);
                 }
                 else
                 {
                     if (binaryresponse)
                     {
-                        result2.RawData = _unityrequest.downloadHandler.data;
+                        webGLResult.RawData = _unityrequest.downloadHandler.data;
                     }
                     else
                     {
-                        result2.Data = _unityrequest.downloadHandler.text;
+                        webGLResult.Data = _unityrequest.downloadHandler.text;
                     }
                 }
 
-                return result2;
+                return webGLResult;
             }
 
             var result = new HttpResponse();
