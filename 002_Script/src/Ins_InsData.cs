@@ -618,8 +618,8 @@ public class Ins_InsData {
 		// Step numbers are given again from 0, in page order and then slot order, across the new
 		// page list.
 		int stepIndex = 0;
-		for (int i0 = 0; i0 < PageDataList.Count; i0++) {
-			Ins_PageItemData pageData = PageDataList[i0];
+		for (int pageIndex = 0; pageIndex < PageDataList.Count; pageIndex++) {
+			Ins_PageItemData pageData = PageDataList[pageIndex];
 			for (int j = 0; j < pageData.SlotDataList.Count; ++j) {
 				Ins_SlotItemData slotData = pageData.SlotDataList[j];
 				if (slotData.StepItemData != null) {

@@ -1074,22 +1074,22 @@ public class KeyboardShortCutManager : MonoBehaviour
                 // DownArrow keeps left.
                 Vector3 axis = Vector3.left;
                 float maxDot = Vector3.Dot(cameraTransform.right, Vector3.right);
-                float temp = Vector3.Dot(cameraTransform.right, Vector3.back);
-                if (temp > maxDot)
+                float dot = Vector3.Dot(cameraTransform.right, Vector3.back);
+                if (dot > maxDot)
                 {
-                    maxDot = temp;
+                    maxDot = dot;
                     axis = Vector3.forward;
                 }
-                temp = Vector3.Dot(cameraTransform.right, Vector3.left);
-                if (temp > maxDot)
+                dot = Vector3.Dot(cameraTransform.right, Vector3.left);
+                if (dot > maxDot)
                 {
-                    maxDot = temp;
+                    maxDot = dot;
                     axis = Vector3.right;
                 }
-                temp = Vector3.Dot(cameraTransform.right, Vector3.forward);
-                if (temp > maxDot)
+                dot = Vector3.Dot(cameraTransform.right, Vector3.forward);
+                if (dot > maxDot)
                 {
-                    maxDot = temp;
+                    maxDot = dot;
                     axis = Vector3.back;
                 }
                 return axis * (keycode == KeyCode.UpArrow ? -1 : 1);
@@ -1097,22 +1097,22 @@ public class KeyboardShortCutManager : MonoBehaviour
             case KeyCode.E:
                 float maxDot2 = Vector3.Dot(cameraTransform.right, Vector3.right);
                 Vector3 axis2 = Vector3.forward;
-                temp = Vector3.Dot(cameraTransform.right, Vector3.back);
-                if (temp > maxDot2)
+                dot = Vector3.Dot(cameraTransform.right, Vector3.back);
+                if (dot > maxDot2)
                 {
-                    maxDot2 = temp;
+                    maxDot2 = dot;
                     axis2 = Vector3.right;
                 }
-                temp = Vector3.Dot(cameraTransform.right, Vector3.left);
-                if (temp > maxDot2)
+                dot = Vector3.Dot(cameraTransform.right, Vector3.left);
+                if (dot > maxDot2)
                 {
-                    maxDot2 = temp;
+                    maxDot2 = dot;
                     axis2 = Vector3.back;
                 }
-                temp = Vector3.Dot(cameraTransform.right, Vector3.forward);
-                if (temp > maxDot2)
+                dot = Vector3.Dot(cameraTransform.right, Vector3.forward);
+                if (dot > maxDot2)
                 {
-                    maxDot2 = temp;
+                    maxDot2 = dot;
                     axis2 = Vector3.left;
                 }
                 // Q and E use the same choice shifted by a quarter turn. Q flips the sign.
@@ -1123,10 +1123,10 @@ public class KeyboardShortCutManager : MonoBehaviour
                 // flips it to down and RightArrow keeps up.
                 Vector3 axis3 = Vector3.down;
                 float maxDot3 = Vector3.Dot(cameraTransform.up, Vector3.down);
-                temp = Vector3.Dot(cameraTransform.up, Vector3.up);
-                if (temp > maxDot3)
+                dot = Vector3.Dot(cameraTransform.up, Vector3.up);
+                if (dot > maxDot3)
                 {
-                    maxDot3 = temp;
+                    maxDot3 = dot;
                     axis3 = Vector3.up;
                 }
                 return axis3 * (keycode == KeyCode.LeftArrow ? -1 : 1);

@@ -3550,15 +3550,15 @@ public partial class LDrawModel : System.IDisposable
             int[] indexArray = meshForFace.triangles;
 
             //	write triangle lines
-            for (int lv0 = 0; lv0 < indexArray.Length; lv0 += 3)
+            for (int index = 0; index < indexArray.Length; index += 3)
             {
                 LDrawTriangle triangle = new LDrawTriangle();
                 // z is negated to go back from mesh space to file space. Vertices are written in
                 // the order 0, 2, 1; together with the flip, this keeps the winding consistent.
                 triangle.initWithLine(string.Format("3 16 {0} {1} {2} {6} {7} {8} {3} {4} {5}",
-                                                        vertexArray[indexArray[lv0]].x, vertexArray[indexArray[lv0]].y, -vertexArray[indexArray[lv0]].z,
-                                                        vertexArray[indexArray[lv0 + 1]].x, vertexArray[indexArray[lv0 + 1]].y, -vertexArray[indexArray[lv0 + 1]].z,
-                                                        vertexArray[indexArray[lv0 + 2]].x, vertexArray[indexArray[lv0 + 2]].y, -vertexArray[indexArray[lv0 + 2]].z));
+                                                        vertexArray[indexArray[index]].x, vertexArray[indexArray[index]].y, -vertexArray[indexArray[index]].z,
+                                                        vertexArray[indexArray[index + 1]].x, vertexArray[indexArray[index + 1]].y, -vertexArray[indexArray[index + 1]].z,
+                                                        vertexArray[indexArray[index + 2]].x, vertexArray[indexArray[index + 2]].y, -vertexArray[indexArray[index + 2]].z));
                 step.addSubPrimitive(triangle, true);
             }
             IsMeshModified = false;

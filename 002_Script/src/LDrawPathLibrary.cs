@@ -579,12 +579,12 @@ public class LDrawPathLibrary
             string fullPartPath = Path.Combine(rootFolderPath, partPath);
             nameToPathMap[partName] = fullPartPath;
             PathType partPathType = PathType.None;
-            string sT = split[2];
-            if (sT.Equals("Parts_S"))
+            string pathType = split[2];
+            if (pathType.Equals("Parts_S"))
             {
                 partPathType = PathType.Parts_S;
             }
-            else if (sT.Equals("Parts"))
+            else if (pathType.Equals("Parts"))
             {
                 partPathType = PathType.Parts;
             }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Studio.Common;
 using Studio.Connectivity;
-using Extenstions = Studio.Connectivity.GridExtensions;
+using GridExtensions = Studio.Connectivity.GridExtensions;
 using BelleMex = BLStudio;
 
 public class GlobalConnectivityManager {
@@ -430,7 +430,7 @@ public class GlobalConnectivityManager {
                             connSet.Remove(conn);
                         }
                     }
-                    posInMedium = Extenstions.RoundToGridUnit(GridType.Medium, conn.Position);
+                    posInMedium = GridExtensions.RoundToGridUnit(GridType.Medium, conn.Position);
                     connectivityToPosInMedium[conn] = posInMedium;
                     if(!posInMediumToConnectivitySet.TryGetValue(posInMedium, out connSet)) {
                         connSet = new HashSet<IConnectivity>();
@@ -452,7 +452,7 @@ public class GlobalConnectivityManager {
                     }
                     posSetInMedium = getPosListForAxleNSlider(conn, true);
                     foreach(Vector3 posSets in posSetInMedium) {
-                        posInMedium = Extenstions.RoundToGridUnit(GridType.Medium, posSets);
+                        posInMedium = GridExtensions.RoundToGridUnit(GridType.Medium, posSets);
                         if(!posInMediumToConnectivitySet.TryGetValue(posInMedium, out connSet)) {
                             connSet = new HashSet<IConnectivity>();
                             posInMediumToConnectivitySet.Add(posInMedium, connSet);
@@ -476,7 +476,7 @@ public class GlobalConnectivityManager {
                         connSet.Remove(item);
                     }
                 }
-                posInMedium = Extenstions.RoundToGridUnit(GridType.Medium, item.Position);
+                posInMedium = GridExtensions.RoundToGridUnit(GridType.Medium, item.Position);
                 connectivityToPosInMedium[item] = posInMedium;
                 if(!posInMediumToConnectivitySet.TryGetValue(posInMedium, out connSet)) {
                     connSet = new HashSet<IConnectivity>();
@@ -493,7 +493,7 @@ public class GlobalConnectivityManager {
                         connSet.Remove(item);
                     }
                 }
-                posInMedium = Extenstions.RoundToGridUnit(GridType.Medium, item.Position);
+                posInMedium = GridExtensions.RoundToGridUnit(GridType.Medium, item.Position);
                 connectivityToPosInMedium[item] = posInMedium;
                 if(!posInMediumToConnectivitySet.TryGetValue(posInMedium, out connSet)) {
                     connSet = new HashSet<IConnectivity>();
@@ -818,7 +818,7 @@ public class GlobalConnectivityManager {
     /// </summary>
     public bool getTransformToSnapIn(out Matrix4x4 newTransform, LDrawPart fromPart, Vector3 fromPosInWorld, LDrawPart toPart, Vector3 toPosInWorld) {
         Debug.Log("getTransformToSnapIn: " + fromPart.PartName + "->" + toPart.PartName);
-        Vector3 fromPartPos = Extenstions.RoundToGridUnit(GridType.Medium, fromPosInWorld);
+        Vector3 fromPartPos = GridExtensions.RoundToGridUnit(GridType.Medium, fromPosInWorld);
 
         #region FindConnectableports
         HashSet<IConnectivity> fromConnSet = new HashSet<IConnectivity>();
@@ -826,12 +826,12 @@ public class GlobalConnectivityManager {
             conn.updateConnectivityOrientationInfo();
             // Dragging side items within CoarseX2 of the point are candidates, but target side
             // items must be within Coarse.
-            if((conn.Position - fromPosInWorld).magnitude < Extenstions.UnitValueXZ(GridType.CoarseX2)) {
+            if((conn.Position - fromPosInWorld).magnitude < GridExtensions.UnitValueXZ(GridType.CoarseX2)) {
                 fromConnSet.Add(conn);
             }
         }
         foreach(IConnectivity conn in fromPart.StudMatrixItemList) {
-            if((conn.Position - fromPosInWorld).magnitude < Extenstions.UnitValueXZ(GridType.CoarseX2)) {
+            if((conn.Position - fromPosInWorld).magnitude < GridExtensions.UnitValueXZ(GridType.CoarseX2)) {
                 fromConnSet.Add(conn);
             }
             conn.updateConnectivityOrientationInfo();
@@ -843,12 +843,12 @@ public class GlobalConnectivityManager {
         }
         HashSet<IConnectivity> toConnSet = new HashSet<IConnectivity>();
         foreach(IConnectivity conn in toPart.HoleMatrixItemList) {
-            if((conn.Position - toPosInWorld).magnitude < Extenstions.UnitValueXZ(GridType.Coarse)) {
+            if((conn.Position - toPosInWorld).magnitude < GridExtensions.UnitValueXZ(GridType.Coarse)) {
                 toConnSet.Add(conn);
             }
         }
         foreach(IConnectivity conn in toPart.StudMatrixItemList) {
-            if((conn.Position - toPosInWorld).magnitude < Extenstions.UnitValueXZ(GridType.Coarse)) {
+            if((conn.Position - toPosInWorld).magnitude < GridExtensions.UnitValueXZ(GridType.Coarse)) {
                 toConnSet.Add(conn);
             }
         }
@@ -966,10 +966,10 @@ public class GlobalConnectivityManager {
     private bool removeHiddenConnInfoOnScreenSpace(HashSet<ConnectivityInfo> connInfoSet, IConnectivity conn, Vector3 connPosInScreenSpace) {
         bool isOnSameDepth = false;
         connInfoSet.RemoveWhere(delegate (ConnectivityInfo item) {
-            return Vertex.FastCompare(item.depth, connPosInScreenSpace.z, PRECISION_FLOAT_ZERO) > Extenstions.UnitValueY(GridType.CoarseX3);
+            return Vertex.FastCompare(item.depth, connPosInScreenSpace.z, PRECISION_FLOAT_ZERO) > GridExtensions.UnitValueY(GridType.CoarseX3);
         });
         foreach(ConnectivityInfo info in connInfoSet) {
-            if(Vertex.FastCompare(connPosInScreenSpace.z, info.depth, PRECISION_FLOAT_ZERO) > Extenstions.UnitValueY(GridType.CoarseX3)) {
+            if(Vertex.FastCompare(connPosInScreenSpace.z, info.depth, PRECISION_FLOAT_ZERO) > GridExtensions.UnitValueY(GridType.CoarseX3)) {
                 return true;
             }
         }
@@ -1014,7 +1014,7 @@ public class GlobalConnectivityManager {
             }
             if(nearMostConnInfo != null) {
                 connInfoSet.RemoveWhere(delegate (ConnectivityInfo item) {
-                    return Vertex.FastCompare(item.depth, nearMostConnInfo.depth, PRECISION_FLOAT_ZERO) > Extenstions.UnitValueY(GridType.CoarseX3);
+                    return Vertex.FastCompare(item.depth, nearMostConnInfo.depth, PRECISION_FLOAT_ZERO) > GridExtensions.UnitValueY(GridType.CoarseX3);
                 });
             }
             #region CHECK AN OPENEND SNAP IN CASE IN WHICH CON IS CONNECTING TO A HOLE AND IS CONNECTING TO AXLE IN EVEN IF THE CONN'S DEPTH ARE NOT EQUAL
@@ -1101,8 +1101,8 @@ public class GlobalConnectivityManager {
             if(!viewportCamera.pixelRect.Contains(screenPosOfConn)) {
                 continue;
             }
-            screenPosOfConn.x = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
-            screenPosOfConn.y = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
+            screenPosOfConn.x = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
+            screenPosOfConn.y = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
             Vector2 screenPos = new Vector2(screenPosOfConn.x, screenPosOfConn.y);
             if(!m_screenPosInMediumToConnectivityInfoListMap.TryGetValue(screenPos, out connInfoSet)) {
                 connInfoSet = new HashSet<ConnectivityInfo>();
@@ -1145,13 +1145,13 @@ public class GlobalConnectivityManager {
                 // k is an int and steps by the Medium unit, so a segment shorter than one unit
                 // gives only its head sample; when mag is 0, k = 0 still makes one sample and k *
                 // v / mag is 0 / 0, which gives NaN.
-                for(int k = 0; k <= mag; k += Extenstions.UnitValueXZ(GridType.Medium)) {
+                for(int k = 0; k <= mag; k += GridExtensions.UnitValueXZ(GridType.Medium)) {
                     screenPosOfConn = head + k * v / mag;
                     if(!viewportCamera.pixelRect.Contains(screenPosOfConn)) {
                         continue;
                     }
-                    screenPosOfConn.x = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
-                    screenPosOfConn.y = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
+                    screenPosOfConn.x = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
+                    screenPosOfConn.y = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
                     Vector2 screenPos = new Vector2(screenPosOfConn.x, screenPosOfConn.y);
                     if(!m_screenPosInMediumToConnectivityInfoListMap.TryGetValue(screenPos, out connInfoSet)) {
                         connInfoSet = new HashSet<ConnectivityInfo>();
@@ -1173,8 +1173,8 @@ public class GlobalConnectivityManager {
                 if(!viewportCamera.pixelRect.Contains(screenPosOfConn)) {
                     continue;
                 }
-                screenPosOfConn.x = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
-                screenPosOfConn.y = Extenstions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
+                screenPosOfConn.x = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.x);
+                screenPosOfConn.y = GridExtensions.RoundToGridUnit(GridType.Medium, screenPosOfConn.y);
                 Vector2 screenPos = new Vector2(screenPosOfConn.x, screenPosOfConn.y);
                 if(!m_screenPosInMediumToConnectivityInfoListMap.TryGetValue(screenPos, out connInfoSet)) {
                     connInfoSet = new HashSet<ConnectivityInfo>();
@@ -1261,10 +1261,10 @@ public class GlobalConnectivityManager {
         // The threshold scales inversely with zoom: ZoomScale 0.5 makes zoomScale 4, so a
         // CoarseX15 threshold becomes four times wider in pixels.
         zoomScale = 2 / zoomScale;
-        int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
+        int threshold = GridExtensions.UnitValueXZ(GridType.CoarseX15);
         // Holding Shift narrows the search around the mouse from CoarseX15 to CoarseX3 units.
         if(KeyboardShortCutManager.IsShift) {
-            threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
+            threshold = GridExtensions.UnitValueXZ(GridType.CoarseX3);
         }
         threshold = (int)(threshold * zoomScale);
         foreach(IConnectivity conn in draggingConnList) {
@@ -1281,7 +1281,7 @@ public class GlobalConnectivityManager {
                 float conn_mag = Vector2.Distance(conn_head, conn_tail);
                 // An axle or slider is sampled every Medium unit along its projected screen
                 // segment, so each screen cell it passes through can match a target.
-                for(int k = 0; k <= conn_mag; k += Extenstions.UnitValueXZ(GridType.Medium)) {
+                for(int k = 0; k <= conn_mag; k += GridExtensions.UnitValueXZ(GridType.Medium)) {
                     screenPos = conn_head + k * conn_v / conn_mag;
                     if(!viewportCamera.pixelRect.Contains(screenPos)) {
                         continue;
@@ -1291,8 +1291,8 @@ public class GlobalConnectivityManager {
                     if(((Vector2)screenPos - mousePoint).magnitude > threshold) {
                         continue;
                     }
-                    screenPos.x = Extenstions.RoundToGridUnit(GridType.Medium, screenPos.x);
-                    screenPos.y = Extenstions.RoundToGridUnit(GridType.Medium, screenPos.y);
+                    screenPos.x = GridExtensions.RoundToGridUnit(GridType.Medium, screenPos.x);
+                    screenPos.y = GridExtensions.RoundToGridUnit(GridType.Medium, screenPos.y);
 
                     Vector2 vector = new Vector2(screenPos.x, screenPos.y);
                     if(!m_draggingPartScreenPosToConnectivityInfoSetMap.TryGetValue(vector, out connInfoSet)) {
@@ -1319,15 +1319,15 @@ public class GlobalConnectivityManager {
                     }
                     // Only holes at or above the ground, minus a MediumFine tolerance, may snap
                     // onto it.
-                    if(connPos.y >= Ground.GroundYForDraggingBrick - Extenstions.UnitValueY(GridType.MediumFine)) {
+                    if(connPos.y >= Ground.GroundYForDraggingBrick - GridExtensions.UnitValueY(GridType.MediumFine)) {
                         // A temporary part with a null name stands in for the ground;
                         // getConnectedPartsForRotation stops at parts with an empty name, so it
                         // never joins a connected group.
                         LDrawPart tmpPart = new LDrawPart();
                         tmpPart.PartName = null;
                         Vector3 localPos = connPos;
-                        localPos = Extenstions.RoundToGridUnit(GridType.Coarse, localPos);
-                        localPos.y = Extenstions.RoundToGridUnitY(GridType.Medium_Plate, Ground.GroundYForDraggingBrick);
+                        localPos = GridExtensions.RoundToGridUnit(GridType.Coarse, localPos);
+                        localPos.y = GridExtensions.RoundToGridUnitY(GridType.Medium_Plate, Ground.GroundYForDraggingBrick);
                         MatrixItem item = new MatrixItem() {
                             RowIndex = 1,
                             ColumnIndex = 1,
@@ -1375,8 +1375,8 @@ public class GlobalConnectivityManager {
                 if(!viewportCamera.pixelRect.Contains(screenPos)) {
                     continue;
                 }
-                screenPos.x = Extenstions.RoundToGridUnit(GridType.Medium, screenPos.x);
-                screenPos.y = Extenstions.RoundToGridUnit(GridType.Medium, screenPos.y);
+                screenPos.x = GridExtensions.RoundToGridUnit(GridType.Medium, screenPos.x);
+                screenPos.y = GridExtensions.RoundToGridUnit(GridType.Medium, screenPos.y);
                 Vector2 screenPos2 = new Vector2(screenPos.x, screenPos.y);
                 if(!m_draggingPartScreenPosToConnectivityInfoSetMap.TryGetValue(screenPos2, out connInfoSet)) {
                     connInfoSet = new HashSet<ConnectivityInfo>();
@@ -1401,9 +1401,9 @@ public class GlobalConnectivityManager {
         // The pointing position is moved by the same amount the dragged part is being moved, so
         // the threshold is measured at the test position.
         Vector3 worldMousePos = SelectionManager.Instance.PointingPosInWorld + testPos - draggingPart.Position;
-        int threshold = Extenstions.UnitValueXZ(GridType.CoarseX15);
+        int threshold = GridExtensions.UnitValueXZ(GridType.CoarseX15);
         if(KeyboardShortCutManager.IsShift) {
-            threshold = Extenstions.UnitValueXZ(GridType.CoarseX3);
+            threshold = GridExtensions.UnitValueXZ(GridType.CoarseX3);
         }
         for(int i = 0; i < selectingList.Count; i++) {
             #region CALCULATE TEST TRANSFORM
@@ -1540,7 +1540,7 @@ public class GlobalConnectivityManager {
             else {
                 offsets.Clear();
             }
-            float unitValue = Extenstions.UnitValueXZ(GridType.Medium);
+            float unitValue = GridExtensions.UnitValueXZ(GridType.Medium);
             for(int x1 = -testRegion; x1 <= testRegion; x1++) {
                 for(int y1 = -testRegion; y1 <= testRegion; y1++) {
                     offsets.Add(new Vector2(unitValue * x1, unitValue * y1));
@@ -1679,7 +1679,7 @@ public class GlobalConnectivityManager {
             else {
                 offsets.Clear();
             }
-            float unitValue = Extenstions.UnitValueXZ(GridType.Medium);
+            float unitValue = GridExtensions.UnitValueXZ(GridType.Medium);
             for(int x1 = -testRegion; x1 <= testRegion; x1++) {
                 for(int y1 = -testRegion; y1 <= testRegion; y1++) {
                     offsets.Add(new Vector2(unitValue * x1, unitValue * y1));

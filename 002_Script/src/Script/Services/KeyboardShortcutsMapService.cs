@@ -60,19 +60,19 @@ namespace Script.Services
             _keyStringToShortcutItemDic.Clear();
 
             //add to dictionaries from Static Dictionary, i.e. the ones not in the pref as they are not the one customizeable by the user
-            foreach (var kpv in _staticKeyStringToShortcutItemDic)
+            foreach (var pair in _staticKeyStringToShortcutItemDic)
             {
-                _shortcutItemToKeyStringDic.TryAdd(kpv.Value, kpv.Key);
-                _keyStringToShortcutItemDic.TryAdd(kpv.Key, kpv.Value);
+                _shortcutItemToKeyStringDic.TryAdd(pair.Value, pair.Key);
+                _keyStringToShortcutItemDic.TryAdd(pair.Key, pair.Value);
             }
 
             // The mode decides which preference set is read, and only that set is merged.
             var prefDic = _studioMode == StudioMode.IS ? _preferences.Ins_KeyboardShortcutPref : _preferences.KeyboardShortcutPref;
 
-            foreach (var kpv in prefDic.KeyStringToShortcutItemDic)
+            foreach (var pair in prefDic.KeyStringToShortcutItemDic)
             {
-                _shortcutItemToKeyStringDic.TryAdd(kpv.Value, kpv.Key);
-                _keyStringToShortcutItemDic.TryAdd(kpv.Key, kpv.Value);
+                _shortcutItemToKeyStringDic.TryAdd(pair.Value, pair.Key);
+                _keyStringToShortcutItemDic.TryAdd(pair.Key, pair.Value);
             }
         }
 

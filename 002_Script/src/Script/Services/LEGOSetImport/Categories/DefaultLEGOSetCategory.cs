@@ -79,17 +79,17 @@ namespace Script.Services.LEGOSetImport.Categories
                 Results = new()
             };
 
-            foreach (var df in apiResult.Sets)
+            foreach (var set in apiResult.Sets)
             {
                 adaptedResult.Results.Add(new LEGOSetQueryResultItem()
                 {
-                    SetNumber = df.SetNumber,
-                    SetName = df.SetName,
-                    CategoryName = LEGOSetUtility.ToMainCategory(df.CategoryName),
-                    FullCategoryName = df.CategoryName,
-                    ReleaseYear = df.ReleaseYear,
-                    PartCount = df.PartCount,
-                    LotCount = df.LotCount,
+                    SetNumber = set.SetNumber,
+                    SetName = set.SetName,
+                    CategoryName = LEGOSetUtility.ToMainCategory(set.CategoryName),
+                    FullCategoryName = set.CategoryName,
+                    ReleaseYear = set.ReleaseYear,
+                    PartCount = set.PartCount,
+                    LotCount = set.LotCount,
                 });
             }
 
