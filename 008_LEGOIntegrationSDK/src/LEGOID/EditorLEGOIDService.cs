@@ -354,12 +354,15 @@ namespace LEGO.IntegrationSDK.LEGOID
                 catch (Exception ex)
                 {
                     LEGODebugLogger.LegoDebug(LogCategory.Error, "Error: " + ex.Message);
+                    httpResp.StatusCode = 417;
+                    httpResp.Exception = ex;
                 }
             });
             _thread.Start();
             LEGODebugLogger.LegoDebug(LogCategory.Info, "after thread start");
 
-            return await WaitAndExecute(() => { return !_thread.IsAlive; }, 1000, 1000 * timeoutInSeconds, useTimeout);
+            var waitResp = await WaitAndExecute(() => { return !_thread.IsAlive; }, 1000, 1000 * timeoutInSeconds, useTimeout);
+            return httpResp.Exception != null ? httpResp : waitResp;
         }
 
         protected async Task<HttpResponse> PerformBrowserActionForLogin(string url, string returnurl,

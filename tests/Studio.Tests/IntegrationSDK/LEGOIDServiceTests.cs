@@ -77,19 +77,37 @@ namespace Studio.Tests.IntegrationSDK
         {
             var legoId = SignInStandIn.StartProgram().Resolve<ILEGOIDService>();
             // A browser that posts back a code the service never issued.
-            UnityEngine.Application.OpenURLHandler = url => Task.Run(async () =>
-            {
-                var redirect = Uri.UnescapeDataString(new Uri(url).Query.Split("redirect_uri=")[1].Split('&')[0]);
-                await Task.Delay(200);
-                using var client = new HttpClient();
-                await client.PostAsync(redirect, new StringContent("code=forged", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"));
-            });
+            BrowserPostsBack("code=forged");
 
             var response = SignInStandIn.Run(legoId.Login(true, true, 30));
 
             Assert.Equal(200, response.StatusCode);
             Assert.False(legoId.IsAuthenticated);
             Assert.Null(LEGORoot.session.AccessToken);
+        }
+
+        /// <summary>
+        /// A browser that, shown a page, posts the given form body back to the page's redirect address.
+        /// </summary>
+        private static void BrowserPostsBack(string body)
+        {
+            UnityEngine.Application.OpenURLHandler = url => Task.Run(async () =>
+            {
+                var redirect = Uri.UnescapeDataString(new Uri(url).Query.Split("redirect_uri=")[1].Split('&')[0]);
+                await Task.Delay(200);
+                using var client = new HttpClient();
+                await client.PostAsync(redirect, new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"));
+            });
+        }
+
+        [Fact]
+        public void AnAnswerFromTheAccountPageThatCannotBeReadFailsThePage()
+        {
+            var legoId = SignInStandIn.StartProgram().Resolve<ILEGOIDService>();
+            SignInStandIn.Run(legoId.Register(true, true, 30));
+            BrowserPostsBack("code");
+
+            Assert.Null(SignInStandIn.Run(legoId.EditProfile(true, 30)));
         }
 
         [Fact]
