@@ -2254,7 +2254,8 @@ public class KeyboardShortCutManager : MonoBehaviour
     /// <summary>
     /// Left, right, near and far are first turned into camera-relative world axes, then matched to
     /// a fixed align direction. Top and bottom do not depend on the camera. Near uses DownArrow,
-    /// whose axis depends on the camera angle.
+    /// whose axis depends on the camera angle; where that axis is vertical, near and far take the
+    /// floor axis across the camera's left.
     /// </summary>
     public void HandleAlignSelectingBricks(KeyboardShortcutItemT itemType)
     {
@@ -2274,6 +2275,12 @@ public class KeyboardShortCutManager : MonoBehaviour
         else if (itemType == KeyboardShortcutItemT.AlignToFar)
         {
             axis = getRelativeAxisForTranslation(KeyCode.UpArrow);
+        }
+        // A roughly level camera moves Up and Down vertically; near is then the floor axis toward the
+        // camera, and far the one away from it.
+        if (axis == Vector3.up || axis == Vector3.down)
+        {
+            axis = Vector3.Cross(getRelativeAxisForTranslation(KeyCode.LeftArrow), Vector3.up) * (itemType == KeyboardShortcutItemT.AlignToNear ? 1 : -1);
         }
 
         if (itemType == KeyboardShortcutItemT.AlignToTop)

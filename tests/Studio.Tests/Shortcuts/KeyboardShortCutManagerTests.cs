@@ -3,6 +3,7 @@ using Script.FeatureManagement;
 using Script.Services;
 using Script.UI_Script.ActionPalette;
 using Studio.Application.Services;
+using Studio.DataModel.Preferences.DataTypes;
 using Studio.Tests.Editor;
 using Studio.UI;
 using UnityEngine;
@@ -64,6 +65,18 @@ namespace Studio.Tests.Shortcuts
             }
 
             Assert.Equal(before, parts.Select(p => p.Position));
+        }
+
+        [Fact]
+        public void AlignToNearWithALevelCameraLinesThePartsUpAcrossTheFloor()
+        {
+            AlignedHouse(out var manager, out var parts);
+            Assert.True(parts.Select(p => p.Position.z).Distinct().Count() > 1);
+            ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.RaycastCamera.transform.rotation = Quaternion.identity;
+
+            manager.HandleAlignSelectingBricks(KeyboardShortcutItemT.AlignToNear);
+
+            Assert.Single(parts.Select(p => p.Position.z).Distinct());
         }
 
         [Fact]
