@@ -795,7 +795,7 @@ public class PaletteDataBase : IPaletteDatabase, IDisposable
             loadedSuccessfully = true;
         }
 
-        if (wasPreviouslyLoaded != loadedSuccessfully)
+        if (wasPreviouslyLoaded || loadedSuccessfully)
         {
             RedDataParts.UpdateCache();
         }
@@ -913,13 +913,16 @@ public class PaletteDataBase : IPaletteDatabase, IDisposable
         {
             HiddenParts.RemoveItem(item, false, true);
             _hiddenPartFileNameSet.Remove(item.ModelFileName);
-            // Bulk restore passes false and, unlike the single-item version, leaves
-            // MasterPalette's cache and notifications untouched.
+            // Bulk restore passes false; the main palette's cache and views are refreshed once
+            // after the loop.
             MasterPalette.AddItemToCategories(item, false);
         }
 
         HiddenParts.UpdateCache();
         HiddenParts.NotifyChanged();
+        MasterPalette.UpdateCache();
+        MasterPalette.NotifyChanged();
+        MasterPalette.NotifyCategoryChanged();
     }
 
     [Inject]

@@ -61,7 +61,7 @@ namespace Studio.Tests.Palettes
         }
 
         [Fact]
-        public void RedDataAndNewPartsPalettesLoadFromTheirFiles()
+        public void RedDataAndNewPartsPalettesLoadFromTheirFilesAndRedDataLoadsAgain()
         {
             var container = PaletteScene.Load(out var root, r =>
             {
@@ -74,6 +74,11 @@ namespace Studio.Tests.Palettes
             Assert.Equal("Red Data Brick", database.RedDataParts.AllBucketItemList.Single().Description);
             Assert.Equal("newbox.dat", database.NewParts.AllBucketItemList.Single().ModelFileName);
             Assert.Contains(database.NewParts, database.Palettes);
+
+            // Loaded again with changed contents, the palette's categories show them.
+            PaletteScene.Write(root, "app/ldraw/RedDataParts/parts/rd001.dat", "0 Red Data Plate\n0 Name: rd001.dat\n");
+            database.LoadRedDataPartsPalette();
+            Assert.Equal("Red Data Plate", database.RedDataParts.Categories.SelectMany(c => c.AllBucketItemList).Single().Description);
         }
     }
 }

@@ -74,6 +74,21 @@ namespace Studio.Tests.Palettes
         }
 
         [Fact]
+        public void AHiddenCategoryShownAgainAtOnceReachesTheMainPalettesViews()
+        {
+            var database = PaletteScene.Load(out _).Resolve<PaletteDataBase>();
+            var main = database.GetPalette("Main");
+            database.HidePartFromMasterPalette(main.AllBucketItemList.Single(i => i.ModelFileName == "box4.dat"));
+            var changes = 0;
+            main.onCategoryChanged += () => changes++;
+
+            database.RemovePartFromHiddenPalette(database.HiddenParts, database.HiddenParts.Categories.Single());
+
+            Assert.Equal(1, changes);
+            Assert.Contains(main.Categories.SelectMany(c => c.AllBucketItemList), i => i.ModelFileName == "box4.dat");
+        }
+
+        [Fact]
         public void PaletteFileWithAnUnreadableLineIsNotWrittenBack()
         {
             const string recent = "box4.dat\t4\nbox4v.dat\tred\n";
