@@ -61,13 +61,10 @@ public class BrickTexture : MonoBehaviour , IBrickTexture
     public BucketItem BucketItem
     {
         get => bucketItem;
-        // The collapsing sprite is refreshed before the field is assigned, so
-        // UpdateCollapsingSprite still reads the previous item. The new item's group state shows
-        // only on a later set, a click or Start.
+        // The collapsing sprite is refreshed after the field is assigned, so it shows the new
+        // item's group state.
         set
         {
-
-            UpdateCollapsingSprite();
 
             // Setting the same item again only refreshes the quantity and skips the full redraw.
             if (bucketItem != value)
@@ -82,6 +79,8 @@ public class BrickTexture : MonoBehaviour , IBrickTexture
             {
                 UpdateQtyInfo();
             }
+
+            UpdateCollapsingSprite();
         }
     }
 
