@@ -49,8 +49,7 @@ namespace Script.Services
         private void UpdateColors()
         {
             // SubModels[0] is treated as the main model. If no file is loaded the update throws,
-            // and because the flag is cleared only after a successful update, it throws again
-            // every frame until a file is loaded.
+            // once, as LateTick clears the flag before it.
             LDrawModel mainModel = _loadedFileService.LoadedFile?.SubModels[0];
             if (mainModel == null)
                 throw new ApplicationException(MainModelIsNullExceptionMessage);
@@ -78,8 +77,8 @@ namespace Script.Services
         public void LateTick()
         {
             if (!_isDirty) return;
-            UpdateColors();
             _isDirty = false;
+            UpdateColors();
         }
     }
 }
