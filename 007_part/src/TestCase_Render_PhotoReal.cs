@@ -22,17 +22,17 @@ public class TestCase_Render_PhotoReal : TestCase
 		yield return null;
 
 		string imagePath = StudioPathInfoManager.AppTestFolderPath + "renderTestResult_PhotoReal.png";
+		// For make a consitency it always delete the preexisting files.
+		if (System.IO.File.Exists(imagePath))
+		{
+			System.IO.File.Delete(imagePath);
+		}
 		// Registers the target path with the render manager before the render request.
 		RenderManager.Instance.TargetFileNames.Add(imagePath);
 		RenderPref.Instance.RendererType = RenderPref.RendererT.Eyesight;
 		MenuHandler.Current.OnHandleRenderByEyesight(imagePath, null, null, new KOGCameraInfo(
 			ViewportsManager.Instance.CurrentViewport.ViewportCamera_go.GetComponent<Camera>()));
 
-		// For make a consitency it always delete the preexisting files.
-		if (System.IO.File.Exists(imagePath))
-		{
-			System.IO.File.Delete(imagePath);
-		}
 		// Polled once a second with no timeout; a failed render hangs the test.
 		while (!System.IO.File.Exists(imagePath))
 		{
