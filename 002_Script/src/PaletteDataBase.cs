@@ -542,11 +542,11 @@ public class PaletteDataBase : IPaletteDatabase, IDisposable
         }
 
         var paletteDirectory = _studioPathInfoManager.BucketFolderDirectory + "Folders/";
-        // Deletes using the raw name, while saves use the sanitized name. Names that sanitizing
-        // changes leave their files behind.
-        if (Directory.Exists(paletteDirectory) && _fileSystemService.FileExists(paletteDirectory + palette.Name))
+        // Deletes the file under the sanitized name that saves use.
+        FileSystemUtility.SanitizeFileName(palette.Name, out string safePaletteName);
+        if (Directory.Exists(paletteDirectory) && _fileSystemService.FileExists(paletteDirectory + safePaletteName))
         {
-            File.Delete(paletteDirectory + palette.Name);
+            File.Delete(paletteDirectory + safePaletteName);
         }
         NotifyPaletteDataBaseChanged();
     }

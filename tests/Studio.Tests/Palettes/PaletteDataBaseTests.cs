@@ -58,6 +58,21 @@ namespace Studio.Tests.Palettes
         }
 
         [Fact]
+        public void ADeletedPaletteWhoseNameHasAColonLeavesNoFile()
+        {
+            var database = PaletteScene.Load(out var root).Resolve<PaletteDataBase>();
+            var palette = database.createNewPalette("Cars: red");
+            palette.AddItem(new BucketItem { ModelFileName = "box4.dat", ColorCode = 14 });
+            database.writeFolderToLocal();
+            var file = Path.Combine(root, "data", "Palettes", "Folders", "Cars_ red");
+            Assert.True(File.Exists(file));
+
+            database.removePalette(palette);
+
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
         public void PartIsHiddenFromTheMainPaletteAndShownAgain()
         {
             var database = PaletteScene.Load(out var root).Resolve<PaletteDataBase>();
